@@ -1,0 +1,8 @@
+using Android.Runtime;
+
+namespace Com.Mopub.Common.Privacy
+{
+    public partial class PersonalInfoManager
+    {
+    }
+}
