@@ -4,7 +4,6 @@ using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.Playback;
 using IxsaZo.Support;
-using Rivets;
 using static System.Math;
 
 namespace IxsaZo

@@ -66,7 +66,7 @@ namespace IxsaZo
                 // A track that carries its own context keeps the channel id only when played live,
                 // and the playlist id only when it came from a playlist. Plain tracks keep both
                 // ids passed in.
-                if(trackWithContext != null && trackWithContext.Context != BaseAudioPlayer.PlayerContext.Live)
+                if(trackWithContext != null && trackWithContext.Context != BaseAudioPlayer.PlayerContext.Radio)
                 {
                     trackChannelId = null;
                 }

@@ -1,11 +1,12 @@
 using System;
 using System.ComponentModel;
 using System.Dynamic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using IxsaZo.Annotations;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Playback;
 using IxsaZo.Support;
@@ -218,7 +219,7 @@ namespace IxsaZo.Ads
     /// <summary>
     /// Ads only fit the main stream player or playlists mode, and never while the player is idle.
     /// </summary>
-    private bool AdsFitContext => (audioPlayer.Context == PlayerContext.MainStreamPlayer || audioPlayer.IsInPlaylistsMode) && !audioPlayer.IsIdle;
+    private bool AdsFitContext => (audioPlayer.Context == BaseAudioPlayer.PlayerContext.Radio || audioPlayer.IsInPlaylistsMode) && !audioPlayer.IsIdle;
 
     private DateTimeOffset LastVideoAdEndTime
     {
@@ -886,7 +887,7 @@ namespace IxsaZo.Ads
           case nameof(BaseAudioPlayer.State):
             switch (audioPlayer.State)
             {
-              case BaseAudioPlayer.PlayerState.Stopped:
+              case BaseAudioPlayer.PlayerState.Idle:
                 // A stop with no session running schedules nothing.
                 if (SessionStart != null)
                 {

@@ -341,13 +341,13 @@ namespace IxsaZo.Ads
 		private void AudioPlayerOnPropertyChanged (object sender, PropertyChangedEventArgs args)
 		{
 			var hadLastSeenTrack = lastSeenTrack != null;
-			var playing = audioPlayer.State == AudioPlayer.PlayerState.Playing && audioPlayer.Mode == AudioPlayer.PlayerMode.Radio;
+			var playing = audioPlayer.State == AudioPlayer.PlayerState.Playing && audioPlayer.Context == AudioPlayer.PlayerContext.Radio;
 			switch (args.PropertyName)
 			{
 				case nameof (AudioPlayer.State):
 					// Records when the player leaves Stopped so a midroll is not triggered right
 					// after tuning in.
-					if (playerState == AudioPlayer.PlayerState.Stopped && audioPlayer.State != AudioPlayer.PlayerState.Stopped)
+					if (playerState == AudioPlayer.PlayerState.Idle && audioPlayer.State != AudioPlayer.PlayerState.Idle)
 						playerLastIdle = DateTimeOffset.Now;
 
 					playerState = audioPlayer.State;

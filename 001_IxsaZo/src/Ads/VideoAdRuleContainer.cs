@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 
 namespace IxsaZo.Ads

@@ -19,6 +19,7 @@ namespace IxsaZo.Api {
             [DataMember(Name = "id")] public long Id { get; set; }
             [DataMember(Name = "parent_show_id")] public long? ParentShowId { get; set; }
             [DataMember(Name = "name")] public string Name { get; set; }
+            [IgnoreDataMember] public string Title => Name;
             [DataMember(Name = "artists_tagline")] public string ArtistsTagline { get; set; }
             [DataMember(Name = "artists")] public List<Artist> Artists { get; set; }
             [DataMember(Name = "description")] public string Description { get; set; }

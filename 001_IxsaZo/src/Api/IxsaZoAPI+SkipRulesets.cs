@@ -15,6 +15,18 @@ namespace IxsaZo.Api {
             /// </summary>
             [IgnoreDataMember]
             public ListenerType Listener => RawListener.ToCamelCase().ToEnum<ListenerType>();
+
+            /// <summary>
+            /// How many skips the listener has per period, such as "hour", and how many are left.
+            /// </summary>
+            [DataMember(Name = "skip_limit")]
+            public uint SkipLimit { get; set; }
+
+            [DataMember(Name = "skip_period")]
+            public string SkipPeriod { get; set; }
+
+            [DataMember(Name = "skips_remaining")]
+            public int SkipsRemaining { get; set; }
         }
     }
 }

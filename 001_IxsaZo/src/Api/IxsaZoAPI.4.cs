@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using System.Runtime.Serialization.Json;
-using IxsaZo.Settings;
 
 namespace IxsaZo.Api {
     public partial class IxsaZoAPI : IDisposable {

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using IxsaZo.Annotations;
 using IxsaZo.Api;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Playback;
 using IxsaZo.Support;

@@ -1,11 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using Android.Media;
 using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.Streaming;
 using IxsaZo.Support;
-using AudioParser;
+using static IxsaZo.Streaming.AudioParser;
 
 namespace IxsaZo.Playback
 {

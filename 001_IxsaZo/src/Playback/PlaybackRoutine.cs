@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using IxsaZo.Annotations;
 using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.Support;

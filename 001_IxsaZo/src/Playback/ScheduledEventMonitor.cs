@@ -7,7 +7,8 @@ using System.Net.Http;
 using System.Threading;
 
 using IxsaZo.Annotations;
-using IxsaZo.Api.IxsaZoAPI;
+using NotNullAttribute = IxsaZo.Annotations.NotNullAttribute;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 
 namespace IxsaZo.Playback

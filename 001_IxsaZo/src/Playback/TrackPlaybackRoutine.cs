@@ -5,7 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using IxsaZo.Annotations;
-using IxsaZo.Api.IxsaZoAPI;
+using IxsaZo.Api;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Support;
 

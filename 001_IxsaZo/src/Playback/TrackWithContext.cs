@@ -1,11 +1,11 @@
 using System;
-using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Net.Http;
 using System.Runtime.Serialization;
 
 using IxsaZo.Annotations;
-using IxsaZo.Api.IxsaZoAPI;
+using IxsaZo.Api;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Support;
 

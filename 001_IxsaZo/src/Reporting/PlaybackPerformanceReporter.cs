@@ -476,12 +476,12 @@ namespace IxsaZo.Reporting
                             TrackId = trackWithContext.Id,
                             ContentPurpose = trackWithContext.ContentPurpose,
                             Action = IxsaZoAPI.PlaybackReportedEvent.Payload.ActionType.Checkpoint,
-                            EventTime = (long)audioPlayer.CurrentPlaybackTime,
+                            EventTime = audioPlayer.CurrentPlaybackTime.GetValueOrDefault(),
                             RecordedAt = app.ServerTime,
                         }
                     };
 
-                    if (trackWithContext.Context == PlayerContext.Channel)
+                    if (trackWithContext.Context == PlayerContext.Radio)
                     {
                         @event.EventPayload.ChannelId = audioPlayer.CurrentChannel?.Id;
                     }

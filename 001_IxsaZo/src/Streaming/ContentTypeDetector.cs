@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using IxsaZo.Logging;
-using AudioParser;
+using static IxsaZo.Streaming.AudioParser;
 
 namespace IxsaZo.Streaming
 {

@@ -648,7 +648,7 @@ namespace IxsaZo.Streaming
 
 				audioParser.ParseAudioBytes (e.Buffer, e.Offset, e.Length, AudioParser_OnAudioFrame);
 
-				playerDelegate.DataConsumed(UsingWWAN ? DataUseCounter.UsageType.DataTypeCellular : DataUseCounter.UsageType.DataTypeWiFi, e.Length);
+				playerDelegate.DataConsumed(UsingWWAN ? DataUseCounter.UsageType.Cellular : DataUseCounter.UsageType.WiFi, e.Length);
 			}
 
 			void StreamClient_OnError (object sender, StreamClient.ErrorEventArgs e)

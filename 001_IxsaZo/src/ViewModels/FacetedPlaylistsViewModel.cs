@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Support;
 
@@ -125,7 +125,7 @@ namespace IxsaZo.ViewModels
 
         public bool HasNextPage
         {
-            get { return playlistsEsl.HasAnotherPage(); }
+            get { return playlistsEsl.HasAnotherPage(false); }
         }
 
         public int GetIndexOnPageOf(Playlist item)

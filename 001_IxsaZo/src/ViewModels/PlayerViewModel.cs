@@ -805,7 +805,7 @@ namespace IxsaZo.ViewModels
 				return;
 			}
 
-			audioPlayer.SeekTo(duration, fromPeekBar: true);
+			audioPlayer.SeekTo(duration, interactive: true);
 		}
 
         bool IsFreeUserWithoutSkipsYet()

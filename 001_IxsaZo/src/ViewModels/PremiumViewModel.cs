@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using IxsaZo.Api;
 using IxsaZo.Support;
 using static IxsaZo.Api.IxsaZoAPI;
-using IxsaZo.Extensions;
 using IxsaZo.Logging;
 using IxsaZo.Annotations;
 

@@ -11,7 +11,6 @@ using IxsaZo.Logging;
 using IxsaZo.Playback;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
-using Microsoft.AppCenter.Analytics;
 using Exception = System.Exception;
 
 namespace IxsaZo.ViewModels {
@@ -134,8 +133,8 @@ namespace IxsaZo.ViewModels {
             get {
                 if (Channel != null) {
                     var channel = audioPlayer.CurrentChannel;
-                    if (channel?.Id == Channel.Id && audioPlayer.Context == AudioPlayer.CurrentContext.Live) {
-                        return audioPlayer.State != AudioPlayer.PlaybackState.Stopped;
+                    if (channel?.Id == Channel.Id && audioPlayer.Context == AudioPlayer.PlayerContext.Radio) {
+                        return audioPlayer.State != AudioPlayer.PlayerState.Idle;
                     }
                 }
                 return false;
@@ -271,7 +270,7 @@ namespace IxsaZo.ViewModels {
             episodes.GetPageOf(item);
 
         public Boolean EpisodeIsPlaying([NotNull] EpisodeInfo episode) {
-            if (audioPlayer.State == AudioPlayer.PlaybackState.Stopped) return false;
+            if (audioPlayer.State == AudioPlayer.PlayerState.Idle) return false;
             return EpisodeIsActiveInPlayer(episode);
         }
 
@@ -282,7 +281,7 @@ namespace IxsaZo.ViewModels {
         public Boolean PlayEpisode([NotNull] EpisodeInfo episode, UpcomingEvent upcomingEvent = null) {
             if (EpisodeIsActiveInPlayer(episode)) {
                 logger.Debug("PlayEpisode: episode is active in player.");
-                if (audioPlayer.State != AudioPlayer.PlaybackState.Stopped) return false;
+                if (audioPlayer.State != AudioPlayer.PlayerState.Idle) return false;
                 audioPlayer.Play();
                 return true;
             }

@@ -166,7 +166,7 @@ namespace IxsaZo.ViewModels
         bool TrackIsInPlayer
         {
             // The player must hold the same track id and a context other than None.
-            get { return CurrentTrack.Id == AudioPlayer.Track?.Id && AudioPlayer.Context != PlayerContext.None; }
+            get { return CurrentTrack.Id == AudioPlayer.Track?.Id && AudioPlayer.Context != BaseAudioPlayer.PlayerContext.None; }
         }
 
         long? PlaylistId => CurrentPlaylist?.Id;

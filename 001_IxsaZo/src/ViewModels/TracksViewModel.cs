@@ -224,7 +224,7 @@ namespace IxsaZo.ViewModels
         {
             // A matching id is not enough. A context of None means the player holds nothing to
             // resume.
-            return track.Id == audioPlayer.Track?.Id && audioPlayer.Context != AudioPlayer.Type.None;
+            return track.Id == audioPlayer.Track?.Id && audioPlayer.Context != AudioPlayer.PlayerContext.None;
         }
 
         private bool Play(Track track, Channel channelContext = null)
@@ -393,7 +393,7 @@ namespace IxsaZo.ViewModels
                 {
                     // With no context, nothing is loaded, so neither a resume nor a playing track
                     // is offered.
-                    if (audioPlayer.Context == AudioPlayer.Type.None)
+                    if (audioPlayer.Context == AudioPlayer.PlayerContext.None)
                     {
                         ResumableTrack = null;
                         PlayingTrack = null;
