@@ -95,7 +95,7 @@ public partial class Api
             if (state.FindMember(identity.Email) is { } existing)
             {
                 if (identity.Password == null) return Results.StatusCode(401);
-                if (existing.Password != identity.Password) return Results.StatusCode(403);
+                if (existing.Password != identity.Password) return Errors(new { password = "is invalid" });
                 state.SocialIdentities[key] = existing;
                 return Results.Json(Session(state.NewSession(existing)));
             }

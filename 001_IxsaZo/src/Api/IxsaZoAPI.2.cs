@@ -154,7 +154,7 @@ namespace IxsaZo.Api {
         {
             logger.Info("Getting skip ruleset");
 
-            var uri = new Uri("/v1/" + Uri.EscapeDataString(networkKey) + "/skip_rulesets/active");
+            var uri = new Uri("/v1/" + Uri.EscapeDataString(networkKey) + "/skip_rulesets/active", UriKind.Relative);
             var request = BuildAuthenticatedRequest(HttpMethod.Get, uri);
 
             using (HttpResponseMessage response = await httpClient.SendAsync(request, token))
@@ -168,7 +168,7 @@ namespace IxsaZo.Api {
         {
             logger.Info("Submitting skip event");
 
-            var uri = new Uri("/v1/" + Uri.EscapeDataString(this.networkKey) + "/skip_events");
+            var uri = new Uri("/v1/" + Uri.EscapeDataString(this.networkKey) + "/skip_events", UriKind.Relative);
             var request = BuildAuthenticatedRequest(HttpMethod.Post, uri);
 
             // Timestamp and track are always sent. The optional ids below are added only when they
@@ -226,7 +226,7 @@ namespace IxsaZo.Api {
 			// POST, which has no body.
 			string audioToken = ApplicationCredentials.AudioToken;
 			var uriString = $"/v1/{Uri.EscapeDataString(networkKey)}/listen_history?channel_id={channelId}&track_id={trackId}&audio_token={audioToken}";
-			var uri = new Uri(uriString);
+			var uri = new Uri(uriString, UriKind.Relative);
 
 			var request = new HttpRequestMessage(HttpMethod.Post, uri);
 			request.Content = new ByteArrayContent(new byte[0]);
@@ -244,7 +244,7 @@ namespace IxsaZo.Api {
 			// instead of channel.
 			string audioToken = ApplicationCredentials.AudioToken;
 			var uriString = $"/v1/{Uri.EscapeDataString(networkKey)}/listen_history?playlist_id={playlistId}&track_id={trackId}&audio_token={audioToken}";
-			var uri = new Uri(uriString);
+			var uri = new Uri(uriString, UriKind.Relative);
 
 			var request = new HttpRequestMessage(HttpMethod.Post, uri);
 			request.Content = new ByteArrayContent(new byte[0]);
@@ -587,7 +587,7 @@ namespace IxsaZo.Api {
 		/// <param name="token">Token.</param>
 		public async Task<NetworkSettingGroup> GetNetworkSettingGroup(string key, CancellationToken token)
 		{
-			using (HttpResponseMessage response = await httpClient.GetAsync(new Uri($"/v1/{Uri.EscapeDataString(networkKey)}/setting_groups/{Uri.EscapeDataString(key)}"), token))
+			using (HttpResponseMessage response = await httpClient.GetAsync(new Uri($"/v1/{Uri.EscapeDataString(networkKey)}/setting_groups/{Uri.EscapeDataString(key)}", UriKind.Relative), token))
 			{
 				response.EnsureSuccessStatusCodeIncludingResponse();
 
@@ -609,7 +609,7 @@ namespace IxsaZo.Api {
 		{
 			// The all=true flag asks for every quality the server knows, not just a default
 			// subset.
-			using (HttpResponseMessage response = await httpClient.GetAsync(new Uri($"/v1/{Uri.EscapeDataString(networkKey)}/qualities?all=true"), token))
+			using (HttpResponseMessage response = await httpClient.GetAsync(new Uri($"/v1/{Uri.EscapeDataString(networkKey)}/qualities?all=true", UriKind.Relative), token))
 			{
 				response.EnsureSuccessStatusCodeIncludingResponse();
 				var result = await response.Content.ReadAsAsync<List<QualitySetting>>(token);

@@ -72,8 +72,14 @@ namespace IxsaZo.Api {
             }
         }
 
+        /// <summary>
+        /// The uri with the page asked for, unless it already names one.
+        /// </summary>
         private static Uri WithPage(Uri uri, int page, int perPage) {
             var text = uri.OriginalString;
+            if (text.Contains("?page=") || text.Contains("&page=")) {
+                return uri;
+            }
             var separator = !text.Contains("?") ? "?" : (text.EndsWith("?") || text.EndsWith("&") ? string.Empty : "&");
             return new Uri(text + separator + "page=" + page.ToString(CultureInfo.InvariantCulture) + "&per_page=" + perPage.ToString(CultureInfo.InvariantCulture), UriKind.RelativeOrAbsolute);
         }
