@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace IxsaZo.Api {
     public partial class IxsaZoAPI {
         [DataContract]
-        public class Channel : ContentWithImages, ISearchable {
+        public partial class Channel : ContentWithImages, ISearchable {
             [IgnoreDataMember]
             string ISearchable.TypeSlug => "channels";
 
