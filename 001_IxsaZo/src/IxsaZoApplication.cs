@@ -669,7 +669,7 @@ namespace IxsaZo
             var member = session?.Member;
             try
             {
-                await batchDataProperty.WaitForStop();
+                await WaitUntilReady(batchDataProperty);
                 var favorites = member == null
                     ? new List<Favorite>()
                     : await DefaultRetryPolicy.ExecuteAsync(() => Api.GetFavorites(member.Id, member.ApiKey, CancellationToken.None));

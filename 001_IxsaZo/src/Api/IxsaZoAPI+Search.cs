@@ -23,7 +23,8 @@ namespace IxsaZo.Api {
         }
 
         /// <summary>
-        /// Sent as order_by in its underscore-separated lowercase form.
+        /// Sent as order_by in its underscore-separated lowercase form. Ordering by channel is the
+        /// alphabetical order of channel and name.
         /// </summary>
         public enum ResultOrdering {
             FollowDate,
@@ -36,8 +37,8 @@ namespace IxsaZo.Api {
             CreatedAtDescending,
             NameAscending,
             NameDescending,
-            ChannelAscending,
-            ChannelDescending
+            ChannelDescending,
+            ChannelAscending = Alphabetically
         }
 
         /// <summary>

@@ -63,11 +63,16 @@ namespace IxsaZo.Support
             }
         }
 
+        /// <summary>
+        /// By follow date the list stays as the service gives it, most recently followed first.
+        /// </summary>
         public List<T> FollowedItemsOrderedBy(IxsaZoAPI.ResultOrdering ordering)
         {
             lock (followedItems)
             {
-                return followedItems.OrderBy(item => item.ValueToOrderBy(ordering)).ToList();
+                return ordering == IxsaZoAPI.ResultOrdering.FollowDate
+                    ? followedItems.ToList()
+                    : followedItems.OrderBy(item => item.ValueToOrderBy(ordering)).ToList();
             }
         }
 
