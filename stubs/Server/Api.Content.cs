@@ -53,6 +53,17 @@ public partial class Api
             return AsCaller(r, m => Results.Json(catalog.Qualities.Where(q => !q.PremiumOnly || m.IsPremium).Select(q => Shape(q, connectionClass))));
         });
 
+        // Channels sharing the most styles with this one come first.
+        app.MapGet(V + "/channels/{id:long}/similar_channels", (long id) =>
+        {
+            if (catalog.Channel(id) == null) return Results.NotFound();
+            var styles = catalog.ChannelFilters.Where(f => f.Key != "popular" && f.Channels.Contains(id)).ToList();
+            return Results.Json(catalog.Channels.Where(ch => ch.Id != id)
+                .Select(ch => new { ch.Id, Shared = styles.Count(f => f.Channels.Contains(ch.Id)) })
+                .Where(x => x.Shared > 0).OrderByDescending(x => x.Shared)
+                .Select(x => new { SimilarChannelId = x.Id }));
+        });
+
         app.MapGet(V + "/currently_playing", (HttpRequest r) =>
         {
             var c = Context(r);

@@ -5,7 +5,7 @@ using IxsaZo.Logging;
 namespace IxsaZo.Support
 {
     using System;
-    using Android.Support.V4.App;
+    using global::Android.Support.V4.App;
 
     public static class PermissionsUtil
     {

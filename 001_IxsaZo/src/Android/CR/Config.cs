@@ -1,13 +1,5 @@
 using System;
 
-using Android.Content;
-using Android.Runtime;
-using Android.Views;
-using Android.Widget;
-using Android.Util;
-using IxsaZo.Api;
-using IxsaZo.Ads.VAST;
-
 namespace IxsaZo.Android.CR
 {
     /// <summary>
@@ -60,10 +52,9 @@ namespace IxsaZo.Android.CR
         public Uri TermsOfServiceUri { get; } = new Uri("https://www.station.example/member/tos");
         public Uri PrivacyPolicyUri { get; } = new Uri("https://www.station.example/member/privacy");
         /// <summary>
-        /// Relative on purpose: a custom-scheme string with no host would otherwise need
-        /// absolute-URI parsing.
+        /// The app's own scheme with no host; routes resolve their paths against it.
         /// </summary>
-        public Uri AppBaseUri { get; } = new Uri("example.station://", UriKind.Relative);
+        public Uri AppBaseUri { get; } = new Uri("example.station://");
         public Uri GooglePlayCompanyAppsUri { get; } = new Uri("https://play.google.com/store/apps/dev?id=YOUR_DEVELOPER_ID");
         public Uri AmazonCompanyAppsUri { get; } = new Uri("https://www.amazon.com/s/ref=bl_sr_mobile-apps?field-brandtextbin=Example%20Media%2C%20Inc.&node=2350149011");
         public Uri PlayStoreAccountUri { get; } = new Uri("https://play.google.com/store/account");
