@@ -5,6 +5,7 @@ using Xunit;
 
 namespace IxsaZo.Tests.Core
 {
+    [Collection(ServiceCollection.Name)]
     public class SettingsStorageTests
     {
         private static async Task<SettingsStorage> LoadStore()

@@ -1,0 +1,115 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using IxsaZo.Api;
+using IxsaZo.ViewModels;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace IxsaZo.Tests.Jobs
+{
+    [Collection(ServiceCollection.Name)]
+    public class AccountJobsTests
+    {
+        private readonly ServiceFixture service;
+
+        public AccountJobsTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        private IxsaZoApplication App => service.App;
+
+        [Fact]
+        public async Task SignUpCreatesTheAccountAndSignsInButATakenEmailShowsTheFieldError()
+        {
+            var email = $"signup.{Guid.NewGuid():N}@example.com";
+            var signup = new SignupViewModel(App) { Email = email, Password = "secret123" };
+
+            var result = await signup.AuthenticateOrRegister(CancellationToken.None);
+
+            Assert.True(result.Item2);
+            Assert.Equal(email, App.MemberSession.Member.Email);
+
+            var again = new SignupViewModel(App) { Email = email, Password = "another123" };
+            Assert.Null(await again.AuthenticateOrRegister(CancellationToken.None));
+            Assert.StartsWith("Email ", again.FieldErrors[SignupViewModel.EmailFieldName]);
+        }
+
+        [Fact]
+        public async Task APasswordIsResetWithTheMailedTokenOnceAndOnlyOnce()
+        {
+            await service.SignInNewMember();
+            var email = App.MemberSession.Member.Email;
+
+            var unknown = new RequestResetPasswordViewModel(App) { Email = "nobody@example.com" };
+            Assert.False(await unknown.RequestResetPassword(CancellationToken.None));
+            Assert.Equal("There is no account with that email address.", unknown.ErrorMessage);
+
+            Assert.True(await new RequestResetPasswordViewModel(App) { Email = email }.RequestResetPassword(CancellationToken.None));
+            var token = (string)JObject.Parse(await service.Get("/test/reset_tokens/" + Uri.EscapeDataString(email)))["token"];
+
+            var tooShort = new ResetPasswordViewModel(App, token) { Password = "x" };
+            Assert.False(await tooShort.ResetPassword(CancellationToken.None));
+            Assert.StartsWith("Password ", tooShort.ErrorMessage);
+
+            Assert.True(await new ResetPasswordViewModel(App, token) { Password = "changed123" }.ResetPassword(CancellationToken.None));
+            Assert.NotNull(await App.Api.AuthenticateMemberSession(email, "changed123", CancellationToken.None));
+
+            var reused = new ResetPasswordViewModel(App, token) { Password = "again12345" };
+            Assert.False(await reused.ResetPassword(CancellationToken.None));
+            Assert.Equal("Your reset link is out of date, please request a new one.", reused.ErrorMessage);
+        }
+
+        [Fact]
+        public async Task ASocialSignInCreatesAProfileOrAsksToLinkAnExistingAccountWithItsPassword()
+        {
+            var fresh = new IxsaZoAPI.SocialIdentity
+            {
+                IdentityProvider = "google", UserToken = Guid.NewGuid().ToString("N"),
+                Email = $"social.{Guid.NewGuid():N}@example.com", DisplayName = "Sam Social"
+            };
+            var created = await new SocialLoginViewModel(App).AuthenticateOrRegister(fresh, CancellationToken.None);
+            Assert.True(created.Authenticated);
+            Assert.True(created.IsNewUser);
+            Assert.Equal(fresh.Email, App.MemberSession.Member.Email);
+
+            var existing = new IxsaZoAPI.SocialIdentity
+            {
+                IdentityProvider = "facebook", UserToken = Guid.NewGuid().ToString("N"), Email = ServiceFixture.SeedEmail
+            };
+            var link = await new SocialLoginViewModel(App).AuthenticateOrRegister(existing, CancellationToken.None);
+            Assert.True(link.RequiresAccountLink);
+            Assert.False(link.Authenticated);
+
+            var wrong = new SocialLinkingViewModel(App) { Identity = existing, Email = ServiceFixture.SeedEmail, Password = "wrong-one" };
+            Assert.Null(await wrong.LinkSocialAccount(CancellationToken.None));
+            Assert.StartsWith("Invalid Password", wrong.ErrorMessage);
+
+            var linking = new SocialLinkingViewModel(App) { Identity = existing, Email = ServiceFixture.SeedEmail, Password = ServiceFixture.SeedPassword };
+            var session = await linking.LinkSocialAccount(CancellationToken.None);
+            Assert.Equal(ServiceFixture.SeedEmail, session.Member.Email);
+            Assert.Same(session, App.MemberSession);
+
+            // Once linked, the identity alone signs in.
+            existing.Password = null;
+            Assert.True((await new SocialLoginViewModel(App).AuthenticateOrRegister(existing, CancellationToken.None)).Authenticated);
+        }
+
+        [Fact]
+        public async Task TheSessionIsRestoredWhenTheAppStartsAgain()
+        {
+            var session = await service.SignInNewMember();
+
+            // The app as the next start of the program builds it, from the settings kept.
+            var restarted = (IxsaZoApplication)Activator.CreateInstance(typeof(IxsaZoApplication), nonPublic: true);
+            typeof(IxsaZoApplication).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(restarted, null);
+            await restarted.WaitForSettings().WaitAsync(TimeSpan.FromSeconds(20));
+
+            Assert.Equal(session.Key, restarted.MemberSession?.Key);
+            Assert.Equal(session.Member.Id, restarted.MemberSession.Member.Id);
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using IxsaZo.Api;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace IxsaZo.Tests
+{
+    [CollectionDefinition(Name)]
+    public class ServiceCollection : ICollectionFixture<ServiceFixture>
+    {
+        public const string Name = "Service";
+    }
+
+    /// <summary>
+    /// The replacement streaming service on a free loopback port, and the app pointed at it the way
+    /// the host starts it: the network's config, then IxsaZoApplication.Instance.
+    /// </summary>
+    public sealed class ServiceFixture : IAsyncLifetime
+    {
+        public const string SeedEmail = "listener@example.com";
+        public const string SeedPassword = "listen123";
+
+        private static int members;
+
+        public WebApplication Server { get; private set; }
+        public string BaseUrl { get; private set; }
+        public IxsaZoApplication App { get; private set; }
+
+        public async Task InitializeAsync()
+        {
+            var appData = Path.Combine(AppContext.BaseDirectory, "app-data");
+            if (Directory.Exists(appData)) Directory.Delete(appData, true);
+
+            Server = await IxsaZo.Server.Program.StartAsync();
+            BaseUrl = IxsaZo.Server.Program.Address(Server);
+            Environment.SetEnvironmentVariable(IxsaZoAPI.BaseUrlEnvironmentVariable, BaseUrl);
+            Config.Instance = new IxsaZo.Android.CR.Config();
+            App = IxsaZoApplication.Instance;
+            await App.WaitForReady().WaitAsync(TimeSpan.FromSeconds(60));
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        /// <summary>
+        /// Signs a new member up and in, so that a test starts from an account of its own.
+        /// </summary>
+        public async Task<IxsaZoAPI.MemberSession> SignInNewMember()
+        {
+            var email = $"member{Interlocked.Increment(ref members)}.{Guid.NewGuid():N}@example.com";
+            await App.Api.RegisterAccount(null, null, email, "secret123", "secret123", "mobile", CancellationToken.None);
+            var session = await App.Api.AuthenticateMemberSession(email, "secret123", CancellationToken.None);
+            await SignIn(session);
+            return session;
+        }
+
+        /// <summary>
+        /// Sets the session and waits until the app has loaded what belongs to the member (its last
+        /// step is the products on sale to them).
+        /// </summary>
+        public async Task SignIn(IxsaZoAPI.MemberSession session)
+        {
+            var loaded = new TaskCompletionSource<bool>();
+            void OnChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
+            {
+                if (args.PropertyName == nameof(IxsaZoApplication.ExistingInAppProducts)) loaded.TrySetResult(true);
+            }
+            App.PropertyChanged += OnChanged;
+            try
+            {
+                App.MemberSession = session;
+                await loaded.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            }
+            finally
+            {
+                App.PropertyChanged -= OnChanged;
+            }
+        }
+
+        public async Task<string> Get(string path)
+        {
+            using (var client = new HttpClient())
+            {
+                return await client.GetStringAsync(BaseUrl + path);
+            }
+        }
+
+        public static async Task Eventually(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until) throw new TimeoutException("The condition did not come true in time.");
+                await Task.Delay(50);
+            }
+        }
+    }
+}
