@@ -1,0 +1,109 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using IxsaZo.Api;
+using IxsaZo.Playback;
+using IxsaZo.ViewModels;
+using Xunit;
+
+namespace IxsaZo.Tests.Jobs
+{
+    /// <summary>
+    /// The listener's library: votes and liked tracks, listen history, shows and their episodes,
+    /// follows, playlists.
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public class LibraryJobsTests
+    {
+        private readonly ServiceFixture service;
+
+        public LibraryJobsTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        private IxsaZoApplication App => service.App;
+
+        [Fact]
+        public async Task VotesUpDownAndRemovedReachTheAccountAndTheLikedTracksList()
+        {
+            await service.SignInNewMember();
+            var votes = App.TrackVoteManager;
+            var liked = await App.Api.GetTrack(112, App.MemberSession.Key, "wifi", CancellationToken.None);
+            var disliked = await App.Api.GetTrack(113, App.MemberSession.Key, "wifi", CancellationToken.None);
+
+            votes.Vote(liked, true, channelId: 5);
+            votes.Vote(disliked, false, channelId: 5);
+            await ServiceFixture.Eventually(() =>
+                App.Api.GetTrackVotes(IxsaZoAPI.VoteFilter.All).Result.Data.Count == 2);
+
+            var likes = new TracksViewModel(App);
+            await ServiceFixture.Eventually(() => !likes.Loading && likes.TrackLikes?.Count > 0);
+            Assert.Equal(new long[] { 112 }, likes.TrackLikes.Select(v => v.TrackId));
+
+            votes.RemoveVote(liked, channelId: 5);
+            await ServiceFixture.Eventually(() =>
+                App.Api.GetTrackVotes(IxsaZoAPI.VoteFilter.Likes).Result.Data.Count == 0);
+            Assert.Empty(likes.TrackLikes);
+        }
+
+        [Fact]
+        public async Task ListenHistoryOfAChannelComesBackOldestFirst()
+        {
+            await service.SignInNewMember();
+            var channel = App.GetChannel("baroque");
+            await App.Api.PostChannelTrackChangedEvent(channel.Id, 104, CancellationToken.None);
+            await Task.Delay(1100); // history keeps whole seconds
+            await App.Api.PostChannelTrackChangedEvent(channel.Id, 106, CancellationToken.None);
+
+            App.ListenHistoryManager.RefreshTrackHistory(channel);
+            await ServiceFixture.Eventually(() => App.ListenHistoryManager.GetChannelHistory(channel)?.Count == 2);
+            Assert.Equal(new long?[] { 104, 106 }, App.ListenHistoryManager.GetChannelHistory(channel).Select(t => t.TrackId));
+        }
+
+        [Fact]
+        public async Task AShowsDetailPagesThroughItsEpisodesAndItIsFollowed()
+        {
+            await service.SignInNewMember();
+            var detail = new ShowDetailViewModel(App, 2, episodesPerPage: 1);
+            await ServiceFixture.Eventually(() => detail.Show != null && !detail.Loading && detail.ItemCount == 1);
+            Assert.Equal("Piano Portraits", detail.Show.Name);
+
+            Assert.True(detail.RequestMoreEpisodes());
+            await ServiceFixture.Eventually(() => !detail.Loading && detail.ItemCount == 2);
+            Assert.False(detail.RequestMoreEpisodes());
+            Assert.Equal(2, detail.Episodes.Select(e => e.TrackId).Distinct().Count());
+
+            Assert.False(detail.Following);
+            Assert.Equal(AsyncOperationStatus.Success, await detail.FollowShow());
+            Assert.True(detail.Following);
+            var followed = await App.FollowedShowsModel.FetchFollowedItemsOrderedBy(IxsaZoAPI.ResultOrdering.FollowDate);
+            Assert.Equal(new long[] { 2 }, followed.Select(s => s.Id));
+        }
+
+        [Fact]
+        public async Task PlaylistsAreBrowsedByPopularityAndTagThenFollowed()
+        {
+            await service.SignInNewMember();
+            var navigator = new PlaylistsNavigatorViewModel(App);
+            var popular = navigator.PopularPlaylistsViewModel;
+            await ServiceFixture.Eventually(() => !popular.Loading && popular.Playlists?.Count == 3);
+            Assert.Equal(new[] { "deep-focus", "sleep-well", "sunday-brunch-jazz" }, popular.Playlists.Select(p => p.Slug));
+            Assert.Contains(popular.AvailableTags, t => t.Name == "Jazz");
+
+            popular.FilterTag = popular.AvailableTags.First(t => t.Name == "Jazz");
+            await ServiceFixture.Eventually(() => !popular.Loading && popular.Playlists?.Count == 1);
+            Assert.Equal("sunday-brunch-jazz", popular.Playlists.Single().Slug);
+
+            var sleepWell = await App.Api.GetPlaylistDetail("sleep-well", CancellationToken.None);
+            popular.Follow(sleepWell);
+            await ServiceFixture.Eventually(() => App.FollowedPlaylistsModel.IsFollowed(sleepWell));
+
+            navigator.SelectedTab = PlaylistsNavigatorViewModel.Tabs.Followed;
+            var followedTab = navigator.FollowedPlaylistsViewModel;
+            await ServiceFixture.Eventually(() => followedTab.Playlists?.Count == 1);
+            Assert.Equal("sleep-well", followedTab.Playlists.Single().Slug);
+        }
+    }
+}
