@@ -2,6 +2,7 @@ using System.Threading;
 using IxsaZo.Android.Support;
 using IxsaZo.Api;
 using IxsaZo.Support;
+using IxsaZo.ViewModels;
 using Android.App;
 using Android.Content;
 using Android.OS;
