@@ -138,6 +138,20 @@ public partial class Api
             return Page(context, playlists.Select(p => Playlist(c, p)),
                 page => new { Results = page, Metadata = new { Facets = TagFacets(catalog.Playlists, tag) } });
         });
+        app.MapGet(V + "/curators/{slug}", (string slug, HttpRequest r) =>
+        {
+            if (catalog.Curators.Find(x => x.Slug == slug) is not { } curator) return Results.NotFound();
+            var playlists = catalog.Playlists.Where(p => p.CuratorId == curator.Id).ToList();
+            return Results.Json(new
+            {
+                curator.Id, curator.Name, curator.Slug, curator.Official, Images = Images(Context(r), "curator-" + curator.Id, "default"),
+                curator.Bio, PlaylistCount = playlists.Count, PlayCount = playlists.Sum(p => p.PlayCount)
+            });
+        });
+        app.MapGet(V + "/curators/{slug}/playlists", (string slug, HttpRequest r) =>
+            catalog.Curators.Find(x => x.Slug == slug) is not { } curator ? Results.NotFound()
+                : Results.Json(catalog.Playlists.Where(p => p.CuratorId == curator.Id).OrderByDescending(p => p.Popularity).Select(p => Playlist(Context(r), p))));
+
         app.MapGet(V + "/playlists/{playlist}", (string playlist, HttpRequest r) =>
             catalog.Playlist(playlist) is { } p ? Results.Json(Playlist(Context(r), p)) : Results.NotFound());
 

@@ -13,7 +13,7 @@ public record FilterData(long Id, string Key, string Name, long[] Channels);
 public record ScheduleData(long ChannelId, int FirstOffsetMinutes, int EveryMinutes, int DurationMinutes, bool Reminder);
 public record EpisodeData(long Id, string ArtistsTagline, int AiredDaysAgo, long[] Tracks);
 public record ShowData(long Id, string Name, string Slug, long[] ArtistIds, string ArtistsTagline, string Description, ScheduleData Schedule, EpisodeData[] Episodes);
-public record CuratorData(long Id, string Name, string Slug, bool Official);
+public record CuratorData(long Id, string Name, string Slug, bool Official, string Bio);
 public record PlaylistData(long Id, string Name, string Slug, long CuratorId, string Description, string[] Tags, long[] Tracks, int DaysOld, float Popularity, long PlayCount);
 public record QualityData(int Id, string Key, string Name, string Description, int Position, int KiloBitrate, bool PremiumOnly, string[] DefaultFor);
 public record StreamSetData(long Id, string Key, string Description, int Bitrate);
