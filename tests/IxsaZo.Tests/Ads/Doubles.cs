@@ -108,23 +108,15 @@ class AdServer : HttpMessageHandler
     }
 }
 
-/// <summary>Members; a premium one needs Config.Instance for the premium service key.</summary>
+/// <summary>Members; a premium one holds the network's premium service.</summary>
 static class Members
 {
     public static Member SignedUp(TimeSpan ago) => new Member { SignupDate = DateTimeOffset.Now - ago };
 
     public static Member Premium()
     {
-        // Leaves a config that another test set in place and uses its key.
-        if (Config.Instance == null) Config.Instance = DispatchProxy.Create<IConfig, TestConfig>();
+        Config.Instance ??= new IxsaZo.Android.CR.Config();
         var service = new Service { Key = Config.Instance.PremiumServiceKey };
         return new Member { Subscriptions = new List<Subscription> { new Subscription { Status = "active", Services = new List<Service> { service } } } };
-    }
-
-    public class TestConfig : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo method, object[] args) =>
-            method.Name == "get_" + nameof(IConfig.PremiumServiceKey) ? "premium"
-            : method.ReturnType.IsValueType ? Activator.CreateInstance(method.ReturnType) : null;
     }
 }

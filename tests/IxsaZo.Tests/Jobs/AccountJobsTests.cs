@@ -39,6 +39,32 @@ namespace IxsaZo.Tests.Jobs
         }
 
         [Fact]
+        public async Task SignInWithEmailSetsTheSessionAndAWrongPasswordShowsTheFieldError()
+        {
+            var wrong = new LoginViewModel(App) { Email = ServiceFixture.SeedEmail, Password = "not-it" };
+            Assert.Null(await wrong.Authenticate(CancellationToken.None));
+            Assert.True(wrong.FieldErrors.ContainsKey(LoginViewModel.PasswordFieldName));
+
+            var login = new LoginViewModel(App) { Email = ServiceFixture.SeedEmail, Password = ServiceFixture.SeedPassword };
+            var session = await login.Authenticate(CancellationToken.None);
+
+            Assert.Same(session, App.MemberSession);
+            Assert.Equal(1, App.MemberSession.Member.Id);
+        }
+
+        [Fact]
+        public async Task LogOutEndsTheSessionOnTheServiceAndInTheApp()
+        {
+            var session = await service.SignInNewMember();
+
+            new AccountViewModel(App).Logout();
+
+            await ServiceFixture.Eventually(() => App.MemberSession == null);
+            await Assert.ThrowsAsync<IxsaZoAPI.HttpRequestExceptionWithResponse>(() =>
+                App.Api.GetMemberSession(session.Key, CancellationToken.None));
+        }
+
+        [Fact]
         public async Task APasswordIsResetWithTheMailedTokenOnceAndOnlyOnce()
         {
             await service.SignInNewMember();

@@ -105,5 +105,21 @@ namespace IxsaZo.Tests.Jobs
             await ServiceFixture.Eventually(() => followedTab.Playlists?.Count == 1);
             Assert.Equal("sleep-well", followedTab.Playlists.Single().Slug);
         }
+
+        [Fact]
+        public async Task SearchGivesAnOverviewOfEachKindThenPagesThroughOne()
+        {
+            await service.SignInNewMember();
+            var search = new SearchViewModel(App, "piano", SearchViewModel.ResultType.All, 1, true, true, true);
+            await ServiceFixture.Eventually(() => !search.Loading && search.HasResults);
+            Assert.Contains(search.Channels, c => c.Key == "calm-piano");
+            Assert.Contains(search.Shows, s => s.Slug == "piano-portraits");
+            Assert.Contains(search.Playlists, p => p.Slug == "deep-focus");
+
+            search.Filter = SearchViewModel.ResultType.Playlists;
+            await ServiceFixture.Eventually(() => !search.Loading && search.ItemCount > 0);
+            Assert.Equal(new[] { "deep-focus" }, search.Playlists.Select(p => p.Slug));
+            Assert.Equal(search.TotalPlaylists, search.ItemCount);
+        }
     }
 }

@@ -82,12 +82,14 @@ namespace IxsaZo.Tests.Jobs
         public async Task DataPreferencesAreLoadedForTheMemberAndKeptWhenChanged()
         {
             await service.SignInNewMember();
-            var personalize = App.DataPreferences.PersonalizeAds != true;
+            var privacy = new PrivacySettingsViewModel();
+            await ServiceFixture.Eventually(() => !privacy.Loading);
+            var personalize = !privacy.PersonalizeAds;
 
-            App.DataPreferences.PersonalizeAds = personalize;
-            App.DataPreferences.Newsletters = false;
-            await App.Api.PutDataPreferences(App.DataPreferences);
-            App.DataPreferences.PersonalizeAds = null;
+            privacy.PersonalizeAds = personalize;
+            privacy.Newsletters = false;
+            await ServiceFixture.Eventually(() =>
+                App.Api.GetDataPreferences(CancellationToken.None).Result.PersonalizeAds == personalize);
 
             await App.RefreshDataPreferencesAsync(CancellationToken.None);
             Assert.Equal(personalize, App.DataPreferences.PersonalizeAds);
