@@ -8,7 +8,6 @@ namespace IxdaZa.Android
 	/// retrieve it.
 	/// </para>
 	/// </summary>
-	[global::Android.Runtime.Register ("com/lanribex/socialize/android/GSAPI", DoNotGenerateAcw=true)]
 	public partial class GSAPI : global::Java.Lang.Object {
 
 #pragma warning disable 0169

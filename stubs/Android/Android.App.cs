@@ -27,5 +27,7 @@ namespace Android.App
 
     public class Activity : ContextWrapper
     {
+        public Activity() { }
+        protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }

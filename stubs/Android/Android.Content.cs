@@ -2,11 +2,15 @@
 using System;
 using System.IO;
 using Android.Content.PM;
+using Android.Runtime;
 
 namespace Android.Content
 {
     public abstract class Context : Java.Lang.Object
     {
+        protected Context() { }
+        protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
         /// <summary>
         /// The app's private files live under the host program's folder.
         /// </summary>
@@ -24,6 +28,12 @@ namespace Android.Content
     }
 
     public class ContextWrapper : Context
+    {
+        public ContextWrapper() { }
+        protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class Intent : Java.Lang.Object
     {
     }
 }
