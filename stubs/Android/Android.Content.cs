@@ -1,13 +1,35 @@
-// Stand-in for Mono.Android's Android.Content namespace, plain bodies.
+// Stand-in for Mono.Android's Android.Content namespaces (Android.Content, Android.Content.PM), plain
+// bodies. GetSystemService hands out one manager of the asked kind per process; Resources and
+// PackageManager are plain objects; StartActivity/StartService/SendBroadcast record their intent in
+// Android.App.Application.StartedIntents; an Intent keeps its extras in a Bundle.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
 using Android.Runtime;
+using Android.Util;
 
 namespace Android.Content
 {
     public abstract class Context : Java.Lang.Object
     {
+        public const string AlarmService = "alarm";
+        public const string AudioService = "audio";
+        public const string ClipboardService = "clipboard";
+        public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
+        public const string LayoutInflaterService = "layout_inflater";
+        public const string NotificationService = "notification";
+        public const string PowerService = "power";
+        public const string SearchService = "search";
+        public const string WifiService = "wifi";
+
+        private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
+        private static readonly Resources resources = new Resources();
+        private static readonly PackageManager packageManager = new PlainPackageManager();
+
         protected Context() { }
         protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
@@ -24,16 +46,279 @@ namespace Android.Content
             }
         }
 
+        public virtual Resources Resources => resources;
+        public virtual Resources.Theme Theme { get; } = new Resources.Theme();
+        public virtual Context ApplicationContext => Android.App.Application.Context;
+        public virtual string PackageName => "com.ixsazo.cr";
+        public virtual PackageManager PackageManager => packageManager;
+        public virtual ContentResolver ContentResolver { get; } = new ContentResolver();
+        public virtual AssetManager Assets { get; } = new AssetManager();
+        public virtual Looper MainLooper => Looper.MainLooper;
+
+        public string GetString(int resId) => Resources.GetString(resId);
+        public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
+
         public virtual Permission CheckSelfPermission(string permission) => Permission.Granted;
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new PlainSharedPreferences();
+        public virtual Context CreatePackageContext(string packageName, PackageContextFlags flags) => this;
+        public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray();
+        public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray();
+
+        /// <summary>
+        /// One manager of the asked kind, made on first request and kept for the process.
+        /// </summary>
+        public virtual Java.Lang.Object GetSystemService(string name)
+        {
+            lock (services)
+            {
+                if (!services.TryGetValue(name, out var service))
+                {
+                    service = name switch
+                    {
+                        AlarmService => new Android.App.AlarmManager(),
+                        AudioService => new Android.Media.AudioManager(),
+                        ClipboardService => new ClipboardManager(),
+                        ConnectivityService => new Android.Net.ConnectivityManager(),
+                        InputMethodService => new Android.Views.InputMethods.InputMethodManager(),
+                        LayoutInflaterService => new Android.Views.LayoutInflater(this),
+                        NotificationService => new Android.App.NotificationManager(),
+                        PowerService => new Android.OS.PowerManager(),
+                        SearchService => new Android.App.SearchManager(),
+                        WifiService => new Android.Net.Wifi.WifiManager(),
+                        _ => null
+                    };
+                    services[name] = service;
+                }
+                return service;
+            }
+        }
+
+        public virtual void StartActivity(Intent intent) => Android.App.Application.Record(intent);
+        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
+        public virtual ComponentName StartService(Intent intent) { Android.App.Application.Record(intent); return intent?.Component; }
+        public virtual ComponentName StartForegroundService(Intent service) => StartService(service);
+        public virtual void SendBroadcast(Intent intent) => Android.App.Application.Record(intent);
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => null;
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver) { }
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => false;
+        public virtual void UnbindService(IServiceConnection conn) { }
+
+        private sealed class PlainPackageManager : PackageManager
+        {
+        }
     }
 
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
+        public ContextWrapper(Context @base) { }
         protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public class Intent : Java.Lang.Object
+    public enum FileCreationMode
+    {
+        Private = 0
+    }
+
+    [Flags]
+    public enum PackageContextFlags
+    {
+        IncludeCode = 1,
+        IgnoreSecurity = 2
+    }
+
+    [Flags]
+    public enum Bind
+    {
+        AutoCreate = 1
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        GrantReadUriPermission = 1,
+        NoAnimation = 65536,
+        ExcludeFromRecents = 8388608,
+        ClearTop = 67108864,
+        NewTask = 268435456,
+        SingleTop = 536870912,
+        ClearTask = 32768
+    }
+
+    public class Intent : Java.Lang.Object, IParcelable
+    {
+        public const string ActionMediaButton = "android.intent.action.MEDIA_BUTTON";
+        public const string ActionMyPackageReplaced = "android.intent.action.MY_PACKAGE_REPLACED";
+        public const string ActionPick = "android.intent.action.PICK";
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionSendto = "android.intent.action.SENDTO";
+        public const string ActionTimeChanged = "android.intent.action.TIME_SET";
+        public const string ActionTimezoneChanged = "android.intent.action.TIMEZONE_CHANGED";
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ExtraChosenComponent = "android.intent.extra.CHOSEN_COMPONENT";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraInitialIntents = "android.intent.extra.INITIAL_INTENTS";
+        public const string ExtraKeyEvent = "android.intent.extra.KEY_EVENT";
+        public const string ExtraStream = "android.intent.extra.STREAM";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
+        private Bundle extras;
+
+        public Intent() { }
+        public Intent(string action) { Action = action; }
+        public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
+        public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
+        public Intent(Intent o)
+        {
+            Action = o?.Action; Component = o?.Component; Data = o?.Data;
+            if (o?.extras != null) PutExtras(o.extras);
+        }
+
+        public virtual string Action { get; set; }
+        public virtual ComponentName Component { get; set; }
+        public virtual Android.Net.Uri Data { get; set; }
+        public virtual string Package { get; set; }
+        public virtual string Type { get; set; }
+        public virtual ActivityFlags Flags { get; set; }
+        public virtual Bundle Extras => extras;
+
+        public static Intent CreateChooser(Intent target, string title) => new Intent(target);
+        public static Intent CreateChooser(Intent target, string title, IntentSender sender) => new Intent(target);
+
+        private Bundle Ensure() => extras ?? (extras = new Bundle());
+        public Intent PutExtra(string name, string value) { Ensure().PutString(name, value); return this; }
+        public Intent PutExtra(string name, string[] value) { Ensure().Put(name, value); return this; }
+        public Intent PutExtra(string name, int value) { Ensure().PutInt(name, value); return this; }
+        public Intent PutExtra(string name, long value) { Ensure().PutLong(name, value); return this; }
+        public Intent PutExtra(string name, bool value) { Ensure().PutBoolean(name, value); return this; }
+        public Intent PutExtra(string name, Java.Lang.ICharSequence value) { Ensure().PutString(name, value?.ToString()); return this; }
+        public Intent PutExtra(string name, IParcelable value) { Ensure().PutParcelable(name, value); return this; }
+        public Intent PutExtra(string name, IParcelable[] value) { Ensure().Put(name, value); return this; }
+        public Intent PutExtras(Bundle extras) { Ensure().PutAll(extras); return this; }
+        public void RemoveExtra(string name) => extras?.Remove(name);
+        public bool HasExtra(string name) => extras?.ContainsKey(name) ?? false;
+        public string GetStringExtra(string name) => extras?.GetString(name);
+        public int GetIntExtra(string name, int defaultValue) => extras?.GetInt(name, defaultValue) ?? defaultValue;
+        public bool GetBooleanExtra(string name, bool defaultValue) => extras?.GetBoolean(name, defaultValue) ?? defaultValue;
+        public Java.Lang.Object GetParcelableExtra(string name) => extras?.GetParcelable(name);
+
+        public Intent SetAction(string action) { Action = action; return this; }
+        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
+        public Intent SetType(string type) { Type = type; return this; }
+        public Intent SetPackage(string packageName) { Package = packageName; return this; }
+        public Intent SetComponent(ComponentName component) { Component = component; return this; }
+        public Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
+        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
+        public Intent AddCategory(string category) => this;
+        public Intent SetClassName(string packageName, string className) { Component = new ComponentName(packageName, className); return this; }
+        public int DescribeContents() => 0;
+        public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
+    }
+
+    public class ComponentName : Java.Lang.Object
+    {
+        public ComponentName(Context context, Type type) { ClassName = type.FullName; }
+        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
+        public ComponentName(Context pkg, string cls) { ClassName = cls; }
+        public string PackageName { get; }
+        public string ClassName { get; }
+    }
+
+    public class IntentFilter : Java.Lang.Object
+    {
+        public IntentFilter() { }
+        public IntentFilter(string action) { }
+        public void AddAction(string action) { }
+    }
+
+    public class ActivityNotFoundException : Java.Lang.RuntimeException
+    {
+    }
+
+    public class IntentSender : Java.Lang.Object
+    {
+    }
+
+    public abstract class BroadcastReceiver : Java.Lang.Object
+    {
+        protected BroadcastReceiver() { }
+        protected BroadcastReceiver(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public abstract void OnReceive(Context context, Intent intent);
+    }
+
+    public class ContentResolver : Java.Lang.Object
+    {
+    }
+
+    public interface IServiceConnection : IJavaObject
+    {
+        void OnServiceConnected(ComponentName name, IBinder service);
+        void OnServiceDisconnected(ComponentName name);
+    }
+
+    public interface ISharedPreferences : IJavaObject
+    {
+        bool GetBoolean(string key, bool defValue);
+        string GetString(string key, string defValue);
+        ISharedPreferencesEditor Edit();
+    }
+
+    public interface ISharedPreferencesEditor : IJavaObject
+    {
+        ISharedPreferencesEditor PutBoolean(string key, bool value);
+        ISharedPreferencesEditor Remove(string key);
+        bool Commit();
+    }
+
+    /// <summary>
+    /// Preferences that hold nothing: every read gives the caller's default.
+    /// </summary>
+    internal sealed class PlainSharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
+    {
+        public bool GetBoolean(string key, bool defValue) => defValue;
+        public string GetString(string key, string defValue) => defValue;
+        public ISharedPreferencesEditor Edit() => this;
+        public ISharedPreferencesEditor PutBoolean(string key, bool value) => this;
+        public ISharedPreferencesEditor Remove(string key) => this;
+        public bool Commit() => true;
+    }
+
+    public interface IDialogInterface : IJavaObject
+    {
+        void Cancel();
+        void Dismiss();
+    }
+
+    public interface IDialogInterfaceOnCancelListener : IJavaObject
+    {
+        void OnCancel(IDialogInterface dialog);
+    }
+
+    public interface IDialogInterfaceOnDismissListener : IJavaObject
+    {
+        void OnDismiss(IDialogInterface dialog);
+    }
+
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; }
+    }
+
+    public class ClipboardManager : Java.Lang.Object
+    {
+        public ClipData PrimaryClip { get; set; }
+    }
+
+    public class ClipData : Java.Lang.Object
+    {
+        public static ClipData NewPlainText(string label, string text) => new ClipData();
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+    public sealed class BroadcastReceiverAttribute : Attribute
     {
     }
 }
@@ -44,5 +329,71 @@ namespace Android.Content.PM
     {
         Denied = -1,
         Granted = 0
+    }
+
+    public enum LaunchMode
+    {
+        Multiple = 0,
+        SingleTop = 1,
+        SingleTask = 2,
+        SingleInstance = 3
+    }
+
+    public enum ScreenOrientation
+    {
+        Unspecified = -1,
+        Landscape = 0,
+        Portrait = 1
+    }
+
+    [Flags]
+    public enum PackageInfoFlags
+    {
+        Activities = 1
+    }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string VersionName { get; set; } = "1.0";
+        public int VersionCode { get; set; }
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        public int Icon { get; set; }
+    }
+
+    public class ActivityInfo : Java.Lang.Object
+    {
+        public string Name { get; set; }
+        public string PackageName { get; set; }
+    }
+
+    public class ResolveInfo : Java.Lang.Object
+    {
+        public ActivityInfo ActivityInfo { get; set; }
+        public int Icon { get; set; }
+        public string LoadLabel(PackageManager pm) => null;
+    }
+
+    public abstract class PackageManager : Java.Lang.Object
+    {
+        public virtual string GetInstallerPackageName(string packageName) => null;
+        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo();
+        public virtual ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) => new ApplicationInfo();
+        public virtual IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        public virtual Intent GetLaunchIntentForPackage(string packageName) => null;
+
+        public class NameNotFoundException : Java.Lang.Exception
+        {
+        }
+    }
+
+    public class LabeledIntent : Intent
+    {
+        public LabeledIntent(Intent origIntent, string sourcePackage, string nonLocalizedLabel, int icon) : base(origIntent) { SourcePackage = sourcePackage; }
+        public string SourcePackage { get; }
+        public Android.Graphics.Drawables.Drawable LoadIcon(PackageManager pm) => null;
+        public string LoadLabel(PackageManager pm) => null;
     }
 }

@@ -27,7 +27,6 @@ namespace Android.Runtime
         public string Signature { get; set; }
         public string Connector { get; set; }
         public bool DoNotGenerateAcw { get; set; }
-        public int ApiSince { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -37,7 +36,6 @@ namespace Android.Runtime
 
     public struct JValue
     {
-        public static JValue Zero => default;
         public JValue(IntPtr value) { }
         public JValue(bool value) { }
         public JValue(int value) { }
@@ -50,6 +48,14 @@ namespace Android.Runtime
     public class XAPeerMembers : Java.Interop.JniPeerMembers
     {
         public XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : base(jniPeerTypeName, managedPeerType) { }
+    }
+
+    public static class Extensions
+    {
+        /// <summary>
+        /// Here a peer already is of its managed type, so the cast is a plain one.
+        /// </summary>
+        public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject => instance as TResult;
     }
 
     public static class JNINativeWrapper
@@ -131,7 +137,6 @@ namespace Android.Runtime
 
         public static IntPtr StartCreateInstance(Type type, string jniCtorSignature, JValue* constructorParameters) => IntPtr.Zero;
         public static IntPtr StartCreateInstance(Type type, string jniCtorSignature, params JValue[] constructorParameters) => IntPtr.Zero;
-        public static IntPtr StartCreateInstance(string jniClassName, string jniCtorSignature, JValue* constructorParameters) => IntPtr.Zero;
         public static IntPtr StartCreateInstance(string jniClassName, string jniCtorSignature, params JValue[] constructorParameters) => IntPtr.Zero;
         public static IntPtr StartCreateInstance(IntPtr jclass, IntPtr constructorId, JValue* constructorParameters) => IntPtr.Zero;
         public static IntPtr StartCreateInstance(IntPtr jclass, IntPtr constructorId, params JValue[] constructorParameters) => IntPtr.Zero;

@@ -1,5 +1,7 @@
-// Stand-in for Mono.Android's Android.Util namespace: the system log writes to the console.
+// Stand-in for Mono.Android's Android.Util namespace: the system log writes to the console; the rest
+// has plain bodies (one 1080x1920 display at density 1).
 using System;
+using Android.Runtime;
 
 namespace Android.Util
 {
@@ -18,5 +20,36 @@ namespace Android.Util
             Console.WriteLine(line);
             return line.Length;
         }
+    }
+
+    public interface IAttributeSet : IJavaObject
+    {
+    }
+
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public float Density { get; set; } = 1f;
+        public int DensityDpi { get; set; } = 160;
+        public int WidthPixels { get; set; } = 1080;
+        public int HeightPixels { get; set; } = 1920;
+    }
+
+    public class TypedValue : Java.Lang.Object
+    {
+        public int Data { get; set; }
+        public float Float => 0;
+
+        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value;
+        public static int ComplexToDimensionPixelSize(int data, DisplayMetrics metrics) => 0;
+    }
+
+    public enum ComplexUnitType
+    {
+        Px = 0,
+        Dip = 1,
+        Sp = 2,
+        Pt = 3,
+        In = 4,
+        Mm = 5
     }
 }

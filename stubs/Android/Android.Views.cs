@@ -1,20 +1,528 @@
-// Stand-in for Mono.Android's Android.Views namespace, plain bodies.
+// Stand-in for Mono.Android's Android.Views namespace, plain bodies. FindViewById<T> hands out a view of
+// the asked type (made with its (Context) constructor, once per id, then kept); LayoutInflater.Inflate
+// hands out a FrameLayout per layout id; Post runs its action; an activity's window and window manager
+// are plain objects.
 using System;
+using System.Collections.Generic;
 using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
 using Android.Runtime;
+using Android.Util;
 
 namespace Android.Views
 {
-    public class View : Java.Lang.Object
+    public enum ViewStates
     {
-        public View(Context context) { Context = context; }
-        protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public Context Context { get; }
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8
     }
 
-    public abstract class ViewGroup : View
+    [Flags]
+    public enum GravityFlags
     {
+        NoGravity = 0,
+        CenterHorizontal = 1,
+        Left = 3,
+        Right = 5,
+        CenterVertical = 16,
+        Top = 48,
+        Bottom = 80,
+        Center = 17,
+        Start = 8388611,
+        End = 8388613
+    }
+
+    [Flags]
+    public enum SoftInput
+    {
+        StateUnspecified = 0,
+        StateUnchanged = 1,
+        StateHidden = 2,
+        StateAlwaysHidden = 3,
+        StateVisible = 4,
+        StateAlwaysVisible = 5,
+        AdjustResize = 16,
+        AdjustPan = 32,
+        AdjustNothing = 48
+    }
+
+    [Flags]
+    public enum WindowManagerFlags
+    {
+        DimBehind = 2,
+        NotFocusable = 8,
+        NotTouchModal = 32,
+        KeepScreenOn = 128
+    }
+
+    public enum WindowFeatures
+    {
+        NoTitle = 1
+    }
+
+    public enum MeasureSpecMode
+    {
+        Unspecified = 0,
+        Exactly = 1073741824,
+        AtMost = -2147483648
+    }
+
+    public enum FocusSearchDirection
+    {
+        Backward = 1,
+        Forward = 2
+    }
+
+    public enum Keycode
+    {
+        Headsethook = 79,
+        Search = 84,
+        MediaPlayPause = 85,
+        MediaStop = 86,
+        MediaNext = 87,
+        MediaPrevious = 88,
+        MediaRewind = 89,
+        MediaFastForward = 90,
+        MediaPlay = 126,
+        MediaPause = 127
+    }
+
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1
+    }
+
+    public enum MotionEventActions
+    {
+        Down = 0,
+        Up = 1,
+        Move = 2,
+        Cancel = 3
+    }
+
+    [Flags]
+    public enum FindViewsWith
+    {
+        Text = 1,
+        ContentDescription = 2
+    }
+
+    public interface IMenu : IJavaObject
+    {
+        void Clear();
+        IMenuItem FindItem(int id);
+    }
+
+    public interface IMenuItem : IJavaObject
+    {
+        int ItemId { get; }
+        Drawable Icon { get; }
+        bool IsChecked { get; }
+        bool IsVisible { get; }
+        bool CollapseActionView();
+        bool ExpandActionView();
+        IMenuItem SetChecked(bool @checked);
+        IMenuItem SetEnabled(bool enabled);
+        IMenuItem SetIcon(int iconRes);
+        IMenuItem SetTitle(int title);
+        IMenuItem SetTitle(string title);
+        IMenuItem SetVisible(bool visible);
+    }
+
+    public interface IContextMenu : IMenu
+    {
+    }
+
+    public interface IContextMenuContextMenuInfo : IJavaObject
+    {
+    }
+
+    public interface IViewParent : IJavaObject
+    {
+    }
+
+    public interface IWindowManager : IJavaObject
+    {
+        Display DefaultDisplay { get; }
+    }
+
+    public class Display : Java.Lang.Object
+    {
+        public void GetMetrics(DisplayMetrics outMetrics) { }
+        public void GetSize(Point outSize) { }
+    }
+
+    /// <summary>
+    /// The menu the host hands out (a popup menu's): it finds a plain item for any id.
+    /// </summary>
+    internal sealed class PlainMenu : Java.Lang.Object, IContextMenu
+    {
+        private readonly Dictionary<int, IMenuItem> items = new Dictionary<int, IMenuItem>();
+        public void Clear() => items.Clear();
+        public IMenuItem FindItem(int id) { lock (items) return items.TryGetValue(id, out var item) ? item : items[id] = new PlainMenuItem(id); }
+    }
+
+    internal sealed class PlainMenuItem : Java.Lang.Object, IMenuItem
+    {
+        public PlainMenuItem(int id) { ItemId = id; }
+        public int ItemId { get; }
+        public Drawable Icon => null;
+        public bool IsChecked { get; private set; }
+        public bool IsVisible { get; private set; } = true;
+        public bool CollapseActionView() => false;
+        public bool ExpandActionView() => false;
+        public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
+        public IMenuItem SetEnabled(bool enabled) => this;
+        public IMenuItem SetIcon(int iconRes) => this;
+        public IMenuItem SetTitle(int title) => this;
+        public IMenuItem SetTitle(string title) => this;
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+    }
+
+    public class MenuInflater : Java.Lang.Object
+    {
+        public MenuInflater(Context context) { }
+        public virtual void Inflate(int menuRes, IMenu menu) { }
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+        public KeyEventActions Action { get; }
+        public Keycode KeyCode { get; }
+    }
+
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        public MotionEventActions Action { get; }
+        public float GetX() => 0;
+        public float GetY() => 0;
+    }
+
+    public sealed class ViewTreeObserver : Java.Lang.Object
+    {
+        public event EventHandler GlobalLayout;
+        public event EventHandler ScrollChanged;
+
+        public void AddOnGlobalLayoutListener(IOnGlobalLayoutListener listener) { }
+
+        public interface IOnGlobalLayoutListener : IJavaObject
+        {
+            void OnGlobalLayout();
+        }
+    }
+
+    public class TouchDelegate : Java.Lang.Object
+    {
+        public TouchDelegate(Rect bounds, View delegateView) { }
+    }
+
+    public class ViewPropertyAnimator : Java.Lang.Object
+    {
+        public ViewPropertyAnimator SetDuration(long duration) => this;
+        public ViewPropertyAnimator SetInterpolator(Android.Animation.ITimeInterpolator interpolator) => this;
+        public ViewPropertyAnimator TranslationXBy(float value) => this;
+    }
+
+    public class WindowManagerLayoutParams : ViewGroup.LayoutParams
+    {
+        public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
+        public GravityFlags Gravity { get; set; }
+        public int X { get; set; }
+        public int Y { get; set; }
+        public int CopyFrom(WindowManagerLayoutParams o) { Gravity = o.Gravity; X = o.X; Y = o.Y; Width = o.Width; Height = o.Height; return 0; }
+    }
+
+    public abstract class Window : Java.Lang.Object
+    {
+        public abstract View DecorView { get; }
+        public virtual WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public abstract void SetBackgroundDrawable(Drawable drawable);
+        public abstract void SetSoftInputMode(SoftInput mode);
+    }
+
+    /// <summary>
+    /// The window an activity or dialog hands out: it keeps its attributes and its decor view.
+    /// </summary>
+    internal sealed class PlainWindow : Window, IWindowManager
+    {
+        private readonly View decorView;
+        public PlainWindow(Context context) { decorView = new Android.Widget.FrameLayout(context); }
+        public override View DecorView => decorView;
+        public Display DefaultDisplay { get; } = new Display();
+        public override void SetBackgroundDrawable(Drawable drawable) { }
+        public override void SetSoftInputMode(SoftInput mode) { }
+    }
+
+    public abstract class ActionProvider : Java.Lang.Object
+    {
+        protected ActionProvider(Context context) { }
+    }
+
+    public abstract class AbsSavedState : Java.Lang.Object, IParcelable
+    {
+        protected AbsSavedState() { }
+        protected AbsSavedState(IParcelable superState) { SuperState = superState; }
+        public IParcelable SuperState { get; }
+        protected AbsSavedState(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public virtual int DescribeContents() => 0;
+        public virtual void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
+    }
+
+    public class ContextThemeWrapper : ContextWrapper
+    {
+        public ContextThemeWrapper() { }
+        public ContextThemeWrapper(Context @base, int themeResId) : base(@base) { }
+        protected ContextThemeWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class View : Java.Lang.Object
+    {
+        private readonly Dictionary<int, View> children = new Dictionary<int, View>();
+        private readonly Dictionary<int, Java.Lang.Object> tags = new Dictionary<int, Java.Lang.Object>();
+        private static int lastGeneratedId;
+
+        public View(Context context) { Context = context; }
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : this(context) { }
+        protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public Context Context { get; }
+        public Resources Resources => Context?.Resources;
+        public virtual ViewStates Visibility { get; set; }
+        public virtual int Id { get; set; }
+        public virtual Java.Lang.Object Tag { get; set; }
+        public virtual float Alpha { get; set; } = 1f;
+        public virtual bool Enabled { get; set; } = true;
+        public virtual bool Selected { get; set; }
+        public virtual bool Clickable { get; set; }
+        public virtual bool ClipToOutline { get; set; }
+        public virtual bool Focusable { get; set; }
+        public virtual bool HasFocus { get; }
+        public virtual bool SoundEffectsEnabled { get; set; }
+        public virtual string ContentDescription { get; set; }
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public virtual float ScaleX { get; set; } = 1f;
+        public virtual float ScaleY { get; set; } = 1f;
+        public virtual float TranslationX { get; set; }
+        public virtual float TranslationY { get; set; }
+        public virtual TouchDelegate TouchDelegate { get; set; }
+        public int Width { get; }
+        public int Height { get; }
+        public int MeasuredWidth { get; }
+        public int MeasuredHeight { get; }
+        public int Top { get; }
+        public int Bottom { get; }
+        public int PaddingTop { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public int PaddingLeft { get; private set; }
+        public int PaddingRight { get; private set; }
+        public virtual int ScrollY { get; }
+        public IViewParent Parent { get; internal set; }
+        public View RootView => this;
+        public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
+        public IBinder WindowToken => null;
+        protected virtual int SuggestedMinimumHeight => 0;
+        protected virtual int LeftPaddingOffset => 0;
+        protected virtual int RightPaddingOffset => 0;
+        protected virtual int TopPaddingOffset => 0;
+        protected virtual int BottomPaddingOffset => 0;
+
+        public event EventHandler Click;
+        public event EventHandler<LongClickEventArgs> LongClick;
+        public event EventHandler<TouchEventArgs> Touch;
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+        public event EventHandler<LayoutChangeEventArgs> LayoutChange;
+
+        public T FindViewById<T>(int id) where T : View => ViewStore.Get<T>(children, id, Context);
+        public View FindViewById(int id) => FindViewById<View>(id);
+
+        public bool Post(Action action) { action(); return true; }
+        public bool RemoveCallbacks(Action action) => false;
+        public virtual void ForceLayout() { }
+        public bool PostDelayed(Action action, long delayMillis) { action(); return true; }
+
+        public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref lastGeneratedId);
+
+        public virtual void SetOnClickListener(IOnClickListener l) { }
+        public virtual void SetOnLongClickListener(IOnLongClickListener l) { }
+        public virtual void SetBackgroundColor(Color color) { }
+        public virtual void SetBackgroundResource(int resid) { }
+        public virtual void SetBackgroundDrawable(Drawable background) { }
+        public virtual void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public virtual void SetMinimumHeight(int minHeight) { }
+        public virtual void SetTag(int key, Java.Lang.Object tag) => tags[key] = tag;
+        public virtual Java.Lang.Object GetTag(int key) => tags.TryGetValue(key, out var tag) ? tag : null;
+        public virtual void RequestLayout() { }
+        public virtual void Invalidate() { }
+        public virtual void ClearFocus() { }
+        public bool RequestFocus() => false;
+        public bool RequestFocus(FocusSearchDirection direction) => false;
+        public virtual void ClearAnimation() { }
+        public virtual void StartAnimation(Android.Views.Animations.Animation animation) { }
+        public ViewPropertyAnimator Animate() => new ViewPropertyAnimator();
+        public virtual void AnnounceForAccessibility(string text) { }
+        public virtual void RefreshDrawableState() { }
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) { }
+        public virtual void GetHitRect(Rect outRect) { }
+        public virtual void GetLocationOnScreen(int[] location) { }
+        public virtual void GetWindowVisibleDisplayFrame(Rect outRect) { }
+        protected static int[] MergeDrawableStates(int[] baseState, int[] additionalState) => baseState;
+
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+        protected virtual void OnDraw(Canvas canvas) { }
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+        protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt) { }
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+        protected virtual IParcelable OnSaveInstanceState() => null;
+        protected virtual void OnRestoreInstanceState(IParcelable state) { }
+        protected virtual int[] OnCreateDrawableState(int extraSpace) => new int[extraSpace];
+        protected virtual bool SetFrame(int left, int top, int right, int bottom) => false;
+
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => size | (int)mode;
+        }
+
+        public interface IOnClickListener : IJavaObject
+        {
+            void OnClick(View v);
+        }
+
+        public interface IOnLongClickListener : IJavaObject
+        {
+            bool OnLongClick(View v);
+        }
+
+        public interface IOnCreateContextMenuListener : IJavaObject
+        {
+            void OnCreateContextMenu(IContextMenu menu, View v, IContextMenuContextMenuInfo menuInfo);
+        }
+
+        public class LongClickEventArgs : EventArgs
+        {
+            public LongClickEventArgs(bool handled) { Handled = handled; }
+            public bool Handled { get; set; }
+        }
+
+        public class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
+            public bool HasFocus { get; }
+        }
+
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
+            public bool Handled { get; set; }
+            public MotionEvent Event { get; }
+        }
+
+        public class LayoutChangeEventArgs : EventArgs
+        {
+            public LayoutChangeEventArgs(int left, int top, int right, int bottom, int oldLeft, int oldTop, int oldRight, int oldBottom)
+            { Left = left; Top = top; Right = right; Bottom = bottom; OldLeft = oldLeft; OldTop = oldTop; OldRight = oldRight; OldBottom = oldBottom; }
+            public int Left { get; }
+            public int Top { get; }
+            public int Right { get; }
+            public int Bottom { get; }
+            public int OldLeft { get; }
+            public int OldTop { get; }
+            public int OldRight { get; }
+            public int OldBottom { get; }
+        }
+
+        public class BaseSavedState : AbsSavedState
+        {
+            public BaseSavedState(IParcelable superState) : base(superState) { }
+            public BaseSavedState(Parcel source) { }
+            protected BaseSavedState(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        }
+    }
+
+    public abstract class ViewGroup : View, IViewParent
+    {
+        private readonly List<View> views = new List<View>();
+
         public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public int ChildCount => views.Count;
+        public View GetChildAt(int index) => index >= 0 && index < views.Count ? views[index] : null;
+        public virtual void AddView(View child) { views.Add(child); child.Parent = this; }
+        public virtual void RemoveView(View view) { views.Remove(view); }
+        public virtual void RemoveAllViews() { views.Clear(); }
+        public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+            public const int WrapContent = -2;
+            public LayoutParams(int width, int height) { Width = width; Height = height; }
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        public class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+        }
+    }
+
+    public class LayoutInflater : Java.Lang.Object
+    {
+        private readonly Dictionary<int, View> inflated = new Dictionary<int, View>();
+
+        public LayoutInflater(Context context) { Context = context; }
+        public Context Context { get; }
+
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        public static LayoutInflater FromContext(Context context) => From(context);
+
+        public virtual LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(newContext);
+        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => ViewStore.Get<Android.Widget.FrameLayout>(inflated, resource, Context);
+    }
+
+    /// <summary>
+    /// The views the host hands out: one per id and owner, made with the view's (Context) constructor
+    /// (or (Context, IAttributeSet) with no attributes, for views that have only that one).
+    /// </summary>
+    internal static class ViewStore
+    {
+        public static T Get<T>(Dictionary<int, View> views, int id, Context context) where T : View
+        {
+            lock (views)
+            {
+                if (views.TryGetValue(id, out var view) && view is T found)
+                    return found;
+                var type = typeof(T).IsAbstract ? typeof(Android.Widget.FrameLayout) : typeof(T);
+                context = context ?? Android.App.Application.Context;
+                var made = (T)(type.GetConstructor(new[] { typeof(Context) }) != null
+                    ? Activator.CreateInstance(type, context)
+                    : Activator.CreateInstance(type, context, null));
+                made.Id = id;
+                views[id] = made;
+                return made;
+            }
+        }
     }
 }

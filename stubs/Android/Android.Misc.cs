@@ -1,0 +1,220 @@
+// Stand-in for Mono.Android's smaller Android namespaces: Android.Animation, Android.Appwidget,
+// Android.Bluetooth, Android.Preferences, Android.Provider, Android.Webkit, Android.Text.Method,
+// Android.Text.Format, the framework's Android.Resource ids, and Xamarin.Android.Net. Plain bodies: no
+// Bluetooth adapter; a WebView loads nothing.
+using System;
+using System.Collections.Generic;
+using Android.Content;
+using Android.Runtime;
+
+namespace Android.Animation
+{
+    public interface ITimeInterpolator : IJavaObject
+    {
+    }
+
+    public class ValueAnimator : Java.Lang.Object
+    {
+    }
+
+    public class ArgbEvaluator : Java.Lang.Object
+    {
+        public Java.Lang.Object Evaluate(float fraction, Java.Lang.Object startValue, Java.Lang.Object endValue) => startValue;
+    }
+}
+
+namespace Android.Appwidget
+{
+    public class AppWidgetManager : Java.Lang.Object
+    {
+        public static AppWidgetManager GetInstance(Context context) => new AppWidgetManager();
+        public int[] GetAppWidgetIds(ComponentName provider) => new int[0];
+        public void UpdateAppWidget(int appWidgetId, Android.Widget.RemoteViews views) { }
+    }
+
+    public class AppWidgetProvider : BroadcastReceiver
+    {
+        public override void OnReceive(Context context, Intent intent) { }
+    }
+}
+
+namespace Android.Bluetooth
+{
+    public sealed class BluetoothAdapter : Java.Lang.Object
+    {
+        public static BluetoothAdapter DefaultAdapter => null;
+        public bool GetProfileProxy(Context context, IBluetoothProfileServiceListener listener, [GeneratedEnum] ProfileType profile) => false;
+        public void CloseProfileProxy([GeneratedEnum] ProfileType profile, IBluetoothProfile proxy) { }
+    }
+
+    public sealed class BluetoothDevice : Java.Lang.Object
+    {
+        public const string ActionAclConnected = "android.bluetooth.device.action.ACL_CONNECTED";
+        public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
+        public const string ActionAclDisconnectRequested = "android.bluetooth.device.action.ACL_DISCONNECT_REQUESTED";
+        public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
+
+        public string Address => null;
+        public string Name => null;
+        public BluetoothClass BluetoothClass => null;
+    }
+
+    public sealed class BluetoothClass : Java.Lang.Object
+    {
+        public MajorDeviceClass MajorDeviceClass => default;
+    }
+
+    public sealed class BluetoothHeadset : Java.Lang.Object, IBluetoothProfile
+    {
+        public IList<BluetoothDevice> ConnectedDevices => new List<BluetoothDevice>();
+        public bool IsAudioConnected(BluetoothDevice device) => false;
+    }
+
+    public interface IBluetoothProfile : IJavaObject
+    {
+    }
+
+    public interface IBluetoothProfileServiceListener : IJavaObject
+    {
+        void OnServiceConnected([GeneratedEnum] ProfileType profile, IBluetoothProfile proxy);
+        void OnServiceDisconnected([GeneratedEnum] ProfileType profile);
+    }
+
+    public enum ProfileType
+    {
+        Headset = 1,
+        A2dp = 2
+    }
+
+    public enum MajorDeviceClass
+    {
+        AudioVideo = 1024
+    }
+}
+
+namespace Android.Preferences
+{
+    public sealed class PreferenceManager : Java.Lang.Object
+    {
+        public static ISharedPreferences GetDefaultSharedPreferences(Context context) => context.GetSharedPreferences(context.PackageName + "_preferences", FileCreationMode.Private);
+    }
+}
+
+namespace Android.Provider
+{
+    public sealed class MediaStore : Java.Lang.Object
+    {
+        public const string ActionImageCapture = "android.media.action.IMAGE_CAPTURE";
+        public const string ExtraOutput = "output";
+
+        public sealed class Images : Java.Lang.Object
+        {
+            public sealed class Media : Java.Lang.Object
+            {
+                public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/images/media");
+                public static Android.Graphics.Bitmap GetBitmap(ContentResolver cr, Android.Net.Uri url) => null;
+            }
+        }
+    }
+}
+
+namespace Android.Webkit
+{
+    public abstract class WebSettings : Java.Lang.Object
+    {
+        public virtual bool JavaScriptEnabled { get; set; }
+        public virtual string UserAgentString { get; set; }
+    }
+
+    public class WebView : Android.Widget.AbsoluteLayout
+    {
+        public WebView(Context context) : base(context) { }
+
+        public WebSettings Settings { get; } = new PlainSettings();
+
+        public bool CanGoBack() => false;
+        public void GoBack() { }
+        public void LoadData(string data, string mimeType, string encoding) { }
+        public void LoadUrl(string url) { }
+        public void SetWebViewClient(WebViewClient client) { }
+
+        private sealed class PlainSettings : WebSettings
+        {
+        }
+    }
+
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
+    }
+}
+
+namespace Android.Text.Method
+{
+    public interface IMovementMethod : IJavaObject
+    {
+    }
+
+    public interface ITransformationMethod : IJavaObject
+    {
+    }
+
+    public class LinkMovementMethod : Java.Lang.Object, IMovementMethod
+    {
+        public static IMovementMethod Instance { get; } = new LinkMovementMethod();
+    }
+
+    public class SingleLineTransformationMethod : Java.Lang.Object, ITransformationMethod
+    {
+    }
+
+    public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod
+    {
+    }
+}
+
+namespace Android.Text.Format
+{
+    public class DateFormat : Java.Lang.Object
+    {
+        public static Java.Text.DateFormat GetTimeFormat(Context context) => new Java.Text.DateFormat();
+    }
+
+    public class DateUtils : Java.Lang.Object
+    {
+        public const long SecondInMillis = 1000;
+        public static string GetRelativeTimeSpanString(long time, long now, long minResolution) => string.Empty;
+    }
+}
+
+namespace Android
+{
+    public sealed class Resource
+    {
+        public sealed class Attribute
+        {
+            public const int StateChecked = 16842912;
+            public const int TextAllCaps = 16843660;
+            public const int TextColor = 16842904;
+            public const int TextSize = 16842901;
+        }
+
+        public sealed class Id
+        {
+            public const int Content = 16908290;
+            public const int Text1 = 16908308;
+        }
+
+        public sealed class Layout
+        {
+            public const int SimpleListItem1 = 17367043;
+        }
+    }
+}
+
+namespace Xamarin.Android.Net
+{
+    public class AndroidClientHandler : System.Net.Http.HttpClientHandler
+    {
+    }
+}

@@ -1,0 +1,187 @@
+// Stand-in for the Android Support library v7 widgets (Android.Support.V7.Widget, .Widget.Helper,
+// Android.Support.V7.Util), plain bodies: a RecyclerView keeps its adapter and layout manager and shows
+// nothing.
+using System;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Support.V7.Widget
+{
+    public class RecyclerView : ViewGroup
+    {
+        private Adapter adapter;
+        private LayoutManager layoutManager;
+
+        public RecyclerView(Context context) : base(context) { }
+        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public RecyclerView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
+        protected RecyclerView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public virtual void SetAdapter(Adapter adapter) => this.adapter = adapter;
+        public Adapter GetAdapter() => adapter;
+        public virtual void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
+        public LayoutManager GetLayoutManager() => layoutManager;
+        public virtual void AddItemDecoration(ItemDecoration decor) { }
+        public virtual void AddOnScrollListener(OnScrollListener listener) { }
+        public int GetChildAdapterPosition(View child) => -1;
+        public int ComputeVerticalScrollRange() => 0;
+
+        public abstract class Adapter : Java.Lang.Object
+        {
+            protected Adapter() { }
+            protected Adapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+            public abstract int ItemCount { get; }
+            public bool HasStableIds { get; set; }
+            public bool HasObservers => false;
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+            public virtual int GetItemViewType(int position) => 0;
+            public virtual long GetItemId(int position) => -1;
+            public virtual void OnViewAttachedToWindow(Java.Lang.Object holder) { }
+            public virtual void OnViewDetachedFromWindow(Java.Lang.Object holder) { }
+            public virtual void RegisterAdapterDataObserver(AdapterDataObserver observer) { }
+            public virtual void UnregisterAdapterDataObserver(AdapterDataObserver observer) { }
+            public void NotifyDataSetChanged() { }
+            public void NotifyItemChanged(int position) { }
+            public void NotifyItemChanged(int position, Java.Lang.Object payload) { }
+            public void NotifyItemInserted(int position) { }
+            public void NotifyItemMoved(int fromPosition, int toPosition) { }
+            public void NotifyItemRemoved(int position) { }
+        }
+
+        public abstract class ViewHolder : Java.Lang.Object
+        {
+            protected ViewHolder(View itemView) { ItemView = itemView; }
+            protected ViewHolder(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+            public View ItemView { get; set; }
+            public int AdapterPosition => -1;
+            public int LayoutPosition => -1;
+            public int ItemViewType => 0;
+        }
+
+        public abstract class LayoutManager : Java.Lang.Object
+        {
+            public int PaddingTop => 0;
+            public int ChildCount => 0;
+            public View GetChildAt(int index) => null;
+            public int GetPosition(View view) => -1;
+            public virtual void ScrollToPosition(int position) { }
+        }
+
+        public abstract class ItemDecoration : Java.Lang.Object
+        {
+            public virtual void GetItemOffsets(Rect outRect, View view, RecyclerView parent, State state) { }
+        }
+
+        public abstract class AdapterDataObserver : Java.Lang.Object
+        {
+            public virtual void OnChanged() { }
+        }
+
+        public abstract class OnScrollListener : Java.Lang.Object
+        {
+            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
+        }
+
+        public class State : Java.Lang.Object
+        {
+        }
+    }
+
+    public class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public LinearLayoutManager(Context context) { }
+        public virtual int FindFirstVisibleItemPosition() => -1;
+        public virtual void ScrollToPositionWithOffset(int position, int offset) { }
+    }
+
+    public class GridLayoutManager : LinearLayoutManager
+    {
+        public GridLayoutManager(Context context, int spanCount) : base(context) { }
+
+        public virtual void SetSpanSizeLookup(SpanSizeLookup spanSizeLookup) { }
+
+        public abstract class SpanSizeLookup : Java.Lang.Object
+        {
+            public abstract int GetSpanSize(int position);
+        }
+    }
+
+    public class DividerItemDecoration : RecyclerView.ItemDecoration
+    {
+        public const int Horizontal = 0;
+        public const int Vertical = 1;
+        public DividerItemDecoration(Context context, int orientation) { }
+        public virtual void SetDrawable(Drawable drawable) { }
+    }
+
+    public class SwitchCompat : Android.Widget.CompoundButton
+    {
+        public SwitchCompat(Context context) : base(context) { }
+    }
+
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+
+        public virtual void SetNavigationIcon(int resId) { }
+        public virtual void SetNavigationIcon(Drawable icon) { }
+        public virtual void SetContentInsetsRelative(int contentInsetStart, int contentInsetEnd) { }
+
+        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+        }
+    }
+}
+
+namespace Android.Support.V7.Widget.Helper
+{
+    public class ItemTouchHelper : Android.Support.V7.Widget.RecyclerView.ItemDecoration
+    {
+        public const int Up = 1;
+        public const int Down = 2;
+
+        public ItemTouchHelper(Callback callback) { }
+
+        public void AttachToRecyclerView(Android.Support.V7.Widget.RecyclerView recyclerView) { }
+        public void StartDrag(Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder) { }
+
+        public abstract class Callback : Java.Lang.Object
+        {
+            public virtual void ClearView(Android.Support.V7.Widget.RecyclerView recyclerView, Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder) { }
+            public abstract bool OnMove(Android.Support.V7.Widget.RecyclerView recyclerView, Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder, Android.Support.V7.Widget.RecyclerView.ViewHolder target);
+            public abstract void OnSwiped(Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder, int direction);
+        }
+
+        public abstract class SimpleCallback : Callback
+        {
+            protected SimpleCallback(int dragDirs, int swipeDirs) { }
+        }
+    }
+}
+
+namespace Android.Support.V7.Util
+{
+    public class DiffUtil : Java.Lang.Object
+    {
+        public static DiffResult CalculateDiff(Callback cb) => new DiffResult();
+
+        public class DiffResult : Java.Lang.Object
+        {
+            public void DispatchUpdatesTo(Android.Support.V7.Widget.RecyclerView.Adapter adapter) { }
+        }
+
+        public abstract class Callback : Java.Lang.Object
+        {
+            public abstract int OldListSize { get; }
+            public abstract int NewListSize { get; }
+            public abstract bool AreItemsTheSame(int oldItemPosition, int newItemPosition);
+            public abstract bool AreContentsTheSame(int oldItemPosition, int newItemPosition);
+        }
+    }
+}
