@@ -237,9 +237,11 @@ namespace Android.App
         public bool Indeterminate { get; set; }
     }
 
-    public sealed class PendingIntent : Java.Lang.Object
+    public sealed class PendingIntent : Java.Lang.Object, IParcelable
     {
         public IntentSender IntentSender { get; } = new IntentSender();
+        public int DescribeContents() => 0;
+        public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent();
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent();
         public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent();

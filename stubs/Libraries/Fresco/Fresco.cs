@@ -75,7 +75,7 @@ namespace Com.Facebook.Imagepipeline.Request
 
     public class ImageRequestBuilder : Java.Lang.Object
     {
-        public static ImageRequestBuilder NewBuilderWithSource(Android.Net.Uri uri) => new ImageRequestBuilder();
+        public static ImageRequestBuilder NewBuilderWithSource(global::Android.Net.Uri uri) => new ImageRequestBuilder();
         public ImageRequestBuilder SetProgressiveRenderingEnabled(bool enabled) => this;
         public ImageRequestBuilder SetRequestPriority(Priority requestPriority) => this;
         public ImageRequest Build() => new ImageRequest();
@@ -181,7 +181,7 @@ namespace Com.Facebook.Drawee.Generic
 
 namespace Com.Facebook.Drawee.View
 {
-    public class DraweeView : Android.Widget.ImageView
+    public class DraweeView : global::Android.Widget.ImageView
     {
         public DraweeView(Context context) : base(context) { }
         public DraweeView(Context context, IAttributeSet attrs) : base(context, attrs) { }

@@ -1,0 +1,95 @@
+// Stand-in for the Google Play in-app billing service (the service behind the AIDL interface
+// com.android.vending.billing.IInAppBillingService that the app binds to). It answers unpaid: nothing can
+// be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
+// (GetPurchases lists no purchase). Only a test's own call may set PurchasesAllowed: then GetBuyIntent
+// answers OK with a buy intent and the product is listed as owned until it is consumed.
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.OS;
+using Newtonsoft.Json;
+
+namespace Com.Android.Vending.Billing
+{
+    public static class BillingService
+    {
+        public const int ResultOk = 0;
+        public const int ResultItemUnavailable = 4;
+        public const int ResultItemNotOwned = 8;
+
+        private static readonly List<string> owned = new List<string>();
+        private static bool purchasesAllowed;
+
+        /// <summary>
+        /// False (the default): no purchase succeeds. Set only by a test; setting it false also drops
+        /// what was bought.
+        /// </summary>
+        public static bool PurchasesAllowed
+        {
+            get => purchasesAllowed;
+            set { lock (owned) { purchasesAllowed = value; if (!value) owned.Clear(); } }
+        }
+
+        public static int IsBillingSupported(int apiVersion, string packageName, string type) => ResultOk;
+
+        public static Bundle GetSkuDetails(int apiVersion, string packageName, string type, Bundle skusBundle)
+        {
+            var answer = Answer(ResultOk);
+            answer.PutStringArrayList("DETAILS_LIST", new List<string>());
+            return answer;
+        }
+
+        public static Bundle GetBuyIntent(int apiVersion, string packageName, string sku, string type, string developerPayload)
+        {
+            lock (owned)
+            {
+                if (!purchasesAllowed)
+                    return Answer(ResultItemUnavailable);
+                owned.Add(JsonConvert.SerializeObject(new
+                {
+                    orderId = "test." + Guid.NewGuid().ToString("N"),
+                    packageName,
+                    productId = sku,
+                    purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                    purchaseState = 0,
+                    developerPayload,
+                    purchaseToken = Guid.NewGuid().ToString("N"),
+                    autoRenewing = type == "subs"
+                }));
+                var answer = Answer(ResultOk);
+                answer.PutParcelable("BUY_INTENT", new PendingIntent());
+                return answer;
+            }
+        }
+
+        public static Bundle GetPurchases(int apiVersion, string packageName, string type, string continuationToken)
+        {
+            lock (owned)
+            {
+                var answer = Answer(ResultOk);
+                var skus = new List<string>();
+                foreach (var purchase in owned)
+                    skus.Add(JsonConvert.DeserializeAnonymousType(purchase, new { productId = "" }).productId);
+                answer.PutStringArrayList("INAPP_PURCHASE_ITEM_LIST", skus);
+                answer.PutStringArrayList("INAPP_PURCHASE_DATA_LIST", new List<string>(owned));
+                answer.PutStringArrayList("INAPP_DATA_SIGNATURE_LIST", owned.ConvertAll(_ => string.Empty));
+                return answer;
+            }
+        }
+
+        public static int ConsumePurchase(int apiVersion, string packageName, string purchaseToken)
+        {
+            lock (owned)
+                return owned.RemoveAll(p => JsonConvert.DeserializeAnonymousType(p, new { purchaseToken = "" }).purchaseToken == purchaseToken) > 0
+                    ? ResultOk
+                    : ResultItemNotOwned;
+        }
+
+        private static Bundle Answer(int responseCode)
+        {
+            var answer = new Bundle();
+            answer.PutInt("RESPONSE_CODE", responseCode);
+            return answer;
+        }
+    }
+}
