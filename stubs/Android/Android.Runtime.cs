@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.Runtime namespace (the Java interop surface): there is no Java VM
-// here, so every JNI call returns IntPtr.Zero or the type's default, and none throws.
+// here, so every JNI call returns IntPtr.Zero or the type's default (IsInstanceOf says yes, so an
+// invoker's type check passes), and none throws.
 using System;
 using System.Collections.Generic;
 
