@@ -226,6 +226,8 @@ namespace Android.App
             public Builder SetView(View view) => this;
             public Builder SetCancelable(bool cancelable) => this;
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) => this;
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
             public virtual AlertDialog Create() => new AlertDialog(Context);
             public virtual AlertDialog Show() { var dialog = Create(); dialog.Show(); return dialog; }
         }

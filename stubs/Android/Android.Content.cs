@@ -220,6 +220,7 @@ namespace Android.Content
     public class ComponentName : Java.Lang.Object
     {
         public ComponentName(Context context, Type type) { ClassName = type.FullName; }
+        public ComponentName(Context context, Java.Lang.Class cls) { ClassName = cls.Type.FullName; }
         public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
         public ComponentName(Context pkg, string cls) { ClassName = cls; }
         public string PackageName { get; }

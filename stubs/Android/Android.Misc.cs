@@ -27,6 +27,7 @@ namespace Android.Appwidget
 {
     public class AppWidgetManager : Java.Lang.Object
     {
+        public const string ActionAppwidgetUpdate = "android.appwidget.action.APPWIDGET_UPDATE";
         public static AppWidgetManager GetInstance(Context context) => new AppWidgetManager();
         public int[] GetAppWidgetIds(ComponentName provider) => new int[0];
         public void UpdateAppWidget(int appWidgetId, Android.Widget.RemoteViews views) { }

@@ -190,8 +190,11 @@ namespace Android.Views
         public virtual void Inflate(int menuRes, IMenu menu) { }
     }
 
-    public class KeyEvent : Java.Lang.Object
+    public class KeyEvent : Java.Lang.Object, IParcelable
     {
+        public int DescribeContents() => 0;
+        public void WriteToParcel(Parcel dest, [GeneratedEnum] ParcelableWriteFlags flags) { }
+        public KeyEvent([GeneratedEnum] KeyEventActions action, [GeneratedEnum] Keycode code) { Action = action; KeyCode = code; }
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
     }

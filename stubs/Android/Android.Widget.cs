@@ -541,6 +541,7 @@ namespace Android.Widget
         public RemoteViews(string packageName, int layoutId) { }
         public void SetOnClickPendingIntent(int viewId, Android.App.PendingIntent pendingIntent) { }
         public void SetImageViewResource(int viewId, int srcId) { }
+        public void SetImageViewBitmap(int viewId, Android.Graphics.Bitmap bitmap) { }
         public void SetTextViewText(int viewId, string text) { }
         public void SetViewVisibility(int viewId, ViewStates visibility) { }
     }

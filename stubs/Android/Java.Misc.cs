@@ -43,6 +43,7 @@ namespace Java.Text
     {
         public static NumberFormat Instance { get; } = new PlainNumberFormat();
         public string Format(long number) => number.ToString("N0");
+        public string Format(Java.Lang.Object number) => number is Java.Lang.Long l ? Format(l.Value) : number is Java.Lang.Integer i ? Format(i.Value) : string.Empty;
 
         private sealed class PlainNumberFormat : NumberFormat
         {

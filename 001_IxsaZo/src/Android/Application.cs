@@ -609,7 +609,7 @@ namespace IxsaZo.Android
         {
             // Dormant only when playback is stopped, no audio ad is playing and the app is not
             // active; any one of these keeps the receivers registered.
-            AppDormant = App.AudioPlayer.State == AudioPlayerState.Stopped && App.AdManager.AnyAudioAdPlaying == false
+            AppDormant = App.AudioPlayer.State == BaseAudioPlayer.PlayerState.Idle && App.AdManager.AnyAudioAdPlaying == false
                             && !App.ApplicationActive;
         }
 

@@ -51,7 +51,7 @@ namespace IxsaZo.Api {
             [DataMember(Name = "id")] public long Id { get; set; }
             [DataMember(Name = "name")] public string Name { get; set; }
             [DataMember(Name = "slug")] public string Slug { get; set; }
-            [DataMember(Name = "official")] public bool? Official { get; set; }
+            [DataMember(Name = "official")] public bool Official { get; set; }
         }
     }
 }

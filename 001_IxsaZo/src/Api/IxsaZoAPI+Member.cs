@@ -31,6 +31,11 @@ namespace IxsaZo.Api {
             [DataMember(Name = "personalize_ads")] public bool? PersonalizeAds { get; set; }
             [DataMember(Name = "newsletters")] public bool? Newsletters { get; set; }
             [DataMember(Name = "marketing_and_promotions")] public bool? MarketingAndPromotions { get; set; }
+
+            /// <summary>
+            /// The member has answered the question about personalised ads.
+            /// </summary>
+            [IgnoreDataMember] public bool HasConsented => PersonalizeAds.HasValue;
         }
 
         /// <summary>

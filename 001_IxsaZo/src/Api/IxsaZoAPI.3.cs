@@ -200,7 +200,8 @@ namespace IxsaZo.Api
                 Processing,
                 Failed,
                 Declined,
-                Completed
+                Completed,
+                NotProcessed
             }
 
             [IgnoreDataMember]

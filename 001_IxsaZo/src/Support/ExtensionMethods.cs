@@ -90,11 +90,84 @@ namespace IxsaZo.Support
 
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items == null || !items.Any();
 
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items.ToList())
+            {
+                action(item);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on the value and hands the value on.
+        /// </summary>
+        public static T Also<T>(this T value, Action<T> action)
+        {
+            action(value);
+            return value;
+        }
+
+        public static int Clamp(this int value, int min, int max) => Math.Max(min, Math.Min(max, value));
+
+        public static double Clamp(this double value, double min, double max) => Math.Max(min, Math.Min(max, value));
+
+        /// <summary>
+        /// Both fall on the same day of the local calendar.
+        /// </summary>
+        public static bool IsSameDate(this DateTimeOffset value, DateTimeOffset other) =>
+            value.ToLocalTime().Date == other.ToLocalTime().Date;
+
+        public static bool IsValidEmail(this string value) =>
+            value != null && System.Text.RegularExpressions.Regex.IsMatch(value.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
+
+        /// <summary>
+        /// The text cut to length characters with an ellipsis after them; at a word boundary, the
+        /// cut goes back to the last space.
+        /// </summary>
+        public static string Ellipsize(this string value, int length, bool atWordBoundary)
+        {
+            if (value == null || value.Length <= length) return value;
+            var cut = value.Substring(0, Math.Max(0, length));
+            if (atWordBoundary && cut.LastIndexOf(' ') > 0) cut = cut.Substring(0, cut.LastIndexOf(' '));
+            return cut.TrimEnd() + "\u2026";
+        }
+
         public static bool HasItems<T>(this IEnumerable<T> items) => items != null && items.Any();
 
         #endregion
 
         #region XML and URIs
+
+        public static Uri GetProportionallyScaledImageUri(this string imageUrlTemplate, int width) =>
+            IxsaZoAPI.GetProportionallyScaledImageUri(imageUrlTemplate, width);
+
+        public static Uri AddParam(this Uri uri, string name, string value)
+        {
+            var builder = new UriBuilder(uri);
+            var query = builder.Query.TrimStart('?');
+            builder.Query = (query.Length > 0 ? query + "&" : string.Empty) + Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value);
+            return builder.Uri;
+        }
+
+        /// <summary>
+        /// Where the uri leads after the redirects its server answers with; the uri itself when it
+        /// can't be followed.
+        /// </summary>
+        public static async Task<Uri> GetRedirectUri(this Uri uri)
+        {
+            try
+            {
+                using (var client = new HttpClient())
+                using (var response = await client.SendAsync(new HttpRequestMessage(HttpMethod.Head, uri)))
+                {
+                    return response.RequestMessage?.RequestUri ?? uri;
+                }
+            }
+            catch (Exception)
+            {
+                return uri;
+            }
+        }
 
         public static string ValueOrInnerText(this XmlNode node) => (node?.Value ?? node?.InnerText)?.Trim();
 
@@ -129,6 +202,12 @@ namespace IxsaZo.Support
         /// <summary>
         /// "4:05", or "1:02:05" from an hour on.
         /// </summary>
+        /// <summary>
+        /// "45 min", or "2 hr 5 min" from an hour on.
+        /// </summary>
+        public static string FormatAsLongDuration(this TimeSpan time) =>
+            time.TotalHours >= 1 ? $"{(int)time.TotalHours} hr {time.Minutes} min" : $"{time.Minutes} min";
+
         public static string FormatAsPlaybackTime(this TimeSpan time) =>
             time.Hours > 0 || time.Days > 0
                 ? $"{(int)time.TotalHours}:{time.Minutes:D2}:{time.Seconds:D2}"

@@ -65,6 +65,14 @@ namespace IxsaZo.Support
             }
         }
 
+        /// <summary>
+        /// The event's start and end in local time, such as "8:00 PM - 10:00 PM"; null without a
+        /// start.
+        /// </summary>
+        public string TimeRange => Event.StartAt.HasValue
+            ? Event.StartAt.Value.ToLocalTime().ToString("t") + (Event.EndAt.HasValue ? " - " + Event.EndAt.Value.ToLocalTime().ToString("t") : string.Empty)
+            : null;
+
         public string PreferredBannerImageUrlTemplate
         {
             get

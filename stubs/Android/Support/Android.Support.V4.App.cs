@@ -46,7 +46,7 @@ namespace Android.Support.V4.App
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
         public virtual void OnSaveInstanceState(Bundle outState) { }
-        public virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
+        public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
         public virtual void OnConfigurationChanged(Configuration newConfig) { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;

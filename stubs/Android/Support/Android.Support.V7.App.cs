@@ -71,6 +71,7 @@ namespace Android.Support.V7.App
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
             public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => this;
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => this;
             public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener onCancelListener) => this;
             public virtual AlertDialog Create() => new AlertDialog(Context);
             public virtual AlertDialog Show() { var dialog = Create(); dialog.Show(); return dialog; }

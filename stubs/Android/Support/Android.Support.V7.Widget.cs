@@ -51,6 +51,7 @@ namespace Android.Support.V7.Widget
             public void NotifyItemInserted(int position) { }
             public void NotifyItemMoved(int fromPosition, int toPosition) { }
             public void NotifyItemRemoved(int position) { }
+            public void NotifyItemRangeChanged(int positionStart, int itemCount) { }
         }
 
         public abstract class ViewHolder : Java.Lang.Object

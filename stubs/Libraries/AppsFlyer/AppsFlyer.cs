@@ -9,6 +9,10 @@ namespace Com.Appsflyer
 {
     public interface IAppsFlyerConversionListener : IJavaObject
     {
+        void OnInstallConversionDataLoaded(IDictionary<string, string> conversionData);
+        void OnInstallConversionFailure(string errorMessage);
+        void OnAppOpenAttribution(IDictionary<string, string> attributionData);
+        void OnAttributionFailure(string errorMessage);
     }
 
     public class AppsFlyerLib : Java.Lang.Object

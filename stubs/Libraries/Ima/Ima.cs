@@ -135,7 +135,10 @@ namespace Com.Google.Ads.Interactivemedia.V3.Api
         void AddAdErrorListener(IAdErrorEventAdErrorListener listener);
         void AddAdEventListener(IAdEventAdEventListener listener);
         void Destroy();
+        void DiscardAdBreak();
         void Init();
+        void Pause();
+        void Resume();
         void Start();
     }
 
@@ -151,6 +154,8 @@ namespace Com.Google.Ads.Interactivemedia.V3.Api
 
     public interface IAdsLoader : IJavaObject
     {
+        void AddAdErrorListener(IAdErrorEventAdErrorListener listener);
+        void AddAdsLoadedListener(IAdsLoaderAdsLoadedListener listener);
         void RequestAds(IAdsRequest request);
     }
 

@@ -466,7 +466,7 @@ namespace IxsaZo.Android.Activities
             switch (e.PropertyName)
             {
                 case nameof(App.ActiveNetworkType):
-                    ToggleInternetAvailable(App.ActiveNetworkType != NetworkType.None);
+                    ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
                     break;
             }
         }

@@ -11,13 +11,11 @@ using Android.Support.V7.App;
 using System.Threading;
 using Android.Support.V4.Widget;
 using Rivets;
-using IxsaZo.Core.Support;
 using IxsaZo.Android.Support;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
 using IxsaZo.Api;
-using IxsaZo.Android.Application;
-using IxsaZo.Frameworks.Auth;
+using static IxsaZo.Android.Application;
 using Akavache;
 
 namespace IxsaZo.Android.Activities
@@ -142,7 +140,7 @@ namespace IxsaZo.Android.Activities
             loginWithSocialNetwork = FindViewById<TextView> (Resource.Id.loginSocial);
             loginWithSocialNetwork.Visibility = GoogleAuthEnabled ? ViewStates.Visible : ViewStates.Gone;
 
-            viewModel = new LoginViewModel(Application.App);
+            viewModel = new LoginViewModel(App);
 
             InitEditTextFont(emailField, passwordField);
             SetLoading (false);
@@ -197,7 +195,7 @@ namespace IxsaZo.Android.Activities
         {
             base.OnResume();
 
-            ToggleInternetAvailable(App.ActiveNetworkType != ActiveNetworkType.None);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void OnSaveInstanceState(Bundle outState)
@@ -456,7 +454,7 @@ namespace IxsaZo.Android.Activities
 
         void LogAuthEvent(AuthMethod method)
         {
-            FlurryHelper.LoginEvent.LogEvent(method.GetAuthPlatform());
+            FlurryHelper.LoginEvent.LogEvent(AndroidFlurryHelper.GetAuthPlatform(method));
         }
 
         #endregion

@@ -31,7 +31,7 @@ using IxsaZo.Annotations;
 using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.Support;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using Com.Mopub.Common.Privacy;
 using Com.Sothree.Slidinguppanel;
 using MoPub.MobileAds;
@@ -1203,7 +1203,7 @@ namespace IxsaZo.Android.Activities
             }
 
             // Make sure we are showing the correct no network state.
-            ToggleInternetAvailable(App.ActiveNetworkType != NetworkType.NoNetwork);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
             UpdatePremiumNavigation();
         }
 
@@ -1559,7 +1559,7 @@ namespace IxsaZo.Android.Activities
 
                         break;
                     case nameof(App.ActiveNetworkType):
-                        ToggleInternetAvailable(App.ActiveNetworkType != NetworkType.NoNetwork);
+                        ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
                         break;
                     case nameof(App.DataPreferences):
                         if (App.DataPreferences == null)
@@ -1594,7 +1594,7 @@ namespace IxsaZo.Android.Activities
                 case nameof(AudioPlayer.State):
                     // Any playback or channel selection brings a closed player back as collapsed;
                     // an expanded player is left as is.
-                    if (player.State != AudioPlayer.PlayerState.Stopped && PlayerStatus == PlayerVisibility.Closed)
+                    if (player.State != AudioPlayer.PlayerState.Idle && PlayerStatus == PlayerVisibility.Closed)
                     {
                         PlayerStatus = PlayerVisibility.Collapsed;
                     }
@@ -2274,7 +2274,7 @@ namespace IxsaZo.Android.Activities
 
                 // The Amazon store URL is used for Amazon installs; every other store gets the
                 // Google Play URL.
-                i.SetData(global::Android.Net.Uri.Parse(appStore == Application.AppStores.Amazon ? Config.Instance.AmazonAppStoreUrl : Config.Instance.GooglePlayAppStoreUrl));
+                i.SetData(global::Android.Net.Uri.Parse(appStore == IxsaZo.Android.Application.AppStores.Amazon ? Config.Instance.AmazonAppStoreUrl : Config.Instance.GooglePlayAppStoreUrl));
 
                 MainActivity.StartActivity(i);
             }

@@ -6,12 +6,8 @@ using Android.Views;
 using Android.Widget;
 using Android.Content.PM;
 using IxsaZo.Api;
-using IxsaZo.Framework;
-using IxsaZo.Loggers;
-using IxsaZo.Api.Types;
 using IxsaZo.ViewModels;
 using IxsaZo.Android.Adapters;
-using IxsaZo.Droid;
 
 using Activity = Android.App.Activity;
 using Android.Content;

@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 
-using IxsaZo.Android.Controls;
 
 namespace IxsaZo.Android.Activities
 {

@@ -6,7 +6,6 @@ using Android.Support.V7.App;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using IxsaZo.Loggers;
 using IxsaZo.Support;
 
 namespace IxsaZo.Android.Activities

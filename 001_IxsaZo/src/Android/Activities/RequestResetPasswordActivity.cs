@@ -8,7 +8,6 @@ using Android.Text;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using IxsaZo.Framework;
 using IxsaZo.ViewModels;
 using IxsaZo.Support;
 using IxsaZo.Android.Support;
@@ -60,7 +59,7 @@ namespace IxsaZo.Android.Activities
 
             string email = Intent.GetStringExtra("email");
 
-            InitActionBar(isBackButtonEnabled: true, isDrawerIndicatorEnabled: false);
+            InitActionBar(true, false);
 
             resetPasswordInstructionsLabel = FindViewById<TextView>(Resource.Id.reset_password_instructions_label);
             emailField = FindViewById<EditText>(Resource.Id.email_edittext);
@@ -124,7 +123,7 @@ namespace IxsaZo.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZo.Droid.Framework.CustomConnectivityNetworkType.TYPE_NOT_CONNECTED);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void ToggleInternetAvailable(bool available)

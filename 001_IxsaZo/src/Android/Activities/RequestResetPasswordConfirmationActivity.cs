@@ -9,7 +9,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 
-using IxsaZo.Framework;
 using IxsaZo.Support;
 using IxsaZo.Android.Support;
 
@@ -79,7 +78,7 @@ namespace IxsaZo.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZo.Droid.Framework.CustomConnectivityNetworkType.TYPE_NOT_CONNECTED);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void ToggleInternetAvailable(bool available)

@@ -10,12 +10,9 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 
-using IxsaZo.Framework;
-using IxsaZo.Loggers;
 using IxsaZo.ViewModels;
 using IxsaZo.Support;
 using IxsaZo.Android.Support;
-using IxsaZo.Android.Framework;
 
 using AlertDialog = Android.Support.V7.App.AlertDialog;
 
@@ -73,7 +70,7 @@ namespace IxsaZo.Android.Activities
                 return;
             }
 
-            InitActionBar(isBackButtonEnabled: true, isDrawerIndicatorEnabled: false);
+            InitActionBar(true, false);
 
             passwordField = FindViewById<EditText>(Resource.Id.password_edittext);
             passwordErrorTextView = FindViewById<TextView>(Resource.Id.password_err);
@@ -118,7 +115,7 @@ namespace IxsaZo.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZo.Droid.Framework.CustomConnectivityNetworkType.TYPE_NOT_CONNECTED);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void ToggleInternetAvailable(bool available)

@@ -8,7 +8,6 @@ using Android.Widget;
 
 using IxsaZo.Android.Support;
 using IxsaZo.Api;
-using IxsaZo.Api.Models;
 
 using Newtonsoft.Json;
 

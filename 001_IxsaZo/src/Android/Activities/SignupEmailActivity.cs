@@ -12,11 +12,8 @@ using Android.Views.InputMethods;
 using Android.Webkit;
 using Android.Widget;
 
-using IxsaZo.Framework;
 using IxsaZo.Api;
-using IxsaZo.Api.Types;
 using IxsaZo.ViewModels;
-using IxsaZo.Infrastructure.IoC;
 using IxsaZo.Android.Support;
 using IxsaZo.Support;
 
@@ -114,7 +111,7 @@ namespace IxsaZo.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZo.Droid.Framework.CustomConnectivityNetworkType.TYPE_NOT_CONNECTED);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void OnSaveInstanceState(Bundle outState)

@@ -10,8 +10,6 @@ using Android.Views;
 using Android.Widget;
 using IxsaZo.Android.Support;
 using IxsaZo.Api;
-using IxsaZo.Data;
-using IxsaZo.Net;
 using IxsaZo.Support;
 using Com.Appsflyer;
 using ActivityResult = Android.App.Result;
@@ -101,7 +99,7 @@ namespace IxsaZo.Android.Activities
         {
             OnCreate(savedInstanceState, Resource.Layout.SignupMethodsLayout, Resources.GetString(Resource.String.accountsActionBarSignupTitle));
 
-            InitActionBar(showUpButton: true, showPremium: false);
+            InitActionBar(true, false);
 
             signupQuestionLabel = FindViewById<TextView>(Resource.Id.SignupQuestionLabel);
             errorMessageLabel = FindViewById<TextView>(Resource.Id.ErrorMessageLabel);
@@ -160,7 +158,7 @@ namespace IxsaZo.Android.Activities
 
             // Social methods are only offered when the helper reports them available and the build
             // is not for the Amazon store.
-            if (SocialAuthHelper.IsAvailable(ApplicationContext) && AndroidApp.AppStore != Application.AppStores.Amazon)
+            if (SocialAuthHelper.IsAvailable(ApplicationContext) && AndroidApp.AppStore != IxsaZo.Android.Application.AppStores.Amazon)
             {
                 authMethods.Add(AuthMethod.GooglePlus);
                 authMethods.Add(AuthMethod.Facebook);
@@ -175,7 +173,7 @@ namespace IxsaZo.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            ToggleInternetAvailable(App.ActiveNetworkType != NetworkMonitor.NetworkTypes.None);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] ActivityResult resultCode, Intent data)

@@ -9,9 +9,7 @@ using Android.Views;
 using Android.Widget;
 using IxsaZo.Android.Support;
 using IxsaZo.Api;
-using IxsaZo.Data;
 using IxsaZo.Logging;
-using IxsaZo.Net;
 using IxsaZo.Support;
 
 namespace IxsaZo.Android.Activities
@@ -52,7 +50,7 @@ namespace IxsaZo.Android.Activities
         {
             base.OnResume();
             RunConfigurationTest();
-            ToggleInternetAvailable(App.ActiveNetworkType != NetworkMonitor.NetworkTypes.None);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         private void RunConfigurationTest()

@@ -13,7 +13,6 @@ using Android.Widget;
 using IxsaZo.Android.Support;
 using IxsaZo.Annotations;
 using IxsaZo.Logging;
-using IxsaZo.Net;
 using IxsaZo.Support;
 using ActivityResult = Android.App.Result;
 using Fragment = Android.Support.V4.App.Fragment;
@@ -153,7 +152,7 @@ namespace IxsaZo.Android.Activities
         protected override void OnResume()
         {
             base.OnResume();
-            ToggleInternetAvailable(App.ActiveNetworkType != NetworkMonitor.NetworkTypes.None);
+            ToggleInternetAvailable(App.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
         }
 
         protected override void ToggleInternetAvailable(bool available)

@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Webkit;
 using IxsaZo.Android.Support;
-using IxsaZo.Net;
 using IxsaZo.Support;
 
 namespace IxsaZo.Android.Activities

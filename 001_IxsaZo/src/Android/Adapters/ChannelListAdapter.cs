@@ -44,6 +44,11 @@ namespace IxsaZo.Android.Adapters
 			public Channel Channel { get; }
 
 			public bool IsLive { get; }
+
+			/// <summary>
+			/// The channel's index in the adapter's items.
+			/// </summary>
+			public int Position { get; set; }
 		}
 
 		public event EventHandler<ChannelLongClickEventArgs> ChannelLongClicked;
@@ -117,7 +122,7 @@ namespace IxsaZo.Android.Adapters
 
 			public bool OnLongClick(View v)
 			{
-				adapter.OnChannelLongClick(new ChannelLongClickEventArgs(channel, isLive));
+				adapter.OnChannelLongClick(new ChannelLongClickEventArgs(channel, isLive) { Position = adapter.Items.IndexOf(channel) });
 				// Returning true consumes the long press, so no ordinary click follows it.
 				return true;
 			}

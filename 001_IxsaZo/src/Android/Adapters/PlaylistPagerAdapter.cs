@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using IxsaZo.Android.Fragments.PlaylistsFragment;
+using static IxsaZo.Android.Fragments.PlaylistsFragment;
 using IxsaZo.Api;
 
 using Android.Content;

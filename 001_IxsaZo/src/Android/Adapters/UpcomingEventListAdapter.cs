@@ -12,8 +12,6 @@ using Android.Widget;
 
 using IxsaZo.Android.Support;
 using IxsaZo.Api;
-using IxsaZo.Api.Models;
-using IxsaZo.Common.Support;
 using IxsaZo.Logging;
 using IxsaZo.Support;
 

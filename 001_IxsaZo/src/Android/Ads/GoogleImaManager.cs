@@ -5,8 +5,6 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
 using IxsaZo.Android.Ads.CustomVastAds;
-using IxsaZo.Android.Player;
-using IxsaZo.Android.Utils;
 using IxsaZo.Android.Views;
 using IxsaZo.Ads;
 using IxsaZo.Ads.VAST;

@@ -13,6 +13,7 @@ using Android.Runtime;
 using Android.Support.V4.Widget;
 using Android.Views;
 using IxsaZo.Android.Billing.Core;
+using Product = IxsaZo.Android.Billing.Core.Product;
 using IxsaZo.Annotations;
 using IxsaZo.Android.Support;
 using Com.Android.Vending.Billing;

@@ -1,3 +1,4 @@
+using Android.App;
 using Android.Content;
 using Android.Content.PM;
 using Android.Support.V4.Media.Session;
@@ -57,13 +58,13 @@ namespace IxsaZo.Android.BroadcastReceivers
             if (app.AdManager.AnyAudioAdPlaying)
             {
                 audioPlaybackState = app.AdManager.AudioAdController.AudioAdPlaying
-                    ? AudioPlayer.PlaybackState.Playing
-                    : AudioPlayer.PlaybackState.Stopped;
+                    ? AudioPlayer.PlayerState.Playing
+                    : AudioPlayer.PlayerState.Idle;
             }
 
             // Only a press made while nothing is playing is logged, because that press starts
             // playback rather than stopping it.
-            if (audioPlaybackState == AudioPlayer.PlaybackState.Stopped)
+            if (audioPlaybackState == AudioPlayer.PlayerState.Idle)
             {
                 LogFlurryEvent(origin, app.AudioPlayer.Context);
             }

@@ -1,3 +1,4 @@
+using Android.App;
 using Android.Content;
 using IxsaZo.Logging;
 using UrbanAirship;

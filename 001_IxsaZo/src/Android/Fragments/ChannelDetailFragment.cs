@@ -115,7 +115,7 @@ namespace IxsaZo.Android.Fragments
 			Arguments.PutInt(ChannelIdKey, (int)channel.Id);
 		}
 
-		public long ChannelId => viewModel.Channel.Id;
+		public long? ChannelId => viewModel?.Channel?.Id;
 
 		public ShowsAdapter.ItemAction ShownAction => ShowsAdapter.ItemAction.Follow;
 
@@ -535,8 +535,8 @@ namespace IxsaZo.Android.Fragments
 			// tune in.
 			isPlaying = audioPlayer.CurrentChannel != null &&
 			            audioPlayer.CurrentChannel.Id == viewModel.Channel.Id &&
-			            audioPlayer.Context == PlaybackContext.Channel &&
-			            audioPlayer.State != PlaybackState.Idle;
+			            audioPlayer.Context == BaseAudioPlayer.PlayerContext.Radio &&
+			            audioPlayer.State != BaseAudioPlayer.PlayerState.Idle;
 
 			// Already on the UI thread when called from the audio player handler. The extra post
 			// keeps the method usable from any thread.

@@ -207,7 +207,7 @@ namespace IxsaZo.Android.Fragments
 				if (!(this is StyleChannelListFragment) && gridView == null && (Resources.Configuration.Orientation == global::Android.Content.Res.Orientation.Landscape || channels.Count < MinimumLengthForExpandedBanner)) {
 					header = premiumDummyHeader;
 				}
-				ChannelListAdapter = new ChannelListAdapter (this, channels, header, Android.Resource.Layout.SimpleListItem1, indicateFavorites, true) {
+				ChannelListAdapter = new ChannelListAdapter (this, channels, header, null, indicateFavorites, true) {
 					ShowPremium = !memberHasPremium && header != null
 				};
 

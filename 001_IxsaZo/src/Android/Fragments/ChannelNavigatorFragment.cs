@@ -12,7 +12,7 @@ using Android.Views;
 using Android.Widget;
 using IxsaZo.Android.Adapters;
 using IxsaZo.Android.Views;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Playback;
 using IxsaZo.ViewModels;

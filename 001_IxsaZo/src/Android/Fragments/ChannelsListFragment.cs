@@ -10,7 +10,6 @@ using IxsaZo.ViewModels;
 using IxsaZo.Playback;
 using IxsaZo.Android.Adapters;
 using IxsaZo.Android.UI;
-using IxsaZo.Android.App;
 using IxsaZo.Android.Views;
 using IxsaZo.Android.Support;
 using IxsaZo.Support;
@@ -51,7 +50,7 @@ namespace IxsaZo.Android.Fragments
 
         protected int SavedIndex { get; set; }
         protected AdvancedRecyclerView ChannelsListView { get; set; }
-        protected Playback.AudioPlayer.ChannelListContext ListContext { get; set; }
+        protected IxsaZo.Playback.AudioPlayer.ChannelListContext ListContext { get; set; }
 
         protected bool IsSelected { get; private set; }
 
@@ -72,8 +71,8 @@ namespace IxsaZo.Android.Fragments
 
         public ChannelsListFragment(int layoutId = Resource.Layout.fragment_channels,
                                     string key = AllChannelsFragmentKey,
-                                    Playback.AudioPlayer.ChannelListContext listContext 
-                                    = Playback.AudioPlayer.ChannelListContext.All,
+                                    IxsaZo.Playback.AudioPlayer.ChannelListContext listContext 
+                                    = IxsaZo.Playback.AudioPlayer.ChannelListContext.All,
                                     IxsaZoAPI.ChannelFilter styleFilter = null) : base(layoutId, key)
         {
             ListContext = listContext;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using IxsaZo.Android.Adapters;
 using IxsaZo.Android.Support;
 using IxsaZo.Logging;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using IxsaZo.ViewModels;
 using Android.OS;
 using Android.Support.Design.Widget;

@@ -15,10 +15,9 @@ using IxsaZo.Api;
 using IxsaZo.Android.Activities;
 using IxsaZo.ContactSupport;
 using IxsaZo.Logging;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using IxsaZo.ViewModels;
 using Java.IO;
-using Console = IxsaZo.Support.Console;
 
 namespace IxsaZo.Android.Fragments
 {
@@ -144,7 +143,7 @@ namespace IxsaZo.Android.Fragments
             Title = Resources.GetString(Resource.String.contactus_title);
             UpdateSendButton();
             HandleResumeKeyboard();
-            ToggleInternetAvailable(App?.ActiveNetworkType != NetworkType.None);
+            ToggleInternetAvailable(App?.ActiveNetworkType != IxsaZoApplication.NetworkType.Unavailable);
 
             if (OurActivity is MainActivity main)
                 main.DrawerIndicatorEnabled = false;

@@ -84,7 +84,7 @@ namespace IxsaZo.Android.Fragments
             sortableHelper.AttachToRecyclerView(manageFavoritesRecyclerView);
 
             favoritesSortableListAdapter = new SortableChannelListAdapter(this, new List<Channel>(), Resource.Layout.FavoriteItemLayout,
-                supportsNowPlaying: false, showThumbnails: false);
+                indicateFavorites: false, respondToClick: false);
             callback.OnDraggingFinished += FavoriteOnItemDropped;
             favoritesSortableListAdapter.ChannelDeleteClicked += FavoriteOnItemRemoved;
             favoritesSortableListAdapter.ChannelDragStarted += FavoriteOnViewDragStarted;

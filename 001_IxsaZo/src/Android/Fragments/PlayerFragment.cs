@@ -19,7 +19,6 @@ using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
 using IxsaZo.Android.Activities;
-using IxsaZo.Android.AudioExtensions;
 using IxsaZo.Android.Playback;
 using IxsaZo.Android.ProgressiveImage;
 using IxsaZo.Android.Support;
@@ -28,14 +27,9 @@ using IxsaZo.Android.Views;
 using IxsaZo.Api;
 using IxsaZo.Playback;
 using IxsaZo.Support;
-using IxsaZo.Android.AudioAds.Google;
-using IxsaZo.Api.Entities.Response.Event;
-using IxsaZo.Android.AudioAds;
-using IxsaZo.Android.GoogleCast;
 using IxsaZo.Logging;
 using IxsaZo.ViewModels;
 using Com.Appsflyer;
-using IxsaZo.AudioAds.Google;
 using Square.Picasso;
 using Console = System.Console;
 using MoPub.MobileAds;
@@ -1358,7 +1352,7 @@ namespace IxsaZo.Android.Fragments
                         var resourceId = viewModel.State == BaseAudioPlayer.PlayerState.Playing ? Resource.String.streaming_to_device : Resource.String.connected_figures_please_wait;
                         this.collapsedNowPlayingLabel.Text = Resources.GetString(resourceId, viewModel.DeviceName);
                         break;
-                    case PlayerViewModel.SpecialStates.NormalState:
+                    case PlayerViewModel.SpecialStates.None:
                     default:
                         break;
                 }

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
-using IxsaZo.Android.Interfaces;
 using IxsaZo.Logging;
 using IxsaZo.Android.ProgressiveImage;
 using IxsaZo.Android.Support;
@@ -31,7 +30,6 @@ using Uri = Android.Net.Uri;
 using String = Java.Lang.String;
 using Tag = IxsaZo.Api.IxsaZoAPI.Tag;
 using TrackMetadata = IxsaZo.Api.IxsaZoAPI.TrackMetadata;
-using IxsaZo.Android.Analytics;
 
 namespace IxsaZo.Android.Fragments
 {
@@ -241,7 +239,7 @@ namespace IxsaZo.Android.Fragments
             logger.Info("Tag clicked, navigating to playlists filtered to tag {0}", tag.Name);
 
             // Navigation filters by the tag's Name, which is passed as the slug.
-            Util.Go(Route.Playlists(tagSlug: tag.Name));
+            Util.Go(Route.Playlists(tag: tag.Name));
         }
 
         #endregion

@@ -22,7 +22,7 @@ using IxsaZo.Annotations;
 using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.Support;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using IxsaZo.ViewModels;
 using Fragment = Android.Support.V4.App.Fragment;
 using Playlist = IxsaZo.Api.IxsaZoAPI.Playlist;
@@ -105,6 +105,21 @@ namespace IxsaZo.Android.Fragments
                 // must be kept in range where it is written.
                 selectedTab = (PlaylistTab)Arguments.GetInt(CachedTabKey, 0);
             }
+        }
+
+        /// <summary>
+        /// Opens on the given tab, filtered by the tag when one is given.
+        /// </summary>
+        public PlaylistsFragment(PlaylistTab tab, string tag = null, string key = "playlists")
+            : base(Resource.Layout.f_Container, key)
+        {
+            Arguments = new Bundle();
+            Arguments.PutInt(CachedTabKey, (int)tab);
+            if (tag != null)
+            {
+                Arguments.PutString(CachedTagKey, tag);
+            }
+            selectedTab = tab;
         }
 
         public PlaylistsFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -593,7 +608,7 @@ namespace IxsaZo.Android.Fragments
                 playlistsListView.Visibility = ViewStates.Gone;
 
                 // Ad and Premium banner placeholders
-                contractedAdPlaceholder = FindViewById(Resource.Id.main_list_contracted_ad_placeholder);
+                contractedAdPlaceholder = FindViewById<View>(Resource.Id.main_list_contracted_ad_placeholder);
 
                 // Contracted banner is 'static', using custom text if it exists, "start your trial" otherwise
                 // Only used if downloaded-ad is not ready/available (test build or slow/no network)

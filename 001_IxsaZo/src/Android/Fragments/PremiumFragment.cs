@@ -61,11 +61,11 @@ namespace IxsaZo.Android.Fragments {
 		private WebpageToOpen? webpageBeingOpened;
 
 		public PremiumFragment()
-			: base(Resource.Layout.content_premium, Route.Premium) {
+			: base(Resource.Layout.content_premium, Route.PremiumPath) {
 		}
 
 		public PremiumFragment(bool returnAfterPurchase)
-			: base(Resource.Layout.content_premium, Route.Premium) {
+			: base(Resource.Layout.content_premium, Route.PremiumPath) {
 			ReturnAfterPurchase = returnAfterPurchase;
 		}
 
@@ -336,7 +336,7 @@ namespace IxsaZo.Android.Fragments {
 							MainActivity.NavigateTo(new PremiumProcessingFragment());
 							break;
 						case InAppPurchaseManager.PurchaseState.Succeeded:
-						case InAppPurchaseManager.PurchaseState.Errored:
+						case InAppPurchaseManager.PurchaseState.Failed:
 							MainActivity.NavigateTo(new PaymentFailedFragment());
 							break;
 					}

@@ -10,7 +10,7 @@ using Android.Widget;
 using IxsaZo.Android.Billing;
 using IxsaZo.Android.ViewModels;
 using IxsaZo.Annotations;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using PremiumViewModel = IxsaZo.Android.ViewModels.PremiumViewModelAndroid;
 
 namespace IxsaZo.Android.Fragments
@@ -145,14 +145,14 @@ namespace IxsaZo.Android.Fragments
 				switch (iapManager.State)
 				{
 					case InAppPurchaseManager.PurchaseState.Processing:
-						MainActivity.NavigateTo(new PremiumProcessingFragment(), suppressImmediateExecution: false, navigateToRootIfBackStackEmpty: false);
+						MainActivity.NavigateTo(new PremiumProcessingFragment());
 						break;
 
 					case InAppPurchaseManager.PurchaseState.Failed:
 					// Idle is treated as a failure too, so a purchase that returns to Idle while
 					// this screen is listening shows the failure page.
 					case InAppPurchaseManager.PurchaseState.Idle:
-						MainActivity.NavigateTo(new PaymentFailedFragment(), suppressImmediateExecution: false, navigateToRootIfBackStackEmpty: false);
+						MainActivity.NavigateTo(new PaymentFailedFragment());
 						break;
 				}
 			}

@@ -1,6 +1,6 @@
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.Billing;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using IxsaZo.ViewModels;
 using System.ComponentModel;
 using Android.OS;
@@ -73,7 +73,7 @@ namespace IxsaZo.Android.Fragments
 						break;
 
 					case InAppPurchaseManager.PurchaseState.Failed:
-						MainActivity.NavigateTo(new PaymentFailedFragment(), suppressImmediateExecution: false, navigateToRootIfBackStackEmpty: false);
+						MainActivity.NavigateTo(new PaymentFailedFragment());
 						break;
 
 					case InAppPurchaseManager.PurchaseState.Idle:

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using IxsaZo.Android.Support;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using IxsaZo.ViewModels;
 using Android.OS;
 using Android.Runtime;
@@ -149,8 +149,8 @@ namespace IxsaZo.Android.Fragments
 			var legalString = Resources.GetString(Resource.String.PrivacySettings_LegalLabelFormat, termsOfUseText, privacyPolicyTOSText);
 			var legalSpan = new SpannableString(legalString);
 
-			legalSpan.LinkifyText(legalString, termsOfUseText, (s, a)      => Support.Util.OpenUrlInWebView(Activity, Config.Instance.TermsOfServiceUri.AbsoluteUri, addCloseButton: true));
-			legalSpan.LinkifyText(legalString, privacyPolicyTOSText, (s, a) => Support.Util.OpenUrlInWebView(Activity, Config.Instance.PrivacyPolicyUri.AbsoluteUri, addCloseButton: true));
+			legalSpan.LinkifyText(legalString, termsOfUseText, (s, a)      => Support.Util.OpenUrlInWebView(Activity, Config.Instance.TermsOfServiceUri.AbsoluteUri, backAlwaysCloses: true));
+			legalSpan.LinkifyText(legalString, privacyPolicyTOSText, (s, a) => Support.Util.OpenUrlInWebView(Activity, Config.Instance.PrivacyPolicyUri.AbsoluteUri, backAlwaysCloses: true));
 			
 			legalLabel.TextFormatted = legalSpan;
 			legalLabel.MovementMethod = global::Android.Text.Method.LinkMovementMethod.Instance;

@@ -33,7 +33,7 @@ namespace IxsaZo.Android.Fragments
 			string subscriptionDuration = string.Empty;
 			string congratumationText = string.Empty;
 
-			var sessionStorage = Support.SettingsStorage.ApplicationSettings;
+			var sessionStorage = IxsaZo.Support.SettingsStorage.ApplicationSettings;
 
 			// The current in-app product comes first. If there is none, the description saved
 			// under the recent purchase key is used, and the key is removed so it is shown only

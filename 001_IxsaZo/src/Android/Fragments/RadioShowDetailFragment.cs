@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using IxsaZo.Android.Adapters;
-using IxsaZo.Android.Controllers;
 using IxsaZo.Android.Support;
 using IxsaZo.Android.UI;
 using IxsaZo.Android.Views;

@@ -19,7 +19,7 @@ using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.Playback;
 using IxsaZo.Support;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using IxsaZo.ViewModels;
 using Com.Appsflyer;
 using Java.Lang;

@@ -8,7 +8,7 @@ using IxsaZo.Android.Support;
 using IxsaZo.Api;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
-using Config = IxsaZoCore.Config;
+using Config = IxsaZo.Config;
 using IxsaZo.Logging;
 using Android.Content;
 

@@ -9,8 +9,6 @@ namespace IxsaZo.Android.Fragments
     using System.Threading.Tasks;
     using Activities;
     using Api;
-    using Api.Json;
-    using Api.Json.Converters;
     using IxsaZo.Logging;
     using IxsaZo.ViewModels;
     using global::Android.App;
@@ -20,7 +18,6 @@ namespace IxsaZo.Android.Fragments
     using global::Android.Views;
     using global::Android.Widget;
     using AlertDialog = global::Android.Support.V7.App.AlertDialog;
-    using MainActivityHelper = IxsaZo.Android.Support.Helpers.MainActivityHelper;
     using Object = Java.Lang.Object;
 
     /// <summary>
@@ -70,7 +67,7 @@ namespace IxsaZo.Android.Fragments
 
             Title = null;
 
-            viewModel = new AccountViewModel(((Application) Activity.Application).App);
+            viewModel = new AccountViewModel(((IxsaZo.Android.Application) Activity.Application).App);
         }
 
         public override void OnDestroy()

@@ -5,6 +5,7 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.Media;
+using Android.Media.Audiofx;
 using Android.OS;
 using Android.Support.V4.Content;
 using Com.Google.Android.Exoplayer2;

@@ -135,7 +135,7 @@ namespace IxsaZo.Android.Playback
 		/// </summary>
 		private bool IsPlaying
 		{
-			get { return audioPlayer.State != AudioPlayerState.Stopped; }
+			get { return audioPlayer.State != BaseAudioPlayer.PlayerState.Idle; }
 		}
 
 		public BluetoothBroadcastReceiver Receiver { get; }

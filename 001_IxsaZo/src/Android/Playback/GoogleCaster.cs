@@ -952,7 +952,7 @@ namespace IxsaZo.Android.Playback
                     artLayoutParams.Height = imageSize;
                     mediaArtImageView.LayoutParameters = artLayoutParams;
 
-                    if (audioPlayer.Context == AudioPlayerContext.Channel)
+                    if (audioPlayer.Context == BaseAudioPlayer.PlayerContext.Radio)
                     {
                         // && binds tighter than ||. The ready panel shows when there is no
                         // channel, or when the player is idle at the moment the dialog opens. An
@@ -1377,7 +1377,7 @@ namespace IxsaZo.Android.Playback
                 }
 
                 // Losing focus completes a pending focus request with false.
-                if (PlaybackService.Focus == global::Android.Media.AudioFocus.None)
+                if (PlaybackService.Focus == Services.PlaybackService.AudioFocusState.NoFocus)
                 {
                     if (RequestAudioFocusTcs != null)
                     {
@@ -1389,7 +1389,7 @@ namespace IxsaZo.Android.Playback
             private void CastChannelOnMessageReceived(object sender, CastChannel.MessageReceivedEventArgs args)
             {
                 var msg = args.Message;
-                if (msg.Action == GoogleCastMessage.Actions.Invalid)
+                if (msg.Action == GoogleCastMessage.Actions.Undefined)
                 {
                     logger.Warn($"CastChannelOnMessageReceived: no action provided");
                     return;

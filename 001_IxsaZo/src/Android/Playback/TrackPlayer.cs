@@ -9,7 +9,6 @@ using Android.Content;
 using Android.OS;
 using IxsaZo.Android.Services;
 using IxsaZo.Android.Support;
-using IxsaZo.Android.Support.Service;
 using IxsaZo.Annotations;
 using IxsaZo.Api;
 using IxsaZo.Logging;
@@ -809,7 +808,7 @@ namespace IxsaZo.Android.Playback
                         exoState = PlayerState.Buffering;
                         break;
                     case Com.Google.Android.Exoplayer2.Player.StateReady:
-                        exoState = playWhenReady ? PlayerState.Playing : PlayerState.Paused;
+                        exoState = playWhenReady ? PlayerState.Playing : PlayerState.Idle;
                         break;
                 }
 

@@ -785,7 +785,7 @@ namespace IxsaZo.Android.Services
 			{
 				notificationBuilder?.SetContentTitle(Resources.GetString(Resource.String.videoMidrollPlayback));
 				notificationBuilder?.SetContentText(Resources.GetString(Resource.String.videoMidrollListenForYourProgram));
-				notificationBuilder?.SetLargeIcon(BitmapUtil.MemorySafeBitmapDecode(Resources, Resource.Drawable.br_216228_836144, 0, 0, loadConfigRgb565: false));
+				notificationBuilder?.SetLargeIcon(BitmapUtil.MemorySafeBitmapDecode(Resources, Resource.Drawable.br_216228_836144, 0, 0, allowLowQuality: false));
 				return notificationBuilder.Build();
 			}
 
@@ -852,7 +852,7 @@ namespace IxsaZo.Android.Services
 				Resource.Drawable.icon_splash,
 				0,
 				0,
-				loadConfigRgb565: true);
+				allowLowQuality: true);
 
 			if (bitmap == null)
 				return null;
@@ -872,12 +872,12 @@ namespace IxsaZo.Android.Services
 				var uriString = IxsaZoAPI.GetProportionallyScaledImageUri(playbackViewModel.CurrentChannel
 					?.DefaultImageUrlString, channelImageDimensions).ToString();
 				channelImg = await LoadBitmap(uriString) ?? BitmapUtil.MemorySafeBitmapDecode(Resources,
-					Resource.Drawable.default_channel_regular_160, 0, 0, loadConfigRgb565: false);
+					Resource.Drawable.default_channel_regular_160, 0, 0, allowLowQuality: false);
 			}
 			catch (Exception e)
 			{
 				channelImg = BitmapUtil.MemorySafeBitmapDecode(Resources, Resource.Drawable.default_channel_regular_160,
-					0, 0, loadConfigRgb565: false);
+					0, 0, allowLowQuality: false);
 				logger.ErrorException("Error while trying to load channel bitmap.", e);
 			}
 

@@ -13,7 +13,6 @@ using Android.Support.V4.App;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Api;
 using IxsaZo.Logging;
-using IxsaZo.Utility;
 using IxsaZo.Android.Activities;
 
 namespace IxsaZo.Android.Services

@@ -14,7 +14,7 @@ namespace IxsaZo.Android.Support
 		{
 			switch (method)
 			{
-				case AuthMethod.Google:
+				case AuthMethod.GooglePlus:
 					return Platforms.GooglePlus;
 				case AuthMethod.Facebook:
 					return Platforms.Facebook;

@@ -247,6 +247,12 @@ namespace IxsaZo.Android.Support
         views.SetViewVisibility (viewId, visible ? ViewStates.Visible : ViewStates.Gone);
     }
 
+    public static void CloseKeyboard(this EditText editText)
+    {
+      var inputMethodManager = (global::Android.Views.InputMethods.InputMethodManager)editText.Context.GetSystemService(Context.InputMethodService);
+      inputMethodManager?.HideSoftInputFromWindow(editText.WindowToken, 0);
+    }
+
     /// <summary>
     /// Expand's a view's clickable area with an upper-bound on how much to expand, in Pixel.
     /// Use the resources method of resources.readFloat to get dp conversions 

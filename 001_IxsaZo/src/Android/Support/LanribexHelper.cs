@@ -12,6 +12,7 @@ using IxsaZo.Api;
 using IxsaZo.Logging;
 using IxsaZo.ViewModels;
 using File = System.IO.File;
+using Activity = Android.App.Activity;
 using IxsaZo.Annotations;
 using IxsaZo.Android.Activities;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Android.App;
 using Android.Content.Res;
 using Android.OS;
-using IxsaZo.Data;
 using IxsaZo.Support;
 using UrbanAirship;
 using UrbanAirship.Analytics;

@@ -205,7 +205,7 @@ namespace IxsaZo.Android.Support
 
         public class ShareObject
         {
-            public ShareObject(string message, string subject)
+            public ShareObject(string message, string subject = null)
             {
                 Message = message;
                 Subject = subject;
@@ -306,7 +306,7 @@ namespace IxsaZo.Android.Support
 
         public delegate ShareObject ShareObjectBuilder(string networkName, string shareTarget = null);
 
-        public static string BuildTwitterShareMessage(Context context, int preferredMessageResource, string preferredTrackInfo, string additionalInfo1, string additionalInfo2)
+        public static string BuildTwitterShareMessage(Context context, int preferredMessageResource, string preferredTrackInfo, string additionalInfo1, string additionalInfo2 = null)
         {
             return BuildTwitterShareMessage(context, preferredMessageResource, preferredMessageResource, preferredTrackInfo, preferredTrackInfo, additionalInfo1, additionalInfo2);
         }

@@ -158,7 +158,7 @@ namespace IxsaZo.Android.Support
 			token.Register(() => cancellationTokenSource.Cancel());
 
 			AuthCredential credential = null;
-			if (authMethod == AuthMethod.Google)
+			if (authMethod == AuthMethod.GooglePlus)
 			{
 				var signInResult = await StartGoogleAuth(token);
 				if (!signInResult.IsSuccess)

@@ -117,7 +117,7 @@ namespace IxsaZo.Android.Support
         {
             if (!MainActivityExists()) return false;
 
-            androidApp.CurrentMainActivity.NavigateTo(new PremiumFragment(fromExternalLink: true));
+            androidApp.CurrentMainActivity.NavigateTo(new PremiumFragment(true));
             return true;
         }
 
@@ -720,7 +720,7 @@ namespace IxsaZo.Android.Support
         {
             try
             {
-                var track = await app.Api.GetTrack<Playback.TrackWithContext>(trackId, app.MemberSession.Key,
+                var track = await app.Api.GetTrack<IxsaZo.Playback.TrackWithContext>(trackId, app.MemberSession.Key,
                     app.ActiveNetworkType.ConnectionClassString(), cts.Token);
 
                 if (track == null)

@@ -7,6 +7,7 @@ using Android.Support.Design.Widget;
 using Android.Support.Graphics.Drawable;
 using Android.Views;
 using Android.Widget;
+using IxsaZo.Playback;
 using IxsaZo.Support;
 
 namespace IxsaZo.Android.UI
@@ -74,7 +75,7 @@ namespace IxsaZo.Android.UI
 		/// True only when the player holds this channel in channel context, not in a playlist, and
 		/// is not Empty. A paused channel still counts, so the button offers Stop.
 		/// </summary>
-		bool IsPlaying => AudioPlayer.CurrentChannel?.Id == channel.Id && AudioPlayer.Context == AudioPlaybackContext.Channel && AudioPlayer.State != PlaybackState.Empty;
+		bool IsPlaying => AudioPlayer.CurrentChannel?.Id == channel.Id && AudioPlayer.Context == BaseAudioPlayer.PlayerContext.Radio && AudioPlayer.State != BaseAudioPlayer.PlayerState.Idle;
 
 		public override Dialog OnCreateDialog(Bundle savedInstanceState)
 		{

@@ -12,9 +12,9 @@ using Android.Views;
 using Android.Widget;
 using Apmem;
 using IxsaZo.Annotations;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using EditText = Android.Widget.EditText;
 
 namespace IxsaZo.Android.UI

@@ -5,13 +5,13 @@ using Apmem;
 using IxsaZo.Android.ProgressiveImage;
 using IxsaZo.Android.Support;
 using IxsaZo.Android.Views;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Annotations;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
 using System;
 using System.ComponentModel;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using Com.Facebook.Imagepipeline.Common;
 using IxsaZo.Android.Activities;
 

@@ -6,8 +6,7 @@ using System.Runtime.Serialization;
 using System.Threading;
 using Android.Content;
 using IxsaZo.Android.Billing;
-using IxsaZo.Android.Helpers;
-using IxsaZo.Api.IxsaZoAPI;
+using static IxsaZo.Api.IxsaZoAPI;
 using IxsaZo.Logging;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
@@ -318,7 +317,7 @@ namespace IxsaZo.Android.ViewModels
             private readonly Subscription apiSubscription;
             private readonly Payment activePayment;
             private readonly TransactionDetails transactionDetails;
-            private readonly IList<Purchase> purchasedGooglePlaySubscriptions;
+            private readonly IList<Billing.Core.Purchase> purchasedGooglePlaySubscriptions;
             private readonly Logger logger = LogManager.GetLogger($"{nameof(PremiumViewModelAndroid)}.{nameof(ActiveSubscriptionInfo)}");
 
             public ActiveSubscriptionInfo(Context context, Subscription apiSubscription)
@@ -482,7 +481,7 @@ namespace IxsaZo.Android.ViewModels
 
             private static readonly Logger Logger = LogManager.GetLogger($"{nameof(PremiumViewModelAndroid)}.{nameof(ProductData)}");
 
-            private ProductData(Api.IxsaZoAPI.Product apiProduct, Billing.Product googlePlayProduct)
+            private ProductData(Api.IxsaZoAPI.Product apiProduct, Billing.Core.Product googlePlayProduct)
             {
                 ApiProduct = apiProduct;
                 GooglePlayProduct = googlePlayProduct;
@@ -501,7 +500,7 @@ namespace IxsaZo.Android.ViewModels
                 ["af_quantity"] = 1,
             };
 
-            public Billing.Product GooglePlayProduct { get; }
+            public Billing.Core.Product GooglePlayProduct { get; }
             public Api.IxsaZoAPI.Product ApiProduct { get; }
 
             /// <summary>
@@ -560,7 +559,7 @@ namespace IxsaZo.Android.ViewModels
             public string TermUnit => ApiProduct.TermUnit;
             public bool HasTrial => ApiProduct.Trial;
 
-            public static ProductData FromGooglePlayProduct(Billing.Product googlePlayProduct)
+            public static ProductData FromGooglePlayProduct(Billing.Core.Product googlePlayProduct)
             {
                 if (googlePlayProduct == null)
                     throw new ArgumentNullException(nameof(googlePlayProduct));

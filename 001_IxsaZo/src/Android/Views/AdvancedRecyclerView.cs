@@ -39,6 +39,8 @@ namespace IxsaZo.Android.Views
 
         private bool bottomItemVisible;
 
+        public event EventHandler<bool> TopItemVisibleEvent;
+
         public bool TopItemVisible
         {
             get => topItemVisible;
@@ -47,6 +49,7 @@ namespace IxsaZo.Android.Views
                 if (topItemVisible == value) return;
                 topItemVisible = value;
                 OnPropertyChanged();
+                TopItemVisibleEvent?.Invoke(this, value);
             }
         }
 

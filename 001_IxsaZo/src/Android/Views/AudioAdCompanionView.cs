@@ -12,7 +12,7 @@ using IxsaZo.Logging;
 using IxsaZo.Support;
 using Com.Facebook.Imagepipeline.Common;
 using IxsaZo.Android.ProgressiveImage;
-using IxsaZo.Support.FlurryHelper;
+using static IxsaZo.Support.FlurryHelper;
 using static IxsaZo.Support.ExtensionMethods;
 using System.Runtime.CompilerServices;
 

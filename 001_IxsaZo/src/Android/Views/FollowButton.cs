@@ -151,7 +151,7 @@ namespace IxsaZo.Android.Views
         {
             linearLayout = new LinearLayout(Context)
                            {
-                               Orientation = Orientation.Horizontal
+                               Orientation = global::Android.Widget.Orientation.Horizontal
                            };
 
             linearLayout.SetGravity(GravityFlags.CenterVertical);

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Util;
 using Android.Views;
 using IxsaZo.Ads.VAST;
-using IxsaZo.Framework.Patterns.Behavioral.Observer;
 using IxsaZo.Logging;
 using Com.Google.Ads.Interactivemedia.V3.Api;
 using Java.Lang;
