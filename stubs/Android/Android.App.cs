@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents;
+// an activity started for a result hands its result to the one that asked when it finishes;
 // RunOnUiThread runs its action; FindViewById<T> hands out a view of the asked type; an activity's or
 // dialog's window is a plain object.
 using System;
@@ -71,8 +72,11 @@ namespace Android.App
 
     public class Activity : ContextThemeWrapper
     {
+        private static readonly Dictionary<Intent, (Activity Caller, int RequestCode)> resultRequests = new Dictionary<Intent, (Activity, int)>();
         private readonly Dictionary<int, View> views = new Dictionary<int, View>();
         private PlainWindow window;
+        private Result resultCode = Result.Canceled;
+        private Intent resultData;
 
         public Activity() { }
         protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -94,12 +98,24 @@ namespace Android.App
 
         public virtual void SetContentView(int layoutResID) { }
         public virtual void SetContentView(View view) { }
-        public virtual void Finish() { }
-        public virtual void FinishAffinity() { }
-        public virtual void FinishAndRemoveTask() { }
-        public void SetResult([GeneratedEnum] Result resultCode) { }
-        public void SetResult([GeneratedEnum] Result resultCode, Intent data) { }
-        public virtual void StartActivityForResult(Intent intent, int requestCode) => Application.Record(intent);
+        public bool IsFinishing { get; private set; }
+        public virtual void Finish()
+        {
+            IsFinishing = true;
+            (Activity Caller, int RequestCode) request;
+            lock (resultRequests)
+                if (Intent == null || !resultRequests.Remove(Intent, out request)) return;
+            request.Caller.OnActivityResult(request.RequestCode, resultCode, resultData);
+        }
+        public virtual void FinishAffinity() => IsFinishing = true;
+        public virtual void FinishAndRemoveTask() => IsFinishing = true;
+        public void SetResult([GeneratedEnum] Result resultCode) => this.resultCode = resultCode;
+        public void SetResult([GeneratedEnum] Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
+        public virtual void StartActivityForResult(Intent intent, int requestCode)
+        {
+            lock (resultRequests) resultRequests[intent] = (this, requestCode);
+            Application.Record(intent);
+        }
         public virtual void StartIntentSenderForResult(IntentSender intent, int requestCode, Intent fillInIntent, [GeneratedEnum] ActivityFlags flagsMask, [GeneratedEnum] ActivityFlags flagsValues, int extraFlags) { }
         public virtual void OverridePendingTransition(int enterAnim, int exitAnim) { }
         public virtual void InvalidateOptionsMenu() { }

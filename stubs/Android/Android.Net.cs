@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Net namespaces (Android.Net, Android.Net.Wifi), plain bodies. A
-// Uri holds its text and reads its parts from it.
+// Uri holds its text and reads its parts from it; the active network is always a connected wired one.
 using System;
 using Android.Runtime;
 
@@ -44,13 +44,17 @@ namespace Android.Net
 
     public class NetworkInfo : Java.Lang.Object
     {
+        public NetworkInfo(ConnectivityType type) { Type = type; }
         public ConnectivityType Type { get; }
     }
 
     public class ConnectivityManager : Java.Lang.Object
     {
         public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
-        public virtual NetworkInfo ActiveNetworkInfo => null;
+        /// <summary>
+        /// The host's network: always a connected wired one.
+        /// </summary>
+        public virtual NetworkInfo ActiveNetworkInfo => new NetworkInfo(ConnectivityType.Ethernet);
     }
 }
 

@@ -311,7 +311,7 @@ namespace Android.Views
         public virtual bool HasFocus { get; }
         public virtual bool SoundEffectsEnabled { get; set; }
         public virtual string ContentDescription { get; set; }
-        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
         public virtual float ScaleX { get; set; } = 1f;
         public virtual float ScaleY { get; set; } = 1f;
         public virtual float TranslationX { get; set; }
@@ -355,7 +355,9 @@ namespace Android.Views
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
         public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref lastGeneratedId);
 
-        public virtual void SetOnClickListener(IOnClickListener l) { }
+        private IOnClickListener clickListener;
+        public virtual void SetOnClickListener(IOnClickListener l) => clickListener = l;
+        public bool PerformClick() { clickListener?.OnClick(this); Click?.Invoke(this, EventArgs.Empty); return clickListener != null || Click != null; }
         public virtual void SetOnLongClickListener(IOnLongClickListener l) { }
         public virtual void SetBackgroundColor(Color color) { }
         public virtual void SetBackgroundResource(int resid) { }

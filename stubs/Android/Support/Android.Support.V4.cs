@@ -112,6 +112,12 @@ namespace Android.Support.V4.Widget
 
         public DrawerLayout(Context context) : base(context) { }
 
+        public event EventHandler<DrawerOpenedEventArgs> DrawerOpened;
+        public event EventHandler<DrawerClosedEventArgs> DrawerClosed;
+
+        public class DrawerOpenedEventArgs : EventArgs { }
+        public class DrawerClosedEventArgs : EventArgs { }
+
         public void CloseDrawer(global::Android.Views.View drawerView) { }
         public bool IsDrawerOpen(global::Android.Views.View drawer) => false;
         public void SetDrawerLockMode(int lockMode) { }

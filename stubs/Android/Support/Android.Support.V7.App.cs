@@ -40,6 +40,7 @@ namespace Android.Support.V7.App
 
     public class ActionBarDrawerToggle : Java.Lang.Object
     {
+        public ActionBarDrawerToggle(Android.App.Activity activity, Android.Support.V4.Widget.DrawerLayout drawerLayout, int openDrawerContentDescRes, int closeDrawerContentDescRes) { }
         public bool DrawerIndicatorEnabled { get; set; }
         public void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
         public bool OnOptionsItemSelected(IMenuItem item) => false;

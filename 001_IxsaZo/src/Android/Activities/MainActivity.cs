@@ -1846,6 +1846,18 @@ namespace IxsaZo.Android.Activities
             {
             }
 
+            public override void InitNavigation(MainActivity activity, bool isPremium)
+            {
+                leftDrawerLayout = activity.FindViewById<DrawerLayout>(Resource.Id.leftDrawerLayout);
+                leftNavigationDrawer = activity.FindViewById<ListView>(Resource.Id.leftNavigationDrawer);
+                adapter = new NavigationAdapter(BuildNavItems(activity, isPremium));
+                leftNavigationDrawer.Adapter = adapter;
+                leftNavigationDrawer.ItemClick += LeftNavigationDrawerItemClick;
+                drawerToggle = new global::Android.Support.V7.App.ActionBarDrawerToggle(activity, leftDrawerLayout, Resource.String.open, Resource.String.close);
+                leftDrawerLayout.DrawerOpened += LeftNavDrawerToggled;
+                leftDrawerLayout.DrawerClosed += LeftNavDrawerToggled;
+            }
+
             private void LeftNavigationDrawerItemClick(object sender, AdapterView.ItemClickEventArgs e)
             {
                 // Labels and dividers are ignored when tapped.

@@ -30,6 +30,10 @@ namespace MoPub.Common {
 
 		protected MoPub (IntPtr javaReference, JniHandleOwnership transfer) : base (javaReference, transfer) {}
 
+		private sealed class PlainPersonalInfoManager : global::Com.Mopub.Common.Privacy.PersonalInfoManager {
+			public PlainPersonalInfoManager () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer) {}
+		}
+
 		public static unsafe global::Com.Mopub.Common.Privacy.PersonalInfoManager PersonalInformationManager {
 			// Metadata.xml XPath method reference: path="/api/package[@name='com.mopub.common']/class[@name='MoPub']/method[@name='getPersonalInformationManager' and count(parameter)=0]"
 			[Register ("getPersonalInformationManager", "()Lcom/mopub/common/privacy/PersonalInfoManager;", "")]
@@ -37,7 +41,9 @@ namespace MoPub.Common {
 				const string __id = "getPersonalInformationManager.()Lcom/mopub/common/privacy/PersonalInfoManager;";
 				try {
 					var __rm = _members.StaticMethods.InvokeObjectMethod (__id, null);
-					return global::Java.Lang.Object.GetObject<global::Com.Mopub.Common.Privacy.PersonalInfoManager> (__rm.Handle, JniHandleOwnership.TransferLocalRef);
+					// The SDK isn't here: with no Java object behind the call, a plain manager stands in.
+					return global::Java.Lang.Object.GetObject<global::Com.Mopub.Common.Privacy.PersonalInfoManager> (__rm.Handle, JniHandleOwnership.TransferLocalRef)
+						?? new PlainPersonalInfoManager ();
 				} finally {
 				}
 			}

@@ -1,0 +1,158 @@
+// The host's part of Android for the app on the stand-in: what Android does for an installed app, and
+// no more. It creates the app's Application and runs its OnCreate, creates the launcher activity with
+// its intent and runs its lifecycle, then acts on each intent the app hands to StartActivity,
+// StartService or SendBroadcast: an activity of the app is created and run (a single-task one that is
+// already there gets the intent), a service is created and started, a receiver of the app gets its
+// broadcast; an intent for outside the app (the browser, a share sheet ...) is only printed.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.OS;
+using Android.Runtime;
+
+namespace IxsaZo.Start
+{
+    public sealed class Host
+    {
+        public const string LauncherActivityName = "com.ixsazo.cr.MainLauncherActivity";
+
+        private static readonly Assembly AppAssembly = typeof(IxsaZo.Android.Application).Assembly;
+
+        private readonly Action<string> print;
+        private int handledIntents;
+        private int serviceStarts;
+
+        public Host(Action<string> print)
+        {
+            this.print = print;
+        }
+
+        public IxsaZo.Android.Application Application { get; private set; }
+
+        public List<Activity> Activities { get; } = new List<Activity>();
+
+        public List<Service> Services { get; } = new List<Service>();
+
+        public IxsaZo.Android.Application StartApplication()
+        {
+            handledIntents = global::Android.App.Application.StartedIntents.Count;
+            print("host: creating the app's Application and running its OnCreate");
+            Application = new IxsaZo.Android.Application(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            Application.OnCreate();
+            return Application;
+        }
+
+        /// <summary>
+        /// Starts the launcher activity, with a link as the intent's data when one is given.
+        /// </summary>
+        public Activity Launch(string link = null)
+        {
+            var launcher = AppAssembly.GetTypes().Single(type => type.GetCustomAttribute<ActivityAttribute>()?.Name == LauncherActivityName);
+            var intent = link == null
+                ? new Intent("android.intent.action.MAIN")
+                : new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(link));
+            intent.Component = new ComponentName(Application, launcher);
+            return StartActivity(launcher, intent);
+        }
+
+        /// <summary>
+        /// Acts on each intent the app starts, until none has come for the quiet time.
+        /// </summary>
+        public void RunStartedIntents(TimeSpan quiet)
+        {
+            var lastIntentAt = DateTime.UtcNow;
+            while (DateTime.UtcNow - lastIntentAt < quiet)
+            {
+                var intents = global::Android.App.Application.StartedIntents;
+                if (handledIntents < intents.Count)
+                {
+                    Handle(intents[handledIntents++]);
+                    lastIntentAt = DateTime.UtcNow;
+                }
+                else
+                {
+                    Thread.Sleep(50);
+                }
+            }
+        }
+
+        public T Top<T>() where T : Activity => Activities.LastOrDefault(activity => !activity.IsFinishing) as T;
+
+        private void Handle(Intent intent)
+        {
+            var type = intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
+            if (type != null && typeof(Activity).IsAssignableFrom(type))
+            {
+                StartActivity(type, intent);
+            }
+            else if (type != null && typeof(Service).IsAssignableFrom(type))
+            {
+                StartService(type, intent);
+            }
+            else if (type != null && typeof(BroadcastReceiver).IsAssignableFrom(type))
+            {
+                print($"host: broadcast to {type.Name}{Describe(intent)}");
+                ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application, intent);
+            }
+            else
+            {
+                print($"host: intent for outside the app:{Describe(intent)}");
+            }
+        }
+
+        private Activity StartActivity(Type type, Intent intent)
+        {
+            var running = Activities.LastOrDefault(activity => activity.GetType() == type && !activity.IsFinishing);
+            if (running != null && type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTask)
+            {
+                print($"host: new intent for the running {type.Name}{Describe(intent)}");
+                Call(running, "OnNewIntent", intent);
+                Call(running, "OnResume");
+                return running;
+            }
+
+            print($"host: starting activity {type.Name}{Describe(intent)}");
+            var started = (Activity)Activator.CreateInstance(type);
+            started.Intent = intent;
+            Activities.Add(started);
+            Call(started, "OnCreate", (Bundle)null);
+            Call(started, "OnStart");
+            Call(started, "OnResume");
+            return started;
+        }
+
+        private void StartService(Type type, Intent intent)
+        {
+            var service = Services.FirstOrDefault(running => running.GetType() == type);
+            if (service == null)
+            {
+                print($"host: creating service {type.Name}");
+                service = (Service)Activator.CreateInstance(type);
+                Services.Add(service);
+                service.OnCreate();
+            }
+
+            print($"host: starting service {type.Name}{Describe(intent)}");
+            service.OnStartCommand(intent, 0, ++serviceStarts);
+        }
+
+        private static void Call(Activity activity, string method, params object[] arguments)
+        {
+            var types = arguments.Select(argument => argument?.GetType() ?? typeof(Bundle)).ToArray();
+            var lifecycleMethod = typeof(Activity).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, types, null);
+            lifecycleMethod.Invoke(activity, arguments);
+        }
+
+        private static string Describe(Intent intent)
+        {
+            var parts = new[] { intent.Action, intent.Data?.ToString(), intent.Extras == null || intent.Extras.KeySet().Count == 0 ? null : "extras: " + string.Join(", ", intent.Extras.KeySet()) };
+            var described = string.Join(" ", parts.Where(part => !string.IsNullOrEmpty(part)));
+            return described.Length == 0 ? string.Empty : " (" + described + ")";
+        }
+    }
+}
