@@ -18,8 +18,8 @@ namespace IxsaZo.Tests
     }
 
     /// <summary>
-    /// The replacement streaming service on a free loopback port, and the app pointed at it the way
-    /// the host starts it: the network's config, then IxsaZoApplication.Instance.
+    /// The replacement streaming service on a free loopback port, and the app pointed at it and
+    /// started the way the host starts it (examples/Start): its Application and OnCreate.
     /// </summary>
     public sealed class ServiceFixture : IAsyncLifetime
     {
@@ -31,6 +31,7 @@ namespace IxsaZo.Tests
         public WebApplication Server { get; private set; }
         public string BaseUrl { get; private set; }
         public IxsaZoApplication App { get; private set; }
+        public IxsaZo.Start.Host Host { get; private set; }
 
         public async Task InitializeAsync()
         {
@@ -40,7 +41,8 @@ namespace IxsaZo.Tests
             Server = await IxsaZo.Server.Program.StartAsync();
             BaseUrl = IxsaZo.Server.Program.Address(Server);
             Environment.SetEnvironmentVariable(IxsaZoAPI.BaseUrlEnvironmentVariable, BaseUrl);
-            Config.Instance = new IxsaZo.Android.CR.Config();
+            Host = new IxsaZo.Start.Host(_ => { });
+            Host.StartApplication();
             App = IxsaZoApplication.Instance;
             await App.WaitForReady().WaitAsync(TimeSpan.FromSeconds(60));
         }
