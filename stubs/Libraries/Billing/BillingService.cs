@@ -1,6 +1,6 @@
 // Stand-in for the Google Play in-app billing service (the service behind the AIDL interface
-// com.android.vending.billing.IInAppBillingService that the app binds to). It answers unpaid: nothing can
-// be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
+// com.android.vending.billing.IInAppBillingService that the app binds to). It lists no product unless a
+// test puts its SKU details in Listings. It answers unpaid: nothing can be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
 // (GetPurchases lists no purchase). Only a test's own call may set PurchasesAllowed: then GetBuyIntent
 // answers OK with a buy intent and the product is listed as owned until it is consumed.
 using System;
@@ -30,12 +30,22 @@ namespace Com.Android.Vending.Billing
             set { lock (owned) { purchasesAllowed = value; if (!value) owned.Clear(); } }
         }
 
+        /// <summary>
+        /// The store's listing: the SKU details (Google's JSON) it gives for each product id. Empty
+        /// unless a test lists products.
+        /// </summary>
+        public static Dictionary<string, string> Listings { get; } = new Dictionary<string, string>();
+
         public static int IsBillingSupported(int apiVersion, string packageName, string type) => ResultOk;
 
         public static Bundle GetSkuDetails(int apiVersion, string packageName, string type, Bundle skusBundle)
         {
             var answer = Answer(ResultOk);
-            answer.PutStringArrayList("DETAILS_LIST", new List<string>());
+            var details = new List<string>();
+            lock (Listings)
+                foreach (var sku in skusBundle.GetStringArrayList("ITEM_ID_LIST") ?? new List<string>())
+                    if (Listings.TryGetValue(sku, out var listing)) details.Add(listing);
+            answer.PutStringArrayList("DETAILS_LIST", details);
             return answer;
         }
 

@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Com.Android.Vending.Billing;
+using IxsaZo.Android.Billing;
+using IxsaZo.Android.ViewModels;
+using IxsaZo.Support;
+using Xunit;
+using Activity = global::Android.App.Activity;
+using Binder = global::Android.OS.Binder;
+using Intent = global::Android.Content.Intent;
+using Result = global::Android.App.Result;
+
+namespace IxsaZo.Tests.Android
+{
+    /// <summary>
+    /// The in-app purchase through Google Play's billing service (its stand-in answers unpaid) and
+    /// the premium screen's products.
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public sealed class BillingTests : IDisposable
+    {
+        private const int BillingRequestCode = 42367;
+
+        private readonly ServiceFixture service;
+
+        public BillingTests(ServiceFixture service)
+        {
+            this.service = service;
+            BillingService.Listings["premium_monthly"] = Listing("premium_monthly", 7990000, "P7D");
+            BillingService.Listings["premium_yearly"] = Listing("premium_yearly", 59990000, "P1W");
+        }
+
+        public void Dispose()
+        {
+            BillingService.Listings.Clear();
+            BillingService.PurchasesAllowed = false;
+        }
+
+        private static string Listing(string sku, long priceMicros, string trial) =>
+            $"{{\"productId\":\"{sku}\",\"type\":\"subs\",\"price\":\"${priceMicros / 1e6:0.00}\",\"price_amount_micros\":{priceMicros},\"price_currency_code\":\"USD\",\"freeTrialPeriod\":\"{trial}\"}}";
+
+        /// <summary>
+        /// Signs a new member in and does what Android does once the app has bound the billing
+        /// service: hands the app the service's binder. The store's products are then loaded.
+        /// </summary>
+        private async Task<InAppPurchaseManager> SignedInWithTheStoreConnected()
+        {
+            await service.SignInNewMember();
+            var store = InAppPurchaseManager.GetInstance(service.Host.Application);
+            store.OnServiceConnected(null, new Binder());
+            await ServiceFixture.Eventually(() => store.AvailableSubscriptions?.Count == 2);
+            store.ResetToIdle();
+            return store;
+        }
+
+        [Fact]
+        public async Task ThePremiumScreenPricesThePlansProductsFromTheStoreAndPromotesThePopularOne()
+        {
+            await SignedInWithTheStoreConnected();
+
+            var premium = new PremiumViewModelAndroid(service.Host.Application);
+
+            Assert.Equal(new[] { "premium_monthly", "premium_yearly" }, premium.AvailableSubscriptions.Select(p => p.Sku).OrderBy(s => s));
+            Assert.Equal("premium_yearly", premium.PromotedSubscription.Sku);
+            var monthly = premium.AvailableSubscriptions.Single(p => p.Sku == "premium_monthly");
+            var yearly = premium.AvailableSubscriptions.Single(p => p.Sku == "premium_yearly");
+            Assert.Null(monthly.SavingPercent);
+            Assert.Equal(37, yearly.SavingPercent);
+            Assert.Equal(7, yearly.TrialDurationDays);
+            Assert.True(premium.HaveAnyTrial);
+        }
+
+        [Fact]
+        public async Task ABuyTheStoreRefusesFailsAndTheMemberStaysWithoutPremium()
+        {
+            var store = await SignedInWithTheStoreConnected();
+
+            store.BuyProduct(new Activity(), store.AvailableSubscriptions[0]);
+
+            await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.Failed);
+            await service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None);
+            Assert.False(service.App.MemberSession.Member.PremiumIsActive());
+        }
+
+        [Fact]
+        public async Task APurchaseTheServiceRefusesStaysPendingAndTheMemberWithoutPremium()
+        {
+            var store = await SignedInWithTheStoreConnected();
+            BillingService.PurchasesAllowed = true;
+
+            store.BuyProduct(new Activity(), store.AvailableSubscriptions[0]);
+            await ServiceFixture.Eventually(() => BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST").Count == 1);
+
+            // The store's purchase screen answers the activity result with the purchase it made.
+            var purchase = BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST")[0];
+            var result = new Intent().PutExtra("RESPONSE_CODE", 0).PutExtra("INAPP_PURCHASE_DATA", purchase).PutExtra("INAPP_DATA_SIGNATURE", "");
+            store.HandleActivityResult(BillingRequestCode, Result.Ok, result);
+
+            await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.ApiFailed);
+            Assert.True(SettingsStorage.ApplicationSettings.ContainsKey("InAppPurchaseManager.PendingPurchase"));
+            await service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None);
+            Assert.False(service.App.MemberSession.Member.PremiumIsActive());
+        }
+
+        [Fact]
+        public async Task TheStoresScreenClosedOrFailingEndsThePurchaseWithoutTheService()
+        {
+            var store = await SignedInWithTheStoreConnected();
+
+            store.HandleActivityResult(BillingRequestCode, Result.Ok, new Intent().PutExtra("RESPONSE_CODE", 6));
+            Assert.Equal(InAppPurchaseManager.PurchaseState.Failed, store.State);
+            Assert.Equal(6, store.LatestGooglePlayError);
+
+            store.HandleActivityResult(BillingRequestCode, Result.Canceled, null);
+            Assert.Equal(InAppPurchaseManager.PurchaseState.Idle, store.State);
+
+            store.HandleActivityResult(BillingRequestCode + 1, Result.Ok, new Intent().PutExtra("RESPONSE_CODE", 6));
+            Assert.Equal(InAppPurchaseManager.PurchaseState.Idle, store.State);
+        }
+    }
+}
