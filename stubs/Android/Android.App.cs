@@ -2,7 +2,8 @@
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents;
 // an activity started for a result hands its result to the one that asked when it finishes;
 // RunOnUiThread runs its action; FindViewById<T> hands out a view of the asked type; an activity's or
-// dialog's window is a plain object.
+// dialog's window is a plain object; a PendingIntent keeps the intent it sends, and the alarms set are
+// recorded in AlarmManager.SetAlarms.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -258,11 +259,15 @@ namespace Android.App
     public sealed class PendingIntent : Java.Lang.Object, IParcelable
     {
         public IntentSender IntentSender { get; } = new IntentSender();
+        /// <summary>
+        /// The intent it sends (host side).
+        /// </summary>
+        public Intent Intent { get; private set; }
         public int DescribeContents() => 0;
         public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent();
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent();
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent();
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { Intent = intent };
     }
 
     [Flags]
@@ -326,6 +331,16 @@ namespace Android.App
 
     public class AlarmManager : Java.Lang.Object
     {
+        private static readonly List<(AlarmType Type, long TriggerAtMillis, PendingIntent Operation)> setAlarms = new List<(AlarmType, long, PendingIntent)>();
+
+        /// <summary>
+        /// The alarms set, in order: their type, their time in milliseconds since the epoch and what
+        /// they send (host side).
+        /// </summary>
+        public static IReadOnlyList<(AlarmType Type, long TriggerAtMillis, PendingIntent Operation)> SetAlarms { get { lock (setAlarms) return setAlarms.ToArray(); } }
+
+        internal static void Record(AlarmType type, long triggerAtMillis, PendingIntent operation) { lock (setAlarms) setAlarms.Add((type, triggerAtMillis, operation)); }
+
         public void Cancel(PendingIntent operation) { }
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.Content namespaces (Android.Content, Android.Content.PM), plain
 // bodies. GetSystemService hands out one manager of the asked kind per process; Resources and
 // PackageManager are plain objects; StartActivity/StartService/SendBroadcast record their intent in
-// Android.App.Application.StartedIntents; an Intent keeps its extras in a Bundle.
+// Android.App.Application.StartedIntents; an Intent keeps its extras in a Bundle; QueryIntentActivities
+// answers with PackageManager.InstalledActivities (none unless the host installs one).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -382,7 +383,11 @@ namespace Android.Content.PM
         public virtual string GetInstallerPackageName(string packageName) => null;
         public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo();
         public virtual ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) => new ApplicationInfo();
-        public virtual IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>();
+        /// <summary>
+        /// Other apps' activities that answer an intent, such as a browser (host side); none unless the host installs one.
+        /// </summary>
+        public static List<ResolveInfo> InstalledActivities { get; } = new List<ResolveInfo>();
+        public virtual IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags) => new List<ResolveInfo>(InstalledActivities);
         public virtual Intent GetLaunchIntentForPackage(string packageName) => null;
 
         public class NameNotFoundException : Java.Lang.Exception

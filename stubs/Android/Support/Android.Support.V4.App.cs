@@ -1,5 +1,7 @@
 // Stand-in for the Android Support library v4 (Android.Support.V4.App), plain bodies: fragments keep
-// their arguments; a fragment manager finds no fragment and its transactions change nothing.
+// their arguments; a fragment manager finds no fragment and its transactions change nothing;
+// AlarmManagerCompat records its alarms in AlarmManager.SetAlarms; JobIntentService work is started as
+// its service, which handles it in OnStartCommand.
 using System;
 using Android.App;
 using Android.Content;
@@ -139,14 +141,15 @@ namespace Android.Support.V4.App
 
     public sealed class AlarmManagerCompat : Java.Lang.Object
     {
-        public static void SetAndAllowWhileIdle(AlarmManager alarmManager, [GeneratedEnum] AlarmType type, long triggerAtMillis, PendingIntent operation) { }
-        public static void SetExactAndAllowWhileIdle(AlarmManager alarmManager, [GeneratedEnum] AlarmType type, long triggerAtMillis, PendingIntent operation) { }
+        public static void SetAndAllowWhileIdle(AlarmManager alarmManager, [GeneratedEnum] AlarmType type, long triggerAtMillis, PendingIntent operation) => AlarmManager.Record(type, triggerAtMillis, operation);
+        public static void SetExactAndAllowWhileIdle(AlarmManager alarmManager, [GeneratedEnum] AlarmType type, long triggerAtMillis, PendingIntent operation) => AlarmManager.Record(type, triggerAtMillis, operation);
     }
 
     public abstract class JobIntentService : Service
     {
         public override IBinder OnBind(Intent intent) => null;
         protected abstract void OnHandleWork(Intent intent);
-        public static void EnqueueWork(Context context, Java.Lang.Class cls, int jobId, Intent work) { }
+        public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) { OnHandleWork(intent); return StartCommandResult.NotSticky; }
+        public static void EnqueueWork(Context context, Java.Lang.Class cls, int jobId, Intent work) => context.StartService(new Intent(work) { Component = new ComponentName(context, cls) });
     }
 }
