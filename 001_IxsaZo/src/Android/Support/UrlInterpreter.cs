@@ -174,8 +174,7 @@ namespace IxsaZo.Android.Support
         public bool PlayPathHandle(string path, Dictionary<string, string> parameters = null)
         {
             string root = "/play/";
-            string key = path.Substring(root.Length);
-            IxsaZoAPI.Channel channel = app.GetChannel(key);
+            IxsaZoAPI.Channel channel = path.StartsWith(root) ? app.GetChannel(path.Substring(root.Length)) : null;
             if (!MainActivityExists() || !path.StartsWith(root) || channel == null)
                 return false;
 
