@@ -377,12 +377,16 @@ namespace IxsaZo.Android.Ads
         {
             logger.Debug("PlayAudioAdBlock");
 
-            // With nothing cached, this only requests ads and returns. No ad plays on this call,
-            // and for a preroll the tune-in does not happen here either.
+            // With nothing cached, this only requests ads; no ad plays on this call, and a preroll's
+            // tune-in goes ahead without one.
             if (!googleImaManager.AdAvailable)
             {
                 logger.Debug("PlayAudioAdBlock: no AdAvailable, calling CacheAudioAd");
                 CacheAudioAd(adManager, forPreroll);
+                if (forPreroll)
+                {
+                    TuneInAfterPreroll();
+                }
                 return;
             }
 
