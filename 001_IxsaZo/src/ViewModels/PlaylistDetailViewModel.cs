@@ -445,7 +445,6 @@ namespace IxsaZo.ViewModels
                     logger.ErrorException($"Failed to {(follow ? "follow" : "unfollow")} content.", result.Exception);
                     // Update count will have happened, but then been reverted, since it didn't work.
                     localPlaylist.FollowCount += follow ? -1 : 1;
-                    playlist.FollowCount += follow ? -1 : 1;
                     OnPropertyChanged(nameof(IsFollowing));
                 }
             });
