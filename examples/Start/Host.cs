@@ -3,7 +3,9 @@
 // its intent and runs its lifecycle, then acts on each intent the app hands to StartActivity,
 // StartService or SendBroadcast: an activity of the app is created and run (a single-task one that is
 // already there gets the intent), a service is created and started, a receiver of the app gets its
-// broadcast; an intent for outside the app (the browser, a share sheet ...) is only printed.
+// broadcast; an intent for outside the app (the browser, a share sheet ...) is only printed. A service
+// of the app that the app binds is created if need be, and its binder handed to the app's connection;
+// a bind to a service outside the app (Google Play billing) is only printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +27,7 @@ namespace IxsaZo.Start
 
         private readonly Action<string> print;
         private int handledIntents;
+        private int handledBindings;
         private int serviceStarts;
 
         public Host(Action<string> print)
@@ -41,6 +44,7 @@ namespace IxsaZo.Start
         public IxsaZo.Android.Application StartApplication()
         {
             handledIntents = global::Android.App.Application.StartedIntents.Count;
+            handledBindings = global::Android.App.Application.Bindings.Count;
             print("host: creating the app's Application and running its OnCreate");
             Application = new IxsaZo.Android.Application(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
             Application.OnCreate();
@@ -61,7 +65,8 @@ namespace IxsaZo.Start
         }
 
         /// <summary>
-        /// Acts on each intent the app starts, until none has come for the quiet time.
+        /// Acts on each intent the app starts and each service it binds, until none has come for
+        /// the quiet time.
         /// </summary>
         public void RunStartedIntents(TimeSpan quiet)
         {
@@ -69,9 +74,16 @@ namespace IxsaZo.Start
             while (DateTime.UtcNow - lastIntentAt < quiet)
             {
                 var intents = global::Android.App.Application.StartedIntents;
+                var bindings = global::Android.App.Application.Bindings;
                 if (handledIntents < intents.Count)
                 {
                     Handle(intents[handledIntents++]);
+                    lastIntentAt = DateTime.UtcNow;
+                }
+                else if (handledBindings < bindings.Count)
+                {
+                    var binding = bindings[handledBindings++];
+                    Bind(binding.Intent, binding.Connection);
                     lastIntentAt = DateTime.UtcNow;
                 }
                 else
@@ -128,6 +140,27 @@ namespace IxsaZo.Start
 
         private void StartService(Type type, Intent intent)
         {
+            var service = RunningService(type);
+            print($"host: starting service {type.Name}{Describe(intent)}");
+            service.OnStartCommand(intent, 0, ++serviceStarts);
+        }
+
+        private void Bind(Intent intent, IServiceConnection connection)
+        {
+            var type = intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
+            if (type == null || !typeof(Service).IsAssignableFrom(type))
+            {
+                print($"host: bind to a service outside the app:{Describe(intent)}");
+                return;
+            }
+
+            var service = RunningService(type);
+            print($"host: binding service {type.Name}{Describe(intent)}");
+            connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+        }
+
+        private Service RunningService(Type type)
+        {
             var service = Services.FirstOrDefault(running => running.GetType() == type);
             if (service == null)
             {
@@ -137,8 +170,7 @@ namespace IxsaZo.Start
                 service.OnCreate();
             }
 
-            print($"host: starting service {type.Name}{Describe(intent)}");
-            service.OnStartCommand(intent, 0, ++serviceStarts);
+            return service;
         }
 
         private static void Call(Activity activity, string method, params object[] arguments)

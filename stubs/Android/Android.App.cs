@@ -1,8 +1,9 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
-// StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents;
-// an activity started for a result hands its result to the one that asked when it finishes;
-// RunOnUiThread runs its action; FindViewById<T> hands out a view of the asked type; an activity's or
-// dialog's window is a plain object.
+// StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
+// BindService its intent and connection in Application.Bindings; an activity started for a result
+// hands its result to the one that asked when it finishes; RunOnUiThread runs its action;
+// FindViewById<T> hands out a view of the asked type; an activity's or dialog's window is a plain
+// object.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -16,6 +17,7 @@ namespace Android.App
     public class Application : ContextWrapper
     {
         private static readonly List<Intent> startedIntents = new List<Intent>();
+        private static readonly List<(Intent, IServiceConnection)> bindings = new List<(Intent, IServiceConnection)>();
 
         private static Application current;
 
@@ -34,6 +36,13 @@ namespace Android.App
         public static IReadOnlyList<Intent> StartedIntents { get { lock (startedIntents) return startedIntents.ToArray(); } }
 
         internal static void Record(Intent intent) { lock (startedIntents) startedIntents.Add(intent); }
+
+        /// <summary>
+        /// The intents and connections handed to BindService, in order (host side).
+        /// </summary>
+        public static IReadOnlyList<(Intent Intent, IServiceConnection Connection)> Bindings { get { lock (bindings) return bindings.ToArray(); } }
+
+        internal static void RecordBinding(Intent intent, IServiceConnection connection) { lock (bindings) bindings.Add((intent, connection)); }
 
         public virtual void OnCreate() { }
         public virtual void OnLowMemory() { }

@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.Content namespaces (Android.Content, Android.Content.PM), plain
 // bodies. GetSystemService hands out one manager of the asked kind per process; Resources and
 // PackageManager are plain objects; StartActivity/StartService/SendBroadcast record their intent in
-// Android.App.Application.StartedIntents; an Intent keeps its extras in a Bundle.
+// Android.App.Application.StartedIntents, BindService its intent and connection in
+// Android.App.Application.Bindings; an Intent keeps its extras in a Bundle.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -100,7 +101,7 @@ namespace Android.Content
         public virtual void SendBroadcast(Intent intent) => Android.App.Application.Record(intent);
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => null;
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) { }
-        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => false;
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) { Android.App.Application.RecordBinding(service, conn); return true; }
         public virtual void UnbindService(IServiceConnection conn) { }
 
         private sealed class PlainPackageManager : PackageManager
