@@ -1,9 +1,9 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
-// BindService its intent and connection in Application.Bindings; an activity started for a result
-// hands its result to the one that asked when it finishes; RunOnUiThread runs its action;
-// FindViewById<T> hands out a view of the asked type; an activity's or dialog's window is a plain
-// object.
+// BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
+// posted until it is cancelled; an activity started for a result hands its result to the one that
+// asked when it finishes; RunOnUiThread runs its action; FindViewById<T> hands out a view of the
+// asked type; an activity's or dialog's window is a plain object.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -305,9 +305,17 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
+        private readonly Dictionary<int, Notification> posted = new Dictionary<int, Notification>();
+
         public static NotificationManager FromContext(Context context) => (NotificationManager)context.GetSystemService(Context.NotificationService);
-        public void Notify(int id, Notification notification) { }
-        public void Cancel(int id) { }
+
+        /// <summary>
+        /// The notifications posted and not cancelled, by id (host side).
+        /// </summary>
+        public IReadOnlyDictionary<int, Notification> Posted { get { lock (posted) return new Dictionary<int, Notification>(posted); } }
+
+        public void Notify(int id, Notification notification) { lock (posted) posted[id] = notification; }
+        public void Cancel(int id) { lock (posted) posted.Remove(id); }
         public void CreateNotificationChannel(NotificationChannel channel) { }
     }
 

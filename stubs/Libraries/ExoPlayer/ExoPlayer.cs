@@ -1,8 +1,9 @@
 // Stand-in for the ExoPlayer 2 Xamarin binding (Com.Google.Android.Exoplayer2 and its Source, Upstream,
 // Extractor and Trackselection namespaces): nothing plays. What the app queues stays readable:
 // ExoPlayerFactory.Players lists the players made, SimpleExoPlayer.MediaSource is the source handed to
-// Prepare, DynamicConcatenatingMediaSource.MediaSources the queued sources, ExtractorMediaSource.Uri the
-// track's address.
+// Prepare, SimpleExoPlayer.Listeners the listeners added, DynamicConcatenatingMediaSource.MediaSources
+// the queued sources, ExtractorMediaSource.Uri the track's address. No event is raised: whoever plays
+// the engine's part calls the listeners (and sets CurrentPeriodIndex).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -91,16 +92,23 @@ namespace Com.Google.Android.Exoplayer2
         /// </summary>
         public IMediaSource MediaSource { get; private set; }
 
+        private readonly List<IPlayerEventListener> listeners = new List<IPlayerEventListener>();
+
+        /// <summary>
+        /// The listeners added and not removed.
+        /// </summary>
+        public IReadOnlyList<IPlayerEventListener> Listeners { get { lock (listeners) return listeners.ToArray(); } }
+
         public bool PlayWhenReady { get; set; }
         public float Volume { get; set; }
         public int AudioSessionId => 0;
         public int CurrentWindowIndex => 0;
-        public int CurrentPeriodIndex => 0;
+        public int CurrentPeriodIndex { get; set; }
         public long CurrentPosition => 0;
         public long Duration => 0;
 
-        public void AddListener(IPlayerEventListener listener) { }
-        public void RemoveListener(IPlayerEventListener listener) { }
+        public void AddListener(IPlayerEventListener listener) { lock (listeners) listeners.Add(listener); }
+        public void RemoveListener(IPlayerEventListener listener) { lock (listeners) listeners.Remove(listener); }
         public void Prepare(IMediaSource mediaSource) { MediaSource = mediaSource; }
         public void SeekTo(long positionMs) { }
         public void SeekTo(int windowIndex, long positionMs) { }
