@@ -113,6 +113,8 @@ public partial class Api
             state.PerformanceEvents.AddRange(events);
             return Results.Json(new { Recorded = events.Count }, statusCode: 201);
         });
+        // Test only: the performance events received so far, as the app sent them.
+        app.MapGet("/test/performance_events", () => Results.Json(state.PerformanceEvents));
 
         app.MapMethods("/v1/assets/audio/{kbps:int}/{id:long}.mp3", new[] { "GET", "HEAD" }, async (int kbps, long id, HttpContext c) =>
         {
