@@ -1,0 +1,483 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Media;
+using Android.Views;
+using Com.Google.Android.Exoplayer2;
+using Com.Google.Android.Exoplayer2.Source;
+using IxsaZo.Android.BroadcastReceivers;
+using IxsaZo.Android.Services;
+using IxsaZo.Api;
+using IxsaZo.Playback;
+using IxsaZo.Reporting;
+using IxsaZo.Support;
+using IxsaZo.ViewModels;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using ExoPlayer = Com.Google.Android.Exoplayer2.Player;
+
+namespace IxsaZo.Tests.Android
+{
+    /// <summary>
+    /// Playback through the Android classes as the app joins them: the AudioPlayer drives the
+    /// Android TrackPlayer, which queues the tracks on ExoPlayer and binds the PlaybackService for
+    /// audio focus. The host (examples/Start) acts on what the app starts, binds and broadcasts; the
+    /// ExoPlayer stand-in plays nothing, so the tests report what the engine would.
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public class PlaybackTests
+    {
+        private readonly ServiceFixture service;
+
+        public PlaybackTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        private IxsaZoApplication App => service.App;
+
+        private AudioPlayer AudioPlayer => App.AudioPlayer;
+
+        private IxsaZo.Android.Application AndroidApp => service.Host.Application;
+
+        private static SimpleExoPlayer Exo => ExoPlayerFactory.Players.Last();
+
+        private static PlayerDefaultEventListener Engine => (PlayerDefaultEventListener)Exo.Listeners.Single();
+
+        private static List<string> QueuedUris() =>
+            ((DynamicConcatenatingMediaSource)Exo.MediaSource).MediaSources.Cast<ExtractorMediaSource>().Select(s => s.Uri.ToString()).ToList();
+
+        [Fact]
+        public async Task TuningInQueuesTheChannelsTracksOnExoPlayerAndStoppingLeavesThePlayerIdle()
+        {
+            var session = await service.SignInNewMember();
+            try
+            {
+                var channel = App.GetChannel("calm-piano");
+                await TuneIn(channel);
+
+                var routine = await App.Api.GetRadioRoutineByChannel(channel.Id, session.AudioToken, session.Key, session.Member.ApiKey,
+                    App.ActiveNetworkType.ConnectionClassString(), null, true, CancellationToken.None);
+                Assert.Equal(routine.Tracks.Select(t => t.GetTrackUri().AbsoluteUri).OrderBy(u => u), QueuedUris().OrderBy(u => u));
+                Assert.Equal(QueuedUris().First(), AudioPlayer.Track.GetTrackUri().AbsoluteUri);
+                Assert.True(AudioPlayer.IsPlaying);
+
+                AudioPlayer.Stop();
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+                Assert.True(AudioPlayer.IsIdle);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task TuningInToTheChannelOnAirChangesNothingAndOnceStoppedResumesItsQueue()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                var channel = App.GetChannel("calm-piano");
+                await TuneIn(channel);
+                var queue = Exo.MediaSource;
+
+                AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
+                Assert.Same(queue, Exo.MediaSource);
+                Assert.True(Exo.PlayWhenReady);
+
+                AudioPlayer.Stop();
+                EngineReportsReady();
+                AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
+                await ServiceFixture.Eventually(() => AudioPlayer.IsPlaying);
+                Assert.True(Exo.PlayWhenReady);
+                Assert.Same(queue, Exo.MediaSource);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task ASkipMovesToTheNextQueuedTrackAndIsCountedByTheService()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+                await ServiceFixture.Eventually(() => AudioPlayer.CanSkip);
+                var next = QueuedUris()[1];
+
+                Assert.True(AudioPlayer.TrySkippingTrack());
+                Assert.True(AudioPlayer.IsBuffering);
+                // The engine's part: the seek to the track's end runs into the next one, and the
+                // skipped one then leaves the queue.
+                Exo.CurrentPeriodIndex = 1;
+                Engine.OnPositionDiscontinuity(ExoPlayer.DiscontinuityReasonPeriodTransition);
+                Exo.CurrentPeriodIndex = 0;
+
+                Assert.Equal(next, AudioPlayer.Track.GetTrackUri().AbsoluteUri);
+                Assert.Equal(next, QueuedUris().First());
+                await ServiceFixture.Eventually(() => SkipsRemaining() == AudioPlayer.SkipLimit - 1);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task PastTheSkipLimitASkipIsRefusedAndThePlayerKeepsItsTrack()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+                await ServiceFixture.Eventually(() => AudioPlayer.CanSkip);
+                for (var skips = 1; skips <= AudioPlayer.SkipLimit; skips++)
+                {
+                    Assert.True(AudioPlayer.TrySkippingTrack());
+                    await ServiceFixture.Eventually(() => SkipsRemaining() == AudioPlayer.SkipLimit - skips);
+                }
+
+                await ServiceFixture.Eventually(() => !AudioPlayer.CanSkip);
+                EngineReportsReady();
+                var track = AudioPlayer.Track;
+
+                Assert.False(AudioPlayer.TrySkippingTrack());
+                Assert.Same(track, AudioPlayer.Track);
+                Assert.True(AudioPlayer.IsPlaying);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task TheSleepTimerFadesThePlayerOutAndStopsItAndTheNextPlayOnlyDisarmsIt()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+
+                App.SleepTimerManager.SleepIn = TimeSpan.FromSeconds(1);
+                Assert.True(App.SleepTimerManager.SleepTimerActive);
+                await ServiceFixture.Eventually(() => Exo.Volume < 0.9f && Exo.PlayWhenReady);
+                await ServiceFixture.Eventually(() => !Exo.PlayWhenReady, 15);
+                Assert.Equal(0f, Exo.Volume);
+                EngineReportsReady();
+                Assert.True(AudioPlayer.IsIdle);
+
+                AudioPlayer.Play();
+                Assert.False(Exo.PlayWhenReady);
+                Assert.Equal(DateTimeOffset.MaxValue, AudioPlayer.StopAt);
+                AudioPlayer.Play();
+                await ServiceFixture.Eventually(() => Exo.PlayWhenReady && Exo.Volume == 1f);
+            }
+            finally
+            {
+                App.SleepTimerManager.DisableSleepTimer();
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task MediaButtonsTogglePlaybackAndChangeToTheNextChannel()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+
+                PressMediaKey(Keycode.MediaPlayPause);
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+                Assert.True(AudioPlayer.IsIdle);
+
+                PressMediaKey(Keycode.MediaPlayPause);
+                await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+                EngineReportsReady();
+
+                PressMediaKey(Keycode.MediaNext);
+                await Playing(App.GetChannel("baroque"));
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task AKeyReleaseAKeyTheReceiverDoesNotHandleAndAnotherBroadcastLeavePlaybackAsItIs()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+
+                PressMediaKey(Keycode.MediaPlayPause, KeyEventActions.Up);
+                PressMediaKey(Keycode.Search);
+                AndroidApp.SendBroadcast(new Intent(AndroidApp, typeof(MusicIntentReceiver)).SetAction(Intent.ActionView));
+                RunHost();
+
+                Assert.True(Exo.PlayWhenReady);
+                Assert.True(AudioPlayer.IsPlaying);
+                Assert.Equal("calm-piano", AudioPlayer.CurrentChannel.Key);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task TheHeadsetHookStopsThroughTheReceiverButTogglesThroughTheMediaSession()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+                var session = new MusicIntentReceiver.MediaSessionCallback();
+
+                Assert.True(session.OnMediaButtonEvent(MediaButton(Keycode.Headsethook, KeyEventActions.Down)));
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+                session.OnMediaButtonEvent(MediaButton(Keycode.Headsethook, KeyEventActions.Down));
+                await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+                EngineReportsReady();
+
+                PressMediaKey(Keycode.Headsethook);
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+                PressMediaKey(Keycode.Headsethook);
+                await Task.Delay(200); // room for a play that should not come
+                Assert.False(Exo.PlayWhenReady);
+                Assert.True(AudioPlayer.IsIdle);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task HeadphonesBecomingNoisyStopPlaybackWhilePluggingThemInChangesNothing()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+                var receiver = new HeadphonesIntentReceiver();
+
+                receiver.OnReceive(AndroidApp, new Intent("android.intent.action.HEADSET_PLUG"));
+                Assert.True(Exo.PlayWhenReady);
+
+                receiver.OnReceive(AndroidApp, new Intent(AudioManager.ActionAudioBecomingNoisy));
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+                Assert.True(AudioPlayer.IsIdle);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task ThePlaybackServicesActionsPlayPauseStopChangeChannelAndExit()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+
+                StartPlaybackService(PlaybackService.ActionPause);
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+
+                StartPlaybackService(PlaybackService.ActionPlay);
+                await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+                EngineReportsReady();
+                // Play acts only on an idle player, so a second one changes nothing.
+                StartPlaybackService(PlaybackService.ActionPlay);
+                Assert.True(Exo.PlayWhenReady);
+                Assert.True(AudioPlayer.IsPlaying);
+
+                StartPlaybackService(PlaybackService.ActionNext);
+                await Playing(App.GetChannel("baroque"));
+                StartPlaybackService(PlaybackService.ActionPrevious);
+                await Playing(App.GetChannel("calm-piano"));
+
+                var notifications = (NotificationManager)AndroidApp.GetSystemService(Context.NotificationService);
+                var paused = notifications.Posted.Values.SingleOrDefault();
+                StartPlaybackService(PlaybackService.ActionStop);
+                Assert.False(Exo.PlayWhenReady);
+                EngineReportsReady();
+                // Stopped, the player's notification is posted anew, dismissible (the service
+                // rebuilds it in the background), and stays until the service exits.
+                await ServiceFixture.Eventually(() => notifications.Posted.Values.SingleOrDefault() is { } stopped && stopped != paused);
+                Notification posted;
+                do
+                {
+                    posted = notifications.Posted.Values.Single();
+                    await Task.Delay(300);
+                }
+                while (posted != notifications.Posted.Values.Single());
+                StartPlaybackService(PlaybackService.ActionExit);
+                Assert.Empty(notifications.Posted);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task LoggingOutStopsPlaybackAndWithoutASessionNothingPlays()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                await TuneIn(App.GetChannel("calm-piano"));
+
+                new AccountViewModel(App).Logout();
+                await ServiceFixture.Eventually(() => App.MemberSession == null);
+                Assert.False(Exo.PlayWhenReady);
+                Assert.True(AudioPlayer.IsIdle);
+                Assert.Null(AudioPlayer.Track);
+
+                var states = new List<BaseAudioPlayer.PlayerState>();
+                void OnChanged(object sender, PropertyChangedEventArgs args)
+                {
+                    if (args.PropertyName == nameof(AudioPlayer.State)) states.Add(AudioPlayer.State);
+                }
+                AudioPlayer.PropertyChanged += OnChanged;
+                try
+                {
+                    AudioPlayer.PlayChannel(App.GetChannel("baroque"), AudioPlayer.ChannelListContext.All);
+                    await ServiceFixture.Eventually(() => states.Count == 2);
+                }
+                finally
+                {
+                    AudioPlayer.PropertyChanged -= OnChanged;
+                }
+                Assert.Equal(new[] { BaseAudioPlayer.PlayerState.Buffering, BaseAudioPlayer.PlayerState.Idle }, states);
+                Assert.False(Exo.PlayWhenReady);
+                Assert.Null(AudioPlayer.Track);
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        [Fact]
+        public async Task APlaybacksStartAndEndReachTheServiceAsPerformanceEvents()
+        {
+            var session = await service.SignInNewMember();
+            try
+            {
+                var channel = App.GetChannel("calm-piano");
+                await TuneIn(channel);
+                var track = AudioPlayer.Track.Id;
+                AudioPlayer.Stop();
+
+                // The reporter's submission timer ticks (every two minutes; here at once).
+                var reporter = typeof(PlaybackPerformanceReporter).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                typeof(PlaybackPerformanceReporter).GetMethod("SubmitEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, new object[] { null });
+
+                await ServiceFixture.Eventually(() =>
+                {
+                    var actions = JArray.Parse(service.Get("/test/performance_events").Result)
+                        .Select(e => e["payload"])
+                        .Where(p => (string)p["audio_token"] == session.AudioToken && (long)p["track_id"] == track && (long?)p["channel_id"] == channel.Id)
+                        .Select(p => (string)p["action"]);
+                    return actions.Contains("start") && actions.Contains("end");
+                });
+            }
+            finally
+            {
+                SignOut();
+            }
+        }
+
+        /// <summary>
+        /// Tunes in as a tap on the channel in the list of all channels does.
+        /// </summary>
+        private Task TuneIn(IxsaZoAPI.Channel channel)
+        {
+            AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
+            return Playing(channel);
+        }
+
+        /// <summary>
+        /// Waits, the host acting meanwhile, until ExoPlayer is told to play the channel's tracks;
+        /// then the engine reports that it plays.
+        /// </summary>
+        private async Task Playing(IxsaZoAPI.Channel channel)
+        {
+            await ServiceFixture.Eventually(() =>
+            {
+                RunHost();
+                return Exo.PlayWhenReady && AudioPlayer.CurrentChannel?.Key == channel.Key && AudioPlayer.Track != null;
+            });
+            EngineReportsReady();
+            Assert.True(AudioPlayer.IsPlaying);
+        }
+
+        /// <summary>
+        /// The engine's part: ExoPlayer reports that it is ready, playing if told to play.
+        /// </summary>
+        private static void EngineReportsReady() => Engine.OnPlayerStateChanged(Exo.PlayWhenReady, ExoPlayer.StateReady);
+
+        /// <summary>
+        /// The host's part: it acts on what the app has started, bound or broadcast.
+        /// </summary>
+        private void RunHost() => service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+
+        private Intent MediaButton(Keycode key, KeyEventActions action)
+        {
+            var intent = new Intent(AndroidApp, typeof(MusicIntentReceiver)).SetAction(Intent.ActionMediaButton);
+            intent.PutExtra(Intent.ExtraKeyEvent, new KeyEvent(action, key));
+            return intent;
+        }
+
+        /// <summary>
+        /// A media button pressed: its broadcast reaches the app's receiver through the host.
+        /// </summary>
+        private void PressMediaKey(Keycode key, KeyEventActions action = KeyEventActions.Down)
+        {
+            AndroidApp.SendBroadcast(MediaButton(key, action));
+            RunHost();
+        }
+
+        private void StartPlaybackService(string action)
+        {
+            var intent = new Intent(AndroidApp, typeof(PlaybackService));
+            intent.SetAction(action);
+            AndroidApp.StartService(intent);
+            RunHost();
+        }
+
+        private long SkipsRemaining() => App.Api.GetSkipRuleset(CancellationToken.None).Result.SkipsRemaining;
+
+        /// <summary>
+        /// Leaves the player as the tests find it: stopped, its queue emptied, nobody signed in.
+        /// </summary>
+        private void SignOut()
+        {
+            App.MemberSession = null;
+            RunHost();
+        }
+    }
+}
