@@ -1,9 +1,10 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
-// StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents;
-// an activity started for a result hands its result to the one that asked when it finishes;
-// RunOnUiThread runs its action; FindViewById<T> hands out a view of the asked type; an activity's or
-// dialog's window is a plain object; a PendingIntent keeps the intent it sends, and the alarms set are
-// recorded in AlarmManager.SetAlarms.
+// StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
+// BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
+// posted until it is cancelled; an activity started for a result hands its result to the one that
+// asked when it finishes; RunOnUiThread runs its action; FindViewById<T> hands out a view of the
+// asked type; an activity's or dialog's window is a plain object; a PendingIntent keeps the intent it
+// sends, and the alarms set are recorded in AlarmManager.SetAlarms.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -17,6 +18,7 @@ namespace Android.App
     public class Application : ContextWrapper
     {
         private static readonly List<Intent> startedIntents = new List<Intent>();
+        private static readonly List<(Intent, IServiceConnection)> bindings = new List<(Intent, IServiceConnection)>();
 
         private static Application current;
 
@@ -35,6 +37,13 @@ namespace Android.App
         public static IReadOnlyList<Intent> StartedIntents { get { lock (startedIntents) return startedIntents.ToArray(); } }
 
         internal static void Record(Intent intent) { lock (startedIntents) startedIntents.Add(intent); }
+
+        /// <summary>
+        /// The intents and connections handed to BindService, in order (host side).
+        /// </summary>
+        public static IReadOnlyList<(Intent Intent, IServiceConnection Connection)> Bindings { get { lock (bindings) return bindings.ToArray(); } }
+
+        internal static void RecordBinding(Intent intent, IServiceConnection connection) { lock (bindings) bindings.Add((intent, connection)); }
 
         public virtual void OnCreate() { }
         public virtual void OnLowMemory() { }
@@ -301,9 +310,17 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
+        private readonly Dictionary<int, Notification> posted = new Dictionary<int, Notification>();
+
         public static NotificationManager FromContext(Context context) => (NotificationManager)context.GetSystemService(Context.NotificationService);
-        public void Notify(int id, Notification notification) { }
-        public void Cancel(int id) { }
+
+        /// <summary>
+        /// The notifications posted and not cancelled, by id (host side).
+        /// </summary>
+        public IReadOnlyDictionary<int, Notification> Posted { get { lock (posted) return new Dictionary<int, Notification>(posted); } }
+
+        public void Notify(int id, Notification notification) { lock (posted) posted[id] = notification; }
+        public void Cancel(int id) { lock (posted) posted.Remove(id); }
         public void CreateNotificationChannel(NotificationChannel channel) { }
     }
 
