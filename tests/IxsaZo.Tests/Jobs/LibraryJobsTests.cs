@@ -52,7 +52,9 @@ namespace IxsaZo.Tests.Jobs
         public async Task ListenHistoryOfAChannelComesBackOldestFirst()
         {
             await service.SignInNewMember();
-            var channel = App.GetChannel("baroque");
+            // A channel no other test tunes in to: the player adds its own track to the history of
+            // the channel it is on.
+            var channel = App.GetChannel("nature-sounds");
             await App.Api.PostChannelTrackChangedEvent(channel.Id, 104, CancellationToken.None);
             await Task.Delay(1100); // history keeps whole seconds
             await App.Api.PostChannelTrackChangedEvent(channel.Id, 106, CancellationToken.None);
