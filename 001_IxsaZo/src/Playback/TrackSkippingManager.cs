@@ -65,7 +65,8 @@ namespace IxsaZo.Playback
             {
                 var info = await IxsaZoAPI.DefaultRetryPolicy.ExecuteAsync(() => app.Api.SubmitSkipEvent(skipEvent, CancellationToken.None));
                 skipsExpireAt = new DateTimeOffset(DateTime.SpecifyKind(info.ExpiresAt, DateTimeKind.Utc));
-                SetSkipsRemaining(info.SkipsRemaining);
+                // Replies can come back after later skips were taken here; they never give those back.
+                SetSkipsRemaining(Math.Min(skipsRemaining, info.SkipsRemaining));
             }
             catch (Exception e)
             {
