@@ -65,6 +65,7 @@ namespace IxsaZo
         private bool displayNowPlayingInfo = true;
         private string deviceUid;
         private bool settingsAvailable;
+        private Task memberDataLoading = Task.CompletedTask;
 
         public enum NetworkType
         {
@@ -466,10 +467,7 @@ namespace IxsaZo
                     : await Api.GetSSOToken(MemberSession, token);
                 if (string.IsNullOrEmpty(ssoToken)) return uri;
 
-                var builder = new UriBuilder(uri);
-                var query = builder.Query.TrimStart('?');
-                builder.Query = (query.Length > 0 ? query + "&" : string.Empty) + "sso_token=" + Uri.EscapeDataString(ssoToken);
-                return builder.Uri;
+                return uri.AddParam("sso_token", ssoToken);
             }
             catch (Exception e) when (!(e is OperationCanceledException))
             {
@@ -592,16 +590,19 @@ namespace IxsaZo
             qualitiesProperty.StartUpdating();
             batchDataProperty.StartUpdating();
 
+            var restored = MemberSession;
             try
             {
-                await RefreshMemberSessionAsync(CancellationToken.None);
+                // Fetched once here, so that the loop started below waits its period before the next.
+                await memberSessionProperty.RefreshOnce(CancellationToken.None);
             }
             catch (Exception e)
             {
                 logger.ErrorException("Couldn't refresh the member session.", e);
             }
             memberSessionProperty.StartUpdating();
-            await LoadMemberDataAsync();
+            // A session the refresh replaced has its data loading already.
+            await (MemberSession == restored ? LoadMemberDataAsync() : memberDataLoading);
 
             await WaitUntilReady(batchDataProperty);
             logger.Info("Ready: {0} channels, member {1}", AllChannels?.Count ?? 0, MemberSession?.Member?.Id.ToString() ?? "none");
@@ -654,10 +655,10 @@ namespace IxsaZo
             return TimeSpan.FromHours(1);
         }
 
-        private async void OnMemberSessionChanged()
+        private void OnMemberSessionChanged()
         {
             if (!SettingsHaveLoaded) return;
-            await LoadMemberDataAsync();
+            memberDataLoading = LoadMemberDataAsync();
         }
 
         /// <summary>
