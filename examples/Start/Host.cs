@@ -97,7 +97,7 @@ namespace IxsaZo.Start
 
         private void Handle(Intent intent)
         {
-            var type = intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
+            var type = AppType(intent);
             if (type != null && typeof(Activity).IsAssignableFrom(type))
             {
                 StartActivity(type, intent);
@@ -147,7 +147,7 @@ namespace IxsaZo.Start
 
         private void Bind(Intent intent, IServiceConnection connection)
         {
-            var type = intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
+            var type = AppType(intent);
             if (type == null || !typeof(Service).IsAssignableFrom(type))
             {
                 print($"host: bind to a service outside the app:{Describe(intent)}");
@@ -172,6 +172,11 @@ namespace IxsaZo.Start
 
             return service;
         }
+
+        /// <summary>
+        /// The app's class that the intent names; null for an intent to outside the app.
+        /// </summary>
+        private static Type AppType(Intent intent) => intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
 
         private static void Call(Activity activity, string method, params object[] arguments)
         {

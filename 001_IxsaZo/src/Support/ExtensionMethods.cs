@@ -200,14 +200,14 @@ namespace IxsaZo.Support
             networkType == IxsaZoApplication.NetworkType.Cellular ? "cellular" : "wifi";
 
         /// <summary>
-        /// "4:05", or "1:02:05" from an hour on.
-        /// </summary>
-        /// <summary>
         /// "45 min", or "2 hr 5 min" from an hour on.
         /// </summary>
         public static string FormatAsLongDuration(this TimeSpan time) =>
             time.TotalHours >= 1 ? $"{(int)time.TotalHours} hr {time.Minutes} min" : $"{time.Minutes} min";
 
+        /// <summary>
+        /// "4:05", or "1:02:05" from an hour on.
+        /// </summary>
         public static string FormatAsPlaybackTime(this TimeSpan time) =>
             time.Hours > 0 || time.Days > 0
                 ? $"{(int)time.TotalHours}:{time.Minutes:D2}:{time.Seconds:D2}"

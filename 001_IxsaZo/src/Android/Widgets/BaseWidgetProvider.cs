@@ -114,15 +114,16 @@ namespace IxsaZo.Android.Widgets
 
         protected override void DataUpdated(Context context)
         {
+            // Every tile shows the same, so one set of views (and one artwork download) serves them all.
             var widgetIds = WidgetManager.GetAppWidgetIds(new ComponentName(AndroidApp, Class));
+            var views = new RemoteViews(AndroidApp.PackageName, Resource.Layout.bar_widget);
+            PopulateArtwork(context, views, widgetIds);
+            views.SetImageViewResource(Resource.Id.sharedPlayPauseButton,
+                ViewModel.PlayerInIdleState ? Resource.Drawable.icon_play_remote : Resource.Drawable.icon_pause_remote);
+            views.SetOnClickPendingIntent(Resource.Id.sharedPlayPauseButtonArea, BuildMediaKeyPendingIntent(Keycode.MediaPlayPause));
+            views.SetOnClickPendingIntent(Resource.Id.artwork, BuildOpenAppPendingIntent());
             foreach (var widgetId in widgetIds)
             {
-                var views = new RemoteViews(AndroidApp.PackageName, Resource.Layout.bar_widget);
-                PopulateArtwork(context, views, widgetIds);
-                views.SetImageViewResource(Resource.Id.sharedPlayPauseButton,
-                    ViewModel.PlayerInIdleState ? Resource.Drawable.icon_play_remote : Resource.Drawable.icon_pause_remote);
-                views.SetOnClickPendingIntent(Resource.Id.sharedPlayPauseButtonArea, BuildMediaKeyPendingIntent(Keycode.MediaPlayPause));
-                views.SetOnClickPendingIntent(Resource.Id.artwork, BuildOpenAppPendingIntent());
                 WidgetManager.UpdateAppWidget(widgetId, views);
             }
         }
