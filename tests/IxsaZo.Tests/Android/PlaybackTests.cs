@@ -31,13 +31,25 @@ namespace IxsaZo.Tests.Android
     /// ExoPlayer stand-in plays nothing, so the tests report what the engine would.
     /// </summary>
     [Collection(ServiceCollection.Name)]
-    public class PlaybackTests
+    public class PlaybackTests : IAsyncLifetime
     {
         private readonly ServiceFixture service;
+        private IxsaZoAPI.MemberSession session;
 
         public PlaybackTests(ServiceFixture service)
         {
             this.service = service;
+        }
+
+        /// <summary>
+        /// Each test plays as a member of its own.
+        /// </summary>
+        public async Task InitializeAsync() => session = await service.SignInNewMember();
+
+        public Task DisposeAsync()
+        {
+            SignOut();
+            return Task.CompletedTask;
         }
 
         private IxsaZoApplication App => service.App;
@@ -56,116 +68,83 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TuningInQueuesTheChannelsTracksOnExoPlayerAndStoppingLeavesThePlayerIdle()
         {
-            var session = await service.SignInNewMember();
-            try
-            {
-                var channel = App.GetChannel("calm-piano");
-                await TuneIn(channel);
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
 
-                var routine = await App.Api.GetRadioRoutineByChannel(channel.Id, session.AudioToken, session.Key, session.Member.ApiKey,
-                    App.ActiveNetworkType.ConnectionClassString(), null, true, CancellationToken.None);
-                Assert.Equal(routine.Tracks.Select(t => t.GetTrackUri().AbsoluteUri).OrderBy(u => u), QueuedUris().OrderBy(u => u));
-                Assert.Equal(QueuedUris().First(), AudioPlayer.Track.GetTrackUri().AbsoluteUri);
-                Assert.True(AudioPlayer.IsPlaying);
+            var routine = await App.Api.GetRadioRoutineByChannel(channel.Id, session.AudioToken, session.Key, session.Member.ApiKey,
+                App.ActiveNetworkType.ConnectionClassString(), null, true, CancellationToken.None);
+            Assert.Equal(routine.Tracks.Select(t => t.GetTrackUri().AbsoluteUri).OrderBy(u => u), QueuedUris().OrderBy(u => u));
+            Assert.Equal(QueuedUris().First(), AudioPlayer.Track.GetTrackUri().AbsoluteUri);
+            Assert.True(AudioPlayer.IsPlaying);
 
-                AudioPlayer.Stop();
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-                Assert.True(AudioPlayer.IsIdle);
-            }
-            finally
-            {
-                SignOut();
-            }
+            AudioPlayer.Stop();
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.True(AudioPlayer.IsIdle);
         }
 
         [Fact]
         public async Task TuningInToTheChannelOnAirChangesNothingAndOnceStoppedResumesItsQueue()
         {
-            await service.SignInNewMember();
-            try
-            {
-                var channel = App.GetChannel("calm-piano");
-                await TuneIn(channel);
-                var queue = Exo.MediaSource;
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
+            var queue = Exo.MediaSource;
 
-                AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
-                Assert.Same(queue, Exo.MediaSource);
-                Assert.True(Exo.PlayWhenReady);
+            AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
+            Assert.Same(queue, Exo.MediaSource);
+            Assert.True(Exo.PlayWhenReady);
 
-                AudioPlayer.Stop();
-                EngineReportsReady();
-                AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
-                await ServiceFixture.Eventually(() => AudioPlayer.IsPlaying);
-                Assert.True(Exo.PlayWhenReady);
-                Assert.Same(queue, Exo.MediaSource);
-            }
-            finally
-            {
-                SignOut();
-            }
+            AudioPlayer.Stop();
+            EngineReportsReady();
+            AudioPlayer.PlayChannel(channel, AudioPlayer.ChannelListContext.All);
+            await ServiceFixture.Eventually(() => AudioPlayer.IsPlaying);
+            Assert.True(Exo.PlayWhenReady);
+            Assert.Same(queue, Exo.MediaSource);
         }
 
         [Fact]
         public async Task ASkipMovesToTheNextQueuedTrackAndIsCountedByTheService()
         {
-            await service.SignInNewMember();
-            try
-            {
-                await TuneIn(App.GetChannel("calm-piano"));
-                await ServiceFixture.Eventually(() => AudioPlayer.CanSkip);
-                var next = QueuedUris()[1];
+            await TuneIn(App.GetChannel("calm-piano"));
+            await ServiceFixture.Eventually(() => AudioPlayer.CanSkip);
+            var next = QueuedUris()[1];
 
-                Assert.True(AudioPlayer.TrySkippingTrack());
-                Assert.True(AudioPlayer.IsBuffering);
-                // The engine's part: the seek to the track's end runs into the next one, and the
-                // skipped one then leaves the queue.
-                Exo.CurrentPeriodIndex = 1;
-                Engine.OnPositionDiscontinuity(ExoPlayer.DiscontinuityReasonPeriodTransition);
-                Exo.CurrentPeriodIndex = 0;
+            Assert.True(AudioPlayer.TrySkippingTrack());
+            Assert.True(AudioPlayer.IsBuffering);
+            // The engine's part: the seek to the track's end runs into the next one, and the
+            // skipped one then leaves the queue.
+            Exo.CurrentPeriodIndex = 1;
+            Engine.OnPositionDiscontinuity(ExoPlayer.DiscontinuityReasonPeriodTransition);
+            Exo.CurrentPeriodIndex = 0;
 
-                Assert.Equal(next, AudioPlayer.Track.GetTrackUri().AbsoluteUri);
-                Assert.Equal(next, QueuedUris().First());
-                await ServiceFixture.Eventually(() => SkipsRemaining() == AudioPlayer.SkipLimit - 1);
-            }
-            finally
-            {
-                SignOut();
-            }
+            Assert.Equal(next, AudioPlayer.Track.GetTrackUri().AbsoluteUri);
+            Assert.Equal(next, QueuedUris().First());
+            await ServiceFixture.Eventually(() => SkipsRemaining() == AudioPlayer.SkipLimit - 1);
         }
 
         [Fact]
         public async Task PastTheSkipLimitASkipIsRefusedAndThePlayerKeepsItsTrack()
         {
-            await service.SignInNewMember();
-            try
+            await TuneIn(App.GetChannel("calm-piano"));
+            await ServiceFixture.Eventually(() => AudioPlayer.CanSkip);
+            for (var skips = 1; skips <= AudioPlayer.SkipLimit; skips++)
             {
-                await TuneIn(App.GetChannel("calm-piano"));
-                await ServiceFixture.Eventually(() => AudioPlayer.CanSkip);
-                for (var skips = 1; skips <= AudioPlayer.SkipLimit; skips++)
-                {
-                    Assert.True(AudioPlayer.TrySkippingTrack());
-                    await ServiceFixture.Eventually(() => SkipsRemaining() == AudioPlayer.SkipLimit - skips);
-                }
-
-                await ServiceFixture.Eventually(() => !AudioPlayer.CanSkip);
-                EngineReportsReady();
-                var track = AudioPlayer.Track;
-
-                Assert.False(AudioPlayer.TrySkippingTrack());
-                Assert.Same(track, AudioPlayer.Track);
-                Assert.True(AudioPlayer.IsPlaying);
+                Assert.True(AudioPlayer.TrySkippingTrack());
+                await ServiceFixture.Eventually(() => SkipsRemaining() == AudioPlayer.SkipLimit - skips);
             }
-            finally
-            {
-                SignOut();
-            }
+
+            await ServiceFixture.Eventually(() => !AudioPlayer.CanSkip);
+            EngineReportsReady();
+            var track = AudioPlayer.Track;
+
+            Assert.False(AudioPlayer.TrySkippingTrack());
+            Assert.Same(track, AudioPlayer.Track);
+            Assert.True(AudioPlayer.IsPlaying);
         }
 
         [Fact]
         public async Task TheSleepTimerFadesThePlayerOutAndStopsItAndTheNextPlayOnlyDisarmsIt()
         {
-            await service.SignInNewMember();
             try
             {
                 await TuneIn(App.GetChannel("calm-piano"));
@@ -187,228 +166,171 @@ namespace IxsaZo.Tests.Android
             finally
             {
                 App.SleepTimerManager.DisableSleepTimer();
-                SignOut();
             }
         }
 
         [Fact]
         public async Task MediaButtonsTogglePlaybackAndChangeToTheNextChannel()
         {
-            await service.SignInNewMember();
-            try
-            {
-                await TuneIn(App.GetChannel("calm-piano"));
+            await TuneIn(App.GetChannel("calm-piano"));
 
-                PressMediaKey(Keycode.MediaPlayPause);
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-                Assert.True(AudioPlayer.IsIdle);
+            PressMediaKey(Keycode.MediaPlayPause);
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.True(AudioPlayer.IsIdle);
 
-                PressMediaKey(Keycode.MediaPlayPause);
-                await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
-                EngineReportsReady();
+            PressMediaKey(Keycode.MediaPlayPause);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
 
-                PressMediaKey(Keycode.MediaNext);
-                await Playing(App.GetChannel("baroque"));
-            }
-            finally
-            {
-                SignOut();
-            }
+            PressMediaKey(Keycode.MediaNext);
+            await Playing(App.GetChannel("baroque"));
         }
 
         [Fact]
         public async Task AKeyReleaseAKeyTheReceiverDoesNotHandleAndAnotherBroadcastLeavePlaybackAsItIs()
         {
-            await service.SignInNewMember();
-            try
-            {
-                await TuneIn(App.GetChannel("calm-piano"));
+            await TuneIn(App.GetChannel("calm-piano"));
 
-                PressMediaKey(Keycode.MediaPlayPause, KeyEventActions.Up);
-                PressMediaKey(Keycode.Search);
-                AndroidApp.SendBroadcast(new Intent(AndroidApp, typeof(MusicIntentReceiver)).SetAction(Intent.ActionView));
-                RunHost();
+            PressMediaKey(Keycode.MediaPlayPause, KeyEventActions.Up);
+            PressMediaKey(Keycode.Search);
+            AndroidApp.SendBroadcast(new Intent(AndroidApp, typeof(MusicIntentReceiver)).SetAction(Intent.ActionView));
+            RunHost();
 
-                Assert.True(Exo.PlayWhenReady);
-                Assert.True(AudioPlayer.IsPlaying);
-                Assert.Equal("calm-piano", AudioPlayer.CurrentChannel.Key);
-            }
-            finally
-            {
-                SignOut();
-            }
+            Assert.True(Exo.PlayWhenReady);
+            Assert.True(AudioPlayer.IsPlaying);
+            Assert.Equal("calm-piano", AudioPlayer.CurrentChannel.Key);
         }
 
         [Fact]
         public async Task TheHeadsetHookStopsThroughTheReceiverButTogglesThroughTheMediaSession()
         {
-            await service.SignInNewMember();
-            try
-            {
-                await TuneIn(App.GetChannel("calm-piano"));
-                var session = new MusicIntentReceiver.MediaSessionCallback();
+            await TuneIn(App.GetChannel("calm-piano"));
+            var session = new MusicIntentReceiver.MediaSessionCallback();
 
-                Assert.True(session.OnMediaButtonEvent(MediaButton(Keycode.Headsethook, KeyEventActions.Down)));
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-                session.OnMediaButtonEvent(MediaButton(Keycode.Headsethook, KeyEventActions.Down));
-                await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
-                EngineReportsReady();
+            Assert.True(session.OnMediaButtonEvent(MediaButton(Keycode.Headsethook, KeyEventActions.Down)));
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            session.OnMediaButtonEvent(MediaButton(Keycode.Headsethook, KeyEventActions.Down));
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
 
-                PressMediaKey(Keycode.Headsethook);
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-                PressMediaKey(Keycode.Headsethook);
-                await Task.Delay(200); // room for a play that should not come
-                Assert.False(Exo.PlayWhenReady);
-                Assert.True(AudioPlayer.IsIdle);
-            }
-            finally
-            {
-                SignOut();
-            }
+            PressMediaKey(Keycode.Headsethook);
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            PressMediaKey(Keycode.Headsethook);
+            await Task.Delay(200); // room for a play that should not come
+            Assert.False(Exo.PlayWhenReady);
+            Assert.True(AudioPlayer.IsIdle);
         }
 
         [Fact]
         public async Task HeadphonesBecomingNoisyStopPlaybackWhilePluggingThemInChangesNothing()
         {
-            await service.SignInNewMember();
-            try
-            {
-                await TuneIn(App.GetChannel("calm-piano"));
-                var receiver = new HeadphonesIntentReceiver();
+            await TuneIn(App.GetChannel("calm-piano"));
+            var receiver = new HeadphonesIntentReceiver();
 
-                receiver.OnReceive(AndroidApp, new Intent("android.intent.action.HEADSET_PLUG"));
-                Assert.True(Exo.PlayWhenReady);
+            receiver.OnReceive(AndroidApp, new Intent("android.intent.action.HEADSET_PLUG"));
+            Assert.True(Exo.PlayWhenReady);
 
-                receiver.OnReceive(AndroidApp, new Intent(AudioManager.ActionAudioBecomingNoisy));
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-                Assert.True(AudioPlayer.IsIdle);
-            }
-            finally
-            {
-                SignOut();
-            }
+            receiver.OnReceive(AndroidApp, new Intent(AudioManager.ActionAudioBecomingNoisy));
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.True(AudioPlayer.IsIdle);
         }
 
         [Fact]
         public async Task ThePlaybackServicesActionsPlayPauseStopChangeChannelAndExit()
         {
-            await service.SignInNewMember();
-            try
+            await TuneIn(App.GetChannel("calm-piano"));
+
+            StartPlaybackService(PlaybackService.ActionPause);
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+
+            StartPlaybackService(PlaybackService.ActionPlay);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
+            // Play acts only on an idle player, so a second one changes nothing.
+            StartPlaybackService(PlaybackService.ActionPlay);
+            Assert.True(Exo.PlayWhenReady);
+            Assert.True(AudioPlayer.IsPlaying);
+
+            StartPlaybackService(PlaybackService.ActionNext);
+            await Playing(App.GetChannel("baroque"));
+            StartPlaybackService(PlaybackService.ActionPrevious);
+            await Playing(App.GetChannel("calm-piano"));
+
+            var notifications = (NotificationManager)AndroidApp.GetSystemService(Context.NotificationService);
+            var paused = notifications.Posted.Values.SingleOrDefault();
+            StartPlaybackService(PlaybackService.ActionStop);
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            // Stopped, the player's notification is posted anew, dismissible (the service
+            // rebuilds it in the background), and stays until the service exits.
+            await ServiceFixture.Eventually(() => notifications.Posted.Values.SingleOrDefault() is { } stopped && stopped != paused);
+            Notification posted;
+            do
             {
-                await TuneIn(App.GetChannel("calm-piano"));
-
-                StartPlaybackService(PlaybackService.ActionPause);
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-
-                StartPlaybackService(PlaybackService.ActionPlay);
-                await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
-                EngineReportsReady();
-                // Play acts only on an idle player, so a second one changes nothing.
-                StartPlaybackService(PlaybackService.ActionPlay);
-                Assert.True(Exo.PlayWhenReady);
-                Assert.True(AudioPlayer.IsPlaying);
-
-                StartPlaybackService(PlaybackService.ActionNext);
-                await Playing(App.GetChannel("baroque"));
-                StartPlaybackService(PlaybackService.ActionPrevious);
-                await Playing(App.GetChannel("calm-piano"));
-
-                var notifications = (NotificationManager)AndroidApp.GetSystemService(Context.NotificationService);
-                var paused = notifications.Posted.Values.SingleOrDefault();
-                StartPlaybackService(PlaybackService.ActionStop);
-                Assert.False(Exo.PlayWhenReady);
-                EngineReportsReady();
-                // Stopped, the player's notification is posted anew, dismissible (the service
-                // rebuilds it in the background), and stays until the service exits.
-                await ServiceFixture.Eventually(() => notifications.Posted.Values.SingleOrDefault() is { } stopped && stopped != paused);
-                Notification posted;
-                do
-                {
-                    posted = notifications.Posted.Values.Single();
-                    await Task.Delay(300);
-                }
-                while (posted != notifications.Posted.Values.Single());
-                StartPlaybackService(PlaybackService.ActionExit);
-                Assert.Empty(notifications.Posted);
+                posted = notifications.Posted.Values.Single();
+                await Task.Delay(300);
             }
-            finally
-            {
-                SignOut();
-            }
+            while (posted != notifications.Posted.Values.Single());
+            StartPlaybackService(PlaybackService.ActionExit);
+            Assert.Empty(notifications.Posted);
         }
 
         [Fact]
         public async Task LoggingOutStopsPlaybackAndWithoutASessionNothingPlays()
         {
-            await service.SignInNewMember();
+            await TuneIn(App.GetChannel("calm-piano"));
+
+            new AccountViewModel(App).Logout();
+            await ServiceFixture.Eventually(() => App.MemberSession == null);
+            Assert.False(Exo.PlayWhenReady);
+            Assert.True(AudioPlayer.IsIdle);
+            Assert.Null(AudioPlayer.Track);
+
+            var states = new List<BaseAudioPlayer.PlayerState>();
+            void OnChanged(object sender, PropertyChangedEventArgs args)
+            {
+                if (args.PropertyName == nameof(AudioPlayer.State)) states.Add(AudioPlayer.State);
+            }
+            AudioPlayer.PropertyChanged += OnChanged;
             try
             {
-                await TuneIn(App.GetChannel("calm-piano"));
-
-                new AccountViewModel(App).Logout();
-                await ServiceFixture.Eventually(() => App.MemberSession == null);
-                Assert.False(Exo.PlayWhenReady);
-                Assert.True(AudioPlayer.IsIdle);
-                Assert.Null(AudioPlayer.Track);
-
-                var states = new List<BaseAudioPlayer.PlayerState>();
-                void OnChanged(object sender, PropertyChangedEventArgs args)
-                {
-                    if (args.PropertyName == nameof(AudioPlayer.State)) states.Add(AudioPlayer.State);
-                }
-                AudioPlayer.PropertyChanged += OnChanged;
-                try
-                {
-                    AudioPlayer.PlayChannel(App.GetChannel("baroque"), AudioPlayer.ChannelListContext.All);
-                    await ServiceFixture.Eventually(() => states.Count == 2);
-                }
-                finally
-                {
-                    AudioPlayer.PropertyChanged -= OnChanged;
-                }
-                Assert.Equal(new[] { BaseAudioPlayer.PlayerState.Buffering, BaseAudioPlayer.PlayerState.Idle }, states);
-                Assert.False(Exo.PlayWhenReady);
-                Assert.Null(AudioPlayer.Track);
+                AudioPlayer.PlayChannel(App.GetChannel("baroque"), AudioPlayer.ChannelListContext.All);
+                await ServiceFixture.Eventually(() => states.Count == 2);
             }
             finally
             {
-                SignOut();
+                AudioPlayer.PropertyChanged -= OnChanged;
             }
+            Assert.Equal(new[] { BaseAudioPlayer.PlayerState.Buffering, BaseAudioPlayer.PlayerState.Idle }, states);
+            Assert.False(Exo.PlayWhenReady);
+            Assert.Null(AudioPlayer.Track);
         }
 
         [Fact]
         public async Task APlaybacksStartAndEndReachTheServiceAsPerformanceEvents()
         {
-            var session = await service.SignInNewMember();
-            try
-            {
-                var channel = App.GetChannel("calm-piano");
-                await TuneIn(channel);
-                var track = AudioPlayer.Track.Id;
-                AudioPlayer.Stop();
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
+            var track = AudioPlayer.Track.Id;
+            AudioPlayer.Stop();
 
-                // The reporter's submission timer ticks (every two minutes; here at once).
-                var reporter = typeof(PlaybackPerformanceReporter).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-                typeof(PlaybackPerformanceReporter).GetMethod("SubmitEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, new object[] { null });
+            // The reporter's submission timer ticks (every two minutes; here at once).
+            var reporter = typeof(PlaybackPerformanceReporter).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            typeof(PlaybackPerformanceReporter).GetMethod("SubmitEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, new object[] { null });
 
-                await ServiceFixture.Eventually(() =>
-                {
-                    var actions = JArray.Parse(service.Get("/test/performance_events").Result)
-                        .Select(e => e["payload"])
-                        .Where(p => (string)p["audio_token"] == session.AudioToken && (long)p["track_id"] == track && (long?)p["channel_id"] == channel.Id)
-                        .Select(p => (string)p["action"]);
-                    return actions.Contains("start") && actions.Contains("end");
-                });
-            }
-            finally
+            await ServiceFixture.Eventually(() =>
             {
-                SignOut();
-            }
+                var actions = JArray.Parse(service.Get("/test/performance_events").Result)
+                    .Select(e => e["payload"])
+                    .Where(p => (string)p["audio_token"] == session.AudioToken && (long)p["track_id"] == track && (long?)p["channel_id"] == channel.Id)
+                    .Select(p => (string)p["action"]);
+                return actions.Contains("start") && actions.Contains("end");
+            });
         }
 
         /// <summary>
