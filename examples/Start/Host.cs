@@ -46,8 +46,11 @@ namespace IxsaZo.Start
             handledIntents = global::Android.App.Application.StartedIntents.Count;
             handledBindings = global::Android.App.Application.Bindings.Count;
             print("host: creating the app's Application and running its OnCreate");
-            Application = new IxsaZo.Android.Application(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-            Application.OnCreate();
+            Looper.MainLooper.Invoke(() =>
+            {
+                Application = new IxsaZo.Android.Application(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+                Application.OnCreate();
+            });
             return Application;
         }
 
@@ -61,7 +64,7 @@ namespace IxsaZo.Start
                 ? new Intent("android.intent.action.MAIN")
                 : new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(link));
             intent.Component = new ComponentName(Application, launcher);
-            return StartActivity(launcher, intent);
+            return Looper.MainLooper.Invoke(() => StartActivity(launcher, intent));
         }
 
         /// <summary>
@@ -77,13 +80,14 @@ namespace IxsaZo.Start
                 var bindings = global::Android.App.Application.Bindings;
                 if (handledIntents < intents.Count)
                 {
-                    Handle(intents[handledIntents++]);
+                    var intent = intents[handledIntents++];
+                    Looper.MainLooper.Invoke(() => Handle(intent));
                     lastIntentAt = DateTime.UtcNow;
                 }
                 else if (handledBindings < bindings.Count)
                 {
                     var binding = bindings[handledBindings++];
-                    Bind(binding.Intent, binding.Connection);
+                    Looper.MainLooper.Invoke(() => Bind(binding.Intent, binding.Connection));
                     lastIntentAt = DateTime.UtcNow;
                 }
                 else

@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Android.OS;
 using Android.Widget;
 using IxsaZo.Android.Activities;
 
@@ -35,16 +36,19 @@ namespace IxsaZo.Start
             if (email != null && host.Top<TourFragmentActivity>() is TourFragmentActivity tour)
             {
                 Console.WriteLine("user: taps \"listen\" on the tour");
-                tour.FindViewById<Button>(Resource.Id.listenBtn).PerformClick();
+                Looper.MainLooper.Invoke(() => tour.FindViewById<Button>(Resource.Id.listenBtn).PerformClick());
                 host.RunStartedIntents(Quiet);
             }
 
             if (email != null && host.Top<LoginActivity>() is LoginActivity login)
             {
                 Console.WriteLine($"user: types {email} and the password, taps \"log in\"");
-                login.FindViewById<EditText>(Resource.Id.loginEmail).Text = email;
-                login.FindViewById<EditText>(Resource.Id.loginPassword).Text = password;
-                login.FindViewById<Button>(Resource.Id.login).PerformClick();
+                Looper.MainLooper.Invoke(() =>
+                {
+                    login.FindViewById<EditText>(Resource.Id.loginEmail).Text = email;
+                    login.FindViewById<EditText>(Resource.Id.loginPassword).Text = password;
+                    login.FindViewById<Button>(Resource.Id.login).PerformClick();
+                });
                 host.RunStartedIntents(Quiet);
             }
 

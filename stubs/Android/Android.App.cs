@@ -104,7 +104,11 @@ namespace Android.App
         public T FindViewById<T>(int id) where T : View => ViewStore.Get<T>(views, id, this);
         public View FindViewById(int id) => FindViewById<View>(id);
 
-        public void RunOnUiThread(Action action) => action();
+        public void RunOnUiThread(Action action)
+        {
+            if (Looper.MainLooper.IsCurrentThread) action();
+            else Looper.MainLooper.Enqueue(this, action, 0);
+        }
 
         public virtual void SetContentView(int layoutResID) { }
         public virtual void SetContentView(View view) { }

@@ -1,8 +1,11 @@
 // Stand-in for Mono.Android's Android.OS namespace, plain bodies. A Bundle keeps what is put in it (it
-// is the data carrier between components and of the billing answers); Handler.Post/PostDelayed run
-// their action.
+// is the data carrier between components and of the billing answers). The main looper is one thread
+// that runs, in order, what is posted to it (Handler.Post, PostDelayed after its delay); it carries a
+// SynchronizationContext, so an await begun on it resumes on it, as on Xamarin.Android.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
 using Android.Runtime;
 
 namespace Android.OS
@@ -94,17 +97,142 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public Handler() { }
-        public Handler(Looper looper) { }
+        private readonly Looper looper;
 
-        public bool Post(Action action) { action(); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { action(); return true; }
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) { }
+        public Handler() : this(Looper.MainLooper) { }
+        public Handler(Looper looper) { this.looper = looper; }
+
+        public bool Post(Action action) { looper.Enqueue(this, action, 0); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { looper.Enqueue(this, action, delayMillis); return true; }
+        public void RemoveCallbacks(Action action) => looper.Remove(this, action);
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => looper.Remove(this, null);
     }
 
+    /// <summary>
+    /// The main thread's message queue: one thread that runs each posted action when it is due, in
+    /// the order posted. An exception that an action lets out is logged as Android's runtime logs a
+    /// crash of the main thread (host side: UncaughtExceptions), and the loop goes on.
+    /// </summary>
     public sealed class Looper : Java.Lang.Object
     {
+        private readonly object gate = new object();
+        private readonly List<(long Due, long Sequence, object Owner, Action Action)> queue = new List<(long, long, object, Action)>();
+        private readonly Stopwatch clock = Stopwatch.StartNew();
+        private readonly List<Exception> uncaught = new List<Exception>();
+        private readonly Thread thread;
+        private long sequence;
+        private bool running;
+
+        private Looper()
+        {
+            thread = new Thread(Loop) { IsBackground = true, Name = "main" };
+            thread.Start();
+        }
+
         public static Looper MainLooper { get; } = new Looper();
+
+        public static Looper MyLooper() => MainLooper.IsCurrentThread ? MainLooper : null;
+
+        public bool IsCurrentThread => Thread.CurrentThread == thread;
+
+        /// <summary>
+        /// The exceptions that ended a main-thread action, in order (host side).
+        /// </summary>
+        public IReadOnlyList<Exception> UncaughtExceptions { get { lock (gate) return uncaught.ToArray(); } }
+
+        /// <summary>
+        /// True when no action runs and none is due (host side).
+        /// </summary>
+        public bool IsIdle { get { lock (gate) return !running && (queue.Count == 0 || queue[0].Due > clock.ElapsedMilliseconds); } }
+
+        internal void Enqueue(object owner, Action action, long delayMillis)
+        {
+            lock (gate)
+            {
+                var item = (clock.ElapsedMilliseconds + Math.Max(0, delayMillis), ++sequence, owner, action);
+                var index = queue.FindIndex(queued => queued.Due > item.Item1);
+                queue.Insert(index < 0 ? queue.Count : index, item);
+                Monitor.PulseAll(gate);
+            }
+        }
+
+        internal void Remove(object owner, Action action)
+        {
+            lock (gate) queue.RemoveAll(queued => queued.Owner == owner && (action == null || queued.Action == action));
+        }
+
+        /// <summary>
+        /// Runs the action on the main thread, after what is already due, and waits for it; what
+        /// it throws is thrown here (host side). On the main thread it runs at once.
+        /// </summary>
+        public void Invoke(Action action)
+        {
+            if (IsCurrentThread)
+            {
+                action();
+                return;
+            }
+
+            Exception thrown = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                Enqueue(this, () =>
+                {
+                    try { action(); }
+                    catch (Exception e) { thrown = e; }
+                    finally { done.Set(); }
+                }, 0);
+                done.Wait();
+            }
+            if (thrown != null)
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(thrown).Throw();
+        }
+
+        public T Invoke<T>(Func<T> function)
+        {
+            var result = default(T);
+            Invoke(() => { result = function(); });
+            return result;
+        }
+
+        private void Loop()
+        {
+            SynchronizationContext.SetSynchronizationContext(new MainThreadContext(this));
+            while (true)
+            {
+                Action action;
+                lock (gate)
+                {
+                    running = false;
+                    while (queue.Count == 0 || queue[0].Due > clock.ElapsedMilliseconds)
+                        Monitor.Wait(gate, queue.Count == 0 ? Timeout.Infinite : (int)Math.Max(1, queue[0].Due - clock.ElapsedMilliseconds));
+                    action = queue[0].Action;
+                    queue.RemoveAt(0);
+                    running = true;
+                }
+
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    lock (gate) uncaught.Add(e);
+                    Android.Util.Log.Error("AndroidRuntime", "FATAL EXCEPTION: main\n" + e);
+                }
+            }
+        }
+
+        private sealed class MainThreadContext : SynchronizationContext
+        {
+            private readonly Looper looper;
+
+            public MainThreadContext(Looper looper) { this.looper = looper; }
+
+            public override void Post(SendOrPostCallback d, object state) => looper.Enqueue(looper, () => d(state), 0);
+            public override void Send(SendOrPostCallback d, object state) => looper.Invoke(() => d(state));
+            public override SynchronizationContext CreateCopy() => this;
+        }
     }
 
     public static class Build

@@ -347,10 +347,10 @@ namespace Android.Views
         public T FindViewById<T>(int id) where T : View => ViewStore.Get<T>(children, id, Context);
         public View FindViewById(int id) => FindViewById<View>(id);
 
-        public bool Post(Action action) { action(); return true; }
-        public bool RemoveCallbacks(Action action) => false;
+        public bool Post(Action action) { Looper.MainLooper.Enqueue(this, action, 0); return true; }
+        public bool RemoveCallbacks(Action action) { Looper.MainLooper.Remove(this, action); return true; }
         public virtual void ForceLayout() { }
-        public bool PostDelayed(Action action, long delayMillis) { action(); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { Looper.MainLooper.Enqueue(this, action, delayMillis); return true; }
 
         public static View Inflate(Context context, int resource, ViewGroup root) => LayoutInflater.From(context).Inflate(resource, root);
         public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref lastGeneratedId);
