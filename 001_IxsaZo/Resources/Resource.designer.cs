@@ -3,6 +3,7 @@
 // (Debian aapt). Do not edit; run the script again.
 // </auto-generated>
 #pragma warning disable 1591
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("IxsaZo.Resource", IsApplication = true)]
 namespace IxsaZo
 {
     public partial class Resource

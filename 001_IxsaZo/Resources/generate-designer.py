@@ -75,6 +75,7 @@ def render(classes):
              '// (Debian aapt). Do not edit; run the script again.',
              '// </auto-generated>',
              '#pragma warning disable 1591',
+             f'[assembly: global::Android.Runtime.ResourceDesignerAttribute("{NAMESPACE}.Resource", IsApplication = true)]',
              f'namespace {NAMESPACE}',
              '{',
              '    public partial class Resource',

@@ -25,6 +25,7 @@ namespace IxsaZo.Start
 
         private static readonly Assembly AppAssembly = typeof(IxsaZo.Android.Application).Assembly;
 
+        private readonly Instrumentation instrumentation = new Instrumentation();
         private readonly Action<string> print;
         private int handledIntents;
         private int handledBindings;
@@ -90,6 +91,11 @@ namespace IxsaZo.Start
                     Looper.MainLooper.Invoke(() => Bind(binding.Intent, binding.Connection));
                     lastIntentAt = DateTime.UtcNow;
                 }
+                else if (Looper.MainLooper.Invoke(() => TopActivity() is Activity top && !top.IsResumed))
+                {
+                    Looper.MainLooper.Invoke(ResumeTop);
+                    lastIntentAt = DateTime.UtcNow;
+                }
                 else
                 {
                     Thread.Sleep(50);
@@ -123,24 +129,54 @@ namespace IxsaZo.Start
 
         private Activity StartActivity(Type type, Intent intent)
         {
-            var running = Activities.LastOrDefault(activity => activity.GetType() == type && !activity.IsFinishing);
+            var top = TopActivity();
+            var running = global::Android.App.Activity.Running.LastOrDefault(activity => activity.GetType() == type && !activity.IsFinishing);
             if (running != null && type.GetCustomAttribute<ActivityAttribute>()?.LaunchMode == LaunchMode.SingleTask)
             {
                 print($"host: new intent for the running {type.Name}{Describe(intent)}");
-                Call(running, "OnNewIntent", intent);
-                Call(running, "OnResume");
+                foreach (var above in global::Android.App.Activity.Running.SkipWhile(activity => activity != running).Skip(1)) above.Finish();
+                if (running.IsResumed) instrumentation.CallActivityOnPause(running);
+                instrumentation.CallActivityOnNewIntent(running, intent);
+                Resume(running);
                 return running;
             }
 
             print($"host: starting activity {type.Name}{Describe(intent)}");
+            if (top != null && top.IsResumed) instrumentation.CallActivityOnPause(top);
             var started = (Activity)Activator.CreateInstance(type);
             started.Intent = intent;
             Activities.Add(started);
-            Call(started, "OnCreate", (Bundle)null);
-            Call(started, "OnStart");
-            Call(started, "OnResume");
+            instrumentation.CallActivityOnCreate(started, null);
+            Resume(started);
+            if (top != null && !top.IsFinishing && !top.IsResumed) instrumentation.CallActivityOnStop(top);
             return started;
         }
+
+        /// <summary>
+        /// Brings the activity on top to the front, as Android does when the one above it finishes.
+        /// </summary>
+        private void ResumeTop()
+        {
+            var top = TopActivity();
+            if (top != null && !top.IsResumed)
+            {
+                print($"host: back to {top.GetType().Name}");
+                Resume(top);
+            }
+        }
+
+        private void Resume(Activity activity)
+        {
+            if (activity.IsFinishing) return;
+            if (!activity.IsStarted)
+            {
+                if (activity.IsStopped) instrumentation.CallActivityOnRestart(activity);
+                else instrumentation.CallActivityOnStart(activity);
+            }
+            if (!activity.IsFinishing) instrumentation.CallActivityOnResume(activity);
+        }
+
+        private static Activity TopActivity() => global::Android.App.Activity.Running.LastOrDefault(activity => !activity.IsFinishing);
 
         private void StartService(Type type, Intent intent)
         {
@@ -181,13 +217,6 @@ namespace IxsaZo.Start
         /// The app's class that the intent names; null for an intent to outside the app.
         /// </summary>
         private static Type AppType(Intent intent) => intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
-
-        private static void Call(Activity activity, string method, params object[] arguments)
-        {
-            var types = arguments.Select(argument => argument?.GetType() ?? typeof(Bundle)).ToArray();
-            var lifecycleMethod = typeof(Activity).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, types, null);
-            lifecycleMethod.Invoke(activity, arguments);
-        }
 
         private static string Describe(Intent intent)
         {

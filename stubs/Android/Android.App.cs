@@ -1,10 +1,14 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
 // BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
-// posted until it is cancelled; an activity started for a result hands its result to the one that
-// asked when it finishes; RunOnUiThread runs its action; FindViewById<T> hands out a view of the
-// asked type; an activity's or dialog's window is a plain object; a PendingIntent keeps the intent it
-// sends, and the alarms set are recorded in AlarmManager.SetAlarms.
+// posted until it is cancelled. An activity runs its lifecycle as Instrumentation calls it (the host)
+// and its fragments follow; Finish runs what is left of it (OnPause, OnStop, OnDestroy) on the main
+// thread and hands its result to the activity that asked; back finishes it; when it resumes, its
+// options menu is built from Resources/menu. RunOnUiThread runs its action on the main thread. Its
+// content view is inflated from Resources/layout into its window, where FindViewById finds views.
+// Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title, message,
+// items and buttons. A PendingIntent keeps the intent it sends, and the alarms set are recorded in
+// AlarmManager.SetAlarms.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -82,14 +86,33 @@ namespace Android.App
 
     public class Activity : ContextThemeWrapper
     {
+        private enum Lifecycle { Initial, Created, Started, Resumed, Destroyed }
+
         private static readonly Dictionary<Intent, (Activity Caller, int RequestCode)> resultRequests = new Dictionary<Intent, (Activity, int)>();
-        private readonly Dictionary<int, View> views = new Dictionary<int, View>();
+        private static readonly List<Activity> running = new List<Activity>();
         private PlainWindow window;
         private Result resultCode = Result.Canceled;
         private Intent resultData;
+        private Lifecycle lifecycle;
+        private IMenu optionsMenu;
 
         public Activity() { }
         protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        /// <summary>
+        /// The activities created and not yet destroyed, in the order created (host side).
+        /// </summary>
+        public static IReadOnlyList<Activity> Running { get { lock (running) return running.ToArray(); } }
+
+        /// <summary>
+        /// True from OnResume until OnPause (host side).
+        /// </summary>
+        public bool IsResumed => lifecycle == Lifecycle.Resumed;
+
+        /// <summary>
+        /// The options menu built when the activity last resumed or invalidated it (host side).
+        /// </summary>
+        public IMenu OptionsMenu => optionsMenu;
 
         public Application Application => Application.Context as Application;
         public virtual Intent Intent { get; set; }
@@ -97,11 +120,11 @@ namespace Android.App
         public IWindowManager WindowManager => (PlainWindow)Window;
         public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
-        public bool IsDestroyed => false;
+        public bool IsDestroyed => lifecycle == Lifecycle.Destroyed;
         public ComponentName ComponentName => new ComponentName(this, GetType());
         public FragmentManager FragmentManager { get; } = new FragmentManager();
 
-        public T FindViewById<T>(int id) where T : View => ViewStore.Get<T>(views, id, this);
+        public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
         public View FindViewById(int id) => FindViewById<View>(id);
 
         public void RunOnUiThread(Action action)
@@ -110,19 +133,38 @@ namespace Android.App
             else Looper.MainLooper.Enqueue(this, action, 0);
         }
 
-        public virtual void SetContentView(int layoutResID) { }
-        public virtual void SetContentView(View view) { }
+        public virtual void SetContentView(int layoutResID)
+        {
+            ((PlainWindow)Window).Content.RemoveAllViews();
+            LayoutInflater.Inflate(layoutResID, ((PlainWindow)Window).Content);
+        }
+        public virtual void SetContentView(View view) => ((PlainWindow)Window).SetContentView(view);
         public bool IsFinishing { get; private set; }
+
+        /// <summary>
+        /// Hands the result to the activity that asked for it, then, on the main thread, runs
+        /// OnPause, OnStop and OnDestroy as far as the activity got.
+        /// </summary>
         public virtual void Finish()
         {
+            if (IsFinishing) return;
             IsFinishing = true;
+            Looper.MainLooper.Enqueue(this, () =>
+            {
+                if (lifecycle == Lifecycle.Resumed) PerformPause();
+                if (lifecycle == Lifecycle.Started) PerformStop();
+                if (lifecycle == Lifecycle.Created) PerformDestroy();
+            }, 0);
             (Activity Caller, int RequestCode) request;
             lock (resultRequests)
                 if (Intent == null || !resultRequests.Remove(Intent, out request)) return;
             request.Caller.OnActivityResult(request.RequestCode, resultCode, resultData);
         }
-        public virtual void FinishAffinity() => IsFinishing = true;
-        public virtual void FinishAndRemoveTask() => IsFinishing = true;
+        public virtual void FinishAffinity()
+        {
+            foreach (var activity in Running) activity.Finish();
+        }
+        public virtual void FinishAndRemoveTask() => Finish();
         public void SetResult([GeneratedEnum] Result resultCode) => this.resultCode = resultCode;
         public void SetResult([GeneratedEnum] Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
         public virtual void StartActivityForResult(Intent intent, int requestCode)
@@ -132,7 +174,11 @@ namespace Android.App
         }
         public virtual void StartIntentSenderForResult(IntentSender intent, int requestCode, Intent fillInIntent, [GeneratedEnum] ActivityFlags flagsMask, [GeneratedEnum] ActivityFlags flagsValues, int extraFlags) { }
         public virtual void OverridePendingTransition(int enterAnim, int exitAnim) { }
-        public virtual void InvalidateOptionsMenu() { }
+
+        /// <summary>
+        /// Builds the options menu anew, on the main thread, if the activity is resumed.
+        /// </summary>
+        public virtual void InvalidateOptionsMenu() => Looper.MainLooper.Enqueue(this, () => { if (IsResumed) BuildOptionsMenu(); }, 0);
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -146,12 +192,115 @@ namespace Android.App
         protected virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
         protected virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
-        public virtual void OnBackPressed() { }
-        public virtual bool OnCreateOptionsMenu(IMenu menu) => false;
+        public virtual void OnBackPressed() => Finish();
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
+        public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+
+        /// <summary>
+        /// A menu item picked: the activity's OnOptionsItemSelected, then its fragments'.
+        /// </summary>
+        public virtual bool OnMenuItemSelected(int featureId, IMenuItem item) => OnOptionsItemSelected(item) || DispatchOptionsItemSelected(item);
         public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
         public virtual bool OnKeyUp([GeneratedEnum] Keycode keyCode, KeyEvent e) => false;
         public virtual bool DispatchKeyEvent(KeyEvent e) => false;
+
+        internal virtual void DispatchFragmentsState(int state) { }
+        internal virtual bool DispatchCreateOptionsMenu(IMenu menu) => false;
+        internal virtual void DispatchPrepareOptionsMenu(IMenu menu) { }
+        internal virtual bool DispatchOptionsItemSelected(IMenuItem item) => false;
+
+        internal void PerformCreate(Bundle savedInstanceState)
+        {
+            lock (running) running.Add(this);
+            DispatchFragmentsState(1);
+            OnCreate(savedInstanceState);
+            lifecycle = Lifecycle.Created;
+            OnPostCreate(savedInstanceState);
+        }
+
+        internal void PerformRestart()
+        {
+            OnRestart();
+            PerformStart();
+        }
+
+        internal void PerformStart()
+        {
+            IsStopped = false;
+            DispatchFragmentsState(2);
+            OnStart();
+            DispatchFragmentsState(3);
+            lifecycle = Lifecycle.Started;
+        }
+
+        internal void PerformResume()
+        {
+            OnResume();
+            DispatchFragmentsState(4);
+            lifecycle = Lifecycle.Resumed;
+            BuildOptionsMenu();
+        }
+
+        internal void PerformPause()
+        {
+            DispatchFragmentsState(3);
+            OnPause();
+            lifecycle = Lifecycle.Started;
+        }
+
+        internal void PerformStop()
+        {
+            DispatchFragmentsState(2);
+            OnStop();
+            lifecycle = Lifecycle.Created;
+            IsStopped = true;
+        }
+
+        internal void PerformDestroy()
+        {
+            DispatchFragmentsState(0);
+            OnDestroy();
+            lifecycle = Lifecycle.Destroyed;
+            lock (running) running.Remove(this);
+        }
+
+        internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+
+        /// <summary>
+        /// True from OnStart until OnStop; stopped, from OnStop until it starts again (host side).
+        /// </summary>
+        public bool IsStarted => lifecycle == Lifecycle.Started || lifecycle == Lifecycle.Resumed;
+        public bool IsStopped { get; private set; }
+
+        private void BuildOptionsMenu()
+        {
+            var menu = new PlainMenu();
+            var show = OnCreateOptionsMenu(menu);
+            show |= DispatchCreateOptionsMenu(menu);
+            if (show)
+            {
+                OnPrepareOptionsMenu(menu);
+                DispatchPrepareOptionsMenu(menu);
+            }
+            optionsMenu = show ? menu : null;
+        }
+    }
+
+    /// <summary>
+    /// The system's calls into an activity's lifecycle (host side), as Android's Instrumentation
+    /// makes them.
+    /// </summary>
+    public class Instrumentation : Java.Lang.Object
+    {
+        public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.PerformCreate(icicle);
+        public void CallActivityOnStart(Activity activity) => activity.PerformStart();
+        public void CallActivityOnRestart(Activity activity) => activity.PerformRestart();
+        public void CallActivityOnResume(Activity activity) => activity.PerformResume();
+        public void CallActivityOnPause(Activity activity) => activity.PerformPause();
+        public void CallActivityOnStop(Activity activity) => activity.PerformStop();
+        public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
+        public void CallActivityOnNewIntent(Activity activity, Intent intent) => activity.PerformNewIntent(intent);
     }
 
     public abstract class Service : ContextWrapper
@@ -186,35 +335,91 @@ namespace Android.App
         Retry = 2
     }
 
+    /// <summary>
+    /// A dialog runs OnCreate when first shown and OnStart each time; while shown it is in Shown
+    /// (host side). Dismiss (or Cancel, which first tells the cancel listeners) hides it and tells the
+    /// dismiss listeners, once per showing.
+    /// </summary>
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
-        private readonly Dictionary<int, View> views = new Dictionary<int, View>();
+        private static readonly List<Dialog> shown = new List<Dialog>();
         private PlainWindow window;
+        private bool created;
+        private IDialogInterfaceOnCancelListener cancelListener;
+        private IDialogInterfaceOnDismissListener dismissListener;
 
         public Dialog(Context context) { Context = context; }
         public Dialog(Context context, int themeResId) : this(context) { }
         protected Dialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        /// <summary>
+        /// The dialogs on screen, in the order shown (host side).
+        /// </summary>
+        public static IReadOnlyList<Dialog> Shown { get { lock (shown) return shown.ToArray(); } }
+
         public Context Context { get; }
         public Window Window => window ?? (window = new PlainWindow(Context));
-        public bool IsShowing => false;
+        public bool IsShowing { get; private set; }
+        public bool Cancelable { get; private set; } = true;
+
+        /// <summary>
+        /// The view set as the dialog's content (host side).
+        /// </summary>
+        public View ContentView { get; private set; }
 
         public event EventHandler CancelEvent;
         public event EventHandler DismissEvent;
         public event EventHandler ShowEvent;
         public event EventHandler<DialogKeyEventArgs> KeyPress;
 
-        public T FindViewById<T>(int id) where T : View => ViewStore.Get<T>(views, id, Context);
+        public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
 
-        public virtual void Show() { }
+        public virtual void Show()
+        {
+            if (IsShowing) return;
+            if (!created)
+            {
+                created = true;
+                OnCreate(null);
+            }
+            IsShowing = true;
+            lock (shown) shown.Add(this);
+            OnStart();
+            ShowEvent?.Invoke(this, EventArgs.Empty);
+        }
+
         public virtual void Hide() { }
-        public virtual void Dismiss() { }
-        public virtual void Cancel() { }
+
+        public virtual void Dismiss()
+        {
+            if (!IsShowing) return;
+            IsShowing = false;
+            lock (shown) shown.Remove(this);
+            OnStop();
+            DismissEvent?.Invoke(this, EventArgs.Empty);
+            dismissListener?.OnDismiss(this);
+        }
+
+        public virtual void Cancel()
+        {
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            cancelListener?.OnCancel(this);
+            Dismiss();
+        }
+
         public bool RequestWindowFeature(int featureId) => false;
-        public virtual void SetCancelable(bool flag) { }
+        public virtual void SetCancelable(bool flag) => Cancelable = flag;
         public virtual void SetCanceledOnTouchOutside(bool cancel) { }
-        public virtual void SetContentView(View view) { }
+        public virtual void SetContentView(View view)
+        {
+            ContentView = view;
+            ((PlainWindow)Window).SetContentView(view);
+        }
+        public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
+        public void SetOnDismissListener(IDialogInterfaceOnDismissListener listener) => dismissListener = listener;
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
+        protected virtual void OnStop() { }
         public virtual bool DispatchKeyEvent(KeyEvent e) => false;
     }
 
@@ -233,32 +438,109 @@ namespace Android.App
         Positive = -1
     }
 
+    /// <summary>
+    /// What an alert dialog's builder is given (title, message, view, items and buttons), and the
+    /// buttons and item list that raise the app's handlers and dismiss the dialog.
+    /// </summary>
+    internal sealed class AlertParams
+    {
+        private readonly Dictionary<int, (string Text, EventHandler<DialogClickEventArgs> Handler)> buttons = new Dictionary<int, (string, EventHandler<DialogClickEventArgs>)>();
+        private readonly Dictionary<int, Android.Widget.Button> buttonViews = new Dictionary<int, Android.Widget.Button>();
+        private Android.Widget.ListView listView;
+
+        public string Title;
+        public string Message;
+        public View View;
+        public string[] Items;
+        public EventHandler<DialogClickEventArgs> ItemsHandler;
+        public bool Cancelable = true;
+        public IDialogInterfaceOnCancelListener CancelListener;
+
+        public void SetButton(int which, string text, EventHandler<DialogClickEventArgs> handler) => buttons[which] = (text, handler);
+
+        public void Apply(Dialog dialog)
+        {
+            if (View != null) dialog.SetContentView(View);
+            dialog.SetCancelable(Cancelable);
+            if (CancelListener != null) dialog.SetOnCancelListener(CancelListener);
+        }
+
+        public Android.Widget.Button GetButton(Dialog dialog, int which)
+        {
+            if (!buttons.TryGetValue(which, out var button)) return null;
+            if (!buttonViews.TryGetValue(which, out var view))
+            {
+                view = new Android.Widget.Button(dialog.Context) { Text = button.Text };
+                view.Click += (sender, args) =>
+                {
+                    button.Handler?.Invoke(dialog, new DialogClickEventArgs(which));
+                    dialog.Dismiss();
+                };
+                buttonViews[which] = view;
+            }
+            return view;
+        }
+
+        public Android.Widget.ListView GetListView(Dialog dialog)
+        {
+            if (Items == null) return null;
+            if (listView == null)
+            {
+                listView = new Android.Widget.ListView(dialog.Context);
+                listView.ItemClick += (sender, args) =>
+                {
+                    ItemsHandler?.Invoke(dialog, new DialogClickEventArgs(args.Position));
+                    dialog.Dismiss();
+                };
+            }
+            return listView;
+        }
+    }
+
     public class AlertDialog : Dialog
     {
+        internal AlertParams Params = new AlertParams();
+
         public AlertDialog(Context context) : base(context) { }
         protected AlertDialog(Context context, int themeResId) : base(context, themeResId) { }
         protected AlertDialog(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public void SetTitle(int titleId) { }
-        public void SetTitle(string title) { }
-        public void SetMessage(string message) { }
-        public void SetView(View view) { }
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) { }
+        /// <summary>
+        /// The title and message shown, and the items listed (host side).
+        /// </summary>
+        public string Title => Params.Title;
+        public string Message => Params.Message;
+        public IReadOnlyList<string> Items => Params.Items;
+
+        public Android.Widget.ListView ListView => Params.GetListView(this);
+        public Android.Widget.Button GetButton(int whichButton) => Params.GetButton(this, whichButton);
+        public void SetTitle(int titleId) => Params.Title = Context.Resources.GetString(titleId);
+        public void SetTitle(string title) => Params.Title = title;
+        public void SetMessage(string message) => Params.Message = message;
+        public void SetView(View view) { Params.View = view; SetContentView(view); }
+        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => Params.SetButton(whichButton, text, handler);
 
         public class Builder : Java.Lang.Object
         {
+            private readonly AlertParams alert = new AlertParams();
+
             public Builder(Context context) { Context = context; }
             public Builder(Context context, int themeResId) : this(context) { }
             public Context Context { get; }
-            public Builder SetTitle(int titleId) => this;
-            public Builder SetTitle(string title) => this;
-            public Builder SetMessage(string message) => this;
-            public Builder SetView(View view) => this;
-            public Builder SetCancelable(bool cancelable) => this;
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public virtual AlertDialog Create() => new AlertDialog(Context);
+            public Builder SetTitle(int titleId) { alert.Title = Context.Resources.GetString(titleId); return this; }
+            public Builder SetTitle(string title) { alert.Title = title; return this; }
+            public Builder SetMessage(string message) { alert.Message = message; return this; }
+            public Builder SetView(View view) { alert.View = view; return this; }
+            public Builder SetCancelable(bool cancelable) { alert.Cancelable = cancelable; return this; }
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { alert.Items = items; alert.ItemsHandler = handler; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { alert.SetButton((int)DialogButtonType.Positive, text, handler); return this; }
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { alert.SetButton((int)DialogButtonType.Negative, text, handler); return this; }
+            public virtual AlertDialog Create()
+            {
+                var dialog = new AlertDialog(Context) { Params = alert };
+                alert.Apply(dialog);
+                return dialog;
+            }
             public virtual AlertDialog Show() { var dialog = Create(); dialog.Show(); return dialog; }
         }
     }

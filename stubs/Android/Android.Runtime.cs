@@ -30,6 +30,17 @@ namespace Android.Runtime
         public bool DoNotGenerateAcw { get; set; }
     }
 
+    /// <summary>
+    /// Names an assembly's Resource class (the app's is the one with IsApplication).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ResourceDesignerAttribute : Attribute
+    {
+        public ResourceDesignerAttribute(string fullName) { FullName = fullName; }
+        public string FullName { get; }
+        public bool IsApplication { get; set; }
+    }
+
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute
     {

@@ -37,7 +37,7 @@ namespace Android.Util
     public class TypedValue : Java.Lang.Object
     {
         public int Data { get; set; }
-        public float Float => 0;
+        public float Float { get; set; }
 
         public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => value;
         public static int ComplexToDimensionPixelSize(int data, DisplayMetrics metrics) => 0;

@@ -1,9 +1,11 @@
-// Stand-in for Mono.Android's Android.Views namespace, plain bodies. FindViewById<T> hands out a view of
-// the asked type (made with its (Context) constructor, once per id, then kept); LayoutInflater.Inflate
-// hands out a FrameLayout per layout id; Post runs its action; an activity's window and window manager
-// are plain objects.
+// Stand-in for Mono.Android's Android.Views namespace, plain bodies. LayoutInflater builds the app's
+// layouts from Resources/layout, and FindViewById finds a view in a view's tree (null for an id the
+// tree lacks); a view group gives its children layout params of its own kind; MenuInflater fills
+// menus from Resources/menu; Post and PostDelayed queue their action on the main thread; an
+// activity's window and window manager are plain objects.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
@@ -116,6 +118,8 @@ namespace Android.Views
     {
         void Clear();
         IMenuItem FindItem(int id);
+        IMenuItem GetItem(int index);
+        int Size();
     }
 
     public interface IMenuItem : IJavaObject
@@ -158,36 +162,80 @@ namespace Android.Views
     }
 
     /// <summary>
-    /// The menu the host hands out (a popup menu's): it finds a plain item for any id.
+    /// A menu as MenuInflater fills it from the app's Resources/menu.
     /// </summary>
     internal sealed class PlainMenu : Java.Lang.Object, IContextMenu
     {
-        private readonly Dictionary<int, IMenuItem> items = new Dictionary<int, IMenuItem>();
-        public void Clear() => items.Clear();
-        public IMenuItem FindItem(int id) { lock (items) return items.TryGetValue(id, out var item) ? item : items[id] = new PlainMenuItem(id); }
+        private readonly List<PlainMenuItem> items = new List<PlainMenuItem>();
+        public void Add(PlainMenuItem item) { lock (items) items.Add(item); }
+        public void Clear() { lock (items) items.Clear(); }
+        public IMenuItem FindItem(int id) { lock (items) return items.Find(item => item.ItemId == id); }
+        public int Size() { lock (items) return items.Count; }
+        public IMenuItem GetItem(int index) { lock (items) return items[index]; }
     }
 
     internal sealed class PlainMenuItem : Java.Lang.Object, IMenuItem
     {
-        public PlainMenuItem(int id) { ItemId = id; }
+        private readonly Context context;
+        public PlainMenuItem(Context context, int id) { this.context = context; ItemId = id; }
         public int ItemId { get; }
+        public string Title { get; private set; }
+        public View ActionView { get; set; }
+        public ActionProvider ActionProvider { get; set; }
         public Drawable Icon => null;
         public bool IsChecked { get; private set; }
         public bool IsVisible { get; private set; } = true;
-        public bool CollapseActionView() => false;
-        public bool ExpandActionView() => false;
+        public bool IsActionViewExpanded { get; private set; }
+        public Android.Support.V4.View.MenuItemCompat.IOnActionExpandListener ExpandListener { get; set; }
+        public bool CollapseActionView()
+        {
+            if (!IsActionViewExpanded || ExpandListener?.OnMenuItemActionCollapse(this) == false) return false;
+            IsActionViewExpanded = false;
+            return true;
+        }
+        public bool ExpandActionView()
+        {
+            if (IsActionViewExpanded || ActionView == null || ExpandListener?.OnMenuItemActionExpand(this) == false) return false;
+            IsActionViewExpanded = true;
+            return true;
+        }
         public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
         public IMenuItem SetEnabled(bool enabled) => this;
         public IMenuItem SetIcon(int iconRes) => this;
-        public IMenuItem SetTitle(int title) => this;
-        public IMenuItem SetTitle(string title) => this;
+        public IMenuItem SetTitle(int title) { Title = context.Resources.GetString(title); return this; }
+        public IMenuItem SetTitle(string title) { Title = title; return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
     }
 
+    /// <summary>
+    /// Fills a menu with the items of a menu file of the app's Resources/menu: their ids, titles,
+    /// visibility, and their action view or provider made from its class.
+    /// </summary>
     public class MenuInflater : Java.Lang.Object
     {
-        public MenuInflater(Context context) { }
-        public virtual void Inflate(int menuRes, IMenu menu) { }
+        private readonly Context context;
+
+        public MenuInflater(Context context) { this.context = context; }
+
+        public virtual void Inflate(int menuRes, IMenu menu)
+        {
+            var file = ResourceTable.File(menuRes);
+            if (file == null || !(menu is PlainMenu plain)) return;
+            foreach (var element in System.Xml.Linq.XDocument.Load(file).Descendants("item"))
+            {
+                string Attribute(string name) => element.Attributes().FirstOrDefault(a => a.Name.LocalName == name)?.Value;
+                var item = new PlainMenuItem(context, ResourceTable.Reference(Attribute("id")));
+                var title = Attribute("title");
+                var titleId = ResourceTable.Reference(title);
+                item.SetTitle(titleId != 0 ? context.Resources.GetString(titleId) : title);
+                item.SetVisible(Attribute("visible") != "false");
+                if (Attribute("actionViewClass") is string viewClass)
+                    item.ActionView = (View)Activator.CreateInstance(JavaTypes.Find(viewClass), context);
+                if (Attribute("actionProviderClass") is string providerClass)
+                    item.ActionProvider = (ActionProvider)Activator.CreateInstance(JavaTypes.Find(providerClass), context);
+                plain.Add(item);
+            }
+        }
     }
 
     public class KeyEvent : Java.Lang.Object, IParcelable
@@ -251,13 +299,30 @@ namespace Android.Views
     }
 
     /// <summary>
-    /// The window an activity or dialog hands out: it keeps its attributes and its decor view.
+    /// The window an activity or dialog hands out: it keeps its attributes and its decor view, whose
+    /// content frame holds the content view.
     /// </summary>
     internal sealed class PlainWindow : Window, IWindowManager
     {
-        private readonly View decorView;
-        public PlainWindow(Context context) { decorView = new Android.Widget.FrameLayout(context); }
+        private readonly Android.Widget.FrameLayout decorView;
+        public PlainWindow(Context context)
+        {
+            decorView = new Android.Widget.FrameLayout(context);
+            Content = new Android.Widget.FrameLayout(context) { Id = Android.Resource.Id.Content };
+            decorView.AddView(Content);
+        }
         public override View DecorView => decorView;
+
+        /// <summary>
+        /// The frame that holds the activity's or dialog's content view.
+        /// </summary>
+        public Android.Widget.FrameLayout Content { get; }
+
+        public void SetContentView(View view)
+        {
+            Content.RemoveAllViews();
+            if (view != null) Content.AddView(view);
+        }
         public Display DefaultDisplay { get; } = new Display();
         public override void SetBackgroundDrawable(Drawable drawable) { }
         public override void SetSoftInputMode(SoftInput mode) { }
@@ -287,7 +352,6 @@ namespace Android.Views
 
     public class View : Java.Lang.Object
     {
-        private readonly Dictionary<int, View> children = new Dictionary<int, View>();
         private readonly Dictionary<int, Java.Lang.Object> tags = new Dictionary<int, Java.Lang.Object>();
         private static int lastGeneratedId;
 
@@ -311,7 +375,7 @@ namespace Android.Views
         public virtual bool HasFocus { get; }
         public virtual bool SoundEffectsEnabled { get; set; }
         public virtual string ContentDescription { get; set; }
-        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+        public virtual ViewGroup.LayoutParams LayoutParameters { get; set; } = new ViewGroup.MarginLayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
         public virtual float ScaleX { get; set; } = 1f;
         public virtual float ScaleY { get; set; } = 1f;
         public virtual float TranslationX { get; set; }
@@ -329,7 +393,7 @@ namespace Android.Views
         public int PaddingRight { get; private set; }
         public virtual int ScrollY { get; }
         public IViewParent Parent { get; internal set; }
-        public View RootView => this;
+        public View RootView => Parent is View parent ? parent.RootView : this;
         public ViewTreeObserver ViewTreeObserver { get; } = new ViewTreeObserver();
         public IBinder WindowToken => null;
         protected virtual int SuggestedMinimumHeight => 0;
@@ -344,8 +408,13 @@ namespace Android.Views
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<LayoutChangeEventArgs> LayoutChange;
 
-        public T FindViewById<T>(int id) where T : View => ViewStore.Get<T>(children, id, Context);
-        public View FindViewById(int id) => FindViewById<View>(id);
+        /// <summary>
+        /// The view with the id in this view's tree (itself first, then its children's trees in
+        /// order); null if there is none.
+        /// </summary>
+        public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
+        public View FindViewById(int id) => FindViewTraversal(id);
+        internal virtual View FindViewTraversal(int id) => id != 0 && Id == id ? this : null;
 
         public bool Post(Action action) { Looper.MainLooper.Enqueue(this, action, 0); return true; }
         public bool RemoveCallbacks(Action action) { Looper.MainLooper.Remove(this, action); return true; }
@@ -467,9 +536,39 @@ namespace Android.Views
 
         public int ChildCount => views.Count;
         public View GetChildAt(int index) => index >= 0 && index < views.Count ? views[index] : null;
-        public virtual void AddView(View child) { views.Add(child); child.Parent = this; }
-        public virtual void RemoveView(View view) { views.Remove(view); }
-        public virtual void RemoveAllViews() { views.Clear(); }
+
+        /// <summary>
+        /// Adds the child, its layout params made this group's kind if they are not.
+        /// </summary>
+        public virtual void AddView(View child)
+        {
+            var layoutParams = child.LayoutParameters;
+            if (layoutParams == null || !CheckLayoutParams(layoutParams)) child.LayoutParameters = GenerateLayoutParams(layoutParams ?? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent));
+            views.Add(child);
+            child.Parent = this;
+        }
+        public virtual void RemoveView(View view)
+        {
+            if (views.Remove(view)) view.Parent = null;
+        }
+        public virtual void RemoveAllViews()
+        {
+            foreach (var view in views) view.Parent = null;
+            views.Clear();
+        }
+
+        /// <summary>
+        /// Layout params of this group's kind, of the given ones' size.
+        /// </summary>
+        protected internal virtual LayoutParams GenerateLayoutParams(LayoutParams p) => new MarginLayoutParams(p.Width, p.Height);
+        protected internal virtual bool CheckLayoutParams(LayoutParams p) => p is MarginLayoutParams;
+
+        internal override View FindViewTraversal(int id)
+        {
+            var found = base.FindViewTraversal(id);
+            for (var index = 0; found == null && index < views.Count; index++) found = views[index].FindViewTraversal(id);
+            return found;
+        }
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 
         public class LayoutParams : Java.Lang.Object
@@ -492,9 +591,15 @@ namespace Android.Views
         }
     }
 
+    /// <summary>
+    /// Builds a layout of the app's Resources/layout: each element a view of the named type (the
+    /// app's own views by their registered names, Android's and the libraries' by their Java names),
+    /// made with its (Context, IAttributeSet) constructor, or (Context); with its id, text and
+    /// visibility, its size in the layout params of its parent's kind, nested as written.
+    /// </summary>
     public class LayoutInflater : Java.Lang.Object
     {
-        private readonly Dictionary<int, View> inflated = new Dictionary<int, View>();
+        private static readonly string[] Prefixes = { "android.widget.", "android.view.", "android.webkit." };
 
         public LayoutInflater(Context context) { Context = context; }
         public Context Context { get; }
@@ -504,30 +609,70 @@ namespace Android.Views
 
         public virtual LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(newContext);
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
-        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => ViewStore.Get<Android.Widget.FrameLayout>(inflated, resource, Context);
-    }
 
-    /// <summary>
-    /// The views the host hands out: one per id and owner, made with the view's (Context) constructor
-    /// (or (Context, IAttributeSet) with no attributes, for views that have only that one).
-    /// </summary>
-    internal static class ViewStore
-    {
-        public static T Get<T>(Dictionary<int, View> views, int id, Context context) where T : View
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
-            lock (views)
+            var file = ResourceTable.File(resource) ?? throw new Resources.NotFoundException("Resource ID #0x" + resource.ToString("x"));
+            var element = System.Xml.Linq.XDocument.Load(file).Root;
+            var view = Create(element, root);
+            if (root == null) return view;
+            if (!attachToRoot) return view;
+            root.AddView(view);
+            return root;
+        }
+
+        private View Create(System.Xml.Linq.XElement element, ViewGroup parent)
+        {
+            string Attribute(string name) => element.Attributes().FirstOrDefault(a => a.Name.LocalName == name)?.Value;
+            var name = element.Name.LocalName;
+            var type = name.Contains('.') ? JavaTypes.Find(name) : Prefixes.Select(prefix => JavaTypes.Find(prefix + name)).FirstOrDefault(found => found != null);
+            if (type == null) throw new InflateException("Binary XML file: Error inflating class " + name);
+            var attributes = new XmlAttributeSet(element);
+            var view = (View)(type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) }) != null
+                ? Activator.CreateInstance(type, Context, attributes)
+                : Activator.CreateInstance(type, Context));
+            view.Id = ResourceTable.Reference(Attribute("id"));
+            var width = Size(Attribute("layout_width"));
+            var height = Size(Attribute("layout_height"));
+            var layoutParams = new ViewGroup.MarginLayoutParams(width, height);
+            view.LayoutParameters = parent != null ? parent.GenerateLayoutParams(layoutParams) : layoutParams;
+            view.Visibility = Attribute("visibility") switch { "gone" => ViewStates.Gone, "invisible" => ViewStates.Invisible, _ => view.Visibility };
+            if (view is Android.Widget.TextView text && Attribute("text") is string value)
             {
-                if (views.TryGetValue(id, out var view) && view is T found)
-                    return found;
-                var type = typeof(T).IsAbstract ? typeof(Android.Widget.FrameLayout) : typeof(T);
-                context = context ?? Android.App.Application.Context;
-                var made = (T)(type.GetConstructor(new[] { typeof(Context) }) != null
-                    ? Activator.CreateInstance(type, context)
-                    : Activator.CreateInstance(type, context, null));
-                made.Id = id;
-                views[id] = made;
-                return made;
+                var textId = ResourceTable.Reference(value);
+                text.Text = textId != 0 ? Context.Resources.GetString(textId) : value;
+            }
+            if (view is ViewGroup group)
+                foreach (var child in element.Elements()) group.AddView(Create(child, group));
+            return view;
+        }
+
+        private int Size(string size)
+        {
+            switch (size)
+            {
+                case null:
+                case "wrap_content": return ViewGroup.LayoutParams.WrapContent;
+                case "match_parent":
+                case "fill_parent": return ViewGroup.LayoutParams.MatchParent;
+                default:
+                    var id = ResourceTable.Reference(size);
+                    return id != 0 ? Context.Resources.GetDimensionPixelSize(id) : (int)float.Parse(System.Text.RegularExpressions.Regex.Match(size, @"^-?[\d.]+").Value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
+
+        /// <summary>
+        /// The attributes a layout gives a view.
+        /// </summary>
+        private sealed class XmlAttributeSet : Java.Lang.Object, IAttributeSet
+        {
+            public XmlAttributeSet(System.Xml.Linq.XElement element) { Element = element; }
+            public System.Xml.Linq.XElement Element { get; }
+        }
+    }
+
+    public class InflateException : Java.Lang.RuntimeException
+    {
+        public InflateException(string message) : base(message) { }
     }
 }

@@ -223,6 +223,9 @@ namespace Android.Widget
         public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p.Width, p.Height);
+        protected internal override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
@@ -239,6 +242,9 @@ namespace Android.Widget
 
         public virtual Orientation Orientation { get; set; }
         public virtual void SetGravity(GravityFlags gravity) { }
+
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p.Width, p.Height);
+        protected internal override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -275,6 +281,9 @@ namespace Android.Widget
         public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p.Width, p.Height);
+        protected internal override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -363,6 +372,9 @@ namespace Android.Widget
             public int TotalItemCount { get; }
         }
 
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p.Width, p.Height);
+        protected internal override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
         public new class LayoutParams : ViewGroup.LayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
@@ -397,9 +409,17 @@ namespace Android.Widget
         public Spinner(Context context) : base(context) { }
     }
 
+    /// <summary>
+    /// Holds the framework's magnifier icon and search plate; a query set raises QueryTextChange, and
+    /// QueryTextSubmit when it is submitted.
+    /// </summary>
     public class SearchView : LinearLayout
     {
-        public SearchView(Context context) : base(context) { }
+        public SearchView(Context context) : base(context)
+        {
+            AddView(new ImageView(context) { Id = ResourceTable.SearchMagIcon });
+            AddView(new LinearLayout(context) { Id = ResourceTable.SearchPlate });
+        }
 
         public virtual bool Iconified { get; set; }
         public virtual string Query { get; private set; }
@@ -409,7 +429,13 @@ namespace Android.Widget
         public event EventHandler SearchClick;
 
         public virtual void SetIconifiedByDefault(bool iconified) { }
-        public virtual void SetQuery(string query, bool submit) => Query = query;
+        public virtual void SetQuery(string query, bool submit)
+        {
+            var changed = (query ?? "") != (Query ?? "");
+            Query = query;
+            if (changed) QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(false, query ?? ""));
+            if (submit && !string.IsNullOrEmpty(query)) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(false, query));
+        }
         public virtual void SetSearchableInfo(Java.Lang.Object searchable) { }
 
         public class QueryTextChangeEventArgs : EventArgs
@@ -513,14 +539,16 @@ namespace Android.Widget
 
     public class PopupMenu : Java.Lang.Object
     {
-        public PopupMenu(Context context, View anchor) { }
+        private readonly Context context;
+
+        public PopupMenu(Context context, View anchor) { this.context = context; }
 
         public IMenu Menu { get; } = new PlainMenu();
 
         public event EventHandler<MenuItemClickEventArgs> MenuItemClick;
         public event EventHandler<DismissEventArgs> DismissEvent;
 
-        public void Inflate(int menuRes) { }
+        public void Inflate(int menuRes) => new MenuInflater(context).Inflate(menuRes, Menu);
         public void Show() { }
         public void Dismiss() { }
 

@@ -1,5 +1,5 @@
-// Stand-in for the Android Support design library (Android.Support.Design.Widget), plain bodies: tab
-// layouts and snackbars show nothing.
+// Stand-in for the Android Support design library (Android.Support.Design.Widget): tab layouts hold
+// their tabs and follow their pager; snackbars show nothing.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -9,29 +9,74 @@ using Android.Views;
 
 namespace Android.Support.Design.Widget
 {
+    /// <summary>
+    /// Holds its tabs; selecting one raises TabUnselected for the one before and TabSelected. Set up
+    /// with a pager, it has one tab per page, titled by the adapter, and selecting a tab or a page
+    /// selects the other.
+    /// </summary>
     public class TabLayout : Android.Widget.HorizontalScrollView
     {
+        private readonly List<Tab> tabs = new List<Tab>();
+        private Tab selected;
+
         public TabLayout(Context context) : base(context) { }
 
-        public int SelectedTabPosition => -1;
+        public int SelectedTabPosition => selected?.Position ?? -1;
 
         public event EventHandler<TabSelectedEventArgs> TabSelected;
         public event EventHandler<TabUnselectedEventArgs> TabUnselected;
 
-        public Tab NewTab() => new Tab();
-        public void AddTab(Tab tab) { }
-        public Tab GetTabAt(int index) => null;
-        public void RemoveAllTabs() { }
-        public void SetupWithViewPager(Android.Support.V4.View.ViewPager viewPager) { }
+        public Tab NewTab() => new Tab(this);
+        public void AddTab(Tab tab)
+        {
+            tabs.Add(tab);
+            if (selected == null) tab.Select();
+        }
+        public Tab GetTabAt(int index) => index >= 0 && index < tabs.Count ? tabs[index] : null;
+        public void RemoveAllTabs()
+        {
+            tabs.Clear();
+            selected = null;
+        }
+
+        public void SetupWithViewPager(Android.Support.V4.View.ViewPager viewPager)
+        {
+            RemoveAllTabs();
+            if (viewPager?.Adapter == null) return;
+            for (var position = 0; position < viewPager.Adapter.Count; position++)
+                AddTab(NewTab().SetText(viewPager.Adapter.GetPageTitleFormatted(position)?.ToString()));
+            GetTabAt(viewPager.CurrentItem)?.Select();
+            TabSelected += (sender, args) => viewPager.CurrentItem = args.Tab.Position;
+            viewPager.PageSelected += (sender, args) => GetTabAt(args.Position)?.Select();
+        }
 
         public sealed class Tab : Java.Lang.Object
         {
+            private readonly TabLayout parent;
+
+            internal Tab(TabLayout parent) { this.parent = parent; }
+
             public View CustomView { get; private set; }
-            public int Position => -1;
+            public int Position => parent.tabs.IndexOf(this);
             public Java.Lang.Object Tag { get; set; }
+
+            /// <summary>
+            /// The tab's title (host side).
+            /// </summary>
+            public string Text { get; private set; }
+
             public Tab SetCustomView(View view) { CustomView = view; return this; }
             public Tab SetTag(Java.Lang.Object tag) { Tag = tag; return this; }
-            public void Select() { }
+            public Tab SetText(string text) { Text = text; return this; }
+
+            public void Select()
+            {
+                if (parent.selected == this) return;
+                var before = parent.selected;
+                parent.selected = this;
+                if (before != null) parent.TabUnselected?.Invoke(parent, new TabUnselectedEventArgs(before));
+                parent.TabSelected?.Invoke(parent, new TabSelectedEventArgs(this));
+            }
         }
 
         public class TabSelectedEventArgs : EventArgs

@@ -1,6 +1,6 @@
 // Stand-in for the Android Support library v7 appcompat and mediarouter dialogs (Android.Support.V7.App,
 // Android.Support.V7.Content.Res), plain bodies: an AppCompatActivity's action bar is a plain object;
-// builders return themselves.
+// an alert dialog's builder keeps what it is given, and the dialog's buttons raise the app's handlers.
 using System;
 using Android.Content;
 using Android.Graphics.Drawables;
@@ -55,26 +55,43 @@ namespace Android.Support.V7.App
 
     public class AlertDialog : AppCompatDialog
     {
+        internal Android.App.AlertParams Params = new Android.App.AlertParams();
+
         protected AlertDialog(Context context) : base(context) { }
+
+        /// <summary>
+        /// The title and message shown (host side).
+        /// </summary>
+        public string Title => Params.Title;
+        public string Message => Params.Message;
+
+        public Android.Widget.Button GetButton(int whichButton) => Params.GetButton(this, whichButton);
 
         public class Builder : Java.Lang.Object
         {
+            private readonly Android.App.AlertParams alert = new Android.App.AlertParams();
+
             public Builder(Context context) { Context = context; }
             public Builder(Context context, int themeResId) : this(context) { }
             public Context Context { get; }
-            public Builder SetTitle(int titleId) => this;
-            public Builder SetTitle(string title) => this;
-            public Builder SetMessage(int messageId) => this;
-            public Builder SetMessage(string message) => this;
-            public Builder SetView(View view) => this;
-            public Builder SetCancelable(bool cancelable) => this;
-            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener onCancelListener) => this;
-            public virtual AlertDialog Create() => new AlertDialog(Context);
+            public Builder SetTitle(int titleId) => SetTitle(Context.Resources.GetString(titleId));
+            public Builder SetTitle(string title) { alert.Title = title; return this; }
+            public Builder SetMessage(int messageId) => SetMessage(Context.Resources.GetString(messageId));
+            public Builder SetMessage(string message) { alert.Message = message; return this; }
+            public Builder SetView(View view) { alert.View = view; return this; }
+            public Builder SetCancelable(bool cancelable) { alert.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetPositiveButton(Context.Resources.GetString(textId), handler);
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { alert.SetButton((int)Android.App.DialogButtonType.Positive, text, handler); return this; }
+            public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(Context.Resources.GetString(textId), handler);
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { alert.SetButton((int)Android.App.DialogButtonType.Negative, text, handler); return this; }
+            public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) { alert.SetButton((int)Android.App.DialogButtonType.Neutral, Context.Resources.GetString(textId), handler); return this; }
+            public Builder SetOnCancelListener(IDialogInterfaceOnCancelListener onCancelListener) { alert.CancelListener = onCancelListener; return this; }
+            public virtual AlertDialog Create()
+            {
+                var dialog = new AlertDialog(Context) { Params = alert };
+                alert.Apply(dialog);
+                return dialog;
+            }
             public virtual AlertDialog Show() { var dialog = Create(); dialog.Show(); return dialog; }
         }
     }

@@ -133,6 +133,9 @@ namespace Android.Support.V7.Widget
         public virtual void SetNavigationIcon(Drawable icon) { }
         public virtual void SetContentInsetsRelative(int contentInsetStart, int contentInsetEnd) { }
 
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p.Width, p.Height);
+        protected internal override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
         public new class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

@@ -12,6 +12,9 @@ namespace Apmem
         public FlowLayout(Context context) : base(context) { }
         public FlowLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
+        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p.Width, p.Height);
+        protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

@@ -77,7 +77,8 @@ namespace IxsaZo.Tests.Android
         {
             await service.SignInNewMember();
             var main = Open("https://www.station.example/search?q=piano");
-            Assert.Equal("piano", Assert.IsType<SearchFragment>(main.ActiveFragment).OverridenSearchString);
+            Assert.IsType<SearchFragment>(main.ActiveFragment);
+            Assert.Equal("piano", main.SearchBoxView.Query);
 
             Open("https://www.station.example/shows/piano-portraits");
             await ServiceFixture.Eventually(() => main.ActiveFragment is RadioShowDetailFragment);
