@@ -236,6 +236,7 @@ namespace Android.App
 
         internal void PerformResume()
         {
+            if (!Window.DecorView.IsAttachedToWindow) Window.DecorView.DispatchAttachedToWindow();
             OnResume();
             DispatchFragmentsState(4);
             lifecycle = Lifecycle.Resumed;
@@ -260,6 +261,7 @@ namespace Android.App
         internal void PerformDestroy()
         {
             DispatchFragmentsState(0);
+            if (Window.DecorView.IsAttachedToWindow) Window.DecorView.DispatchDetachedFromWindow();
             OnDestroy();
             lifecycle = Lifecycle.Destroyed;
             lock (running) running.Remove(this);
@@ -384,6 +386,7 @@ namespace Android.App
             }
             IsShowing = true;
             lock (shown) shown.Add(this);
+            Window.DecorView.DispatchAttachedToWindow();
             OnStart();
             ShowEvent?.Invoke(this, EventArgs.Empty);
         }
@@ -395,6 +398,7 @@ namespace Android.App
             if (!IsShowing) return;
             IsShowing = false;
             lock (shown) shown.Remove(this);
+            Window.DecorView.DispatchDetachedFromWindow();
             OnStop();
             DismissEvent?.Invoke(this, EventArgs.Empty);
             dismissListener?.OnDismiss(this);

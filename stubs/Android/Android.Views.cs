@@ -453,6 +453,24 @@ namespace Android.Views
 
         protected virtual void OnAttachedToWindow() { }
         protected virtual void OnDetachedFromWindow() { }
+
+        /// <summary>
+        /// True while the view is in a shown window's tree (an activity's after it first resumed,
+        /// a dialog's while it shows).
+        /// </summary>
+        public bool IsAttachedToWindow { get; private set; }
+
+        internal virtual void DispatchAttachedToWindow()
+        {
+            IsAttachedToWindow = true;
+            OnAttachedToWindow();
+        }
+
+        internal virtual void DispatchDetachedFromWindow()
+        {
+            OnDetachedFromWindow();
+            IsAttachedToWindow = false;
+        }
         protected virtual void OnDraw(Canvas canvas) { }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
@@ -546,15 +564,29 @@ namespace Android.Views
             if (layoutParams == null || !CheckLayoutParams(layoutParams)) child.LayoutParameters = GenerateLayoutParams(layoutParams ?? new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent));
             views.Add(child);
             child.Parent = this;
+            if (IsAttachedToWindow) child.DispatchAttachedToWindow();
         }
         public virtual void RemoveView(View view)
         {
-            if (views.Remove(view)) view.Parent = null;
+            if (!views.Remove(view)) return;
+            view.Parent = null;
+            if (view.IsAttachedToWindow) view.DispatchDetachedFromWindow();
         }
         public virtual void RemoveAllViews()
         {
-            foreach (var view in views) view.Parent = null;
-            views.Clear();
+            foreach (var view in views.ToArray()) RemoveView(view);
+        }
+
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            foreach (var view in views.ToArray()) view.DispatchAttachedToWindow();
+        }
+
+        internal override void DispatchDetachedFromWindow()
+        {
+            foreach (var view in views.ToArray()) view.DispatchDetachedFromWindow();
+            base.DispatchDetachedFromWindow();
         }
 
         /// <summary>

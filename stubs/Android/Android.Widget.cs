@@ -327,10 +327,29 @@ namespace Android.Widget
         public virtual View EmptyView { get; set; }
         public virtual int FirstVisiblePosition => 0;
 
+        /// <summary>
+        /// Shows the empty view in place of the list while its adapter is empty.
+        /// </summary>
+        internal void UpdateEmptyStatus(bool empty)
+        {
+            if (EmptyView == null) return;
+            EmptyView.Visibility = empty ? ViewStates.Visible : ViewStates.Gone;
+            Visibility = empty ? ViewStates.Gone : ViewStates.Visible;
+        }
+
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
         public virtual void SetSelection(int position) { }
+
+        /// <summary>
+        /// A tap on the item at the position: raises ItemClick.
+        /// </summary>
+        public virtual bool PerformItemClick(View view, int position, long id)
+        {
+            ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id));
+            return ItemClick != null;
+        }
 
         public class ItemClickEventArgs : EventArgs
         {
@@ -381,21 +400,68 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>
+    /// On the main thread, while in a shown window, after its adapter is set or changes, it makes its rows: its header views,
+    /// then a view from the adapter's GetView for each item, then its footer views; with an empty
+    /// adapter it shows its empty view instead.
+    /// </summary>
     public class ListView : AbsListView
     {
+        private readonly List<View> headers = new List<View>();
+        private readonly List<View> footers = new List<View>();
+        private IListAdapter adapter;
+        private bool layoutPending;
+
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public virtual IListAdapter Adapter { get; set; }
+        public virtual IListAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                Rows?.Lists.Remove(this);
+                adapter = value;
+                Rows?.Lists.Add(this);
+                RequestRows();
+            }
+        }
 
-        public virtual void AddHeaderView(View v) { }
+        public virtual void AddHeaderView(View v) { headers.Add(v); RequestRows(); }
 
         public class FixedViewInfo : Java.Lang.Object
         {
         }
-        public virtual bool RemoveHeaderView(View v) => false;
-        public virtual void AddFooterView(View v) { }
+        public virtual bool RemoveHeaderView(View v) { var removed = headers.Remove(v); RequestRows(); return removed; }
+        public virtual void AddFooterView(View v) { footers.Add(v); RequestRows(); }
+
+        private BaseAdapter Rows => (adapter is HeaderViewListAdapter wrapper ? wrapper.WrappedAdapter : adapter) as BaseAdapter;
+
+        internal void RequestRows()
+        {
+            if (layoutPending || !IsAttachedToWindow) return;
+            layoutPending = true;
+            Post(MakeRows);
+        }
+
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            RequestRows();
+        }
+
+        private void MakeRows()
+        {
+            layoutPending = false;
+            if (!IsAttachedToWindow) return;
+            RemoveAllViews();
+            foreach (var header in headers) AddView(header);
+            if (Rows is BaseAdapter rows)
+                for (var position = 0; position < rows.Count; position++) AddView(rows.GetView(position, null, this));
+            foreach (var footer in footers) AddView(footer);
+            UpdateEmptyStatus(adapter == null || adapter.IsEmpty);
+        }
     }
 
     public abstract class AbsSpinner : AdapterView
@@ -479,7 +545,8 @@ namespace Android.Widget
         public virtual int GetItemViewType(int position) => 0;
         public virtual bool IsEnabled(int position) => true;
         public virtual int ViewTypeCount => 1;
-        public virtual void NotifyDataSetChanged() { }
+        internal readonly List<ListView> Lists = new List<ListView>();
+        public virtual void NotifyDataSetChanged() { foreach (var list in Lists.ToArray()) list.RequestRows(); }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -497,6 +564,9 @@ namespace Android.Widget
         public bool IsEmpty => Count == 0;
     }
 
+    /// <summary>
+    /// Makes each row a text view with the item's text.
+    /// </summary>
     public class ArrayAdapter : BaseAdapter
     {
         public ArrayAdapter(Context context, int textViewResourceId) { Context = context; }
@@ -506,7 +576,8 @@ namespace Android.Widget
         public override int Count => 0;
         public override Java.Lang.Object GetItem(int position) => null;
         public override long GetItemId(int position) => position;
-        public override View GetView(int position, View convertView, ViewGroup parent) => convertView;
+        public override View GetView(int position, View convertView, ViewGroup parent) => convertView ?? new TextView(Context) { Id = Android.Resource.Id.Text1, Text = ItemText(position) };
+        internal virtual string ItemText(int position) => null;
     }
 
     public class ArrayAdapter<T> : ArrayAdapter
@@ -520,6 +591,7 @@ namespace Android.Widget
 
         public override int Count => items.Count;
         public new T GetItem(int position) => position >= 0 && position < items.Count ? items[position] : default;
+        internal override string ItemText(int position) => GetItem(position)?.ToString();
         public virtual void AddAll(ICollection<T> collection) => items.AddRange(collection);
         public virtual void Clear() => items.Clear();
     }
@@ -530,11 +602,20 @@ namespace Android.Widget
         Long = 1
     }
 
+    /// <summary>
+    /// A toast keeps its text; those shown are in Shown, in order (host side).
+    /// </summary>
     public class Toast : Java.Lang.Object
     {
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast();
-        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast();
-        public virtual void Show() { }
+        private static readonly List<string> shown = new List<string>();
+
+        public static IReadOnlyList<string> Shown { get { lock (shown) return shown.ToArray(); } }
+
+        public string Text { get; private set; }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { Text = text };
+        public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { Text = context.Resources.GetString(resId) };
+        public virtual void Show() { lock (shown) shown.Add(Text); }
     }
 
     public class PopupMenu : Java.Lang.Object

@@ -36,6 +36,9 @@ namespace Android.Support.V4.App
 
         public FragmentActivity Activity { get; internal set; }
         public virtual Context Context => Activity;
+        public global::Android.Views.View View => FragmentView;
+        public bool IsAdded => FragmentManager != null && FragmentManager.Fragments.Contains(this);
+        public bool IsResumed => State == Resumed;
         public virtual Bundle Arguments { get; set; }
         public Resources Resources => (Context ?? Android.App.Application.Context).Resources;
         public virtual bool HasOptionsMenu { get; set; }

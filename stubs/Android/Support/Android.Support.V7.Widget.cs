@@ -1,7 +1,8 @@
 // Stand-in for the Android Support library v7 widgets (Android.Support.V7.Widget, .Widget.Helper,
-// Android.Support.V7.Util), plain bodies: a RecyclerView keeps its adapter and layout manager and shows
-// nothing.
+// Android.Support.V7.Util), plain bodies: a RecyclerView makes and binds its adapter's items.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -11,56 +12,111 @@ using Android.Views;
 
 namespace Android.Support.V7.Widget
 {
+    /// <summary>
+    /// On the main thread, while in a shown window, after its adapter or layout manager is set or its
+    /// adapter changes, it makes
+    /// its items: a view holder from the adapter for each position, bound to it.
+    /// </summary>
     public class RecyclerView : ViewGroup
     {
+        private readonly List<ViewHolder> holders = new List<ViewHolder>();
         private Adapter adapter;
         private LayoutManager layoutManager;
+        private bool layoutPending;
 
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public RecyclerView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
         protected RecyclerView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public virtual void SetAdapter(Adapter adapter) => this.adapter = adapter;
+        public virtual void SetAdapter(Adapter adapter)
+        {
+            this.adapter?.Recyclers.Remove(this);
+            this.adapter = adapter;
+            adapter?.Recyclers.Add(this);
+            RequestItems();
+        }
         public Adapter GetAdapter() => adapter;
-        public virtual void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
+        public virtual void SetLayoutManager(LayoutManager layout) { layoutManager = layout; RequestItems(); }
         public LayoutManager GetLayoutManager() => layoutManager;
         public virtual void AddItemDecoration(ItemDecoration decor) { }
         public virtual void AddOnScrollListener(OnScrollListener listener) { }
-        public int GetChildAdapterPosition(View child) => -1;
+        public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
         public int ComputeVerticalScrollRange() => 0;
+
+        internal static IntPtr class_ref => IntPtr.Zero;
+        protected override Type ThresholdType => typeof(RecyclerView);
+
+        internal void RequestItems()
+        {
+            if (layoutPending || !IsAttachedToWindow) return;
+            layoutPending = true;
+            Post(MakeItems);
+        }
+
+        internal override void DispatchAttachedToWindow()
+        {
+            base.DispatchAttachedToWindow();
+            RequestItems();
+        }
+
+        private void MakeItems()
+        {
+            layoutPending = false;
+            if (!IsAttachedToWindow) return;
+            RemoveAllViews();
+            holders.Clear();
+            if (adapter == null || layoutManager == null) return;
+            for (var position = 0; position < adapter.ItemCount; position++)
+            {
+                var holder = adapter.OnCreateViewHolder(this, adapter.GetItemViewType(position));
+                holder.Position = position;
+                adapter.OnBindViewHolder(holder, position);
+                holders.Add(holder);
+                AddView(holder.ItemView);
+            }
+        }
 
         public abstract class Adapter : Java.Lang.Object
         {
+            internal readonly List<RecyclerView> Recyclers = new List<RecyclerView>();
+            private readonly List<AdapterDataObserver> observers = new List<AdapterDataObserver>();
+
             protected Adapter() { }
             protected Adapter(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
             public abstract int ItemCount { get; }
             public bool HasStableIds { get; set; }
-            public bool HasObservers => false;
+            public bool HasObservers => observers.Count > 0;
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public virtual int GetItemViewType(int position) => 0;
             public virtual long GetItemId(int position) => -1;
             public virtual void OnViewAttachedToWindow(Java.Lang.Object holder) { }
             public virtual void OnViewDetachedFromWindow(Java.Lang.Object holder) { }
-            public virtual void RegisterAdapterDataObserver(AdapterDataObserver observer) { }
-            public virtual void UnregisterAdapterDataObserver(AdapterDataObserver observer) { }
-            public void NotifyDataSetChanged() { }
-            public void NotifyItemChanged(int position) { }
-            public void NotifyItemChanged(int position, Java.Lang.Object payload) { }
-            public void NotifyItemInserted(int position) { }
-            public void NotifyItemMoved(int fromPosition, int toPosition) { }
-            public void NotifyItemRemoved(int position) { }
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) { }
+            public virtual void RegisterAdapterDataObserver(AdapterDataObserver observer) => observers.Add(observer);
+            public virtual void UnregisterAdapterDataObserver(AdapterDataObserver observer) => observers.Remove(observer);
+            public void NotifyDataSetChanged()
+            {
+                Changed();
+                foreach (var observer in observers.ToArray()) observer.OnChanged();
+            }
+            public void NotifyItemChanged(int position) => Changed();
+            public void NotifyItemChanged(int position, Java.Lang.Object payload) => Changed();
+            public void NotifyItemInserted(int position) => Changed();
+            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
+            public void NotifyItemRemoved(int position) => Changed();
+            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
+            private void Changed() { foreach (var recycler in Recyclers.ToArray()) recycler.RequestItems(); }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
         {
             protected ViewHolder(View itemView) { ItemView = itemView; }
             protected ViewHolder(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+            internal int Position = -1;
             public View ItemView { get; set; }
-            public int AdapterPosition => -1;
-            public int LayoutPosition => -1;
+            public int AdapterPosition => Position;
+            public int LayoutPosition => Position;
             public int ItemViewType => 0;
         }
 

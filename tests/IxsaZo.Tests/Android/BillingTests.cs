@@ -8,6 +8,7 @@ using IxsaZo.Support;
 using Xunit;
 using Activity = global::Android.App.Activity;
 using Binder = global::Android.OS.Binder;
+using Looper = global::Android.OS.Looper;
 using Intent = global::Android.Content.Intent;
 using Result = global::Android.App.Result;
 
@@ -95,7 +96,7 @@ namespace IxsaZo.Tests.Android
             // The store's purchase screen answers the activity result with the purchase it made.
             var purchase = BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST")[0];
             var result = new Intent().PutExtra("RESPONSE_CODE", 0).PutExtra("INAPP_PURCHASE_DATA", purchase).PutExtra("INAPP_DATA_SIGNATURE", "");
-            store.HandleActivityResult(BillingRequestCode, Result.Ok, result);
+            Looper.MainLooper.Invoke(() => store.HandleActivityResult(BillingRequestCode, Result.Ok, result));
 
             await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.ApiFailed);
             Assert.True(SettingsStorage.ApplicationSettings.ContainsKey("InAppPurchaseManager.PendingPurchase"));
@@ -108,14 +109,14 @@ namespace IxsaZo.Tests.Android
         {
             var store = await SignedInWithTheStoreConnected();
 
-            store.HandleActivityResult(BillingRequestCode, Result.Ok, new Intent().PutExtra("RESPONSE_CODE", 6));
+            Looper.MainLooper.Invoke(() => store.HandleActivityResult(BillingRequestCode, Result.Ok, new Intent().PutExtra("RESPONSE_CODE", 6)));
             Assert.Equal(InAppPurchaseManager.PurchaseState.Failed, store.State);
             Assert.Equal(6, store.LatestGooglePlayError);
 
-            store.HandleActivityResult(BillingRequestCode, Result.Canceled, null);
+            Looper.MainLooper.Invoke(() => store.HandleActivityResult(BillingRequestCode, Result.Canceled, null));
             Assert.Equal(InAppPurchaseManager.PurchaseState.Idle, store.State);
 
-            store.HandleActivityResult(BillingRequestCode + 1, Result.Ok, new Intent().PutExtra("RESPONSE_CODE", 6));
+            Looper.MainLooper.Invoke(() => store.HandleActivityResult(BillingRequestCode + 1, Result.Ok, new Intent().PutExtra("RESPONSE_CODE", 6)));
             Assert.Equal(InAppPurchaseManager.PurchaseState.Idle, store.State);
         }
     }

@@ -118,8 +118,9 @@ namespace IxsaZo.Android.Fragments
 
 			var subs = new List<PremiumViewModel.ProductData>();
 			// The promoted plan is added first and then removed from the rest by Except, so it
-			// appears once and on top. If it is null, a null entry reaches BuildPlanView.
-			subs.Add(viewModel.PromotedSubscription);
+			// appears once and on top.
+			if (viewModel.PromotedSubscription != null)
+				subs.Add(viewModel.PromotedSubscription);
 
 			// Except also drops duplicates within AvailableSubscriptions, using the equality that
 			// ProductData defines.
