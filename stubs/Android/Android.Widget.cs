@@ -197,7 +197,21 @@ namespace Android.Widget
     {
         public RatingBar(Context context) : base(context) { }
 
-        public virtual float Rating { get; set; }
+        private float rating;
+
+        /// <summary>
+        /// A change of the rating raises RatingBarChange.
+        /// </summary>
+        public virtual float Rating
+        {
+            get => rating;
+            set
+            {
+                if (rating == value) return;
+                rating = value;
+                RatingBarChange?.Invoke(this, new RatingBarChangeEventArgs(this, value, true));
+            }
+        }
 
         public event EventHandler<RatingBarChangeEventArgs> RatingBarChange;
 

@@ -247,6 +247,15 @@ namespace Android.Support.V4.App
                 Add(fragment);
             }
             if (transaction.OnBackStack) backStack.Add(transaction);
+            InvalidateMenuIfShown(transaction);
+        }
+
+        /// <summary>
+        /// A fragment with an options menu that comes or goes makes its activity build its menu anew.
+        /// </summary>
+        private void InvalidateMenuIfShown(FragmentTransaction transaction)
+        {
+            if (transaction.Added.Concat(transaction.Removed).Any(fragment => fragment.HasOptionsMenu)) Host?.InvalidateOptionsMenu();
         }
 
         private void Add(Fragment fragment)
@@ -275,6 +284,7 @@ namespace Android.Support.V4.App
                 if (added.Remove(fragment)) MoveToState(fragment, Fragment.Initializing);
             }
             foreach (var fragment in transaction.Removed) Add(fragment);
+            InvalidateMenuIfShown(transaction);
             return true;
         }
 

@@ -34,6 +34,13 @@ namespace IxsaZo.Tests.Android
         {
             await service.SignInNewMember();
             crashes = Looper.MainLooper.UncaughtExceptions.Count;
+        }
+
+        /// <summary>
+        /// The app started from its launcher icon, up to the main screen.
+        /// </summary>
+        private void Start()
+        {
             service.Host.Launch();
             RunHost();
             main = service.Host.Top<MainActivity>();
@@ -44,7 +51,7 @@ namespace IxsaZo.Tests.Android
         /// </summary>
         public Task DisposeAsync()
         {
-            Looper.MainLooper.Invoke(() => main.FinishAffinity());
+            Looper.MainLooper.Invoke(() => main?.FinishAffinity());
             RunHost();
             Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
             return Task.CompletedTask;
@@ -53,6 +60,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheHubsTabsListThePopularAndAllChannelsAndTheStyles()
         {
+            Start();
             var hub = Assert.IsType<ChannelsNavigatorFragment>(main.ActiveFragment);
             var pages = hub.ChildFragmentManager.Fragments;
             Assert.Equal(new[] { typeof(ChannelsListFragment), typeof(ChannelsListFragment), typeof(StylesListFragment), typeof(FavoritesListFragment) }, pages.Select(page => page.GetType()));
@@ -67,6 +75,7 @@ namespace IxsaZo.Tests.Android
         [InlineData(NavResourceHelper.KeySettings, typeof(SettingsFragment))]
         public void ADrawerEntryOpensItsScreenAndBackReturnsToTheHub(string key, Type screen)
         {
+            Start();
             Looper.MainLooper.Invoke(() =>
             {
                 var drawer = main.FindViewById<ListView>(Resource.Id.leftNavigationDrawer);
@@ -97,6 +106,7 @@ namespace IxsaZo.Tests.Android
         [InlineData("/support", typeof(ContactFormFragment), 1)]
         public void ALinkOpensItsScreenAndBackReturnsToTheHub(string link, Type screen, int backs)
         {
+            Start();
             service.Host.Launch("https://www.station.example" + link);
             RunHost();
             AssertShown(screen);
@@ -104,6 +114,103 @@ namespace IxsaZo.Tests.Android
             for (var back = 0; back < backs; back++) Back();
             AssertShown(typeof(ChannelsNavigatorFragment));
         }
+
+        /// <summary>
+        /// Every screen the main screen makes by its key opens, those the build hides from the
+        /// drawer too.
+        /// </summary>
+        [Theory]
+        [InlineData(NavResourceHelper.KeyRadioShows, typeof(RadioShowsFragment))]
+        [InlineData(NavResourceHelper.KeyPlaylists, typeof(PlaylistsFragment))]
+        [InlineData(NavResourceHelper.KeyFollowedShows, typeof(FollowedShowsFragment))]
+        [InlineData(NavResourceHelper.KeyFollowedPlaylists, typeof(PlaylistsFragment))]
+        [InlineData(NavResourceHelper.KeyMyAccount, typeof(MyAccountFragment))]
+        [InlineData(NavResourceHelper.KeySearch, typeof(SearchFragment))]
+        public void AScreenOpenedByItsKeyShowsAndBackReturnsToTheHub(string key, Type screen)
+        {
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(key));
+            RunHost();
+            AssertShown(screen);
+
+            Back();
+            AssertShown(typeof(ChannelsNavigatorFragment));
+        }
+
+        [Fact]
+        public void ThePlayersSleepTimerButtonAsksForATimeAndSetsTheTimer()
+        {
+            Start();
+            var player = main.SupportFragmentManager.FindFragmentByTag("PlayerFragment");
+            Looper.MainLooper.Invoke(() => player.View.FindViewById(Resource.Id.sleep_timer_button_relative_layout).PerformClick());
+
+            var dialog = Assert.IsType<global::Android.App.AlertDialog>(global::Android.App.Dialog.Shown.Last());
+            Assert.Equal(main.GetString(Resource.String.set_sleep_timer), dialog.Title);
+            Assert.Equal(service.App.SleepTimerManager.SleepTimerOptions.Select(option => option.Value), dialog.Items);
+            try
+            {
+                Looper.MainLooper.Invoke(() => dialog.ListView.PerformItemClick(null, 1, 1));
+                Assert.False(dialog.IsShowing);
+                var picked = service.App.SleepTimerManager.SleepTimerOptions[1].Key;
+                Assert.InRange(service.App.SleepTimerManager.SleepIn, picked - TimeSpan.FromSeconds(5), picked);
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(service.App.SleepTimerManager.DisableSleepTimer);
+            }
+        }
+
+        /// <summary>
+        /// After the days of use that earn it, the main screen asks for a rating; a high one asks
+        /// for a review, and "no thanks" there ends the asking.
+        /// </summary>
+        [Fact]
+        public void TheRatingNagAsksForARatingThenAReviewAndNoThanksEndsIt()
+        {
+            service.Host.Application.AppDaysUsed = Config.Instance.RatingNagUsageDays;
+            Start();
+
+            var nag = Assert.IsType<global::Android.Support.V7.App.AlertDialog>(global::Android.App.Dialog.Shown.Last());
+            Assert.Equal(main.GetString(Resource.String.app_review_prompt_liking), nag.Title);
+            Looper.MainLooper.Invoke(() => nag.FindViewById<RatingBar>(Resource.Id.app_review_rating).Rating = 5);
+            RunHost();
+
+            var review = Assert.IsType<global::Android.Support.V7.App.AlertDialog>(global::Android.App.Dialog.Shown.Single());
+            Assert.Equal(main.GetString(Resource.String.app_review_prompt_review), review.Title);
+            Looper.MainLooper.Invoke(() => review.GetButton((int)global::Android.App.DialogButtonType.Negative).PerformClick());
+            RunHost();
+
+            Assert.Empty(global::Android.App.Dialog.Shown);
+            Assert.False(service.Host.Application.ShouldRequestRating);
+        }
+
+        /// <summary>
+        /// The followed shows' sort menu asks for an order, and the list follows the one picked.
+        /// </summary>
+        [Fact]
+        public async Task TheFollowedShowsSortDialogReordersTheList()
+        {
+            foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
+                await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
+            RunHost();
+            Assert.Equal(new[] { "Drift Sessions", "Piano Portraits" }, ShowNames());
+
+            Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.action_sort)));
+            RunHost();
+            var choices = global::Android.App.Dialog.Shown.Last().FindViewById<ListView>(Resource.Id.choicesList);
+            Looper.MainLooper.Invoke(() => choices.GetChildAt(2).FindViewById(Resource.Id.radioButton).PerformClick());
+            await ServiceFixture.Eventually(() => !global::Android.App.Dialog.Shown.Any());
+            RunHost();
+
+            Assert.Equal(new[] { "Piano Portraits", "Drift Sessions" }, ShowNames());
+        }
+
+        private string[] ShowNames() => Looper.MainLooper.Invoke(() =>
+            Children(main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.followed_shows_list_view))
+                .Select(row => Descendants(row).OfType<TextView>().Select(text => text.Text).First(text => text == "Drift Sessions" || text == "Piano Portraits"))
+                .ToArray());
 
         private void AssertShown(Type screen)
         {
