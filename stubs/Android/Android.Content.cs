@@ -2,7 +2,9 @@
 // bodies. GetSystemService hands out one manager of the asked kind per process; Resources and
 // PackageManager are plain objects; StartActivity/StartService/SendBroadcast record their intent in
 // Android.App.Application.StartedIntents, BindService its intent and connection in
-// Android.App.Application.Bindings; an Intent keeps its extras in a Bundle; QueryIntentActivities
+// Android.App.Application.Bindings; RegisterReceiver records a receiver with its filter's actions
+// until UnregisterReceiver, and a broadcast that SendBroadcast or the host (DeliverBroadcast) sends
+// reaches each one registered for its action; an Intent keeps its extras in a Bundle; QueryIntentActivities
 // answers with PackageManager.InstalledActivities (none unless the host installs one).
 using System;
 using System.Collections.Generic;
@@ -31,6 +33,7 @@ namespace Android.Content
         private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
         private static readonly Resources resources = new Resources();
         private static readonly PackageManager packageManager = new PlainPackageManager();
+        private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
         protected Context() { }
         protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -99,9 +102,34 @@ namespace Android.Content
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public virtual ComponentName StartService(Intent intent) { Android.App.Application.Record(intent); return intent?.Component; }
         public virtual ComponentName StartForegroundService(Intent service) => StartService(service);
-        public virtual void SendBroadcast(Intent intent) => Android.App.Application.Record(intent);
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => null;
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) { }
+        public virtual void SendBroadcast(Intent intent)
+        {
+            Android.App.Application.Record(intent);
+            if (intent.Component == null) DeliverBroadcast(intent);
+        }
+
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (receivers) receivers.Add((receiver, filter));
+            return null;
+        }
+
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers) receivers.RemoveAll(registered => registered.Receiver == receiver);
+        }
+
+        /// <summary>
+        /// Hands a broadcast to each receiver registered for its action (host side: the system's
+        /// broadcasts, such as a network change, go out this way).
+        /// </summary>
+        public static void DeliverBroadcast(Intent intent)
+        {
+            List<BroadcastReceiver> matching;
+            lock (receivers) matching = receivers.FindAll(registered => registered.Filter.HasAction(intent.Action)).ConvertAll(registered => registered.Receiver);
+            foreach (var receiver in matching)
+                receiver.OnReceive(Android.App.Application.Context, intent);
+        }
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) { Android.App.Application.RecordBinding(service, conn); return true; }
         public virtual void UnbindService(IServiceConnection conn) { }
 
@@ -231,9 +259,12 @@ namespace Android.Content
 
     public class IntentFilter : Java.Lang.Object
     {
+        private readonly List<string> actions = new List<string>();
+
         public IntentFilter() { }
-        public IntentFilter(string action) { }
-        public void AddAction(string action) { }
+        public IntentFilter(string action) { AddAction(action); }
+        public void AddAction(string action) => actions.Add(action);
+        public bool HasAction(string action) => actions.Contains(action);
     }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException

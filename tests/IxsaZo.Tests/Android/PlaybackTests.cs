@@ -233,7 +233,8 @@ namespace IxsaZo.Tests.Android
             receiver.OnReceive(AndroidApp, new Intent("android.intent.action.HEADSET_PLUG"));
             Assert.True(Exo.PlayWhenReady);
 
-            receiver.OnReceive(AndroidApp, new Intent(AudioManager.ActionAudioBecomingNoisy));
+            // Unplugged: the system's broadcast reaches the receiver the app registered while playing.
+            Context.DeliverBroadcast(new Intent(AudioManager.ActionAudioBecomingNoisy));
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
             Assert.True(AudioPlayer.IsIdle);
