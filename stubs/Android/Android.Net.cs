@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.Net namespaces (Android.Net, Android.Net.Wifi), plain bodies. A
-// Uri holds its text and reads its parts from it; the active network is always a connected wired one.
+// Uri holds its text and reads its parts from it; the active network is a connected wired one until
+// the host sets another (none, Wi-Fi, cellular), which broadcasts CONNECTIVITY_ACTION.
 using System;
 using Android.Runtime;
 
@@ -51,10 +52,22 @@ namespace Android.Net
     public class ConnectivityManager : Java.Lang.Object
     {
         public const string ConnectivityAction = "android.net.conn.CONNECTIVITY_CHANGE";
+
+        private static NetworkInfo activeNetwork = new NetworkInfo(ConnectivityType.Ethernet);
+
         /// <summary>
-        /// The host's network: always a connected wired one.
+        /// The device's network: a connected wired one unless the host sets another.
         /// </summary>
-        public virtual NetworkInfo ActiveNetworkInfo => new NetworkInfo(ConnectivityType.Ethernet);
+        public virtual NetworkInfo ActiveNetworkInfo => activeNetwork;
+
+        /// <summary>
+        /// The device changes its network (host side): null for none; the change is broadcast.
+        /// </summary>
+        public static void SetActiveNetwork(ConnectivityType? type)
+        {
+            activeNetwork = type == null ? null : new NetworkInfo(type.Value);
+            Android.Content.Context.DeliverBroadcast(new Android.Content.Intent(ConnectivityAction));
+        }
     }
 }
 

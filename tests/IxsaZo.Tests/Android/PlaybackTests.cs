@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Media;
+using Android.Net;
 using Android.Views;
 using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
@@ -238,6 +239,47 @@ namespace IxsaZo.Tests.Android
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
             Assert.True(AudioPlayer.IsIdle);
+        }
+
+        [Fact]
+        public async Task GoingOfflineWhilePlayingIsHeardAndNoChannelTunesInUntilTheNetworkIsBack()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+            try
+            {
+                ConnectivityManager.SetActiveNetwork(null);
+                Assert.True(App.IsOffline);
+                AudioPlayer.PlayChannel(App.GetChannel("baroque"), AudioPlayer.ChannelListContext.All);
+                Assert.Equal("calm-piano", AudioPlayer.CurrentChannel.Key);
+
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Wifi);
+                Assert.Equal(IxsaZoApplication.NetworkType.WiFi, App.ActiveNetworkType);
+                await TuneIn(App.GetChannel("baroque"));
+            }
+            finally
+            {
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Ethernet);
+            }
+        }
+
+        [Fact]
+        public async Task ATuneInStreamsAtTheQualityOfTheNetworkItIsOn()
+        {
+            try
+            {
+                // The service's defaults (stubs/Server/data.json): 48 kbit/s on cellular, 96 on Wi-Fi.
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Mobile);
+                await TuneIn(App.GetChannel("calm-piano"));
+                Assert.All(QueuedUris(), uri => Assert.Contains("/audio/48/", uri));
+
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Wifi);
+                await TuneIn(App.GetChannel("baroque"));
+                Assert.All(QueuedUris(), uri => Assert.Contains("/audio/96/", uri));
+            }
+            finally
+            {
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Ethernet);
+            }
         }
 
         [Fact]
