@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's smaller Android namespaces: Android.Animation, Android.Appwidget,
 // Android.Bluetooth, Android.Preferences, Android.Provider, Android.Webkit, Android.Text.Method,
 // Android.Text.Format, the framework's Android.Resource ids, and Xamarin.Android.Net. Plain bodies: no
-// Bluetooth adapter; a WebView loads nothing.
+// Bluetooth adapter, but a Bluetooth device that the host makes has a name, an address and a class;
+// a WebView loads nothing.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -48,21 +49,34 @@ namespace Android.Bluetooth
         public void CloseProfileProxy([GeneratedEnum] ProfileType profile, IBluetoothProfile proxy) { }
     }
 
-    public sealed class BluetoothDevice : Java.Lang.Object
+    public sealed class BluetoothDevice : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionAclConnected = "android.bluetooth.device.action.ACL_CONNECTED";
         public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
         public const string ActionAclDisconnectRequested = "android.bluetooth.device.action.ACL_DISCONNECT_REQUESTED";
         public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
 
-        public string Address => null;
-        public string Name => null;
-        public BluetoothClass BluetoothClass => null;
+        /// <summary>
+        /// A device as the host makes it, with its name, address and class.
+        /// </summary>
+        public BluetoothDevice(string name, string address, BluetoothClass bluetoothClass)
+        {
+            Name = name;
+            Address = address;
+            BluetoothClass = bluetoothClass;
+        }
+
+        public string Address { get; }
+        public string Name { get; }
+        public BluetoothClass BluetoothClass { get; }
+        public int DescribeContents() => 0;
+        public void WriteToParcel(Android.OS.Parcel dest, Android.OS.ParcelableWriteFlags flags) { }
     }
 
     public sealed class BluetoothClass : Java.Lang.Object
     {
-        public MajorDeviceClass MajorDeviceClass => default;
+        public BluetoothClass(MajorDeviceClass majorDeviceClass) { MajorDeviceClass = majorDeviceClass; }
+        public MajorDeviceClass MajorDeviceClass { get; }
     }
 
     public sealed class BluetoothHeadset : Java.Lang.Object, IBluetoothProfile

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Bluetooth;
 using Android.Content;
 using Android.Media;
 using Android.Net;
@@ -280,6 +281,28 @@ namespace IxsaZo.Tests.Android
             {
                 ConnectivityManager.SetActiveNetwork(ConnectivityType.Ethernet);
             }
+        }
+
+        [Fact]
+        public async Task ABluetoothSpeakerConnectingRestartsPlaybackAndItsDisconnectingStopsIt()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+            var speaker = new BluetoothDevice("Car speaker", "00:11:22:33:44:55", new BluetoothClass(MajorDeviceClass.AudioVideo));
+
+            // The restart stops the player, then plays again once it is idle; the engine reports
+            // the stop only when the test plays its part, after the restart's play has come, so
+            // the listener presses play on the speaker.
+            Context.DeliverBroadcast(new Intent(BluetoothDevice.ActionAclConnected).PutExtra(BluetoothDevice.ExtraDevice, speaker));
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            PressMediaKey(Keycode.MediaPlayPause);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
+
+            Context.DeliverBroadcast(new Intent(BluetoothDevice.ActionAclDisconnected).PutExtra(BluetoothDevice.ExtraDevice, speaker));
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.True(AudioPlayer.IsIdle);
         }
 
         [Fact]
