@@ -1,11 +1,13 @@
 // Stand-in for Mono.Android's Android.Content namespaces (Android.Content, Android.Content.PM), plain
-// bodies. GetSystemService hands out one manager of the asked kind per process; Resources and
-// PackageManager are plain objects; StartActivity/StartService/SendBroadcast record their intent in
+// bodies. GetSystemService hands out one manager of the asked kind per process; Resources are a plain
+// object; StartActivity/StartService/SendBroadcast record their intent in
 // Android.App.Application.StartedIntents, BindService its intent and connection in
 // Android.App.Application.Bindings; RegisterReceiver records a receiver with its filter's actions
 // until UnregisterReceiver, and a broadcast that SendBroadcast or the host (DeliverBroadcast) sends
-// reaches each one registered for its action; an Intent keeps its extras in a Bundle; QueryIntentActivities
-// answers with PackageManager.InstalledActivities (none unless the host installs one).
+// reaches each one registered for its action; an Intent keeps its extras in a Bundle; the
+// PackageManager answers from the installed packages (the app, Google Play services, the Play Store,
+// which installed the app) and QueryIntentActivities with PackageManager.InstalledActivities (none
+// unless the host installs one).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -388,7 +390,7 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string VersionName { get; set; } = "1.0";
+        public string VersionName { get; set; }
         public int VersionCode { get; set; }
     }
 
@@ -412,8 +414,25 @@ namespace Android.Content.PM
 
     public abstract class PackageManager : Java.Lang.Object
     {
-        public virtual string GetInstallerPackageName(string packageName) => null;
-        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo();
+        /// <summary>
+        /// The installed packages by name, with their versions (host side): the app itself, a
+        /// current Google Play services and the Play Store.
+        /// </summary>
+        public static Dictionary<string, PackageInfo> InstalledPackages { get; } = new Dictionary<string, PackageInfo>
+        {
+            ["com.ixsazo.cr"] = new PackageInfo { VersionName = "1.0" },
+            ["com.google.android.gms"] = new PackageInfo { VersionName = "23.45.12" },
+            ["com.android.vending"] = new PackageInfo { VersionName = "38.4.25" }
+        };
+
+        /// <summary>
+        /// The package of the store that installed the app (host side): the Play Store's.
+        /// </summary>
+        public static string Installer { get; set; } = "com.android.vending";
+
+        public virtual string GetInstallerPackageName(string packageName) => Installer;
+        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
+            InstalledPackages.TryGetValue(packageName, out var info) ? info : throw new NameNotFoundException();
         public virtual ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) => new ApplicationInfo();
         /// <summary>
         /// Other apps' activities that answer an intent, such as a browser (host side); none unless the host installs one.

@@ -58,6 +58,9 @@ namespace IxsaZo.Tests.Android
         public async Task ThePremiumScreenPricesThePlansProductsFromTheStoreAndPromotesThePopularOne()
         {
             await SignedInWithTheStoreConnected();
+            // Installed from Google Play, the app offers a new member the trial of the promoted plan.
+            Assert.Equal(IxsaZo.Android.Application.AppStores.GooglePlay, service.Host.Application.AppStore);
+            Assert.True(service.App.MobileTrialEligible);
 
             var premium = new PremiumViewModelAndroid(service.Host.Application);
 
