@@ -5,7 +5,8 @@
 // already there gets the intent), a service is created and started, a receiver of the app gets its
 // broadcast; an intent for outside the app (the browser, a share sheet ...) is only printed. A service
 // of the app that the app binds is created if need be, and its binder handed to the app's connection;
-// a bind to a service outside the app (Google Play billing) is only printed.
+// so is Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is
+// only printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +17,7 @@ using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using Android.Runtime;
+using Com.Android.Vending.Billing;
 
 namespace IxsaZo.Start
 {
@@ -148,6 +150,13 @@ namespace IxsaZo.Start
         private void Bind(Intent intent, IServiceConnection connection)
         {
             var type = AppType(intent);
+            if (intent.Action == BillingService.BindAction && intent.Package == "com.android.vending")
+            {
+                print($"host: binding Google Play billing{Describe(intent)}");
+                connection.OnServiceConnected(new ComponentName(intent.Package, "InAppBillingService"), BillingService.Binder);
+                return;
+            }
+
             if (type == null || !typeof(Service).IsAssignableFrom(type))
             {
                 print($"host: bind to a service outside the app:{Describe(intent)}");

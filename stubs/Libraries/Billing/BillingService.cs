@@ -2,7 +2,8 @@
 // com.android.vending.billing.IInAppBillingService that the app binds to). It lists no product unless a
 // test puts its SKU details in Listings. It answers unpaid: nothing can be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
 // (GetPurchases lists no purchase). Only a test's own call may set PurchasesAllowed: then GetBuyIntent
-// answers OK with a buy intent and the product is listed as owned until it is consumed.
+// answers OK with a buy intent and the product is listed as owned until it is consumed. Binder is what
+// binding the service hands the app's connection.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -16,6 +17,13 @@ namespace Com.Android.Vending.Billing
         public const int ResultOk = 0;
         public const int ResultItemUnavailable = 4;
         public const int ResultItemNotOwned = 8;
+
+        /// <summary>
+        /// The intent action that binds the service, and the binder that Google Play hands the app's
+        /// connection for it (the host hands it on).
+        /// </summary>
+        public const string BindAction = "com.android.vending.billing.InAppBillingService.BIND";
+        public static IBinder Binder { get; } = new Binder();
 
         private static readonly List<string> owned = new List<string>();
         private static bool purchasesAllowed;

@@ -7,7 +7,6 @@ using IxsaZo.Android.ViewModels;
 using IxsaZo.Support;
 using Xunit;
 using Activity = global::Android.App.Activity;
-using Binder = global::Android.OS.Binder;
 using Intent = global::Android.Content.Intent;
 using Result = global::Android.App.Result;
 
@@ -41,14 +40,16 @@ namespace IxsaZo.Tests.Android
             $"{{\"productId\":\"{sku}\",\"type\":\"subs\",\"price\":\"${priceMicros / 1e6:0.00}\",\"price_amount_micros\":{priceMicros},\"price_currency_code\":\"USD\",\"freeTrialPeriod\":\"{trial}\"}}";
 
         /// <summary>
-        /// Signs a new member in and does what Android does once the app has bound the billing
-        /// service: hands the app the service's binder. The store's products are then loaded.
+        /// Signs a new member in and connects the store as the main screen does: the app binds
+        /// Google Play's billing service and the host hands it the service's binder. The store's
+        /// products are then loaded.
         /// </summary>
         private async Task<InAppPurchaseManager> SignedInWithTheStoreConnected()
         {
             await service.SignInNewMember();
             var store = InAppPurchaseManager.GetInstance(service.Host.Application);
-            store.OnServiceConnected(null, new Binder());
+            store.Initialize();
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
             await ServiceFixture.Eventually(() => store.AvailableSubscriptions?.Count == 2);
             store.ResetToIdle();
             return store;
