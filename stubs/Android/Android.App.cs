@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
 // BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
-// posted until it is cancelled; an activity started for a result hands its result to the one that
+// posted (or shown by StartForeground) until it is cancelled (a notification keeps its title, text, content intent, large icon and
+// actions); an activity started for a result hands its result to the one that
 // asked when it finishes; RunOnUiThread runs its action; FindViewById<T> hands out a view of the
 // asked type; an activity's or dialog's window is a plain object; a PendingIntent keeps the intent it
 // sends, and the alarms set are recorded in AlarmManager.SetAlarms.
@@ -162,8 +163,21 @@ namespace Android.App
         public virtual void OnDestroy() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnTaskRemoved(Intent rootIntent) { }
-        public void StartForeground(int id, Notification notification) { }
-        public void StopForeground(bool removeNotification) { }
+        private int foregroundId;
+
+        /// <summary>
+        /// The foreground notification is posted as Notify posts it; StopForeground can take it away.
+        /// </summary>
+        public void StartForeground(int id, Notification notification)
+        {
+            foregroundId = id;
+            NotificationManager.FromContext(this).Notify(id, notification);
+        }
+
+        public void StopForeground(bool removeNotification)
+        {
+            if (removeNotification) NotificationManager.FromContext(this).Cancel(foregroundId);
+        }
         public void StopSelf() { }
     }
 
@@ -290,8 +304,23 @@ namespace Android.App
 
     public class Notification : Java.Lang.Object
     {
+        public const string ExtraTitle = "android.title";
+        public const string ExtraText = "android.text";
+
         public PendingIntent DeleteIntent { get; set; }
         public NotificationFlags Flags { get; set; }
+        public PendingIntent ContentIntent { get; set; }
+        public Android.Graphics.Bitmap LargeIcon { get; set; }
+        public Bundle Extras { get; set; } = new Bundle();
+        public Action[] Actions { get; set; } = new Action[0];
+
+        public class Action : Java.Lang.Object
+        {
+            public Action(int icon, string title, PendingIntent intent) { Icon = icon; Title = title; ActionIntent = intent; }
+            public int Icon { get; }
+            public string Title { get; }
+            public PendingIntent ActionIntent { get; }
+        }
     }
 
     [Flags]

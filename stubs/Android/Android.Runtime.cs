@@ -77,11 +77,18 @@ namespace Android.Runtime
         }
     }
 
-    public class JavaList<T> : Java.Lang.Object
+    /// <summary>
+    /// Keeps the items added to it.
+    /// </summary>
+    public class JavaList<T> : Java.Lang.Object, IEnumerable<T>
     {
+        private readonly List<T> items = new List<T>();
         public static IList<T> FromJniHandle(IntPtr handle, JniHandleOwnership transfer) => null;
         public static IntPtr ToLocalJniHandle(IList<T> items) => IntPtr.Zero;
-        public void Add(T item) { }
+        public int Count => items.Count;
+        public void Add(T item) => items.Add(item);
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
 
     public static unsafe class JNIEnv

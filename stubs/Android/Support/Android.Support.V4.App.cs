@@ -1,5 +1,6 @@
 // Stand-in for the Android Support library v4 (Android.Support.V4.App), plain bodies: fragments keep
-// their arguments; a fragment manager finds no fragment and its transactions change nothing;
+// their arguments; a fragment manager finds no fragment and its transactions change nothing; a
+// NotificationCompat.Builder's notification keeps its title, text, content intent, large icon and actions;
 // AlarmManagerCompat records its alarms in AlarmManager.SetAlarms; JobIntentService work is started as
 // its service, which handles it in OnStartCommand.
 using System;
@@ -107,16 +108,24 @@ namespace Android.Support.V4.App
 
     public class NotificationCompat : Java.Lang.Object
     {
+        /// <summary>
+        /// The notification it builds keeps its title, text, content intent, large icon and actions.
+        /// </summary>
         public class Builder : Java.Lang.Object
         {
+            private readonly System.Collections.Generic.List<Notification.Action> actions = new System.Collections.Generic.List<Notification.Action>();
+            private string title, text;
+            private PendingIntent contentIntent;
+            private Android.Graphics.Bitmap largeIcon;
+
             public Builder(Context context) { }
             public Builder(Context context, string channelId) { }
             public Builder SetSmallIcon(int icon) => this;
-            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => this;
-            public Builder SetContentTitle(string title) => this;
-            public Builder SetContentText(string text) => this;
+            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) { largeIcon = icon; return this; }
+            public Builder SetContentTitle(string title) { this.title = title; return this; }
+            public Builder SetContentText(string text) { this.text = text; return this; }
             public Builder SetTicker(string tickerText) => this;
-            public Builder SetContentIntent(PendingIntent intent) => this;
+            public Builder SetContentIntent(PendingIntent intent) { contentIntent = intent; return this; }
             public Builder SetShowWhen(bool show) => this;
             public Builder SetVisibility(int visibility) => this;
             public Builder SetCategory(string category) => this;
@@ -125,8 +134,15 @@ namespace Android.Support.V4.App
             public Builder SetVibrate(long[] pattern) => this;
             public Builder SetSound(Android.Net.Uri sound) => this;
             public Builder SetStyle(Style style) => this;
-            public Builder AddAction(Action action) => this;
-            public Notification Build() => new Notification();
+            public Builder AddAction(Action action) { actions.Add(new Notification.Action(action.Icon, action.Title, action.ActionIntent)); return this; }
+
+            public Notification Build()
+            {
+                var notification = new Notification { ContentIntent = contentIntent, LargeIcon = largeIcon, Actions = actions.ToArray() };
+                notification.Extras.PutString(Notification.ExtraTitle, title);
+                notification.Extras.PutString(Notification.ExtraText, text);
+                return notification;
+            }
         }
 
         public abstract class Style : Java.Lang.Object
@@ -135,7 +151,10 @@ namespace Android.Support.V4.App
 
         public class Action : Java.Lang.Object
         {
-            public Action(int icon, string title, PendingIntent intent) { }
+            public Action(int icon, string title, PendingIntent intent) { Icon = icon; Title = title; ActionIntent = intent; }
+            public int Icon { get; }
+            public string Title { get; }
+            public PendingIntent ActionIntent { get; }
         }
     }
 

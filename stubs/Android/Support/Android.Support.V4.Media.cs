@@ -1,5 +1,7 @@
 // Stand-in for the Android Support media library (Android.Support.V4.Media, .Session, .App), plain
-// bodies; builders return themselves.
+// bodies; builders return themselves. What the app hands the system is kept: a media session its
+// callback, metadata and playback state (reached from its token), a description its title, media id
+// and extras, a browser's Result what was sent.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -24,25 +26,40 @@ namespace Android.Support.V4.Media
 
     public sealed class MediaDescriptionCompat : Java.Lang.Object
     {
+        public string Title { get; private set; }
+        public string Description { get; private set; }
+        public string MediaId { get; private set; }
+        public Bundle Extras { get; private set; }
+
         public sealed class Builder : Java.Lang.Object
         {
-            public Builder SetTitle(string title) => this;
-            public Builder SetDescription(string description) => this;
-            public Builder SetMediaId(string mediaId) => this;
+            private readonly MediaDescriptionCompat description = new MediaDescriptionCompat();
+            public Builder SetTitle(string title) { description.Title = title; return this; }
+            public Builder SetDescription(string description) { this.description.Description = description; return this; }
+            public Builder SetMediaId(string mediaId) { description.MediaId = mediaId; return this; }
             public Builder SetIconUri(Android.Net.Uri iconUri) => this;
-            public Builder SetExtras(Bundle extras) => this;
-            public MediaDescriptionCompat Build() => new MediaDescriptionCompat();
+            public Builder SetExtras(Bundle extras) { description.Extras = extras; return this; }
+            public MediaDescriptionCompat Build() => description;
         }
     }
 
     public sealed class MediaMetadataCompat : Java.Lang.Object
     {
+        private readonly Dictionary<string, object> values;
+
+        private MediaMetadataCompat(Dictionary<string, object> values) { this.values = values; }
+
+        public string GetString(string key) => values.TryGetValue(key, out var value) ? value as string : null;
+        public long GetLong(string key) => values.TryGetValue(key, out var value) && value is long number ? number : 0;
+        public Bitmap GetBitmap(string key) => values.TryGetValue(key, out var value) ? value as Bitmap : null;
+
         public sealed class Builder : Java.Lang.Object
         {
-            public Builder PutString(string key, string value) => this;
-            public Builder PutLong(string key, long value) => this;
-            public Builder PutBitmap(string key, Bitmap value) => this;
-            public MediaMetadataCompat Build() => new MediaMetadataCompat();
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+            public Builder PutString(string key, string value) { values[key] = value; return this; }
+            public Builder PutLong(string key, long value) { values[key] = value; return this; }
+            public Builder PutBitmap(string key, Bitmap value) { values[key] = value; return this; }
+            public MediaMetadataCompat Build() => new MediaMetadataCompat(new Dictionary<string, object>(values));
         }
     }
 
@@ -63,7 +80,11 @@ namespace Android.Support.V4.Media
 
         public class Result : Java.Lang.Object
         {
-            public void SendResult(Java.Lang.Object result) { }
+            /// <summary>
+            /// What the service sent (host side).
+            /// </summary>
+            public Java.Lang.Object Sent { get; private set; }
+            public void SendResult(Java.Lang.Object result) => Sent = result;
         }
     }
 }
@@ -75,20 +96,33 @@ namespace Android.Support.V4.Media.Session
         public const int FlagHandlesMediaButtons = 1;
         public const int FlagHandlesTransportControls = 2;
 
-        public MediaSessionCompat(Context context, string tag) { }
+        public MediaSessionCompat(Context context, string tag) { SessionToken = new Token(this); }
 
         public bool Active { get; set; }
-        public Token SessionToken { get; } = new Token();
+        public Token SessionToken { get; }
 
-        public void SetCallback(Callback callback) { }
+        /// <summary>
+        /// What the app set (host side).
+        /// </summary>
+        public Callback SessionCallback { get; private set; }
+        public MediaMetadataCompat Metadata { get; private set; }
+        public PlaybackStateCompat PlaybackState { get; private set; }
+
+        public void SetCallback(Callback callback) => SessionCallback = callback;
         public void SetFlags(int flags) { }
         public void SetMediaButtonReceiver(PendingIntent mbr) { }
-        public void SetMetadata(MediaMetadataCompat metadata) { }
-        public void SetPlaybackState(PlaybackStateCompat state) { }
+        public void SetMetadata(MediaMetadataCompat metadata) => Metadata = metadata;
+        public void SetPlaybackState(PlaybackStateCompat state) => PlaybackState = state;
         public void Release() { }
 
         public sealed class Token : Java.Lang.Object
         {
+            internal Token(MediaSessionCompat session) { Session = session; }
+
+            /// <summary>
+            /// The session it stands for (host side).
+            /// </summary>
+            public MediaSessionCompat Session { get; }
         }
 
         public abstract class Callback : Java.Lang.Object
@@ -122,12 +156,21 @@ namespace Android.Support.V4.Media.Session
         public const int StateError = 7;
         public const int ErrorCodeAuthenticationExpired = 3;
 
+        public long Actions { get; private set; }
+        public int State { get; private set; }
+        public long Position { get; private set; }
+        public int ErrorCode { get; private set; }
+        public string ErrorMessage { get; private set; }
+
         public sealed class Builder : Java.Lang.Object
         {
-            public Builder SetActions(long capabilities) => this;
-            public Builder SetState(int state, long position, float playbackSpeed) => this;
-            public Builder SetErrorMessage(int errorCode, string errorMessage) => this;
-            public PlaybackStateCompat Build() => new PlaybackStateCompat();
+            private long actions, position;
+            private int state, errorCode;
+            private string errorMessage;
+            public Builder SetActions(long capabilities) { actions = capabilities; return this; }
+            public Builder SetState(int state, long position, float playbackSpeed) { this.state = state; this.position = position; return this; }
+            public Builder SetErrorMessage(int errorCode, string errorMessage) { this.errorCode = errorCode; this.errorMessage = errorMessage; return this; }
+            public PlaybackStateCompat Build() => new PlaybackStateCompat { Actions = actions, State = state, Position = position, ErrorCode = errorCode, ErrorMessage = errorMessage };
         }
     }
 

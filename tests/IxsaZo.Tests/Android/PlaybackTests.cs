@@ -10,9 +10,12 @@ using Android.Bluetooth;
 using Android.Content;
 using Android.Media;
 using Android.Net;
+using Android.Support.V4.Media;
+using Android.Support.V4.Media.Session;
 using Android.Views;
 using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
+using IxsaZo.Android.Activities;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Android.Services;
 using IxsaZo.Api;
@@ -306,6 +309,42 @@ namespace IxsaZo.Tests.Android
         }
 
         [Fact]
+        public async Task TheNotificationAndTheMediaSessionShowTheChannelItsTrackAndTheButtons()
+        {
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
+            var notifications = (NotificationManager)AndroidApp.GetSystemService(Context.NotificationService);
+
+            await ServiceFixture.Eventually(() => notifications.Posted.Values.SingleOrDefault()?.Extras.GetString(Notification.ExtraText) == AudioPlayer.Track.TrackTitle);
+            var notification = notifications.Posted.Values.Single();
+            Assert.Equal(channel.Name, notification.Extras.GetString(Notification.ExtraTitle));
+            Assert.Equal(new[] { Resource.String.previous, Resource.String.pause, Resource.String.next }.Select(AndroidApp.GetString), notification.Actions.Select(action => action.Title));
+            Assert.Equal(typeof(MainActivity).FullName, notification.ContentIntent.Intent.Component.ClassName);
+
+            var session = ((MediaSessionCompat.Token)PlaybackService.SessionToken).Session;
+            await ServiceFixture.Eventually(() => session.Metadata?.GetString(MediaMetadata.MetadataKeyArtist) == AudioPlayer.Track.TrackTitle);
+            Assert.Equal(channel.Name, session.Metadata.GetString(MediaMetadata.MetadataKeyTitle));
+            Assert.Equal(PlaybackStateCompat.StatePlaying, session.PlaybackState.State);
+        }
+
+        [Fact]
+        public async Task TheMediaBrowserListsTheChannelsAndPlaysTheOnePicked()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+            var root = PlaybackService.OnGetRoot("com.example.car", 0, null);
+
+            // Popular, all and favourite channels.
+            var lists = Browse(root.RootId);
+            Assert.Equal(new[] { Resource.String.popular, Resource.String.allChannels, Resource.String.favoriteChannels }.Select(AndroidApp.GetString), lists.Select(item => item.Description.Title));
+            var all = Browse(lists[1].Description.MediaId);
+            Assert.Equal(App.AllChannels.Select(channel => channel.Name), all.Select(item => item.Description.Title));
+
+            var picked = all.Single(item => item.Description.Title == "Baroque Mornings").Description;
+            ((MediaSessionCompat.Token)PlaybackService.SessionToken).Session.SessionCallback.OnPlayFromMediaId(picked.MediaId, picked.Extras);
+            await Playing(App.GetChannel("baroque"));
+        }
+
+        [Fact]
         public async Task ThePlaybackServicesActionsPlayPauseStopChangeChannelAndExit()
         {
             await TuneIn(App.GetChannel("calm-piano"));
@@ -455,6 +494,18 @@ namespace IxsaZo.Tests.Android
             intent.SetAction(action);
             AndroidApp.StartService(intent);
             RunHost();
+        }
+
+        private PlaybackService PlaybackService => service.Host.Services.OfType<PlaybackService>().Single();
+
+        /// <summary>
+        /// A media browser's part (such as a car's): the items the service lists under a media id.
+        /// </summary>
+        private List<MediaBrowserCompat.MediaItem> Browse(string mediaId)
+        {
+            var result = new MediaBrowserServiceCompat.Result();
+            PlaybackService.OnLoadChildren(mediaId, result);
+            return ((IEnumerable<MediaBrowserCompat.MediaItem>)result.Sent).ToList();
         }
 
         private long SkipsRemaining() => App.Api.GetSkipRuleset(CancellationToken.None).Result.SkipsRemaining;
