@@ -2,7 +2,7 @@
 // Android.Bluetooth, Android.Preferences, Android.Provider, Android.Webkit, Android.Text.Method,
 // Android.Text.Format, the framework's Android.Resource ids, and Xamarin.Android.Net. Plain bodies: no
 // Bluetooth adapter, but a Bluetooth device that the host makes has a name, an address and a class;
-// a WebView loads nothing.
+// the host can place widgets, whose RemoteViews UpdateAppWidget keeps; a WebView loads nothing.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -29,9 +29,42 @@ namespace Android.Appwidget
     public class AppWidgetManager : Java.Lang.Object
     {
         public const string ActionAppwidgetUpdate = "android.appwidget.action.APPWIDGET_UPDATE";
+
+        private static readonly List<(int Id, string Provider)> placed = new List<(int, string)>();
+        private static readonly Dictionary<int, Android.Widget.RemoteViews> views = new Dictionary<int, Android.Widget.RemoteViews>();
+
         public static AppWidgetManager GetInstance(Context context) => new AppWidgetManager();
-        public int[] GetAppWidgetIds(ComponentName provider) => new int[0];
-        public void UpdateAppWidget(int appWidgetId, Android.Widget.RemoteViews views) { }
+
+        /// <summary>
+        /// The views each placed widget shows, by widget id: the last that UpdateAppWidget was given (host side).
+        /// </summary>
+        public static IReadOnlyDictionary<int, Android.Widget.RemoteViews> Views { get { lock (views) return new Dictionary<int, Android.Widget.RemoteViews>(views); } }
+
+        /// <summary>
+        /// The user places a widget of the app's provider on the home screen (host side): it gets
+        /// the next id, and the provider is sent its update broadcast.
+        /// </summary>
+        public static int Place(Context context, Type provider)
+        {
+            int id;
+            lock (placed)
+            {
+                id = placed.Count + 1;
+                placed.Add((id, provider.FullName));
+            }
+            context.SendBroadcast(new Intent(context, provider).SetAction(ActionAppwidgetUpdate));
+            return id;
+        }
+
+        public int[] GetAppWidgetIds(ComponentName provider)
+        {
+            lock (placed) return placed.FindAll(widget => widget.Provider == provider.ClassName).ConvertAll(widget => widget.Id).ToArray();
+        }
+
+        public void UpdateAppWidget(int appWidgetId, Android.Widget.RemoteViews views)
+        {
+            lock (AppWidgetManager.views) AppWidgetManager.views[appWidgetId] = views;
+        }
     }
 
     public class AppWidgetProvider : BroadcastReceiver

@@ -536,14 +536,23 @@ namespace Android.Widget
         }
     }
 
+    /// <summary>
+    /// Keeps, by view id, the texts, images (a resource id or a bitmap), visibility and click
+    /// intents set on it, so that the host can read what a widget shows.
+    /// </summary>
     public class RemoteViews : Java.Lang.Object
     {
-        public RemoteViews(string packageName, int layoutId) { }
-        public void SetOnClickPendingIntent(int viewId, Android.App.PendingIntent pendingIntent) { }
-        public void SetImageViewResource(int viewId, int srcId) { }
-        public void SetImageViewBitmap(int viewId, Android.Graphics.Bitmap bitmap) { }
-        public void SetTextViewText(int viewId, string text) { }
-        public void SetViewVisibility(int viewId, ViewStates visibility) { }
+        public RemoteViews(string packageName, int layoutId) { LayoutId = layoutId; }
+        public int LayoutId { get; }
+        public Dictionary<int, string> Texts { get; } = new Dictionary<int, string>();
+        public Dictionary<int, object> Images { get; } = new Dictionary<int, object>();
+        public Dictionary<int, ViewStates> Visibility { get; } = new Dictionary<int, ViewStates>();
+        public Dictionary<int, Android.App.PendingIntent> ClickIntents { get; } = new Dictionary<int, Android.App.PendingIntent>();
+        public void SetOnClickPendingIntent(int viewId, Android.App.PendingIntent pendingIntent) => ClickIntents[viewId] = pendingIntent;
+        public void SetImageViewResource(int viewId, int srcId) => Images[viewId] = srcId;
+        public void SetImageViewBitmap(int viewId, Android.Graphics.Bitmap bitmap) => Images[viewId] = bitmap;
+        public void SetTextViewText(int viewId, string text) => Texts[viewId] = text;
+        public void SetViewVisibility(int viewId, ViewStates visibility) => Visibility[viewId] = visibility;
     }
 
     public enum Orientation

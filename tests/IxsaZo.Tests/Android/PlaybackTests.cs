@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Appwidget;
 using Android.Bluetooth;
 using Android.Content;
 using Android.Media;
@@ -18,6 +19,7 @@ using Com.Google.Android.Exoplayer2.Source;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Android.Services;
+using IxsaZo.Android.Widgets;
 using IxsaZo.Api;
 using IxsaZo.Playback;
 using IxsaZo.Reporting;
@@ -342,6 +344,30 @@ namespace IxsaZo.Tests.Android
             var picked = all.Single(item => item.Description.Title == "Baroque Mornings").Description;
             ((MediaSessionCompat.Token)PlaybackService.SessionToken).Session.SessionCallback.OnPlayFromMediaId(picked.MediaId, picked.Extras);
             await Playing(App.GetChannel("baroque"));
+        }
+
+        [Fact]
+        public async Task PlacedWidgetsShowTheChannelOnAirAndTheirButtonsReachThePlayer()
+        {
+            var bar = AppWidgetManager.Place(AndroidApp, typeof(BarWidgetProvider));
+            var tile = AppWidgetManager.Place(AndroidApp, typeof(TileWidgetProvider));
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
+
+            await ServiceFixture.Eventually(() =>
+            {
+                RunHost();
+                return AppWidgetManager.Views.TryGetValue(bar, out var views) && views.Texts.GetValueOrDefault(Resource.Id.topLine) == AudioPlayer.Track?.DisplayTitle;
+            });
+            var barViews = AppWidgetManager.Views[bar];
+            Assert.Equal(channel.Name, barViews.Texts[Resource.Id.radioPlayingStripTitle]);
+            Assert.Equal(ViewStates.Visible, barViews.Visibility[Resource.Id.radioPlayingStrip]);
+            Assert.Equal(Resource.Drawable.icon_pause_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
+
+            // The tile's play/pause button sends its media key to the app's receiver.
+            AndroidApp.SendBroadcast(AppWidgetManager.Views[tile].ClickIntents[Resource.Id.sharedPlayPauseButtonArea].Intent);
+            RunHost();
+            Assert.False(Exo.PlayWhenReady);
         }
 
         [Fact]
