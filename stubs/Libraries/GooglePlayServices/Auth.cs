@@ -1,6 +1,7 @@
 // Stand-in for Google Play services' Auth and App Indexing Xamarin bindings (Android.Gms.Auth,
 // Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn, Android.Gms.AppIndexing): no account signs in;
-// builders return themselves; indexing calls complete at once.
+// builders return themselves; indexing calls complete at once, and the action started last and not
+// ended is kept (AppIndex.StartedAction) with its type, status and object's name and URL.
 using System;
 using System.Threading.Tasks;
 using Android.Content;
@@ -72,10 +73,24 @@ namespace Android.Gms.AppIndexing
         public static Api APP_INDEX_API { get; } = new Api();
         public static IAppIndexApi AppIndexApi { get; } = new PlainAppIndexApi();
 
+        /// <summary>
+        /// The action started last and not ended since (host side).
+        /// </summary>
+        public static Action StartedAction { get; private set; }
+
         private sealed class PlainAppIndexApi : Java.Lang.Object, IAppIndexApi
         {
-            public Task<Statuses> StartAsync(GoogleApiClient apiClient, Action action) => Task.FromResult<Statuses>(null);
-            public Task<Statuses> EndAsync(GoogleApiClient apiClient, Action action) => Task.FromResult<Statuses>(null);
+            public Task<Statuses> StartAsync(GoogleApiClient apiClient, Action action)
+            {
+                StartedAction = action;
+                return Task.FromResult<Statuses>(null);
+            }
+
+            public Task<Statuses> EndAsync(GoogleApiClient apiClient, Action action)
+            {
+                if (StartedAction == action) StartedAction = null;
+                return Task.FromResult<Statuses>(null);
+            }
         }
     }
 
@@ -87,23 +102,32 @@ namespace Android.Gms.AppIndexing
 
     public class Thing : Java.Lang.Object
     {
+        public string Name { get; private set; }
+        public Android.Net.Uri Url { get; private set; }
+
         public class Builder : Java.Lang.Object
         {
-            public Builder SetName(string name) => this;
+            private readonly Thing thing = new Thing();
+            public Builder SetName(string name) { thing.Name = name; return this; }
             public Builder SetDescription(string description) => this;
-            public Builder SetUrl(Android.Net.Uri url) => this;
-            public Thing Build() => new Thing();
+            public Builder SetUrl(Android.Net.Uri url) { thing.Url = url; return this; }
+            public Thing Build() => thing;
         }
     }
 
     public class Action : Thing
     {
+        public string Type { get; private set; }
+        public string ActionStatus { get; private set; }
+        public Thing Object { get; private set; }
+
         public new class Builder : Java.Lang.Object
         {
-            public Builder(string actionType) { }
-            public Builder SetObject(Thing thing) => this;
-            public Builder SetActionStatus(string actionStatusType) => this;
-            public Action Build() => new Action();
+            private readonly Action action = new Action();
+            public Builder(string actionType) { action.Type = actionType; }
+            public Builder SetObject(Thing thing) { action.Object = thing; return this; }
+            public Builder SetActionStatus(string actionStatusType) { action.ActionStatus = actionStatusType; return this; }
+            public Action Build() => action;
         }
     }
 }

@@ -14,6 +14,7 @@ using IxsaZo.ViewModels;
 using Xunit;
 using AlarmManager = Android.App.AlarmManager;
 using AlarmType = Android.App.AlarmType;
+using AppIndex = Android.Gms.AppIndexing.AppIndex;
 
 namespace IxsaZo.Tests.Android
 {
@@ -65,6 +66,23 @@ namespace IxsaZo.Tests.Android
             {
                 Open(link);
                 await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Key == channelKey && App.AudioPlayer.IsBuffering);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task TheTrackOnAirIsIndexedWithItsLink()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                Open("https://www.station.example/play/calm-piano");
+                await ServiceFixture.Eventually(() => App.AudioPlayer.Track != null && AppIndex.StartedAction?.Object.Name == $"{App.AudioPlayer.Track.DisplayArtist} - {App.AudioPlayer.Track.DisplayTitle}");
+                Assert.EndsWith($"/tracks/{App.AudioPlayer.Track.Id}/calm-piano", AppIndex.StartedAction.Object.Url.ToString());
+                Assert.Equal("http://schema.org/ViewAction", AppIndex.StartedAction.Type);
             }
             finally
             {
