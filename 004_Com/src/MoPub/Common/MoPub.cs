@@ -32,6 +32,24 @@ namespace MoPub.Common {
 
 		private sealed class PlainPersonalInfoManager : global::Com.Mopub.Common.Privacy.PersonalInfoManager {
 			public PlainPersonalInfoManager () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer) {}
+
+			public override global::Com.Mopub.Common.Privacy.IConsentData ConsentData => new PlainConsentData ();
+		}
+
+		// The consent data of a plain manager: the current privacy policy and partner list links,
+		// with nothing consented to yet.
+		private sealed class PlainConsentData : global::Java.Lang.Object, global::Com.Mopub.Common.Privacy.IConsentData {
+			public string ConsentedPrivacyPolicyVersion => null;
+			public string ConsentedVendorListIabFormat => null;
+			public string ConsentedVendorListVersion => null;
+			public string CurrentPrivacyPolicyLink => "https://ads.example/privacy-policy";
+			public string CurrentPrivacyPolicyVersion => "1";
+			public string CurrentVendorListIabFormat => null;
+			public string CurrentVendorListLink => "https://ads.example/partners";
+			public string CurrentVendorListVersion => "1";
+			public bool IsForceGdprApplies => false;
+			public string GetCurrentPrivacyPolicyLink (string p0) => CurrentPrivacyPolicyLink;
+			public string GetCurrentVendorListLink (string p0) => CurrentVendorListLink;
 		}
 
 		public static unsafe global::Com.Mopub.Common.Privacy.PersonalInfoManager PersonalInformationManager {
@@ -60,6 +78,10 @@ namespace MoPub.Common {
 				__args [1] = new JniArgumentValue ((sdkConfiguration == null) ? IntPtr.Zero : ((global::Java.Lang.Object) sdkConfiguration).Handle);
 				__args [2] = new JniArgumentValue ((sdkInitializationListener == null) ? IntPtr.Zero : ((global::Java.Lang.Object) sdkInitializationListener).Handle);
 				_members.StaticMethods.InvokeVoidMethod (__id, __args);
+				// The SDK isn't here: its initialization finishes at once, and it tells the listener
+				// on the main thread.
+				if (sdkInitializationListener != null)
+					new global::Android.OS.Handler (global::Android.OS.Looper.MainLooper).Post (sdkInitializationListener.OnInitializationFinished);
 			} finally {
 				global::System.GC.KeepAlive (context);
 				global::System.GC.KeepAlive (sdkConfiguration);

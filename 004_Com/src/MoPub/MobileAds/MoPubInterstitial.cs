@@ -248,6 +248,8 @@ namespace MoPub.MobileAds {
 					JniArgumentValue* __args = stackalloc JniArgumentValue [1];
 					__args [0] = new JniArgumentValue ((value == null) ? IntPtr.Zero : ((global::Java.Lang.Object) value).Handle);
 					_members.InstanceMethods.InvokeNonvirtualVoidMethod (__id, this, __args);
+					// The SDK isn't here: the interstitial keeps its listener, as the Java object would.
+					listener = value;
 				} finally {
 					global::System.GC.KeepAlive (value);
 				}
@@ -311,9 +313,17 @@ namespace MoPub.MobileAds {
 			const string __id = "load.()V";
 			try {
 				_members.InstanceMethods.InvokeNonvirtualVoidMethod (__id, this, null);
+				// The SDK isn't here: no ad network fills the request, so the listener hears, once the
+				// ad server's answer would be in, on the main thread, that there was no fill.
+				var adListener = listener;
+				global::System.Threading.Tasks.Task.Delay (AdServerAnswerTime).ContinueWith (_ =>
+					new global::Android.OS.Handler (global::Android.OS.Looper.MainLooper).Post (() => adListener?.OnInterstitialFailed (this, MoPubErrorCode.NetworkNoFill)));
 			} finally {
 			}
 		}
+
+		static readonly TimeSpan AdServerAnswerTime = TimeSpan.FromMilliseconds (100);
+		IInterstitialAdListener listener;
 
 		// Metadata.xml XPath method reference: path="/api/package[@name='com.mopub.mobileads']/class[@name='MoPubInterstitial']/method[@name='show' and count(parameter)=0]"
 		[Register ("show", "()Z", "")]
