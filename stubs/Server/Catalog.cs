@@ -20,7 +20,7 @@ public record StreamSetData(long Id, string Key, string Description, int Bitrate
 public record PlanData(long Id, string Key, string Name, bool Active, bool AllowTrial, int? TrialDurationDays, bool MobileOnly,
     JsonArray Services, JsonArray PriceSets, Dictionary<string, JsonArray> MobileProducts);
 public record SkipRule(uint SkipLimit, string SkipPeriod);
-public record SeedMember(long Id, string Email, string Password, string FirstName, string LastName, long[] Favorites);
+public record SeedMember(long Id, string Email, string Password, string FirstName, string LastName, long[] Favorites, int CreatedDaysAgo);
 
 /// <summary>One airing of a show: its id encodes the show and the airing's number.</summary>
 public record Airing(long Id, ShowData Show, int Number, DateTimeOffset Start, DateTimeOffset End, DateTimeOffset PreciseEnd, List<TrackData> Tracks);

@@ -53,7 +53,7 @@ public class State
     {
         foreach (var seed in catalog.Members)
         {
-            var member = AddMember(seed.Email, seed.Password, seed.FirstName, seed.LastName, catalog.Origin, seed.Id);
+            var member = AddMember(seed.Email, seed.Password, seed.FirstName, seed.LastName, catalog.Origin.AddDays(-seed.CreatedDaysAgo), seed.Id);
             member.Favorites.AddRange(seed.Favorites);
         }
     }

@@ -90,6 +90,28 @@ namespace IxsaZo.Tests.Android
             }
         }
 
+        /// <summary>
+        /// The seed member's account is old enough for video ads, so a pre-roll is due; MoPub fills
+        /// no interstitial here, and the tune-in goes ahead without one.
+        /// </summary>
+        [Fact]
+        public async Task ADueVideoPrerollThatNoAdFillsLetsTheTuneInGoAhead()
+        {
+            await service.SignIn(await App.Api.AuthenticateMemberSession(ServiceFixture.SeedEmail, ServiceFixture.SeedPassword, CancellationToken.None));
+            try
+            {
+                Open("https://www.station.example/channels");
+                await ServiceFixture.Eventually(() => App.AdManager.ShouldPlayVideoPreroll);
+                Open("example.station://channels/5?play=true");
+                await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Key == "late-jazz" && App.AudioPlayer.IsBuffering);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+                App.MemberSession = null;
+            }
+        }
+
         [Fact]
         public async Task SearchShowAndChannelLinksOpenTheirScreens()
         {
