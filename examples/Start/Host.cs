@@ -3,10 +3,12 @@
 // its intent and runs its lifecycle, then acts on each intent the app hands to StartActivity,
 // StartService or SendBroadcast: an activity of the app is created and run (a single-task one that is
 // already there gets the intent), a service is created and started, a receiver of the app gets its
-// broadcast; an intent for outside the app (the browser, a share sheet ...) is only printed. A service
-// of the app that the app binds is created if need be, and its binder handed to the app's connection;
-// so is Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is
-// only printed.
+// broadcast (one without a component, to each receiver whose intent filter names its action); a view
+// intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
+// intent for outside the app (the browser, a share sheet ...) is only printed. A service of the app
+// that the app binds is created if need be, and its binder handed to the app's connection; so is
+// Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is only
+// printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -58,12 +60,11 @@ namespace IxsaZo.Start
         /// </summary>
         public Activity Launch(string link = null)
         {
-            var launcher = AppAssembly.GetTypes().Single(type => type.GetCustomAttribute<ActivityAttribute>()?.Name == LauncherActivityName);
             var intent = link == null
                 ? new Intent("android.intent.action.MAIN")
                 : new Intent(Intent.ActionView, global::Android.Net.Uri.Parse(link));
-            intent.Component = new ComponentName(Application, launcher);
-            return StartActivity(launcher, intent);
+            intent.Component = new ComponentName(Application, Launcher);
+            return StartActivity(Launcher, intent);
         }
 
         /// <summary>
@@ -112,6 +113,14 @@ namespace IxsaZo.Start
             {
                 print($"host: broadcast to {type.Name}{Describe(intent)}");
                 ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Application, intent);
+            }
+            else if (type == null && intent.Action != null && ManifestReceivers.Where(receiver => receiver.GetCustomAttributes<IntentFilterAttribute>().Any(filter => filter.Actions.Contains(intent.Action))).ToList() is { Count: > 0 } receivers)
+            {
+                foreach (var receiver in receivers)
+                {
+                    print($"host: broadcast to {receiver.Name}{Describe(intent)}");
+                    ((BroadcastReceiver)Activator.CreateInstance(receiver)).OnReceive(Application, intent);
+                }
             }
             else
             {
@@ -182,10 +191,19 @@ namespace IxsaZo.Start
             return service;
         }
 
+        private static Type Launcher => AppAssembly.GetTypes().Single(type => type.GetCustomAttribute<ActivityAttribute>()?.Name == LauncherActivityName);
+
         /// <summary>
-        /// The app's class that the intent names; null for an intent to outside the app.
+        /// The app's receivers that the manifest declares with an intent filter.
         /// </summary>
-        private static Type AppType(Intent intent) => intent.Component == null ? null : AppAssembly.GetType(intent.Component.ClassName);
+        private static IEnumerable<Type> ManifestReceivers => AppAssembly.GetTypes().Where(type => typeof(BroadcastReceiver).IsAssignableFrom(type) && type.GetCustomAttribute<BroadcastReceiverAttribute>() != null);
+
+        /// <summary>
+        /// The app's class that the intent names, or the launcher for a view intent to the app's
+        /// package; null for an intent to outside the app.
+        /// </summary>
+        private Type AppType(Intent intent) => intent.Component != null ? AppAssembly.GetType(intent.Component.ClassName)
+            : intent.Action == Intent.ActionView && intent.Package == Application.PackageName ? Launcher : null;
 
         private static void Call(Activity activity, string method, params object[] arguments)
         {

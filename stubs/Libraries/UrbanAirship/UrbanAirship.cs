@@ -1,6 +1,9 @@
 // Stand-in for the Urban Airship SDK's Xamarin binding (UrbanAirship, UrbanAirship.Push,
 // UrbanAirship.Analytics): no push channel; tags and events go nowhere. UAirship.Shared() hands out one
-// plain instance; editors and event builders return themselves.
+// plain instance; editors and event builders return themselves. A push that the host sends
+// (PushManager.Deliver) is handed to the app's receivers as Airship does: broadcast as received, then
+// as opened; an AirshipReceiver hears them through its On* methods, and an open it leaves to Airship
+// opens the push's deep link (^d) in the app.
 using System;
 using Android.App;
 using Android.Content;
@@ -40,6 +43,24 @@ namespace UrbanAirship.Push
 {
     public class PushManager : Java.Lang.Object
     {
+        public const string ActionPushReceived = "com.urbanairship.push.RECEIVED";
+        public const string ActionNotificationOpened = "com.urbanairship.push.OPENED";
+        public const string ExtraAlert = "com.urbanairship.push.ALERT";
+        public const string ExtraDeepLink = "^d";
+
+        /// <summary>
+        /// A push arrives with its alert and extras, and the user opens its notification (host
+        /// side): both reach the app as Airship's broadcasts.
+        /// </summary>
+        public static void Deliver(Context context, string alert, Android.OS.Bundle extras)
+        {
+            foreach (var action in new[] { ActionPushReceived, ActionNotificationOpened })
+            {
+                var intent = new Intent(action).SetPackage(context.PackageName).PutExtras(extras);
+                context.SendBroadcast(intent.PutExtra(ExtraAlert, alert));
+            }
+        }
+
         public bool UserNotificationsEnabled { get; set; }
         public string ChannelId => null;
         public TagEditor EditTags() => new TagEditor();
@@ -67,12 +88,30 @@ namespace UrbanAirship.Push
 
     public class PushMessage : Java.Lang.Object
     {
-        public string Alert => null;
+        public PushMessage(Android.OS.Bundle pushBundle) { PushBundle = pushBundle; }
+        public Android.OS.Bundle PushBundle { get; }
+        public string Alert => PushBundle?.GetString(PushManager.ExtraAlert);
     }
 
     public class AirshipReceiver : BroadcastReceiver
     {
-        public override void OnReceive(Context context, Intent intent) { }
+        public override void OnReceive(Context context, Intent intent)
+        {
+            var message = new PushMessage(intent.Extras);
+            switch (intent.Action)
+            {
+                case PushManager.ActionPushReceived:
+                    OnPushReceived(context, message, true);
+                    OnNotificationPosted(context, new NotificationInfo(message));
+                    break;
+                case PushManager.ActionNotificationOpened:
+                    var deepLink = intent.GetStringExtra(PushManager.ExtraDeepLink);
+                    if (!OnNotificationOpened(context, new NotificationInfo(message)) && deepLink != null)
+                        context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(deepLink)).SetPackage(context.PackageName).AddFlags(ActivityFlags.NewTask));
+                    break;
+            }
+        }
+
         protected virtual void OnChannelCreated(Context context, string channelId) { }
         protected virtual void OnChannelUpdated(Context context, string channelId) { }
         protected virtual void OnChannelRegistrationFailed(Context context) { }
@@ -83,7 +122,8 @@ namespace UrbanAirship.Push
 
         public class NotificationInfo : Java.Lang.Object
         {
-            public PushMessage Message => null;
+            public NotificationInfo(PushMessage message) { Message = message; }
+            public PushMessage Message { get; }
         }
     }
 }

@@ -5,12 +5,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
+using Android.OS;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Android.Fragments;
 using IxsaZo.Android.Services;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
+using UrbanAirship.Push;
 using Xunit;
 using AlarmManager = Android.App.AlarmManager;
 using AlarmType = Android.App.AlarmType;
@@ -83,6 +85,24 @@ namespace IxsaZo.Tests.Android
                 await ServiceFixture.Eventually(() => App.AudioPlayer.Track != null && AppIndex.StartedAction?.Object.Name == $"{App.AudioPlayer.Track.DisplayArtist} - {App.AudioPlayer.Track.DisplayTitle}");
                 Assert.EndsWith($"/tracks/{App.AudioPlayer.Track.Id}/calm-piano", AppIndex.StartedAction.Object.Url.ToString());
                 Assert.Equal("http://schema.org/ViewAction", AppIndex.StartedAction.Type);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task APushWithAChannelLinkTunesInWhenItIsOpened()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                var extras = new Bundle();
+                extras.PutString(PushManager.ExtraDeepLink, "https://www.station.example/play/late-jazz");
+                PushManager.Deliver(service.Host.Application, "Late Night Jazz is on now", extras);
+                service.Host.RunStartedIntents(Quiet);
+                await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Key == "late-jazz" && App.AudioPlayer.IsBuffering);
             }
             finally
             {
