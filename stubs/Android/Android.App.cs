@@ -1,14 +1,15 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
 // BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
-// posted until it is cancelled. An activity runs its lifecycle as Instrumentation calls it (the host)
-// and its fragments follow; Finish runs what is left of it (OnPause, OnStop, OnDestroy) on the main
-// thread and hands its result to the activity that asked; back finishes it; when it resumes, its
-// options menu is built from Resources/menu. RunOnUiThread runs its action on the main thread. Its
-// content view is inflated from Resources/layout into its window, where FindViewById finds views.
-// Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title, message,
-// items and buttons. A PendingIntent keeps the intent it sends, and the alarms set are recorded in
-// AlarmManager.SetAlarms.
+// posted (or shown by StartForeground) until it is cancelled, and a notification keeps its title,
+// text, content intent, large icon and actions. An activity runs its lifecycle as Instrumentation calls
+// it (the host) and its fragments follow; Finish runs what is left of it (OnPause, OnStop, OnDestroy)
+// on the main thread and hands its result to the activity that asked; back finishes it; when it
+// resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
+// thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
+// views. Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title,
+// message, items and buttons. A PendingIntent keeps the intent it sends, and the alarms set are
+// recorded in AlarmManager.SetAlarms.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -317,8 +318,21 @@ namespace Android.App
         public virtual void OnDestroy() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnTaskRemoved(Intent rootIntent) { }
-        public void StartForeground(int id, Notification notification) { }
-        public void StopForeground(bool removeNotification) { }
+        private int foregroundId;
+
+        /// <summary>
+        /// The foreground notification is posted as Notify posts it; StopForeground can take it away.
+        /// </summary>
+        public void StartForeground(int id, Notification notification)
+        {
+            foregroundId = id;
+            NotificationManager.FromContext(this).Notify(id, notification);
+        }
+
+        public void StopForeground(bool removeNotification)
+        {
+            if (removeNotification) NotificationManager.FromContext(this).Cancel(foregroundId);
+        }
         public void StopSelf() { }
     }
 
@@ -580,8 +594,23 @@ namespace Android.App
 
     public class Notification : Java.Lang.Object
     {
+        public const string ExtraTitle = "android.title";
+        public const string ExtraText = "android.text";
+
         public PendingIntent DeleteIntent { get; set; }
         public NotificationFlags Flags { get; set; }
+        public PendingIntent ContentIntent { get; set; }
+        public Android.Graphics.Bitmap LargeIcon { get; set; }
+        public Bundle Extras { get; set; } = new Bundle();
+        public Action[] Actions { get; set; } = new Action[0];
+
+        public class Action : Java.Lang.Object
+        {
+            public Action(int icon, string title, PendingIntent intent) { Icon = icon; Title = title; ActionIntent = intent; }
+            public int Icon { get; }
+            public string Title { get; }
+            public PendingIntent ActionIntent { get; }
+        }
     }
 
     [Flags]

@@ -1,9 +1,13 @@
 // Stand-in for Mono.Android's Android.Content namespaces (Android.Content, Android.Content.PM), plain
-// bodies. GetSystemService hands out one manager of the asked kind per process; Resources and
-// PackageManager are plain objects; StartActivity/StartService/SendBroadcast record their intent in
+// bodies. GetSystemService hands out one manager of the asked kind per process; Resources are a plain
+// object; StartActivity/StartService/SendBroadcast record their intent in
 // Android.App.Application.StartedIntents, BindService its intent and connection in
-// Android.App.Application.Bindings; an Intent keeps its extras in a Bundle; QueryIntentActivities
-// answers with PackageManager.InstalledActivities (none unless the host installs one).
+// Android.App.Application.Bindings; RegisterReceiver records a receiver with its filter's actions
+// until UnregisterReceiver, and a broadcast that SendBroadcast or the host (DeliverBroadcast) sends
+// reaches each one registered for its action, on the main thread; an Intent keeps its extras in a Bundle; the
+// PackageManager answers from the installed packages (the app, Google Play services, the Play Store,
+// which installed the app) and QueryIntentActivities with PackageManager.InstalledActivities (none
+// unless the host installs one).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,6 +35,7 @@ namespace Android.Content
         private static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
         private static readonly Resources resources = new Resources();
         private static readonly PackageManager packageManager = new PlainPackageManager();
+        private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter)> receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
         protected Context() { }
         protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -99,9 +104,35 @@ namespace Android.Content
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public virtual ComponentName StartService(Intent intent) { Android.App.Application.Record(intent); return intent?.Component; }
         public virtual ComponentName StartForegroundService(Intent service) => StartService(service);
-        public virtual void SendBroadcast(Intent intent) => Android.App.Application.Record(intent);
-        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) => null;
-        public virtual void UnregisterReceiver(BroadcastReceiver receiver) { }
+        public virtual void SendBroadcast(Intent intent)
+        {
+            Android.App.Application.Record(intent);
+            if (intent.Component == null) Looper.MainLooper.Enqueue(this, () => DeliverBroadcast(intent), 0);
+        }
+
+        public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
+        {
+            lock (receivers) receivers.Add((receiver, filter));
+            return null;
+        }
+
+        public virtual void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (receivers) receivers.RemoveAll(registered => registered.Receiver == receiver);
+        }
+
+        /// <summary>
+        /// Hands a broadcast, on the main thread, to each receiver registered for its action, and
+        /// returns when they have had it (host side: the system's broadcasts, such as a network
+        /// change, go out this way).
+        /// </summary>
+        public static void DeliverBroadcast(Intent intent) => Looper.MainLooper.Invoke(() =>
+        {
+            List<BroadcastReceiver> matching;
+            lock (receivers) matching = receivers.FindAll(registered => registered.Filter.HasAction(intent.Action)).ConvertAll(registered => registered.Receiver);
+            foreach (var receiver in matching)
+                receiver.OnReceive(Android.App.Application.Context, intent);
+        });
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) { Android.App.Application.RecordBinding(service, conn); return true; }
         public virtual void UnbindService(IServiceConnection conn) { }
 
@@ -231,9 +262,12 @@ namespace Android.Content
 
     public class IntentFilter : Java.Lang.Object
     {
+        private readonly List<string> actions = new List<string>();
+
         public IntentFilter() { }
-        public IntentFilter(string action) { }
-        public void AddAction(string action) { }
+        public IntentFilter(string action) { AddAction(action); }
+        public void AddAction(string action) => actions.Add(action);
+        public bool HasAction(string action) => actions.Contains(action);
     }
 
     public class ActivityNotFoundException : Java.Lang.RuntimeException
@@ -357,7 +391,7 @@ namespace Android.Content.PM
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string VersionName { get; set; } = "1.0";
+        public string VersionName { get; set; }
         public int VersionCode { get; set; }
     }
 
@@ -381,8 +415,25 @@ namespace Android.Content.PM
 
     public abstract class PackageManager : Java.Lang.Object
     {
-        public virtual string GetInstallerPackageName(string packageName) => null;
-        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo();
+        /// <summary>
+        /// The installed packages by name, with their versions (host side): the app itself, a
+        /// current Google Play services and the Play Store.
+        /// </summary>
+        public static Dictionary<string, PackageInfo> InstalledPackages { get; } = new Dictionary<string, PackageInfo>
+        {
+            ["com.ixsazo.cr"] = new PackageInfo { VersionName = "1.0" },
+            ["com.google.android.gms"] = new PackageInfo { VersionName = "23.45.12" },
+            ["com.android.vending"] = new PackageInfo { VersionName = "38.4.25" }
+        };
+
+        /// <summary>
+        /// The package of the store that installed the app (host side): the Play Store's.
+        /// </summary>
+        public static string Installer { get; set; } = "com.android.vending";
+
+        public virtual string GetInstallerPackageName(string packageName) => Installer;
+        public virtual PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
+            InstalledPackages.TryGetValue(packageName, out var info) ? info : throw new NameNotFoundException();
         public virtual ApplicationInfo GetApplicationInfo(string packageName, PackageInfoFlags flags) => new ApplicationInfo();
         /// <summary>
         /// Other apps' activities that answer an intent, such as a browser (host side); none unless the host installs one.

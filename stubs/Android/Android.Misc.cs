@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's smaller Android namespaces: Android.Animation, Android.Appwidget,
 // Android.Bluetooth, Android.Preferences, Android.Provider, Android.Webkit, Android.Text.Method,
 // Android.Text.Format, the framework's Android.Resource ids, and Xamarin.Android.Net. Plain bodies: no
-// Bluetooth adapter; a WebView loads nothing.
+// Bluetooth adapter, but a Bluetooth device that the host makes has a name, an address and a class;
+// the host can place widgets, whose RemoteViews UpdateAppWidget keeps; a WebView loads nothing.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -28,9 +29,42 @@ namespace Android.Appwidget
     public class AppWidgetManager : Java.Lang.Object
     {
         public const string ActionAppwidgetUpdate = "android.appwidget.action.APPWIDGET_UPDATE";
+
+        private static readonly List<(int Id, string Provider)> placed = new List<(int, string)>();
+        private static readonly Dictionary<int, Android.Widget.RemoteViews> views = new Dictionary<int, Android.Widget.RemoteViews>();
+
         public static AppWidgetManager GetInstance(Context context) => new AppWidgetManager();
-        public int[] GetAppWidgetIds(ComponentName provider) => new int[0];
-        public void UpdateAppWidget(int appWidgetId, Android.Widget.RemoteViews views) { }
+
+        /// <summary>
+        /// The views each placed widget shows, by widget id: the last that UpdateAppWidget was given (host side).
+        /// </summary>
+        public static IReadOnlyDictionary<int, Android.Widget.RemoteViews> Views { get { lock (views) return new Dictionary<int, Android.Widget.RemoteViews>(views); } }
+
+        /// <summary>
+        /// The user places a widget of the app's provider on the home screen (host side): it gets
+        /// the next id, and the provider is sent its update broadcast.
+        /// </summary>
+        public static int Place(Context context, Type provider)
+        {
+            int id;
+            lock (placed)
+            {
+                id = placed.Count + 1;
+                placed.Add((id, provider.FullName));
+            }
+            context.SendBroadcast(new Intent(context, provider).SetAction(ActionAppwidgetUpdate));
+            return id;
+        }
+
+        public int[] GetAppWidgetIds(ComponentName provider)
+        {
+            lock (placed) return placed.FindAll(widget => widget.Provider == provider.ClassName).ConvertAll(widget => widget.Id).ToArray();
+        }
+
+        public void UpdateAppWidget(int appWidgetId, Android.Widget.RemoteViews views)
+        {
+            lock (AppWidgetManager.views) AppWidgetManager.views[appWidgetId] = views;
+        }
     }
 
     public class AppWidgetProvider : BroadcastReceiver
@@ -48,21 +82,34 @@ namespace Android.Bluetooth
         public void CloseProfileProxy([GeneratedEnum] ProfileType profile, IBluetoothProfile proxy) { }
     }
 
-    public sealed class BluetoothDevice : Java.Lang.Object
+    public sealed class BluetoothDevice : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionAclConnected = "android.bluetooth.device.action.ACL_CONNECTED";
         public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
         public const string ActionAclDisconnectRequested = "android.bluetooth.device.action.ACL_DISCONNECT_REQUESTED";
         public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
 
-        public string Address => null;
-        public string Name => null;
-        public BluetoothClass BluetoothClass => null;
+        /// <summary>
+        /// A device as the host makes it, with its name, address and class.
+        /// </summary>
+        public BluetoothDevice(string name, string address, BluetoothClass bluetoothClass)
+        {
+            Name = name;
+            Address = address;
+            BluetoothClass = bluetoothClass;
+        }
+
+        public string Address { get; }
+        public string Name { get; }
+        public BluetoothClass BluetoothClass { get; }
+        public int DescribeContents() => 0;
+        public void WriteToParcel(Android.OS.Parcel dest, Android.OS.ParcelableWriteFlags flags) { }
     }
 
     public sealed class BluetoothClass : Java.Lang.Object
     {
-        public MajorDeviceClass MajorDeviceClass => default;
+        public BluetoothClass(MajorDeviceClass majorDeviceClass) { MajorDeviceClass = majorDeviceClass; }
+        public MajorDeviceClass MajorDeviceClass { get; }
     }
 
     public sealed class BluetoothHeadset : Java.Lang.Object, IBluetoothProfile

@@ -5,15 +5,18 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Content.PM;
+using Android.OS;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Android.Fragments;
 using IxsaZo.Android.Services;
 using IxsaZo.Support;
 using IxsaZo.ViewModels;
+using UrbanAirship.Push;
 using Xunit;
 using AlarmManager = Android.App.AlarmManager;
 using AlarmType = Android.App.AlarmType;
+using AppIndex = Android.Gms.AppIndexing.AppIndex;
 
 namespace IxsaZo.Tests.Android
 {
@@ -69,6 +72,63 @@ namespace IxsaZo.Tests.Android
             finally
             {
                 App.AudioPlayer.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task TheTrackOnAirIsIndexedWithItsLink()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                Open("https://www.station.example/play/calm-piano");
+                await ServiceFixture.Eventually(() => App.AudioPlayer.Track != null && AppIndex.StartedAction?.Object.Name == $"{App.AudioPlayer.Track.DisplayArtist} - {App.AudioPlayer.Track.DisplayTitle}");
+                Assert.EndsWith($"/tracks/{App.AudioPlayer.Track.Id}/calm-piano", AppIndex.StartedAction.Object.Url.ToString());
+                Assert.Equal("http://schema.org/ViewAction", AppIndex.StartedAction.Type);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task APushWithAChannelLinkTunesInWhenItIsOpened()
+        {
+            await service.SignInNewMember();
+            try
+            {
+                var extras = new Bundle();
+                extras.PutString(PushManager.ExtraDeepLink, "https://www.station.example/play/late-jazz");
+                PushManager.Deliver(service.Host.Application, "Late Night Jazz is on now", extras);
+                service.Host.RunStartedIntents(Quiet);
+                await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Key == "late-jazz" && App.AudioPlayer.IsBuffering);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+            }
+        }
+
+        /// <summary>
+        /// The seed member's account is old enough for video ads, so a pre-roll is due; MoPub fills
+        /// no interstitial here, and the tune-in goes ahead without one.
+        /// </summary>
+        [Fact]
+        public async Task ADueVideoPrerollThatNoAdFillsLetsTheTuneInGoAhead()
+        {
+            await service.SignIn(await App.Api.AuthenticateMemberSession(ServiceFixture.SeedEmail, ServiceFixture.SeedPassword, CancellationToken.None));
+            try
+            {
+                Open("https://www.station.example/channels");
+                await ServiceFixture.Eventually(() => App.AdManager.ShouldPlayVideoPreroll);
+                Open("example.station://channels/5?play=true");
+                await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Key == "late-jazz" && App.AudioPlayer.IsBuffering);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+                App.MemberSession = null;
             }
         }
 

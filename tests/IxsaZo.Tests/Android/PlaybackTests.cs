@@ -6,13 +6,20 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.Appwidget;
+using Android.Bluetooth;
 using Android.Content;
 using Android.Media;
+using Android.Net;
+using Android.Support.V4.Media;
+using Android.Support.V4.Media.Session;
 using Android.Views;
 using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
+using IxsaZo.Android.Activities;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Android.Services;
+using IxsaZo.Android.Widgets;
 using IxsaZo.Api;
 using IxsaZo.Playback;
 using IxsaZo.Reporting;
@@ -233,10 +240,135 @@ namespace IxsaZo.Tests.Android
             receiver.OnReceive(AndroidApp, new Intent("android.intent.action.HEADSET_PLUG"));
             Assert.True(Exo.PlayWhenReady);
 
-            receiver.OnReceive(AndroidApp, new Intent(AudioManager.ActionAudioBecomingNoisy));
+            // Unplugged: the system's broadcast reaches the receiver the app registered while playing.
+            Context.DeliverBroadcast(new Intent(AudioManager.ActionAudioBecomingNoisy));
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
             Assert.True(AudioPlayer.IsIdle);
+        }
+
+        [Fact]
+        public async Task GoingOfflineWhilePlayingIsHeardAndNoChannelTunesInUntilTheNetworkIsBack()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+            try
+            {
+                ConnectivityManager.SetActiveNetwork(null);
+                Assert.True(App.IsOffline);
+                AudioPlayer.PlayChannel(App.GetChannel("baroque"), AudioPlayer.ChannelListContext.All);
+                Assert.Equal("calm-piano", AudioPlayer.CurrentChannel.Key);
+
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Wifi);
+                Assert.Equal(IxsaZoApplication.NetworkType.WiFi, App.ActiveNetworkType);
+                await TuneIn(App.GetChannel("baroque"));
+            }
+            finally
+            {
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Ethernet);
+            }
+        }
+
+        [Fact]
+        public async Task ATuneInStreamsAtTheQualityOfTheNetworkItIsOn()
+        {
+            try
+            {
+                // The service's defaults (stubs/Server/data.json): 48 kbit/s on cellular, 96 on Wi-Fi.
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Mobile);
+                await TuneIn(App.GetChannel("calm-piano"));
+                Assert.All(QueuedUris(), uri => Assert.Contains("/audio/48/", uri));
+
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Wifi);
+                await TuneIn(App.GetChannel("baroque"));
+                Assert.All(QueuedUris(), uri => Assert.Contains("/audio/96/", uri));
+            }
+            finally
+            {
+                ConnectivityManager.SetActiveNetwork(ConnectivityType.Ethernet);
+            }
+        }
+
+        [Fact]
+        public async Task ABluetoothSpeakerConnectingRestartsPlaybackAndItsDisconnectingStopsIt()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+            var speaker = new BluetoothDevice("Car speaker", "00:11:22:33:44:55", new BluetoothClass(MajorDeviceClass.AudioVideo));
+
+            // The restart stops the player, then plays again once it is idle; the engine reports
+            // the stop only when the test plays its part, after the restart's play has come, so
+            // the listener presses play on the speaker.
+            Context.DeliverBroadcast(new Intent(BluetoothDevice.ActionAclConnected).PutExtra(BluetoothDevice.ExtraDevice, speaker));
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            PressMediaKey(Keycode.MediaPlayPause);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
+
+            Context.DeliverBroadcast(new Intent(BluetoothDevice.ActionAclDisconnected).PutExtra(BluetoothDevice.ExtraDevice, speaker));
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.True(AudioPlayer.IsIdle);
+        }
+
+        [Fact]
+        public async Task TheNotificationAndTheMediaSessionShowTheChannelItsTrackAndTheButtons()
+        {
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
+            var notifications = (NotificationManager)AndroidApp.GetSystemService(Context.NotificationService);
+
+            await ServiceFixture.Eventually(() => notifications.Posted.Values.SingleOrDefault()?.Extras.GetString(Notification.ExtraText) == AudioPlayer.Track.TrackTitle);
+            var notification = notifications.Posted.Values.Single();
+            Assert.Equal(channel.Name, notification.Extras.GetString(Notification.ExtraTitle));
+            // A radio track airs at its time, so it can be stopped, not paused.
+            Assert.Equal(new[] { Resource.String.previous, Resource.String.stop, Resource.String.next }.Select(AndroidApp.GetString), notification.Actions.Select(action => action.Title));
+            Assert.Equal(typeof(MainActivity).FullName, notification.ContentIntent.Intent.Component.ClassName);
+
+            var session = ((MediaSessionCompat.Token)PlaybackService.SessionToken).Session;
+            await ServiceFixture.Eventually(() => session.Metadata?.GetString(MediaMetadata.MetadataKeyArtist) == AudioPlayer.Track.TrackTitle);
+            Assert.Equal(channel.Name, session.Metadata.GetString(MediaMetadata.MetadataKeyTitle));
+            Assert.Equal(PlaybackStateCompat.StatePlaying, session.PlaybackState.State);
+        }
+
+        [Fact]
+        public async Task TheMediaBrowserListsTheChannelsAndPlaysTheOnePicked()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+            var root = PlaybackService.OnGetRoot("com.example.car", 0, null);
+
+            // Popular, all and favourite channels.
+            var lists = Browse(root.RootId);
+            Assert.Equal(new[] { Resource.String.popular, Resource.String.allChannels, Resource.String.favoriteChannels }.Select(AndroidApp.GetString), lists.Select(item => item.Description.Title));
+            var all = Browse(lists[1].Description.MediaId);
+            Assert.Equal(App.AllChannels.Select(channel => channel.Name), all.Select(item => item.Description.Title));
+
+            var picked = all.Single(item => item.Description.Title == "Baroque Mornings").Description;
+            ((MediaSessionCompat.Token)PlaybackService.SessionToken).Session.SessionCallback.OnPlayFromMediaId(picked.MediaId, picked.Extras);
+            await Playing(App.GetChannel("baroque"));
+        }
+
+        [Fact]
+        public async Task PlacedWidgetsShowTheChannelOnAirAndTheirButtonsReachThePlayer()
+        {
+            var bar = AppWidgetManager.Place(AndroidApp, typeof(BarWidgetProvider));
+            var tile = AppWidgetManager.Place(AndroidApp, typeof(TileWidgetProvider));
+            var channel = App.GetChannel("calm-piano");
+            await TuneIn(channel);
+
+            await ServiceFixture.Eventually(() =>
+            {
+                RunHost();
+                return AppWidgetManager.Views.TryGetValue(bar, out var views) && views.Texts.GetValueOrDefault(Resource.Id.topLine) == AudioPlayer.Track?.DisplayTitle;
+            });
+            var barViews = AppWidgetManager.Views[bar];
+            Assert.Equal(channel.Name, barViews.Texts[Resource.Id.radioPlayingStripTitle]);
+            Assert.Equal(ViewStates.Visible, barViews.Visibility[Resource.Id.radioPlayingStrip]);
+            Assert.Equal(Resource.Drawable.icon_pause_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
+
+            // The tile's play/pause button sends its media key to the app's receiver.
+            AndroidApp.SendBroadcast(AppWidgetManager.Views[tile].ClickIntents[Resource.Id.sharedPlayPauseButtonArea].Intent);
+            RunHost();
+            Assert.False(Exo.PlayWhenReady);
         }
 
         [Fact]
@@ -389,6 +521,18 @@ namespace IxsaZo.Tests.Android
             intent.SetAction(action);
             AndroidApp.StartService(intent);
             RunHost();
+        }
+
+        private PlaybackService PlaybackService => service.Host.Services.OfType<PlaybackService>().Single();
+
+        /// <summary>
+        /// A media browser's part (such as a car's): the items the service lists under a media id.
+        /// </summary>
+        private List<MediaBrowserCompat.MediaItem> Browse(string mediaId)
+        {
+            var result = new MediaBrowserServiceCompat.Result();
+            PlaybackService.OnLoadChildren(mediaId, result);
+            return ((IEnumerable<MediaBrowserCompat.MediaItem>)result.Sent).ToList();
         }
 
         private long SkipsRemaining() => App.Api.GetSkipRuleset(CancellationToken.None).Result.SkipsRemaining;
