@@ -389,6 +389,7 @@ namespace Android.App
         public event EventHandler<DialogKeyEventArgs> KeyPress;
 
         public T FindViewById<T>(int id) where T : View => Window.DecorView.FindViewById<T>(id);
+        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 
         public virtual void Show()
         {

@@ -13,7 +13,8 @@ public class Member
     public DateTimeOffset CreatedAt;
     public List<long> Favorites = new();
     public HashSet<string> FeatureEvents = new();
-    public Dictionary<string, bool?> DataPreferences = new() { ["personalize_ads"] = true, ["newsletters"] = false, ["marketing_and_promotions"] = false };
+    /// <summary>A new member has not yet been asked about personalised ads.</summary>
+    public Dictionary<string, bool?> DataPreferences = new() { ["personalize_ads"] = null, ["newsletters"] = false, ["marketing_and_promotions"] = false };
     public List<QualityPreference> QualityPreferences = new();
     /// <summary>Only a store-confirmed purchase would add one; no store exists here.</summary>
     public List<JsonObject> Subscriptions = new(), Payments = new();
@@ -55,6 +56,8 @@ public class State
         {
             var member = AddMember(seed.Email, seed.Password, seed.FirstName, seed.LastName, catalog.Origin.AddDays(-seed.CreatedDaysAgo), seed.Id);
             member.Favorites.AddRange(seed.Favorites);
+            // A seed member is an established account that has answered the privacy notice.
+            member.DataPreferences["personalize_ads"] = true;
         }
     }
 

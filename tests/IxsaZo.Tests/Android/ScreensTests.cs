@@ -165,8 +165,9 @@ namespace IxsaZo.Tests.Android
         /// for a review, and "no thanks" there ends the asking.
         /// </summary>
         [Fact]
-        public void TheRatingNagAsksForARatingThenAReviewAndNoThanksEndsIt()
+        public async Task TheRatingNagAsksForARatingThenAReviewAndNoThanksEndsIt()
         {
+            await Consented();
             service.Host.Application.AppDaysUsed = Config.Instance.RatingNagUsageDays;
             Start();
 
@@ -192,6 +193,7 @@ namespace IxsaZo.Tests.Android
         {
             foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
                 await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
+            await Consented();
             Start();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
             RunHost();
@@ -205,6 +207,95 @@ namespace IxsaZo.Tests.Android
             RunHost();
 
             Assert.Equal(new[] { "Piano Portraits", "Drift Sessions" }, ShowNames());
+        }
+
+        /// <summary>
+        /// A member who has not answered the privacy notice gets it, and "got it" stores the
+        /// consent on the service.
+        /// </summary>
+        [Fact]
+        public async Task ThePrivacyNoticeAsksForConsentAndGotItStoresIt()
+        {
+            Start();
+
+            var notice = Assert.IsType<global::Android.Support.V7.App.AlertDialog>(global::Android.App.Dialog.Shown.Single());
+            Assert.Equal(main.GetString(Resource.String.PrivacyDialog_Privacy_Title_Return), notice.FindViewById<TextView>(Resource.Id.headerText).Text);
+            Looper.MainLooper.Invoke(() => notice.FindViewById(Resource.Id.gotItButton).PerformClick());
+
+            Assert.False(notice.IsShowing);
+            await ServiceFixture.Eventually(() => service.App.DataPreferences?.HasConsented == true);
+            Assert.True((await service.App.Api.GetDataPreferences(System.Threading.CancellationToken.None)).PersonalizeAds);
+        }
+
+        /// <summary>
+        /// The menu of the track on air on a channel's page shows the track, and "like" likes it.
+        /// </summary>
+        [Fact]
+        public async Task AChannelsTrackMenuShowsTheTrackOnAirAndLikesIt()
+        {
+            await Consented();
+            Start();
+            service.Host.Launch("https://www.station.example/channels/4");
+            RunHost();
+            var page = (ChannelDetailFragment)main.ActiveFragment;
+            await ServiceFixture.Eventually(() => service.App.GetChannel("nature-sounds").CurrentTrack?.Track != null);
+            RunHost();
+
+            Looper.MainLooper.Invoke(() => page.View.FindViewById(Resource.Id.image_button_channel_detail_track_menu).PerformClick());
+            var menu = global::Android.App.Dialog.Shown.Last();
+            Assert.Equal(service.App.GetChannel("nature-sounds").CurrentTrack.Track.DisplayTitle, menu.FindViewById<TextView>(Resource.Id.TextView_dt_title).Text);
+            Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.TextView_dt_like).PerformClick());
+
+            await ServiceFixture.Eventually(() => menu.FindViewById(Resource.Id.TextView_dt_removeFromMyLikes).Visibility == global::Android.Views.ViewStates.Visible);
+        }
+
+        /// <summary>
+        /// Logging out in the settings stops at the tour, once, with the session-expired toast, and
+        /// the main screen is gone.
+        /// </summary>
+        [Fact]
+        public async Task LoggingOutInTheSettingsLeavesOneTourAndNoMainScreen()
+        {
+            await Consented();
+            Start();
+            var tours = service.Host.Activities.OfType<TourFragmentActivity>().Count();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeySettings));
+            RunHost();
+
+            Looper.MainLooper.Invoke(() => main.ActiveFragment.View.FindViewById(Resource.Id.log_out).PerformClick());
+            await ServiceFixture.Eventually(() => service.App.MemberSession == null);
+            RunHost();
+
+            Assert.Equal(tours + 1, service.Host.Activities.OfType<TourFragmentActivity>().Count());
+            Assert.IsType<TourFragmentActivity>(service.Host.Top<global::Android.App.Activity>());
+            Assert.True(main.IsDestroyed);
+            Assert.Equal(main.GetString(Resource.String.session_expired), Toast.Shown.Last());
+        }
+
+        /// <summary>
+        /// The update prompt that the service's answer raises cannot be dismissed, and its button
+        /// opens the app's store page.
+        /// </summary>
+        [Fact]
+        public async Task TheUpdatePromptOpensTheStorePage()
+        {
+            await Consented();
+            Start();
+            Looper.MainLooper.Invoke(() => DialogManager.Instance.LaunchDialogNext(DialogManager.DialogType.RequiredUpdate));
+            RunHost();
+
+            var prompt = Assert.IsType<global::Android.Support.V7.App.AlertDialog>(global::Android.App.Dialog.Shown.Last());
+            Assert.Equal(main.GetString(Resource.String.app_deprecated_title), prompt.Title);
+            Assert.False(prompt.Cancelable);
+            Looper.MainLooper.Invoke(() => prompt.GetButton((int)global::Android.App.DialogButtonType.Positive).PerformClick());
+
+            Assert.Equal(Config.Instance.GooglePlayAppStoreUrl, global::Android.App.Application.StartedIntents.Last().Data.ToString());
+        }
+
+        private async Task Consented()
+        {
+            await service.App.Api.PutDataPreferences(new IxsaZo.Api.IxsaZoAPI.DataPreferences { PersonalizeAds = true });
+            await service.App.RefreshDataPreferencesAsync(System.Threading.CancellationToken.None);
         }
 
         private string[] ShowNames() => Looper.MainLooper.Invoke(() =>
