@@ -45,7 +45,8 @@ namespace IxsaZo.ViewModels
         }
 
         /// <summary>
-        /// Null until the event is loaded. Set before Show, so that it is there when Show changes.
+        /// Null until the event is loaded. Set before Show, so that it is there when Show changes; its
+        /// change is raised once Show is set too.
         /// </summary>
         [CanBeNull]
         public UpcomingEvent Event
@@ -73,8 +74,9 @@ namespace IxsaZo.ViewModels
                 var loaded = await BackgroundableOperation.Perform(token =>
                     IxsaZoAPI.DefaultRetryPolicy.ExecuteAsync(() => app.Api.GetEvent(eventId, app.MemberSession?.Key, token)),
                     lifecycleCts.Token);
-                Event = new UpcomingEvent(loaded, app);
+                upcomingEvent = new UpcomingEvent(loaded, app);
                 Show = loaded.Show;
+                OnPropertyChanged(nameof(Event));
                 OnPropertyChanged(nameof(UriToShare));
                 OnPropertyChanged(nameof(Channel));
                 OnPropertyChanged(nameof(IsStillScheduled));

@@ -89,6 +89,29 @@ namespace IxsaZo.Tests.Android
             Assert.NotEqual(4, App.AudioPlayer.CurrentChannel?.Id);
         }
 
+        [Fact]
+        public async Task AnEventLinkOpensTheEventPageWithItsShowAndEpisodes()
+        {
+            await service.SignInNewMember();
+            var airing = App.UpcomingEvents.First(e => e.Show.Id == 2);
+            var main = Open($"https://www.station.example/events/{airing.Id}");
+            var page = Assert.IsType<RadioShowEventDetailFragment>(main.ActiveFragment);
+
+            // The page's view model as its OnCreate builds it; the page fills its views from the
+            // show when the event's change comes.
+            string shown = null;
+            using (var detail = new EventDetailViewModel(App, page.Arguments.GetLong("RadioShowEventDetailFragment.EventId"), 1))
+            {
+                detail.PropertyChanged += (sender, args) =>
+                {
+                    if (args.PropertyName == nameof(detail.Event)) shown = detail.Show.Name;
+                };
+                await ServiceFixture.Eventually(() => shown != null && detail.Episodes.Count > 0);
+                Assert.Equal("Piano Portraits", shown);
+                Assert.Equal(airing.Id, detail.Event.Event.Id);
+            }
+        }
+
         [Theory]
         [InlineData("https://www.station.example/member/reset_password/token123", typeof(ResetPasswordActivity), ResetPasswordActivity.TokenKey, "token123")]
         [InlineData("https://www.station.example/member/forgot?fromsocial=facebook", typeof(RequestResetPasswordActivity), RequestResetPasswordActivity.ForSocialLoginExtraKey, "facebook")]
