@@ -117,6 +117,7 @@ namespace IxsaZo.Api {
                         return Name;
                     case ResultOrdering.Oldest:
                     case ResultOrdering.Alphabetically:
+                    case ResultOrdering.ChannelDescending:
                         // Channel name leads, so shows sort grouped by channel; with no channel
                         // the key starts with a space.
                         return (Channel?.Name ?? string.Empty) + " " + Name;

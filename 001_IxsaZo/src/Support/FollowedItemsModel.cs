@@ -72,6 +72,8 @@ namespace IxsaZo.Support
             {
                 return ordering == IxsaZoAPI.ResultOrdering.FollowDate
                     ? followedItems.ToList()
+                    : ordering == IxsaZoAPI.ResultOrdering.NameDescending || ordering == IxsaZoAPI.ResultOrdering.ChannelDescending
+                    ? followedItems.OrderByDescending(item => item.ValueToOrderBy(ordering)).ToList()
                     : followedItems.OrderBy(item => item.ValueToOrderBy(ordering)).ToList();
             }
         }

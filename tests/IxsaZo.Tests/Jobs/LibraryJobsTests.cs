@@ -84,6 +84,23 @@ namespace IxsaZo.Tests.Jobs
             Assert.Equal(new long[] { 2 }, followed.Select(s => s.Id));
         }
 
+        [Theory]
+        [InlineData(IxsaZoAPI.ResultOrdering.NameDescending)]
+        [InlineData(IxsaZoAPI.ResultOrdering.ChannelDescending)]
+        public async Task FollowedShowsInADescendingOrderComeOutZToA(IxsaZoAPI.ResultOrdering order)
+        {
+            await service.SignInNewMember();
+            using (var followed = new FollowedShowsViewModel(App))
+            {
+                followed.FollowedShowsOrderedBy(order);
+                // Piano Portraits (on Calm Piano) first, then Drift Sessions (on Ambient Drift).
+                foreach (var show in new long[] { 2, 1 })
+                    Assert.Equal(AsyncOperationStatus.Success, (await followed.FollowShow(await App.Api.GetShow(show, null, CancellationToken.None))).Status);
+
+                Assert.Equal(new[] { "Piano Portraits", "Drift Sessions" }, followed.FollowedShows.Select(s => s.Name));
+            }
+        }
+
         [Fact]
         public async Task PlaylistsAreBrowsedByPopularityAndTagThenFollowed()
         {
