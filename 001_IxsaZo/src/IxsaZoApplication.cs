@@ -48,6 +48,7 @@ namespace IxsaZo
         private readonly ApiBasedProperty networkSettingsProperty;
         private readonly ApiBasedProperty qualitiesProperty;
         private readonly ApiBasedProperty memberSessionProperty;
+        private readonly SemaphoreSlim favoritesUpload = new SemaphoreSlim(1);
 
         private IxsaZoAPI.MemberSession memberSession;
         private TimeSpan serverTimeOffset = TimeSpan.Zero;
@@ -432,13 +433,15 @@ namespace IxsaZo
         }
 
         /// <summary>
-        /// Sends the favourites, in their order, to the member's account.
+        /// Sends the favourites, in their order, to the member's account; one upload at a time, each
+        /// with the list as it is when its turn comes, so that the account ends on the last list.
         /// </summary>
         public async void UploadFavorites()
         {
             var member = MemberSession?.Member;
             if (member == null) return;
 
+            await favoritesUpload.WaitAsync();
             var favorites = (FavoriteChannels ?? new List<Channel>())
                 .Select((channel, index) => new Favorite { ChannelId = channel.Id, Position = index })
                 .ToList();
@@ -449,6 +452,10 @@ namespace IxsaZo
             catch (Exception e)
             {
                 logger.ErrorException("Couldn't upload the favourite channels.", e);
+            }
+            finally
+            {
+                favoritesUpload.Release();
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -47,6 +48,25 @@ namespace IxsaZo.Tests.Jobs
             Assert.False(App.ChannelIsFavorite(channel));
             await ServiceFixture.Eventually(() =>
                 App.Api.GetFavorites(member.Id, member.ApiKey, CancellationToken.None).Result.Count == 0);
+        }
+
+        [Fact]
+        public async Task QuickFavouriteTogglesLeaveTheAccountOnTheAppsLastList()
+        {
+            var member = (await service.SignInNewMember()).Member;
+            var channels = App.AllChannels;
+
+            // Each channel in and out again, then one back in: each toggle uploads its list.
+            channels.ForEach(App.ToggleFavorite);
+            channels.ForEach(App.ToggleFavorite);
+            App.ToggleFavorite(channels[1]);
+
+            var expected = new List<long> { channels[1].Id };
+            Assert.Equal(expected, App.FavoriteChannels.Select(c => c.Id));
+            List<long> Kept() => App.Api.GetFavorites(member.Id, member.ApiKey, CancellationToken.None).Result.Select(f => f.ChannelId).ToList();
+            await ServiceFixture.Eventually(() => Kept().SequenceEqual(expected));
+            await Task.Delay(500); // room for an older list that should not come
+            Assert.Equal(expected, Kept());
         }
 
         [Fact]
