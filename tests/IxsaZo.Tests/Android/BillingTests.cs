@@ -104,6 +104,19 @@ namespace IxsaZo.Tests.Android
         }
 
         [Fact]
+        public async Task ABuyLinkAsksTheStoreForTheProductsBuyIntent()
+        {
+            var store = await SignedInWithTheStoreConnected();
+
+            service.Host.Launch("https://www.station.example/iap-buy?product=premium_yearly");
+            service.Host.RunStartedIntents(TimeSpan.FromSeconds(1));
+
+            // The store, unpaid, refuses the buy intent it is asked for.
+            await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.Failed);
+            Assert.Equal("premium_yearly", store.ProductBeingPurchased.ProductId);
+        }
+
+        [Fact]
         public async Task TheStoresScreenClosedOrFailingEndsThePurchaseWithoutTheService()
         {
             var store = await SignedInWithTheStoreConnected();

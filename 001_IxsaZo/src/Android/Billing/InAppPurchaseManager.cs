@@ -55,6 +55,7 @@ namespace IxsaZo.Android.Billing
 		const string PendingPurchaseMemberIdSettingsKey = "InAppPurchaseManager.PendingPurchaseMemberId";
 
 		const string GPProductTypeSubscriptions = "subs";
+		const string GPProductTypeConsumables = "inapp";
 		const string GPItemIdListKey = "ITEM_ID_LIST";
 		const string GPResponseCodeKey = "RESPONSE_CODE";
 		const string GPDetailListKey = "DETAILS_LIST";
@@ -469,6 +470,8 @@ namespace IxsaZo.Android.Billing
 
 			var existingSkus = app.ExistingInAppProducts.Select (product => product.Sku).ToList ();
 			var availableSkus = app.InAppProducts.Select (product => product.Sku).ToList ();
+
+			AvailableConsumables = await GetProducts (GPProductTypeConsumables, availableSkus) ?? new List<Product> ();
 
 			// Null here covers a disconnected service, a failed request and an empty result. All
 			// of them leave both lists empty.
