@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Com.Android.Vending.Billing;
@@ -42,14 +43,20 @@ namespace IxsaZo.Tests.Android
 
         /// <summary>
         /// Signs a new member in and does what Android does once the app has bound the billing
-        /// service: hands the app the service's binder. The store's products are then loaded.
+        /// service: hands the app the service's binder. The store's products and purchases are then
+        /// loaded, once for each; the test goes on when the store has been quiet for a while.
         /// </summary>
         private async Task<InAppPurchaseManager> SignedInWithTheStoreConnected()
         {
-            await service.SignInNewMember();
             var store = InAppPurchaseManager.GetInstance(service.Host.Application);
+            var changed = DateTime.UtcNow;
+            void OnChanged(object sender, PropertyChangedEventArgs args) => changed = DateTime.UtcNow;
+            store.PropertyChanged += OnChanged;
+            await service.SignInNewMember();
             store.OnServiceConnected(null, new Binder());
-            await ServiceFixture.Eventually(() => store.AvailableSubscriptions?.Count == 2);
+            changed = DateTime.UtcNow;
+            await ServiceFixture.Eventually(() => store.AvailableSubscriptions?.Count == 2 && DateTime.UtcNow - changed > TimeSpan.FromSeconds(0.5));
+            store.PropertyChanged -= OnChanged;
             store.ResetToIdle();
             return store;
         }
