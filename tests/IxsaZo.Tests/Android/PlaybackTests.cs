@@ -12,6 +12,7 @@ using Android.Views;
 using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
 using IxsaZo.Android.BroadcastReceivers;
+using IxsaZo.Android.ViewModels;
 using IxsaZo.Android.Services;
 using IxsaZo.Api;
 using IxsaZo.Playback;
@@ -309,6 +310,41 @@ namespace IxsaZo.Tests.Android
             Assert.Equal(new[] { BaseAudioPlayer.PlayerState.Buffering, BaseAudioPlayer.PlayerState.Idle }, states);
             Assert.False(Exo.PlayWhenReady);
             Assert.Null(AudioPlayer.Track);
+        }
+
+        [Fact]
+        public async Task APlaylistsLongPressMenuPlaysFollowsAndSharesIt()
+        {
+            // The menu's view model as the menu makes it from its playlist's id, then loads it.
+            var playlist = await App.Api.GetPlaylistDetail("sleep-well", CancellationToken.None);
+            var menu = new PlaylistMenuViewModel(playlist.Id,
+                new PlaylistMenuViewModel.DataProvider(IxsaZoApplication.Instance), new PlaylistMenuViewModel.ActionProvider(IxsaZoApplication.Instance));
+            menu.Init();
+            await ServiceFixture.Eventually(() => menu.Playlist != null);
+            Assert.EndsWith("/sleep-well", menu.PlaylistUriToShare.AbsoluteUri);
+
+            menu.TogglePlayback();
+            await ServiceFixture.Eventually(() =>
+            {
+                RunHost();
+                return Exo.PlayWhenReady && AudioPlayer.CurrentPlaylist?.Id == playlist.Id && AudioPlayer.Track != null;
+            });
+            EngineReportsReady();
+            Assert.True(menu.IsPlaying);
+            menu.TogglePlayback();
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.False(menu.IsPlaying);
+
+            var told = new List<string>();
+            menu.PlaylistFollowed += p => told.Add("followed " + p.Slug);
+            menu.PlaylistUnfollowed += p => told.Add("unfollowed " + p.Slug);
+            menu.ToggleFollow();
+            await ServiceFixture.Eventually(() => menu.IsFollowed);
+            menu.ToggleFollow();
+            await ServiceFixture.Eventually(() => !menu.IsFollowed);
+            Assert.Equal(new[] { "followed sleep-well", "unfollowed sleep-well" }, told);
+            menu.Dispose();
         }
 
         [Fact]

@@ -64,6 +64,17 @@ namespace IxsaZo.Android.UI
 			mainActivity = null;
 		}
 
+		public override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+
+			viewModel = new PlaylistMenuViewModel(Arguments.GetLong(PlaylistIdKey),
+				new PlaylistMenuViewModel.DataProvider(IxsaZoApplication.Instance), new PlaylistMenuViewModel.ActionProvider(IxsaZoApplication.Instance));
+			viewModel.PropertyChanged += OnPropertyChanged;
+			viewModel.PlaylistFollowed += HandlePlaylistFollowed;
+			viewModel.PlaylistUnfollowed += HandlePlaylistUnfollowed;
+		}
+
 		public override Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
 			var dialog = base.OnCreateDialog(savedInstanceState);
