@@ -18,7 +18,6 @@ namespace IxsaZo.Android.Ads
     public class AudioAdController : IAudioAdController
     {
         private readonly Logger logger = LogManager.GetLogger(nameof(AudioAdController));
-        private readonly Context context;
         private AudioPlayer.PlaybackBundle contentAfterAd;
         private bool blockInProgress;
         private bool paused;
@@ -27,7 +26,6 @@ namespace IxsaZo.Android.Ads
 
         public AudioAdController(Context context)
         {
-            this.context = context;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
