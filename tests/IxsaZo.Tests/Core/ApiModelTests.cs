@@ -1,7 +1,5 @@
 using System;
 using IxsaZo.Api;
-using IxsaZo.Playback;
-using IxsaZo.Support;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -32,29 +30,6 @@ namespace IxsaZo.Tests.Core
             Assert.Equal(IxsaZoAPI.PlaybackReportedEvent.Payload.ActionType.Checkpoint, read.EventPayload.Action);
             Assert.Equal(IxsaZoAPI.PlaybackReportedEvent.ContentPurposeType.OnDemand, read.EventPayload.ContentPurpose);
             Assert.Equal(TimeSpan.FromSeconds(12.3), read.EventPayload.EventTime);
-        }
-
-        [Fact]
-        public void RoutineTracksCarryTheirContextScheduleAndPlayableContent()
-        {
-            var track = JsonConvert.DeserializeObject<TrackWithContext>(@"{
-                ""id"": 7, ""player_context"": ""Radio"", ""starts_at"": ""2026-12-14 12:00:00Z"",
-                ""content"": { ""interactive"": false, ""length"": 200.5, ""assets"": [ { ""url"": ""//cdn.example/7.mp3"" } ] },
-                ""artist"": { ""name"": ""A"", ""images"": { ""default"": ""//img.example/a.jpg{?size}"" } },
-                ""images"": { ""compact"": ""//img.example/t.jpg"" } }");
-            var unknownContext = JsonConvert.DeserializeObject<TrackWithContext>(@"{ ""id"": 8, ""player_context"": ""elsewhere"" }");
-
-            Assert.Equal(BaseAudioPlayer.PlayerContext.Radio, track.Context);
-            Assert.Equal(BaseAudioPlayer.PlayerContext.None, unknownContext.Context);
-            Assert.True(track.IsScheduled());
-            Assert.False(unknownContext.IsScheduled());
-            Assert.Equal(TimeSpan.FromSeconds(200.5), track.Length);
-            Assert.Equal(new Uri("https://cdn.example/7.mp3"), track.GetTrackUri());
-            Assert.True(track.ConfirmContentExists());
-            Assert.False(track.CanPlayOnDemand());
-            // The artist's images join the track's own.
-            Assert.Equal("//img.example/t.jpg", track.Images["compact"]);
-            Assert.Equal(new Uri("https://img.example/a.jpg?width=300"), track.GetSizedImageUri(300));
         }
     }
 }

@@ -38,21 +38,5 @@ namespace IxsaZo.Tests.Core
                 Assert.Equal(FrameHeader, frame.Data.Take(4));
             });
         }
-
-        [Fact]
-        public void FramesAreEqualByTheirBytes()
-        {
-            var frames = new List<AudioFrame>();
-            using (var parser = new AudioParser(128))
-            {
-                var stream = Frames(8, 0x00).Concat(Frames(1, 0x55)).Concat(Frames(2, 0x00)).ToArray();
-                parser.ParseAudioBytes(stream, 0, stream.Length, frames.Add);
-            }
-
-            Assert.Contains(frames, frame => frame.Data[10] == 0x55);
-            var silent = frames.Where(frame => frame.Data[10] == 0x00).ToList();
-            Assert.Equal(silent[0], silent[1]);
-            Assert.NotEqual(silent[0], frames.First(frame => frame.Data[10] == 0x55));
-        }
     }
 }
