@@ -1,9 +1,11 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using IxsaZo.Api;
+using IxsaZo.Support;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
@@ -81,6 +83,27 @@ namespace IxsaZo.Tests
             finally
             {
                 App.PropertyChanged -= OnChanged;
+            }
+        }
+
+        /// <summary>
+        /// Starts the program again, as its next start would: the host (examples/Start) starts the
+        /// app anew on the files this one keeps (its settings saved first, as the app saves them),
+        /// against the same service. Returns what it printed.
+        /// </summary>
+        public async Task<string> StartAgain()
+        {
+            await SettingsStorage.ApplicationSettings.Save();
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll"))
+            {
+                RedirectStandardOutput = true,
+                Environment = { [IxsaZoAPI.BaseUrlEnvironmentVariable] = BaseUrl }
+            };
+            using (var started = Process.Start(start))
+            {
+                var printed = await started.StandardOutput.ReadToEndAsync();
+                await started.WaitForExitAsync();
+                return printed;
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using IxsaZo.Api;
@@ -129,13 +128,10 @@ namespace IxsaZo.Tests.Jobs
         {
             var session = await service.SignInNewMember();
 
-            // The app as the next start of the program builds it, from the settings kept.
-            var restarted = (IxsaZoApplication)Activator.CreateInstance(typeof(IxsaZoApplication), nonPublic: true);
-            typeof(IxsaZoApplication).GetMethod("Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(restarted, null);
-            await restarted.WaitForSettings().WaitAsync(TimeSpan.FromSeconds(20));
+            var printed = await service.StartAgain();
 
-            Assert.Equal(session.Key, restarted.MemberSession?.Key);
-            Assert.Equal(session.Member.Id, restarted.MemberSession.Member.Id);
+            Assert.Contains($"Restored the session of member {session.Member.Id}", printed);
+            Assert.Contains("host: the app is idle; on screen: MainActivity", printed);
         }
     }
 }
