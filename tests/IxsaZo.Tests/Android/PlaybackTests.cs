@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -355,9 +354,9 @@ namespace IxsaZo.Tests.Android
             var track = AudioPlayer.Track.Id;
             AudioPlayer.Stop();
 
-            // The reporter's submission timer ticks (every two minutes; here at once).
-            var reporter = typeof(PlaybackPerformanceReporter).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            typeof(PlaybackPerformanceReporter).GetMethod("SubmitEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, new object[] { null });
+            // The reporter sends what it recorded on its timer, two minutes apart, and at once when
+            // the app starts again.
+            await service.StartAgain();
 
             await ServiceFixture.Eventually(() =>
             {
