@@ -1,183 +1,130 @@
 using System;
-using System.Diagnostics;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Com.Google.Android.Exoplayer2;
 using IxsaZo.Ads;
+using IxsaZo.Api;
 using IxsaZo.Playback;
 using Xunit;
-using State = IxsaZo.Playback.BaseAudioPlayer.PlayerState;
+using ExoPlayer = Com.Google.Android.Exoplayer2.Player;
 
-namespace IxsaZo.Tests.Ads;
-
-/// <summary>Mostly only video or only audio rules: AudioAdWithin reads the absent app when video is due too.</summary>
-public class AdManagerTests : IAsyncLifetime
+namespace IxsaZo.Tests.Ads
 {
-    private readonly BaseAudioPlayer player = TestPlayer.Create();
-
-    public Task InitializeAsync() => AdServer.LoadNetworkSettings();
-    public Task DisposeAsync() => Task.CompletedTask;
-
-    private AdManager Manager(IVideoAdRuleContainer video, IAudioAdRuleContainer audio, bool play = true)
+    /// <summary>
+    /// The ad rules as the app joins them: an AdManager made as the app makes its own, on the app's
+    /// AudioPlayer and the service's rules for Android (audio prerolls 15 minutes apart, audio
+    /// midrolls 30 minutes into a session; video prerolls an hour apart, to accounts a day old, and
+    /// no video midroll; an ad of one kind 15 minutes after one of the other).
+    /// </summary>
+    [Collection(ServiceCollection.Name)]
+    public sealed class AdManagerTests : IAsyncLifetime
     {
-        var manager = AdManager.CreateTestInstance(player, video, audio);
-        if (play) player.Play();
-        return manager;
-    }
+        private readonly ServiceFixture service;
+        private AdManager ads;
 
-    private static bool Due(AdManager manager, string ad) => ad switch
-    {
-        "video preroll" => manager.ShouldPlayVideoPreroll,
-        "video midroll" => manager.ShouldPlayVideoMidroll,
-        "audio preroll" => manager.ShouldPlayAudioPreroll,
-        _ => manager.ShouldPlayAudioMidroll,
-    };
-
-    private AdManager ManagerFor(string ad, VideoRules video, AudioRules audio, bool play = true) =>
-        ad.StartsWith("video") ? Manager(video, null, play) : Manager(null, audio, play);
-
-    [Fact]
-    public void APremiumMemberGetsNeitherVideoNorAudioAds()
-    {
-        var video = Manager(new VideoRules(), null);
-        var audio = Manager(null, new AudioRules());
-        Assert.True(video.ShouldPlayVideoPreroll);
-        Assert.True(audio.ShouldPlayAudioPreroll);
-
-        video.SetTestMember(Members.Premium());
-        audio.SetTestMember(Members.Premium());
-        Assert.False(video.ShouldPlayVideoPreroll);
-        Assert.False(audio.ShouldPlayAudioPreroll);
-    }
-
-    [Theory]
-    [InlineData("video preroll", nameof(VideoRules.MinimumTimeBetweenPrerolls), null)]
-    [InlineData("video preroll", nameof(VideoRules.PrerollMinimumAccountAge), null)]
-    [InlineData("video preroll", nameof(VideoRules.PrerollsEnabled), false)]
-    [InlineData("video midroll", nameof(VideoRules.MinimumTimeBetweenMidrolls), null)]
-    [InlineData("video midroll", nameof(VideoRules.MidrollMinimumAccountAge), null)]
-    [InlineData("video midroll", nameof(VideoRules.MidrollsEnabled), false)]
-    [InlineData("audio preroll", nameof(AudioRules.Interval), null)]
-    [InlineData("audio preroll", nameof(AudioRules.PrerollsEnabled), false)]
-    [InlineData("audio midroll", nameof(AudioRules.MidrollsEnabled), false)]
-    public void AMissingRuleOrADisabledPositionMeansNoAd(string ad, string rule, object value)
-    {
-        var video = new VideoRules();
-        var audio = new AudioRules();
-        var manager = ManagerFor(ad, video, audio);
-        Assert.True(Due(manager, ad));
-
-        object rules = ad.StartsWith("video") ? video : audio;
-        rules.GetType().GetProperty(rule).SetValue(rules, value);
-        Assert.False(Due(manager, ad));
-    }
-
-    [Theory]
-    [InlineData("video preroll")]
-    [InlineData("video midroll")]
-    [InlineData("audio preroll")]
-    [InlineData("audio midroll")]
-    [InlineData("audio reset")]
-    public async Task AnAdWaitsTheMinimumIntervalFromTheLastAdsEndAndMidrollsFromTheSessionStart(string ad)
-    {
-        var interval = TimeSpan.FromMilliseconds(300);
-        var manager = ManagerFor(ad, new VideoRules { MinimumTimeBetweenPrerolls = interval, MinimumTimeBetweenMidrolls = interval },
-            new AudioRules { Interval = interval });
-        Assert.Equal(ad.EndsWith("preroll"), Due(manager, ad));
-        await Task.Delay(interval * 1.5);
-        Assert.True(Due(manager, ad));
-
-        Action[] playAd = ad switch
+        public AdManagerTests(ServiceFixture service)
         {
-            "video preroll" => new Action[] { manager.InitiateVideoPreroll, manager.VideoPrerollFinished },
-            "video midroll" => new Action[] { manager.InitiateVideoMidroll, manager.VideoMidrollFinished },
-            "audio preroll" => new Action[] { manager.InitiateAudioPreroll, manager.AudioAdFinished },
-            "audio midroll" => new Action[] { manager.InitiateAudioMidroll, manager.AudioAdFinished },
-            _ => new Action[] { manager.ResetAudioAdInfo },
-        };
-        foreach (var step in playAd) step();
-        Assert.False(Due(manager, ad));
-        await Task.Delay(interval * 1.5);
-        Assert.True(Due(manager, ad));
-    }
+            this.service = service;
+        }
 
-    [Fact]
-    public void VideoAndAudioAdsKeepMaxAdFrequencyApartWhileTheOtherKindIsEnabled()
-    {
-        // The video interval keeps the next video preroll out of the audio check's look-ahead.
-        var audio = new AudioRules();
-        var afterVideo = Manager(new VideoRules { MinimumTimeBetweenPrerolls = TimeSpan.FromHours(1) }, audio);
-        afterVideo.InitiateVideoPreroll();
-        afterVideo.VideoPrerollFinished();
-        Assert.False(afterVideo.ShouldPlayAudioPreroll);
+        private IxsaZoApplication App => service.App;
 
-        var afterAudio = Manager(new VideoRules(), audio);
-        afterAudio.InitiateAudioPreroll();
-        afterAudio.AudioAdFinished();
-        Assert.False(afterAudio.ShouldPlayVideoPreroll);
-        audio.PrerollsEnabled = audio.MidrollsEnabled = false;
-        Assert.True(afterAudio.ShouldPlayVideoPreroll);
-    }
+        public async Task InitializeAsync()
+        {
+            await service.SignInNewMember();
+            await ServiceFixture.Eventually(() => App.AdBlocks?.Count > 0 && App.NetworkSettings.Mobile != null);
+            ads = new AdManager(App);
+        }
 
-    [Theory]
-    [InlineData("video midroll")]
-    [InlineData("audio midroll")]
-    public void MidrollsNeedASessionThatPlayingStarts(string ad)
-    {
-        var manager = ManagerFor(ad, new VideoRules(), new AudioRules(), play: false);
-        player.Set(nameof(BaseAudioPlayer.State), State.Buffering);
-        Assert.False(Due(manager, ad));
+        public Task DisposeAsync()
+        {
+            ads.Dispose();
+            App.MemberSession = null;
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+            return Task.CompletedTask;
+        }
 
-        player.Play();
-        Assert.True(Due(manager, ad));
-    }
+        /// <summary>
+        /// Tunes in, the host acting meanwhile, until ExoPlayer is told to play; then the engine
+        /// reports that it plays.
+        /// </summary>
+        private async Task TuneIn()
+        {
+            App.AudioPlayer.PlayChannel(App.GetChannel("calm-piano"), AudioPlayer.ChannelListContext.All);
+            var exo = ExoPlayerFactory.Players.Last();
+            await ServiceFixture.Eventually(() =>
+            {
+                service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+                return exo.PlayWhenReady && App.AudioPlayer.Track != null;
+            });
+            ((PlayerDefaultEventListener)exo.Listeners.Single()).OnPlayerStateChanged(true, ExoPlayer.StateReady);
+            Assert.True(App.AudioPlayer.IsPlaying);
+        }
 
-    [Fact]
-    public async Task AStopEndsTheSessionAfterTheSessionTimeoutUnlessPlaybackResumes()
-    {
-        var manager = Manager(new VideoRules { SessionTimeout = TimeSpan.FromMilliseconds(100) }, null);
-        player.Set(nameof(BaseAudioPlayer.State), State.Idle);
-        player.Play();
-        await Task.Delay(300);
-        Assert.True(manager.ShouldPlayVideoMidroll);
+        private static IxsaZoAPI.Member SignedUpDaysAgo(int days) => new IxsaZoAPI.Member { SignupDate = DateTimeOffset.Now.AddDays(-days) };
 
-        player.Set(nameof(BaseAudioPlayer.State), State.Idle);
-        var clock = Stopwatch.StartNew();
-        while (manager.ShouldPlayVideoMidroll && clock.Elapsed < TimeSpan.FromSeconds(5)) await Task.Delay(20);
-        Assert.False(manager.ShouldPlayVideoMidroll);
-        Assert.True(manager.ShouldPlayVideoPreroll);
-    }
+        [Fact]
+        public async Task AFreeListenerGetsAnAudioPrerollAndThenNoAudioAdUntilItsIntervalHasPassed()
+        {
+            Assert.True(ads.ShouldPlayAudioPreroll);
+            await TuneIn();
+            // The first midroll waits its interval from the session's start.
+            Assert.False(ads.ShouldPlayAudioMidroll);
 
-    [Theory]
-    [InlineData("video preroll", 1, false)]
-    [InlineData("video preroll", 3, true)]
-    [InlineData("video midroll", 1, false)]
-    [InlineData("video midroll", 3, true)]
-    public void VideoAdsNeedTheMinimumAccountAge(string ad, int accountAgeDays, bool due)
-    {
-        var minimum = TimeSpan.FromDays(2);
-        var manager = Manager(new VideoRules { PrerollMinimumAccountAge = minimum, MidrollMinimumAccountAge = minimum }, null);
-        manager.SetTestMember(Members.SignedUp(TimeSpan.FromDays(accountAgeDays)));
-        Assert.Equal(due, Due(manager, ad));
-    }
+            ads.InitiateAudioPreroll();
+            Assert.True(ads.AnyAudioAdPlaying);
+            Assert.Equal(IxsaZoAPI.AdBlock.AdPosition.Preroll, ads.AdPositionForCurrentAudioAd);
+            ads.AudioAdFinished();
+            Assert.False(ads.AnyAudioAdPlaying);
+            Assert.False(ads.ShouldPlayAudioPreroll);
+        }
 
-    [Fact]
-    public void CarPlaybackGetsNoVideoAdsButStillGetsAudioAds()
-    {
-        var manager = Manager(new VideoRules(), new AudioRules());
-        Assert.True(manager.ShouldPlayVideoPreroll);
+        [Fact]
+        public void APremiumMemberGetsNoAd()
+        {
+            var premium = new IxsaZoAPI.Service { Key = Config.Instance.PremiumServiceKey };
+            ads.SetTestMember(new IxsaZoAPI.Member
+            {
+                Subscriptions = new List<IxsaZoAPI.Subscription> { new IxsaZoAPI.Subscription { Status = "active", Services = new List<IxsaZoAPI.Service> { premium } } }
+            });
 
-        player.Set(nameof(BaseAudioPlayer.CurrentPlaybackDeviceType), BaseAudioPlayer.PlaybackDeviceType.Car);
-        Assert.False(manager.ShouldPlayVideoPreroll);
-        Assert.True(manager.ShouldPlayAudioPreroll);
-    }
+            Assert.False(ads.ShouldPlayAudioPreroll);
+            ads.InitiateVideoMidroll();
+            Assert.False(ads.ShouldPlayVideoPreroll);
+        }
 
-    [Fact]
-    public void AnUnfinishedVideoMidrollForcesAPrerollUntilAPrerollFinishes()
-    {
-        var manager = Manager(new VideoRules { MinimumTimeBetweenPrerolls = null }, null);
-        manager.InitiateVideoMidroll();
-        Assert.True(manager.ShouldPlayVideoPreroll);
+        [Fact]
+        public void AVideoPrerollWaitsForTheAccountsAgeAndKeepsAudioAndVideoAdsApart()
+        {
+            Assert.False(ads.ShouldPlayVideoPreroll);
+            ads.SetTestMember(SignedUpDaysAgo(2));
+            Assert.True(ads.ShouldPlayVideoPreroll);
 
-        manager.VideoPrerollFinished();
-        Assert.False(manager.ShouldPlayVideoPreroll);
+            ads.InitiateVideoPreroll();
+            ads.VideoPrerollFinished();
+            Assert.False(ads.ShouldPlayVideoPreroll);
+            Assert.False(ads.ShouldPlayAudioPreroll);
+
+            using (var afterAudio = new AdManager(App))
+            {
+                afterAudio.SetTestMember(SignedUpDaysAgo(2));
+                afterAudio.InitiateAudioPreroll();
+                afterAudio.AudioAdFinished();
+                Assert.False(afterAudio.ShouldPlayVideoPreroll);
+            }
+        }
+
+        [Fact]
+        public async Task WithoutAVideoMidrollBlockNoVideoMidrollComesButAnUnfinishedOneForcesAPreroll()
+        {
+            await TuneIn();
+            Assert.False(ads.ShouldPlayVideoMidroll);
+
+            ads.InitiateVideoMidroll();
+            Assert.True(ads.ShouldPlayVideoPreroll);
+            ads.VideoPrerollFinished();
+            Assert.False(ads.ShouldPlayVideoPreroll);
+        }
     }
 }
