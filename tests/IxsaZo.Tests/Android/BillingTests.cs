@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Com.Android.Vending.Billing;
@@ -43,15 +44,21 @@ namespace IxsaZo.Tests.Android
         /// <summary>
         /// Signs a new member in and connects the store as the main screen does: the app binds
         /// Google Play's billing service and the host hands it the service's binder. The store's
-        /// products are then loaded.
+        /// products and purchases are then loaded, once for each; the test goes on when the store
+        /// has been quiet for a while.
         /// </summary>
         private async Task<InAppPurchaseManager> SignedInWithTheStoreConnected()
         {
-            await service.SignInNewMember();
             var store = InAppPurchaseManager.GetInstance(service.Host.Application);
-            store.Initialize();
+            var changed = DateTime.UtcNow;
+            void OnChanged(object sender, PropertyChangedEventArgs args) => changed = DateTime.UtcNow;
+            store.PropertyChanged += OnChanged;
+            await service.SignInNewMember();
+            Looper.MainLooper.Invoke(store.Initialize);
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
-            await ServiceFixture.Eventually(() => store.AvailableSubscriptions?.Count == 2);
+            changed = DateTime.UtcNow;
+            await ServiceFixture.Eventually(() => store.AvailableSubscriptions?.Count == 2 && DateTime.UtcNow - changed > TimeSpan.FromSeconds(0.5));
+            store.PropertyChanged -= OnChanged;
             store.ResetToIdle();
             return store;
         }
@@ -106,6 +113,19 @@ namespace IxsaZo.Tests.Android
             Assert.True(SettingsStorage.ApplicationSettings.ContainsKey("InAppPurchaseManager.PendingPurchase"));
             await service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None);
             Assert.False(service.App.MemberSession.Member.PremiumIsActive());
+        }
+
+        [Fact]
+        public async Task ABuyLinkAsksTheStoreForTheProductsBuyIntent()
+        {
+            var store = await SignedInWithTheStoreConnected();
+
+            service.Host.Launch("https://www.station.example/iap-buy?product=premium_yearly");
+            service.Host.RunStartedIntents(TimeSpan.FromSeconds(1));
+
+            // The store, unpaid, refuses the buy intent it is asked for.
+            await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.Failed);
+            Assert.Equal("premium_yearly", store.ProductBeingPurchased.ProductId);
         }
 
         [Fact]

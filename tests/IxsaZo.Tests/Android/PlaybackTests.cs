@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -18,6 +17,7 @@ using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.BroadcastReceivers;
+using IxsaZo.Android.ViewModels;
 using IxsaZo.Android.Services;
 using IxsaZo.Android.Widgets;
 using IxsaZo.Api;
@@ -444,6 +444,41 @@ namespace IxsaZo.Tests.Android
         }
 
         [Fact]
+        public async Task APlaylistsLongPressMenuPlaysFollowsAndSharesIt()
+        {
+            // The menu's view model as the menu makes it from its playlist's id, then loads it.
+            var playlist = await App.Api.GetPlaylistDetail("sleep-well", CancellationToken.None);
+            var menu = new PlaylistMenuViewModel(playlist.Id,
+                new PlaylistMenuViewModel.DataProvider(IxsaZoApplication.Instance), new PlaylistMenuViewModel.ActionProvider(IxsaZoApplication.Instance));
+            menu.Init();
+            await ServiceFixture.Eventually(() => menu.Playlist != null);
+            Assert.EndsWith("/sleep-well", menu.PlaylistUriToShare.AbsoluteUri);
+
+            menu.TogglePlayback();
+            await ServiceFixture.Eventually(() =>
+            {
+                RunHost();
+                return Exo.PlayWhenReady && AudioPlayer.CurrentPlaylist?.Id == playlist.Id && AudioPlayer.Track != null;
+            });
+            EngineReportsReady();
+            Assert.True(menu.IsPlaying);
+            menu.TogglePlayback();
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            Assert.False(menu.IsPlaying);
+
+            var told = new List<string>();
+            menu.PlaylistFollowed += p => told.Add("followed " + p.Slug);
+            menu.PlaylistUnfollowed += p => told.Add("unfollowed " + p.Slug);
+            menu.ToggleFollow();
+            await ServiceFixture.Eventually(() => menu.IsFollowed);
+            menu.ToggleFollow();
+            await ServiceFixture.Eventually(() => !menu.IsFollowed);
+            Assert.Equal(new[] { "followed sleep-well", "unfollowed sleep-well" }, told);
+            menu.Dispose();
+        }
+
+        [Fact]
         public async Task APlaybacksStartAndEndReachTheServiceAsPerformanceEvents()
         {
             var channel = App.GetChannel("calm-piano");
@@ -451,9 +486,9 @@ namespace IxsaZo.Tests.Android
             var track = AudioPlayer.Track.Id;
             AudioPlayer.Stop();
 
-            // The reporter's submission timer ticks (every two minutes; here at once).
-            var reporter = typeof(PlaybackPerformanceReporter).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            typeof(PlaybackPerformanceReporter).GetMethod("SubmitEvents", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(reporter, new object[] { null });
+            // The reporter sends what it recorded on its timer, two minutes apart, and at once when
+            // the app starts again.
+            await service.StartAgain();
 
             await ServiceFixture.Eventually(() =>
             {
