@@ -425,9 +425,32 @@ namespace Android.Views
         public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref lastGeneratedId);
 
         private IOnClickListener clickListener;
+        private IOnLongClickListener longClickListener;
         public virtual void SetOnClickListener(IOnClickListener l) => clickListener = l;
-        public bool PerformClick() { clickListener?.OnClick(this); Click?.Invoke(this, EventArgs.Empty); return clickListener != null || Click != null; }
-        public virtual void SetOnLongClickListener(IOnLongClickListener l) { }
+
+        /// <summary>
+        /// A tap: the view's own action (a check box toggles), then its click listener and Click.
+        /// </summary>
+        public bool PerformClick()
+        {
+            OnClickAction();
+            clickListener?.OnClick(this);
+            Click?.Invoke(this, EventArgs.Empty);
+            return clickListener != null || Click != null;
+        }
+        internal virtual void OnClickAction() { }
+        public virtual void SetOnLongClickListener(IOnLongClickListener l) => longClickListener = l;
+
+        /// <summary>
+        /// A long press: the long-click listener, then LongClick.
+        /// </summary>
+        public bool PerformLongClick()
+        {
+            var handled = longClickListener?.OnLongClick(this) ?? false;
+            var args = new LongClickEventArgs(false);
+            LongClick?.Invoke(this, args);
+            return handled || args.Handled;
+        }
         public virtual void SetBackgroundColor(Color color) { }
         public virtual void SetBackgroundResource(int resid) { }
         public virtual void SetBackgroundDrawable(Drawable background) { }

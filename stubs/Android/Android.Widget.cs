@@ -21,7 +21,21 @@ namespace Android.Widget
         public TextView(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public virtual string Text { get; set; } = string.Empty;
+        private string text = string.Empty;
+
+        /// <summary>
+        /// A new text raises TextChanged, as Android's text watchers hear it.
+        /// </summary>
+        public virtual string Text
+        {
+            get => text;
+            set
+            {
+                var before = text;
+                text = value ?? string.Empty;
+                if (before != text) TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, before.Length, text.Length));
+            }
+        }
         public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
         public virtual string Hint { get; set; }
         public virtual GravityFlags Gravity { get; set; }
@@ -96,7 +110,23 @@ namespace Android.Widget
         public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) : base(context, attrs, defStyleAttr, defStyleRes) { }
         protected CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public virtual bool Checked { get; set; }
+        private bool isChecked;
+
+        /// <summary>
+        /// A change of the checked state raises CheckedChange; a click toggles it.
+        /// </summary>
+        public virtual bool Checked
+        {
+            get => isChecked;
+            set
+            {
+                if (isChecked == value) return;
+                isChecked = value;
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
+            }
+        }
+
+        internal override void OnClickAction() => Checked = !Checked;
 
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
 
@@ -110,6 +140,8 @@ namespace Android.Widget
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
+
+        internal override void OnClickAction() => Checked = true;
     }
 
     public class CheckBox : CompoundButton
@@ -183,6 +215,24 @@ namespace Android.Widget
         public SeekBar(Context context) : base(context) { }
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
+
+        public override int Progress
+        {
+            get => base.Progress;
+            set => SetProgress(value, false);
+        }
+
+        /// <summary>
+        /// The thumb moved to the progress, by the user (host side) or in code: a change raises
+        /// ProgressChanged.
+        /// </summary>
+        public void SetProgress(int progress, bool fromUser)
+        {
+            progress = Math.Max(0, Math.Min(Max, progress));
+            if (progress == base.Progress) return;
+            base.Progress = progress;
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, progress, fromUser));
+        }
 
         public class ProgressChangedEventArgs : EventArgs
         {

@@ -1,5 +1,5 @@
 // Stand-in for AndroidSlidingUpPanel's Xamarin binding (Com.Sothree.Slidinguppanel): a plain view group
-// that keeps the panel state it is given.
+// that keeps the panel state it is given and raises PanelStateChanged when it changes.
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -21,7 +21,13 @@ namespace Com.Sothree.Slidinguppanel
         public event EventHandler<PanelStateChangedEventArgs> PanelStateChanged;
 
         public PanelState GetPanelState() => panelState;
-        public void SetPanelState(PanelState state) { panelState = state; }
+        public void SetPanelState(PanelState state)
+        {
+            if (state == panelState) return;
+            var previous = panelState;
+            panelState = state;
+            PanelStateChanged?.Invoke(this, new PanelStateChangedEventArgs(this, previous, state));
+        }
         public void SetDragView(View dragView) { }
 
         public sealed class PanelState : Java.Lang.Object

@@ -292,6 +292,127 @@ namespace IxsaZo.Tests.Android
             Assert.Equal(Config.Instance.GooglePlayAppStoreUrl, global::Android.App.Application.StartedIntents.Last().Data.ToString());
         }
 
+        [Fact]
+        public async Task ThePlayersHeartAddsAndRemovesTheChannelAsAFavouriteOnTheService()
+        {
+            await Consented();
+            Start();
+            service.Host.Launch("https://www.station.example/play/calm-piano");
+            RunHost();
+            await ServiceFixture.Eventually(() => service.App.AudioPlayer.CurrentChannel?.Key == "calm-piano");
+            var heart = main.SupportFragmentManager.FindFragmentByTag("PlayerFragment").View.FindViewById(Resource.Id.favorite_relative_layout);
+            try
+            {
+                Looper.MainLooper.Invoke(() => heart.PerformClick());
+                await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { 1L }));
+                Looper.MainLooper.Invoke(() => heart.PerformClick());
+                await ServiceFixture.Eventually(() => !Favourites().Result.Any());
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(() => service.App.AudioPlayer.Stop());
+            }
+        }
+
+        [Fact]
+        public async Task TheSettingsSwitchesStoreTheirSettings()
+        {
+            await Consented();
+            Start();
+            service.Host.Launch("https://www.station.example/account");
+            RunHost();
+            var settings = main.ActiveFragment.View;
+            var openPlayer = service.App.OpenPlayerOnTuneIn;
+            var keepScreenOn = service.App.KeepScreenOn;
+
+            Looper.MainLooper.Invoke(() =>
+            {
+                settings.FindViewById(Resource.Id.open_player_on_tune_in_switch).PerformClick();
+                settings.FindViewById(Resource.Id.autolock_switch).PerformClick();
+            });
+            try
+            {
+                Assert.Equal(!openPlayer, service.App.OpenPlayerOnTuneIn);
+                Assert.Equal(!keepScreenOn, service.App.KeepScreenOn);
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(() =>
+                {
+                    settings.FindViewById(Resource.Id.open_player_on_tune_in_switch).PerformClick();
+                    settings.FindViewById(Resource.Id.autolock_switch).PerformClick();
+                });
+            }
+        }
+
+        [Fact]
+        public async Task ThePrivacySwitchesStoreTheConsentOnTheService()
+        {
+            await Consented();
+            Start();
+            service.Host.Launch("https://www.station.example/privacy_settings");
+            RunHost();
+            var personalizeAds = main.ActiveFragment.View.FindViewById<CompoundButton>(Resource.Id.PrivacySettings_PersonalizeAdsSwitch);
+            await ServiceFixture.Eventually(() => personalizeAds.Visibility == global::Android.Views.ViewStates.Visible && personalizeAds.Checked);
+
+            Looper.MainLooper.Invoke(() => personalizeAds.PerformClick());
+
+            await ServiceFixture.Eventually(() => service.App.Api.GetDataPreferences(System.Threading.CancellationToken.None).Result.PersonalizeAds == false);
+        }
+
+        [Fact]
+        public async Task ASearchTypedInTheToolbarListsItsResults()
+        {
+            await Consented();
+            Start();
+            Looper.MainLooper.Invoke(() =>
+            {
+                main.OptionsMenu.FindItem(Resource.Id.search).ExpandActionView();
+                main.SearchBoxView.SetQuery("piano", true);
+            });
+            RunHost();
+
+            var search = Assert.IsType<SearchFragment>(main.ActiveFragment);
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Descendants(search.View).OfType<TextView>().Any(text => text.Text == "Calm Piano")));
+        }
+
+        /// <summary>
+        /// The contact form hands its message to the mail apps, with the member's address filled in.
+        /// </summary>
+        [Fact]
+        public async Task TheContactFormHandsTheMessageToTheMailApp()
+        {
+            await Consented();
+            var mail = new global::Android.Content.PM.ResolveInfo { ActivityInfo = new global::Android.Content.PM.ActivityInfo { PackageName = "com.example.mail", Name = "com.example.mail.Compose" } };
+            global::Android.Content.PM.PackageManager.InstalledActivities.Add(mail);
+            try
+            {
+                Start();
+                service.Host.Launch("https://www.station.example/support");
+                RunHost();
+                var form = main.ActiveFragment.View;
+                Assert.Equal(service.App.MemberSession.Member.Email, form.FindViewById<EditText>(Resource.Id.contactus_email_value).Text);
+
+                Looper.MainLooper.Invoke(() =>
+                {
+                    form.FindViewById<EditText>(Resource.Id.contactus_feedback_value).Text = "The rain channel skips.";
+                    main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.menu_contactus_send));
+                });
+
+                var sent = global::Android.App.Application.StartedIntents.Last();
+                Assert.Equal(global::Android.Content.Intent.ActionSend, sent.Action);
+                Assert.Equal("com.example.mail.Compose", sent.Component.ClassName);
+                Assert.StartsWith("The rain channel skips.", sent.GetStringExtra(global::Android.Content.Intent.ExtraText));
+            }
+            finally
+            {
+                global::Android.Content.PM.PackageManager.InstalledActivities.Remove(mail);
+            }
+        }
+
+        private Task<long[]> Favourites() => service.App.Api.GetFavorites(service.App.MemberSession.Member.Id, service.App.MemberSession.Member.ApiKey, System.Threading.CancellationToken.None)
+            .ContinueWith(favourites => favourites.Result.Select(favourite => favourite.ChannelId).ToArray());
+
         private async Task Consented()
         {
             await service.App.Api.PutDataPreferences(new IxsaZo.Api.IxsaZoAPI.DataPreferences { PersonalizeAds = true });
