@@ -53,9 +53,22 @@ namespace IxsaZo.Start
             }
 
             var onScreen = host.Top<global::Android.App.Activity>();
-            var screen = (onScreen as MainActivity)?.ActiveFragment?.Key;
-            Console.WriteLine("host: the app is idle; on screen: " + (onScreen?.GetType().Name ?? "nothing") + (screen == null ? "" : $" ({screen})"));
+            var screen = Looper.MainLooper.Invoke(() => (onScreen as MainActivity)?.ActiveFragment);
+            Console.WriteLine("host: the app is idle; on screen: " + (onScreen?.GetType().Name ?? "nothing") + (screen == null ? "" : $" ({screen.Key})"));
+            foreach (var page in Looper.MainLooper.Invoke(() => screen?.ChildFragmentManager.Fragments.ToList() ?? new List<global::Android.Support.V4.App.Fragment>()))
+                Console.WriteLine($"host: {screen.Key} shows {page.GetType().Name} with {Looper.MainLooper.Invoke(() => Rows(page.View))} rows");
             return 0;
         }
+
+        /// <summary>
+        /// The rows that the lists in a view's tree show.
+        /// </summary>
+        private static int Rows(global::Android.Views.View view) => view switch
+        {
+            global::Android.Support.V7.Widget.RecyclerView list => list.ChildCount,
+            ListView list => list.ChildCount,
+            global::Android.Views.ViewGroup group => Enumerable.Range(0, group.ChildCount).Sum(index => Rows(group.GetChildAt(index))),
+            _ => 0
+        };
     }
 }
