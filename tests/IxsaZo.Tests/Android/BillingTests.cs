@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Com.Android.Vending.Billing;
+using IxsaZo.Android.Activities;
 using IxsaZo.Android.Billing;
 using IxsaZo.Android.ViewModels;
 using IxsaZo.Support;
@@ -81,6 +82,23 @@ namespace IxsaZo.Tests.Android
             Assert.Equal(37, yearly.SavingPercent);
             Assert.Equal(7, yearly.TrialDurationDays);
             Assert.True(premium.HaveAnyTrial);
+
+            // The premium page offers that trial.
+            service.Host.Launch("https://www.station.example/premium");
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
+            var main = service.Host.Top<MainActivity>();
+            try
+            {
+                var page = main.ActiveFragment.View;
+                Assert.Equal(main.GetString(Resource.String.subscribe_button_with_count, 7), page.FindViewById<global::Android.Widget.Button>(Resource.Id.button_subscribe).Text);
+                Assert.Equal(main.GetString(Resource.String.premium_billing_recurrence_trial_subscribe, premium.GetFormattedTrialDuration(yearly).ToLower()),
+                    page.FindViewById<global::Android.Widget.TextView>(Resource.Id.text_view_bill_recurrence).Text);
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(main.FinishAffinity);
+                service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+            }
         }
 
         [Fact]

@@ -410,6 +410,42 @@ namespace IxsaZo.Tests.Android
             }
         }
 
+        /// <summary>
+        /// A mid-roll that comes due stops the music and asks; with no interstitial to show (none
+        /// fills), the listener goes back to the music.
+        /// </summary>
+        [Fact]
+        public async Task AMidrollsDialogWithNoAdToShowGoesBackToTheMusic()
+        {
+            await Consented();
+            Start();
+            service.Host.Launch("https://www.station.example/play/calm-piano");
+            RunHost();
+            await ServiceFixture.Eventually(() => service.App.AudioPlayer.CurrentChannel?.Key == "calm-piano");
+            try
+            {
+                // The app's first tune-in shows a tip about the player, which is answered first.
+                var tip = global::Android.App.Dialog.Shown.OfType<global::Android.App.AlertDialog>().SingleOrDefault(shown => shown.Title == main.GetString(Resource.String.open_player_on_tune_in_title));
+                Looper.MainLooper.Invoke(() =>
+                {
+                    service.App.AudioPlayer.Stop();
+                    DialogManager.Instance.LaunchDialogNext(DialogManager.DialogType.MidrollAd, null);
+                    tip?.GetButton((int)global::Android.App.DialogButtonType.Positive).PerformClick();
+                });
+                RunHost();
+
+                var dialog = global::Android.App.Dialog.Shown.Single();
+                Looper.MainLooper.Invoke(() => dialog.FindViewById(Resource.Id.midroll_is_ok).PerformClick());
+
+                Assert.False(dialog.IsShowing);
+                await ServiceFixture.Eventually(() => !service.App.AudioPlayer.IsIdle);
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(() => service.App.AudioPlayer.Stop());
+            }
+        }
+
         private Task<long[]> Favourites() => service.App.Api.GetFavorites(service.App.MemberSession.Member.Id, service.App.MemberSession.Member.ApiKey, System.Threading.CancellationToken.None)
             .ContinueWith(favourites => favourites.Result.Select(favourite => favourite.ChannelId).ToArray());
 
