@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -114,6 +116,12 @@ namespace IxsaZo.Tests
                 return await client.GetStringAsync(BaseUrl + path);
             }
         }
+
+        /// <summary>
+        /// A view and every view in its tree, in order.
+        /// </summary>
+        public static IEnumerable<global::Android.Views.View> Descendants(global::Android.Views.View view) =>
+            new[] { view }.Concat(view is global::Android.Views.ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).SelectMany(Descendants) : Enumerable.Empty<global::Android.Views.View>());
 
         public static async Task Eventually(Func<bool> condition, int seconds = 20)
         {

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Content;
+using Android.Widget;
 using Android.Content.PM;
 using Android.OS;
 using IxsaZo.Android.Activities;
@@ -158,19 +159,11 @@ namespace IxsaZo.Tests.Android
             var main = Open($"https://www.station.example/events/{airing.Id}");
             var page = Assert.IsType<RadioShowEventDetailFragment>(main.ActiveFragment);
 
-            // The page's view model as its OnCreate builds it; the page fills its views from the
-            // show when the event's change comes.
-            string shown = null;
-            using (var detail = new EventDetailViewModel(App, page.Arguments.GetLong("RadioShowEventDetailFragment.EventId"), 1))
-            {
-                detail.PropertyChanged += (sender, args) =>
-                {
-                    if (args.PropertyName == nameof(detail.Event)) shown = detail.Show.Name;
-                };
-                await ServiceFixture.Eventually(() => shown != null && detail.Episodes.Count > 0);
-                Assert.Equal("Piano Portraits", shown);
-                Assert.Equal(airing.Id, detail.Event.Event.Id);
-            }
+            // The page names the show in its header and lists the show's episodes below it.
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() =>
+                page.View.FindViewById<TextView>(Resource.Id.show_name_text_view)?.Text == "Piano Portraits"
+                && ServiceFixture.Descendants(page.View).OfType<ListView>().Single().ChildCount > 1));
+            Assert.Equal("Piano Portraits", page.Title);
         }
 
         [Theory]

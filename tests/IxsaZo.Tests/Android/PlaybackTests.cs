@@ -13,9 +13,12 @@ using Android.Net;
 using Android.Support.V4.Media;
 using Android.Support.V4.Media.Session;
 using Android.Views;
+using Android.Widget;
+using Android.OS;
 using Com.Google.Android.Exoplayer2;
 using Com.Google.Android.Exoplayer2.Source;
 using IxsaZo.Android.Activities;
+using IxsaZo.Android.Support;
 using IxsaZo.Android.BroadcastReceivers;
 using IxsaZo.Android.ViewModels;
 using IxsaZo.Android.Services;
@@ -446,36 +449,52 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task APlaylistsLongPressMenuPlaysFollowsAndSharesIt()
         {
-            // The menu's view model as the menu makes it from its playlist's id, then loads it.
-            var playlist = await App.Api.GetPlaylistDetail("sleep-well", CancellationToken.None);
-            var menu = new PlaylistMenuViewModel(playlist.Id,
-                new PlaylistMenuViewModel.DataProvider(IxsaZoApplication.Instance), new PlaylistMenuViewModel.ActionProvider(IxsaZoApplication.Instance));
-            menu.Init();
-            await ServiceFixture.Eventually(() => menu.Playlist != null);
-            Assert.EndsWith("/sleep-well", menu.PlaylistUriToShare.AbsoluteUri);
-
-            menu.TogglePlayback();
-            await ServiceFixture.Eventually(() =>
+            // A long press on the playlist's cell in the playlists screen opens its menu.
+            var chat = new global::Android.Content.PM.ResolveInfo { ActivityInfo = new global::Android.Content.PM.ActivityInfo { PackageName = "com.example.chat", Name = "com.example.chat.Share" } };
+            service.Host.Launch();
+            RunHost();
+            var main = service.Host.Top<MainActivity>();
+            try
             {
+                Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyPlaylists));
+                View cell = null;
+                await ServiceFixture.Eventually(() => (cell = Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(main.ActiveFragment.View)
+                    .FirstOrDefault(view => view.FindViewById<TextView>(Resource.Id.channel_name_label)?.Text == "Sleep Well"))) != null);
+                Looper.MainLooper.Invoke(() => cell.PerformLongClick());
                 RunHost();
-                return Exo.PlayWhenReady && AudioPlayer.CurrentPlaylist?.Id == playlist.Id && AudioPlayer.Track != null;
-            });
-            EngineReportsReady();
-            Assert.True(menu.IsPlaying);
-            menu.TogglePlayback();
-            Assert.False(Exo.PlayWhenReady);
-            EngineReportsReady();
-            Assert.False(menu.IsPlaying);
+                var menu = global::Android.App.Dialog.Shown.Last();
+                await ServiceFixture.Eventually(() => menu.FindViewById<TextView>(Resource.Id.playlist_name_label).Text == "Sleep Well");
 
-            var told = new List<string>();
-            menu.PlaylistFollowed += p => told.Add("followed " + p.Slug);
-            menu.PlaylistUnfollowed += p => told.Add("unfollowed " + p.Slug);
-            menu.ToggleFollow();
-            await ServiceFixture.Eventually(() => menu.IsFollowed);
-            menu.ToggleFollow();
-            await ServiceFixture.Eventually(() => !menu.IsFollowed);
-            Assert.Equal(new[] { "followed sleep-well", "unfollowed sleep-well" }, told);
-            menu.Dispose();
+                Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.playback_container).PerformClick());
+                Assert.False(menu.IsShowing);
+                await ServiceFixture.Eventually(() =>
+                {
+                    RunHost();
+                    return Exo.PlayWhenReady && AudioPlayer.CurrentPlaylist?.Slug == "sleep-well" && AudioPlayer.Track != null;
+                });
+                EngineReportsReady();
+
+                Looper.MainLooper.Invoke(() => cell.PerformLongClick());
+                RunHost();
+                menu = global::Android.App.Dialog.Shown.Last();
+                await ServiceFixture.Eventually(() => menu.FindViewById<TextView>(Resource.Id.follow_text_view).Text == main.GetString(Resource.String.playlist_follow));
+                Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.follow_container).PerformClick());
+                await ServiceFixture.Eventually(() => App.FollowedPlaylistsModel.FollowedItemsOrderedBy(IxsaZoAPI.ResultOrdering.FollowDate).Any(followed => followed.Slug == "sleep-well"));
+
+                Looper.MainLooper.Invoke(() => cell.PerformLongClick());
+                RunHost();
+                menu = global::Android.App.Dialog.Shown.Last();
+                await ServiceFixture.Eventually(() => menu.FindViewById<TextView>(Resource.Id.playlist_name_label).Text == "Sleep Well");
+                global::Android.Content.PM.PackageManager.InstalledActivities.Add(chat);
+                Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.share_container).PerformClick());
+                Assert.EndsWith("/sleep-well", global::Android.App.Application.StartedIntents.Last().GetStringExtra(Intent.ExtraText));
+            }
+            finally
+            {
+                global::Android.Content.PM.PackageManager.InstalledActivities.Remove(chat);
+                Looper.MainLooper.Invoke(main.FinishAffinity);
+                RunHost();
+            }
         }
 
         [Fact]

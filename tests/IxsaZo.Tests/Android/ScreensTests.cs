@@ -480,7 +480,6 @@ namespace IxsaZo.Tests.Android
 
         private static System.Collections.Generic.IEnumerable<View> Children(ViewGroup group) => Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt);
 
-        private static System.Collections.Generic.IEnumerable<View> Descendants(View view) =>
-            new[] { view }.Concat(view is ViewGroup group ? Children(group).SelectMany(Descendants) : Enumerable.Empty<View>());
+        private static System.Collections.Generic.IEnumerable<View> Descendants(View view) => ServiceFixture.Descendants(view);
     }
 }
