@@ -1,8 +1,10 @@
 // The host's part of Android for the app on the stand-in: what Android does for an installed app, and
-// no more. It creates the app's Application and runs its OnCreate, creates the launcher activity with
-// its intent and runs its lifecycle, then acts on each intent the app hands to StartActivity,
-// StartService or SendBroadcast: an activity of the app is created and run (a single-task one that is
-// already there gets the intent), a service is created and started, a receiver of the app gets its
+// no more, each call made on the app's main thread (Looper.MainLooper). It creates the app's
+// Application and runs its OnCreate, creates the launcher activity with its intent and runs its
+// lifecycle through Instrumentation, then acts on each intent the app hands to StartActivity,
+// StartService or SendBroadcast: an activity of the app is created and run, the one below it paused
+// and stopped and brought back when it finishes (a single-task one that is already there gets the
+// intent, those above it finishing), a service is created and started, a receiver of the app gets its
 // broadcast (one without a component, to each receiver whose intent filter names its action); a view
 // intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
 // intent for outside the app (the browser, a share sheet ...) is only printed. A service of the app
