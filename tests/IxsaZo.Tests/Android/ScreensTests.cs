@@ -373,7 +373,7 @@ namespace IxsaZo.Tests.Android
             RunHost();
 
             var search = Assert.IsType<SearchFragment>(main.ActiveFragment);
-            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Descendants(search.View).OfType<TextView>().Any(text => text.Text == "Calm Piano")));
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(search.View).OfType<TextView>().Any(text => text.Text == "Calm Piano")));
         }
 
         /// <summary>
@@ -457,7 +457,7 @@ namespace IxsaZo.Tests.Android
 
         private string[] ShowNames() => Looper.MainLooper.Invoke(() =>
             Children(main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.followed_shows_list_view))
-                .Select(row => Descendants(row).OfType<TextView>().Select(text => text.Text).First(text => text == "Drift Sessions" || text == "Piano Portraits"))
+                .Select(row => ServiceFixture.Descendants(row).OfType<TextView>().Select(text => text.Text).First(text => text == "Drift Sessions" || text == "Piano Portraits"))
                 .ToArray());
 
         private void AssertShown(Type screen)
@@ -476,10 +476,9 @@ namespace IxsaZo.Tests.Android
 
         private void RunHost() => service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
 
-        private static int Rows(Fragment page) => Descendants(page.View).Sum(view => (view as RecyclerView ?? (ViewGroup)(view as ListView))?.ChildCount ?? 0);
+        private static int Rows(Fragment page) => ServiceFixture.Descendants(page.View).Sum(view => (view as RecyclerView ?? (ViewGroup)(view as ListView))?.ChildCount ?? 0);
 
         private static System.Collections.Generic.IEnumerable<View> Children(ViewGroup group) => Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt);
 
-        private static System.Collections.Generic.IEnumerable<View> Descendants(View view) => ServiceFixture.Descendants(view);
     }
 }
