@@ -7,7 +7,8 @@
 // intent, those above it finishing), a service is created and started, a receiver of the app gets its
 // broadcast (one without a component, to each receiver whose intent filter names its action); a view
 // intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
-// intent for outside the app (the browser, a share sheet ...) is only printed. A service of the app
+// intent for outside the app (the browser, a share sheet ...) is only printed. Each alarm whose time
+// has come sends its pending intent. A service of the app
 // that the app binds is created if need be, and its binder handed to the app's connection; so is
 // Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is only
 // printed.
@@ -74,14 +75,15 @@ namespace IxsaZo.Start
         }
 
         /// <summary>
-        /// Acts on each intent the app starts and each service it binds, until none has come for
-        /// the quiet time.
+        /// Acts on each intent the app starts and each service it binds, and fires each alarm whose
+        /// time has come, until no intent has come for the quiet time.
         /// </summary>
         public void RunStartedIntents(TimeSpan quiet)
         {
             var lastIntentAt = DateTime.UtcNow;
             while (DateTime.UtcNow - lastIntentAt < quiet)
             {
+                Looper.MainLooper.Invoke(AlarmManager.FireDue);
                 var intents = global::Android.App.Application.StartedIntents;
                 var bindings = global::Android.App.Application.Bindings;
                 if (handledIntents < intents.Count)

@@ -8,8 +8,9 @@
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
 // views. Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title,
-// message, items and buttons. A PendingIntent keeps the intent it sends, and the alarms set are
-// recorded in AlarmManager.SetAlarms.
+// message, items and buttons. A PendingIntent sent starts its activity or service or sends its
+// broadcast, as the app's own call would; the alarms set are recorded in AlarmManager.SetAlarms and
+// kept until the host fires them or the app cancels them; the host can tap a posted notification.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -570,8 +571,20 @@ namespace Android.App
         public bool Indeterminate { get; set; }
     }
 
+    /// <summary>
+    /// Starts an activity, starts a service or sends a broadcast: Send does it with the context
+    /// that made it, as that context's own call would. Two are equal, as Android matches them, when
+    /// they do the same with the same request code and an intent of the same action, data, type and
+    /// component (extras play no part).
+    /// </summary>
     public sealed class PendingIntent : Java.Lang.Object, IParcelable
     {
+        private enum Kind { Activity, Service, Broadcast }
+
+        private Context context;
+        private Kind kind;
+        private int requestCode;
+
         public IntentSender IntentSender { get; } = new IntentSender();
         /// <summary>
         /// The intent it sends (host side).
@@ -579,9 +592,21 @@ namespace Android.App
         public Intent Intent { get; private set; }
         public int DescribeContents() => 0;
         public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { Intent = intent };
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { Intent = intent };
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { context = context, kind = Kind.Activity, requestCode = requestCode, Intent = intent };
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { context = context, kind = Kind.Broadcast, requestCode = requestCode, Intent = intent };
+        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { context = context, kind = Kind.Service, requestCode = requestCode, Intent = intent };
+
+        public void Send()
+        {
+            if (kind == Kind.Activity) context.StartActivity(Intent);
+            else if (kind == Kind.Service) context.StartService(Intent);
+            else context.SendBroadcast(Intent);
+        }
+
+        public override bool Equals(object obj) => obj is PendingIntent other && other.kind == kind && other.requestCode == requestCode
+            && other.Intent.Action == Intent.Action && other.Intent.Data?.ToString() == Intent.Data?.ToString()
+            && other.Intent.Type == Intent.Type && other.Intent.Component?.ClassName == Intent.Component?.ClassName;
+        public override int GetHashCode() => requestCode;
     }
 
     [Flags]
@@ -618,6 +643,7 @@ namespace Android.App
     public enum NotificationFlags
     {
         OngoingEvent = 2,
+        AutoCancel = 16,
         NoClear = 32
     }
 
@@ -640,6 +666,21 @@ namespace Android.App
         public IReadOnlyDictionary<int, Notification> Posted { get { lock (posted) return new Dictionary<int, Notification>(posted); } }
 
         public void Notify(int id, Notification notification) { lock (posted) posted[id] = notification; }
+
+        /// <summary>
+        /// The user taps a posted notification (host side): its content intent is sent, and an
+        /// auto-cancel notification is removed.
+        /// </summary>
+        public void Tap(int id)
+        {
+            Notification notification;
+            lock (posted)
+            {
+                notification = posted[id];
+                if (notification.Flags.HasFlag(NotificationFlags.AutoCancel)) posted.Remove(id);
+            }
+            notification.ContentIntent?.Send();
+        }
         public void Cancel(int id) { lock (posted) posted.Remove(id); }
         public void CreateNotificationChannel(NotificationChannel channel) { }
     }
@@ -666,9 +707,14 @@ namespace Android.App
         public void SetVibrationPattern(long[] vibrationPattern) { }
     }
 
+    /// <summary>
+    /// Keeps each alarm set until the host fires it (FireDue) or the app cancels it; an alarm set
+    /// with an equal pending intent replaces the one before, as on Android.
+    /// </summary>
     public class AlarmManager : Java.Lang.Object
     {
         private static readonly List<(AlarmType Type, long TriggerAtMillis, PendingIntent Operation)> setAlarms = new List<(AlarmType, long, PendingIntent)>();
+        private static readonly List<(long TriggerAtMillis, PendingIntent Operation)> pending = new List<(long, PendingIntent)>();
 
         /// <summary>
         /// The alarms set, in order: their type, their time in milliseconds since the epoch and what
@@ -676,9 +722,34 @@ namespace Android.App
         /// </summary>
         public static IReadOnlyList<(AlarmType Type, long TriggerAtMillis, PendingIntent Operation)> SetAlarms { get { lock (setAlarms) return setAlarms.ToArray(); } }
 
-        internal static void Record(AlarmType type, long triggerAtMillis, PendingIntent operation) { lock (setAlarms) setAlarms.Add((type, triggerAtMillis, operation)); }
+        internal static void Record(AlarmType type, long triggerAtMillis, PendingIntent operation)
+        {
+            lock (setAlarms)
+            {
+                setAlarms.Add((type, triggerAtMillis, operation));
+                pending.RemoveAll(alarm => alarm.Operation.Equals(operation));
+                pending.Add((triggerAtMillis, operation));
+            }
+        }
 
-        public void Cancel(PendingIntent operation) { }
+        public void Cancel(PendingIntent operation) { lock (setAlarms) pending.RemoveAll(alarm => alarm.Operation.Equals(operation)); }
+
+        /// <summary>
+        /// The device's clock reaches the alarms whose time has come (host side): each is sent, in
+        /// the order of their times, and dropped.
+        /// </summary>
+        public static void FireDue()
+        {
+            List<(long TriggerAtMillis, PendingIntent Operation)> due;
+            lock (setAlarms)
+            {
+                var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                due = pending.FindAll(alarm => alarm.TriggerAtMillis <= now);
+                pending.RemoveAll(due.Contains);
+            }
+            due.Sort((a, b) => a.TriggerAtMillis.CompareTo(b.TriggerAtMillis));
+            foreach (var alarm in due) alarm.Operation.Send();
+        }
     }
 
     public enum AlarmType

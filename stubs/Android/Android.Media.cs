@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Media namespaces (Android.Media, Android.Media.Audiofx), plain
 // bodies: no audio device; an AudioTrack accepts what it is given and plays nothing; audio focus is
-// granted (no other app plays here); a MediaPlayer never prepares.
+// granted, and its listener kept, until the host takes focus away or gives it back; a MediaPlayer
+// never prepares.
 using System;
 using System.Threading.Tasks;
 using Android.Runtime;
@@ -11,8 +12,31 @@ namespace Android.Media
     {
         public const string ActionAudioBecomingNoisy = "android.media.AUDIO_BECOMING_NOISY";
 
-        public AudioFocusRequest RequestAudioFocus(IOnAudioFocusChangeListener l, [GeneratedEnum] Stream streamType, [GeneratedEnum] AudioFocus durationHint) => AudioFocusRequest.Granted;
-        public AudioFocusRequest AbandonAudioFocus(IOnAudioFocusChangeListener l) => AudioFocusRequest.Granted;
+        private static IOnAudioFocusChangeListener focusListener;
+
+        public AudioFocusRequest RequestAudioFocus(IOnAudioFocusChangeListener l, [GeneratedEnum] Stream streamType, [GeneratedEnum] AudioFocus durationHint)
+        {
+            focusListener = l;
+            return AudioFocusRequest.Granted;
+        }
+
+        public AudioFocusRequest AbandonAudioFocus(IOnAudioFocusChangeListener l)
+        {
+            if (focusListener == l) focusListener = null;
+            return AudioFocusRequest.Granted;
+        }
+
+        /// <summary>
+        /// A call or another app takes audio focus (Loss, LossTransient, LossTransientCanDuck) or
+        /// gives it back (Gain) (host side): the listener that holds focus hears it on the main
+        /// thread. After a Loss it holds focus no more.
+        /// </summary>
+        public static void ChangeFocus(AudioFocus change)
+        {
+            var listener = focusListener;
+            if (change == AudioFocus.Loss) focusListener = null;
+            if (listener != null) Android.OS.Looper.MainLooper.Invoke(() => listener.OnAudioFocusChange(change));
+        }
 
         public interface IOnAudioFocusChangeListener : IJavaObject
         {

@@ -2,7 +2,7 @@
 // Android.Bluetooth, Android.Preferences, Android.Provider, Android.Webkit, Android.Text.Method,
 // Android.Text.Format, the framework's Android.Resource ids, and Xamarin.Android.Net. Plain bodies: no
 // Bluetooth adapter, but a Bluetooth device that the host makes has a name, an address and a class;
-// the host can place widgets, whose RemoteViews UpdateAppWidget keeps; a WebView loads nothing.
+// the host can place widgets, whose RemoteViews UpdateAppWidget keeps, and tap their buttons; a WebView loads nothing.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -55,6 +55,11 @@ namespace Android.Appwidget
             context.SendBroadcast(new Intent(context, provider).SetAction(ActionAppwidgetUpdate));
             return id;
         }
+
+        /// <summary>
+        /// The user taps a view of a placed widget (host side): the click intent set on it is sent.
+        /// </summary>
+        public static void Click(int appWidgetId, int viewId) => Views[appWidgetId].ClickIntents[viewId].Send();
 
         public int[] GetAppWidgetIds(ComponentName provider)
         {

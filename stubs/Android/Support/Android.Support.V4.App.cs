@@ -489,7 +489,7 @@ namespace Android.Support.V4.App
     public class NotificationCompat : Java.Lang.Object
     {
         /// <summary>
-        /// The notification it builds keeps its title, text, content intent, large icon and actions.
+        /// The notification it builds keeps its title, text, content intent, large icon, actions and auto-cancel.
         /// </summary>
         public class Builder : Java.Lang.Object
         {
@@ -497,6 +497,7 @@ namespace Android.Support.V4.App
             private string title, text;
             private PendingIntent contentIntent;
             private Android.Graphics.Bitmap largeIcon;
+            private bool autoCancel;
 
             public Builder(Context context) { }
             public Builder(Context context, string channelId) { }
@@ -510,7 +511,7 @@ namespace Android.Support.V4.App
             public Builder SetVisibility(int visibility) => this;
             public Builder SetCategory(string category) => this;
             public Builder SetOnlyAlertOnce(bool onlyAlertOnce) => this;
-            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetAutoCancel(bool autoCancel) { this.autoCancel = autoCancel; return this; }
             public Builder SetVibrate(long[] pattern) => this;
             public Builder SetSound(Android.Net.Uri sound) => this;
             public Builder SetStyle(Style style) => this;
@@ -518,7 +519,7 @@ namespace Android.Support.V4.App
 
             public Notification Build()
             {
-                var notification = new Notification { ContentIntent = contentIntent, LargeIcon = largeIcon, Actions = actions.ToArray() };
+                var notification = new Notification { ContentIntent = contentIntent, LargeIcon = largeIcon, Actions = actions.ToArray(), Flags = autoCancel ? NotificationFlags.AutoCancel : 0 };
                 notification.Extras.PutString(Notification.ExtraTitle, title);
                 notification.Extras.PutString(Notification.ExtraText, text);
                 return notification;

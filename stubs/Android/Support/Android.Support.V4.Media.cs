@@ -1,7 +1,8 @@
 // Stand-in for the Android Support media library (Android.Support.V4.Media, .Session, .App), plain
 // bodies; builders return themselves. What the app hands the system is kept: a media session its
 // callback, metadata and playback state (reached from its token), a description its title, media id
-// and extras, a browser's Result what was sent.
+// and extras, a browser's Result what was sent. A media button's pending intent sends the key of its
+// action to the app's media button receiver.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -9,6 +10,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.OS;
 using Android.Runtime;
+using Android.Views;
 
 namespace Android.Support.V4.Media
 {
@@ -177,7 +179,27 @@ namespace Android.Support.V4.Media.Session
     public class MediaButtonReceiver : Android.Content.BroadcastReceiver
     {
         public override void OnReceive(Context context, Intent intent) { }
-        public static PendingIntent BuildMediaButtonPendingIntent(Context context, long action) => new PendingIntent();
+
+        /// <summary>
+        /// A MEDIA_BUTTON broadcast to the app's receiver of media buttons (the host finds it by its
+        /// intent filter) with the key of the action pressed.
+        /// </summary>
+        public static PendingIntent BuildMediaButtonPendingIntent(Context context, long action)
+        {
+            Keycode key = action switch
+            {
+                PlaybackStateCompat.ActionPlay => Keycode.MediaPlay,
+                PlaybackStateCompat.ActionPause => Keycode.MediaPause,
+                PlaybackStateCompat.ActionPlayPause => Keycode.MediaPlayPause,
+                PlaybackStateCompat.ActionStop => Keycode.MediaStop,
+                PlaybackStateCompat.ActionSkipToNext => Keycode.MediaNext,
+                PlaybackStateCompat.ActionSkipToPrevious => Keycode.MediaPrevious,
+                _ => 0
+            };
+            var intent = new Intent(Intent.ActionMediaButton).SetPackage(context.PackageName);
+            intent.PutExtra(Intent.ExtraKeyEvent, new KeyEvent(KeyEventActions.Down, key));
+            return PendingIntent.GetBroadcast(context, (int)key, intent, 0);
+        }
     }
 }
 
