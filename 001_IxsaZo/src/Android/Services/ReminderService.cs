@@ -177,9 +177,8 @@ namespace IxsaZo.Android.Services
 
                 logger.Info("Setting reminder for {0} at {1}", evt.Show.Name, evt.StartAt.Value.Subtract(TimeSpan.FromMinutes(2)).ToLocalTime());
 
-                // Each alarm PendingIntent uses request code 0, and its extras do not take part in
-                // PendingIntent matching, so all events resolve to the same PendingIntent; each
-                // event's Cancel and set replaces the previous one.
+                // Each event's alarm PendingIntent has the event id as its request code, since extras
+                // do not take part in PendingIntent matching.
                 var notifyIntent = GenerateNotificationIntent(evt);
 
                 var _epoch = new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.Zero);
@@ -306,7 +305,7 @@ namespace IxsaZo.Android.Services
 
             // OneShot means the broadcast can be sent only once; after that the PendingIntent
             // cannot be sent again.
-            return PendingIntent.GetBroadcast(this, 0, intent, PendingIntentFlags.OneShot);
+            return PendingIntent.GetBroadcast(this, (int)evt.Id, intent, PendingIntentFlags.OneShot);
         }
     }
 }
