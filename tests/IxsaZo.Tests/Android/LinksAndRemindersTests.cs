@@ -16,6 +16,7 @@ using IxsaZo.ViewModels;
 using UrbanAirship.Push;
 using Xunit;
 using AlarmManager = Android.App.AlarmManager;
+using NotificationManager = Android.App.NotificationManager;
 using AlarmType = Android.App.AlarmType;
 using AppIndex = Android.Gms.AppIndexing.AppIndex;
 
@@ -254,6 +255,47 @@ namespace IxsaZo.Tests.Android
                 await detail.UnfollowShow();
                 detail.Dispose();
             }
+        }
+
+        [Fact]
+        public async Task AShowsReminderFiresAtItsTimeAndItsNotificationTappedOpensTheEventAndTunesIn()
+        {
+            await service.SignInNewMember();
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
+            var detail = new ShowDetailViewModel(App, 2L);
+            await ServiceFixture.Eventually(() => detail.Show != null);
+            Assert.Equal(AsyncOperationStatus.Success, await detail.FollowShow());
+            // The show's next airing is moved to start in two minutes and a second: its reminder is due in a second.
+            var airing = App.UpcomingEvents.Where(e => e.Show.Id == 2).OrderBy(e => e.StartAt).First();
+            airing.StartAt = DateTimeOffset.Now.AddMinutes(2).AddSeconds(1);
+            var notifications = (NotificationManager)service.Host.Application.GetSystemService(Context.NotificationService);
+            try
+            {
+                detail.ReminderEnabled = true;
+                await ServiceFixture.Eventually(() =>
+                {
+                    service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+                    return notifications.Posted.ContainsKey((int)airing.Id);
+                });
+                Assert.True(DateTimeOffset.Now >= airing.StartAt.Value.AddMinutes(-2));
+
+                notifications.Tap((int)airing.Id);
+                Assert.False(notifications.Posted.ContainsKey((int)airing.Id));
+                service.Host.RunStartedIntents(Quiet);
+                var page = Assert.IsType<RadioShowEventDetailFragment>(service.Host.Top<MainActivity>().ActiveFragment);
+                Assert.Equal(airing.Id, page.Arguments.GetLong("RadioShowEventDetailFragment.EventId"));
+                await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Id == airing.Show.Channel.Id && App.AudioPlayer.IsBuffering);
+            }
+            finally
+            {
+                App.AudioPlayer.Stop();
+                detail.ReminderEnabled = false;
+                await detail.UnfollowShow();
+                detail.Dispose();
+                Looper.MainLooper.Invoke(() => service.Host.Top<MainActivity>()?.FinishAffinity());
+                service.Host.RunStartedIntents(Quiet);
+            }
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
 
         [Fact]
