@@ -256,6 +256,7 @@ namespace IxsaZo.Android.Services
 		private WifiManager.WifiLock wifiLock;
 		private PowerManager.WakeLock wakeLock;
 		private CancellationTokenSource transientAudioFocusCts;
+		private bool playingAtTransientLoss;
 		private PlayerBackgroundViewModel playbackViewModel;
 		private Action currentNotificationUpdateAction;
 		private Handler mainThreadHandler;
@@ -686,8 +687,12 @@ namespace IxsaZo.Android.Services
 			{
 				case AudioFocus.Gain:
 					logger.Info("(Re)gained audio focus");
+					// What a transient loss stopped plays on.
+					var resume = Focus == AudioFocusState.NoFocusTransient && playingAtTransientLoss;
 					Focus = AudioFocusState.Focused;
 					transientAudioFocusCts?.Cancel();
+					if (resume)
+						TogglePlayback(true);
 					break;
 				case AudioFocus.Loss:
 				case AudioFocus.LossTransient:
@@ -1320,6 +1325,7 @@ namespace IxsaZo.Android.Services
 					logger.Info($"Lost audio focus, transient. {reason}");
 					// NoFocusTransient marks the notification as ongoing, so the service stays in
 					// the foreground during the wait.
+					playingAtTransientLoss = !playbackViewModel.PlayerInIdleState;
 					Focus = AudioFocusState.NoFocusTransient;
 					HangOntoForegroundWhilstTransientButNotForever();
 					if (!playbackViewModel.IsCasting)
