@@ -45,6 +45,7 @@ namespace IxsaZo.Tests.Android
     {
         private readonly ServiceFixture service;
         private IxsaZoAPI.MemberSession session;
+        private int crashes;
 
         public PlaybackTests(ServiceFixture service)
         {
@@ -54,11 +55,19 @@ namespace IxsaZo.Tests.Android
         /// <summary>
         /// Each test plays as a member of its own.
         /// </summary>
-        public async Task InitializeAsync() => session = await service.SignInNewMember();
+        public async Task InitializeAsync()
+        {
+            session = await service.SignInNewMember();
+            crashes = Looper.MainLooper.UncaughtExceptions.Count;
+        }
 
+        /// <summary>
+        /// Signs out, and fails a test in which the main thread crashed.
+        /// </summary>
         public Task DisposeAsync()
         {
             SignOut();
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
             return Task.CompletedTask;
         }
 
@@ -331,6 +340,13 @@ namespace IxsaZo.Tests.Android
             await ServiceFixture.Eventually(() => session.Metadata?.GetString(MediaMetadata.MetadataKeyArtist) == AudioPlayer.Track.TrackTitle);
             Assert.Equal(channel.Name, session.Metadata.GetString(MediaMetadata.MetadataKeyTitle));
             Assert.Equal(PlaybackStateCompat.StatePlaying, session.PlaybackState.State);
+
+            // The next and stop buttons, tapped, reach the player.
+            notification.Actions[2].ActionIntent.Send();
+            await Playing(App.GetChannel("baroque"));
+            notifications.Posted.Values.Single().Actions[1].ActionIntent.Send();
+            RunHost();
+            Assert.False(Exo.PlayWhenReady);
         }
 
         [Fact]
@@ -369,9 +385,30 @@ namespace IxsaZo.Tests.Android
             Assert.Equal(Resource.Drawable.icon_pause_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
 
             // The tile's play/pause button sends its media key to the app's receiver.
-            AndroidApp.SendBroadcast(AppWidgetManager.Views[tile].ClickIntents[Resource.Id.sharedPlayPauseButtonArea].Intent);
+            AppWidgetManager.Click(tile, Resource.Id.sharedPlayPauseButtonArea);
             RunHost();
             Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            AppWidgetManager.Click(tile, Resource.Id.sharedPlayPauseButtonArea);
+            await Playing(channel);
+        }
+
+        [Fact]
+        public async Task AudioFocusLostToACallPausesThePlayerAndGivenBackPlaysOnAndADuckLowersTheVolume()
+        {
+            await TuneIn(App.GetChannel("calm-piano"));
+
+            AudioManager.ChangeFocus(AudioFocus.LossTransient);
+            Assert.False(Exo.PlayWhenReady);
+            EngineReportsReady();
+            AudioManager.ChangeFocus(AudioFocus.Gain);
+            await Playing(App.GetChannel("calm-piano"));
+
+            AudioManager.ChangeFocus(AudioFocus.LossTransientCanDuck);
+            Assert.Equal(0.1f, Exo.Volume);
+            Assert.True(Exo.PlayWhenReady);
+            AudioManager.ChangeFocus(AudioFocus.Gain);
+            Assert.Equal(1f, Exo.Volume);
         }
 
         [Fact]
