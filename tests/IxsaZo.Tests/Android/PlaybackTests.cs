@@ -409,6 +409,14 @@ namespace IxsaZo.Tests.Android
             Assert.True(Exo.PlayWhenReady);
             AudioManager.ChangeFocus(AudioFocus.Gain);
             Assert.Equal(1f, Exo.Volume);
+
+            // A call while the player is stopped leaves it stopped.
+            AudioPlayer.Stop();
+            EngineReportsReady();
+            AudioManager.ChangeFocus(AudioFocus.LossTransient);
+            AudioManager.ChangeFocus(AudioFocus.Gain);
+            RunHost();
+            Assert.False(Exo.PlayWhenReady);
         }
 
         [Fact]
