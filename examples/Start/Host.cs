@@ -8,10 +8,9 @@
 // broadcast (one without a component, to each receiver whose intent filter names its action); a view
 // intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
 // intent for outside the app (the browser, a share sheet ...) is only printed. Each alarm whose time
-// has come sends its pending intent. A service of the app
-// that the app binds is created if need be, and its binder handed to the app's connection; so is
-// Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is only
-// printed.
+// has come sends its pending intent. A service of the app that the app binds is created if need be,
+// and its binder handed to the app's connection; so is Google Play billing's binder (its stand-in's)
+// for its bind; another bind outside the app is only printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;

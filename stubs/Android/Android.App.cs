@@ -666,6 +666,8 @@ namespace Android.App
         public IReadOnlyDictionary<int, Notification> Posted { get { lock (posted) return new Dictionary<int, Notification>(posted); } }
 
         public void Notify(int id, Notification notification) { lock (posted) posted[id] = notification; }
+        public void Cancel(int id) { lock (posted) posted.Remove(id); }
+        public void CreateNotificationChannel(NotificationChannel channel) { }
 
         /// <summary>
         /// The user taps a posted notification (host side): its content intent is sent, and an
@@ -681,8 +683,6 @@ namespace Android.App
             }
             notification.ContentIntent?.Send();
         }
-        public void Cancel(int id) { lock (posted) posted.Remove(id); }
-        public void CreateNotificationChannel(NotificationChannel channel) { }
     }
 
     public enum NotificationImportance

@@ -2,7 +2,8 @@
 // Android.Bluetooth, Android.Preferences, Android.Provider, Android.Webkit, Android.Text.Method,
 // Android.Text.Format, the framework's Android.Resource ids, and Xamarin.Android.Net. Plain bodies: no
 // Bluetooth adapter, but a Bluetooth device that the host makes has a name, an address and a class;
-// the host can place widgets, whose RemoteViews UpdateAppWidget keeps, and tap their buttons; a WebView loads nothing.
+// the host can place widgets, whose RemoteViews UpdateAppWidget keeps, and tap their buttons; a
+// WebView loads nothing.
 using System;
 using System.Collections.Generic;
 using Android.Content;
