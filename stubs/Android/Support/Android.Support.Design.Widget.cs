@@ -1,5 +1,5 @@
 // Stand-in for the Android Support design library (Android.Support.Design.Widget): tab layouts hold
-// their tabs and follow their pager; snackbars show nothing.
+// their tabs and follow their pager; a snackbar holds its text and action button.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -92,22 +92,43 @@ namespace Android.Support.Design.Widget
         }
     }
 
+    /// <summary>
+    /// Its view holds the snackbar_text text view with the text and, once SetAction is called, an
+    /// action button that runs the handler and dismisses the snackbar when tapped. Shown lists the
+    /// snackbars shown and not yet dismissed (no timer dismisses them).
+    /// </summary>
     public sealed class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2;
         public const int LengthShort = -1;
         public const int LengthLong = 0;
 
-        private Snackbar(View view) { View = new Android.Widget.FrameLayout(view?.Context ?? Android.App.Application.Context); }
+        private static readonly List<Snackbar> shown = new List<Snackbar>();
+        private readonly Android.Widget.FrameLayout layout;
 
-        public View View { get; }
+        private Snackbar(View view, string text)
+        {
+            var context = view?.Context ?? Android.App.Application.Context;
+            layout = new Android.Widget.FrameLayout(context);
+            layout.AddView(new Android.Widget.TextView(context) { Id = Android.Content.Res.ResourceTable.Reference("@id/snackbar_text"), Text = text });
+        }
 
-        public static Snackbar Make(View view, string text, int duration) => new Snackbar(view);
-        public Snackbar SetAction(string text, Action<View> clickHandler) => this;
-        public Snackbar SetAction(int resId, Action<View> clickHandler) => this;
+        public static IReadOnlyList<Snackbar> Shown { get { lock (shown) return shown.ToArray(); } }
+
+        public View View => layout;
+
+        public static Snackbar Make(View view, string text, int duration) => new Snackbar(view, text);
+        public Snackbar SetAction(string text, Action<View> clickHandler)
+        {
+            var action = new Android.Widget.Button(layout.Context) { Text = text };
+            action.Click += (sender, args) => { clickHandler(action); Dismiss(); };
+            layout.AddView(action);
+            return this;
+        }
+        public Snackbar SetAction(int resId, Action<View> clickHandler) => SetAction(layout.Context.Resources.GetString(resId), clickHandler);
         public Snackbar SetActionTextColor(Color color) => this;
-        public void Show() { }
-        public void Dismiss() { }
+        public void Show() { lock (shown) shown.Add(this); }
+        public void Dismiss() { lock (shown) shown.Remove(this); }
     }
 
     public class BottomSheetBehavior : Java.Lang.Object

@@ -447,8 +447,9 @@ namespace IxsaZo.Tests.Android
         }
 
         [Fact]
-        public async Task APlaylistsLongPressMenuPlaysFollowsAndSharesIt()
+        public async Task APlaylistsLongPressMenuPlaysFollowsSharesAndUnfollowsItWithUndo()
         {
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
             // A long press on the playlist's cell in the playlists screen opens its menu.
             var chat = new global::Android.Content.PM.ResolveInfo { ActivityInfo = new global::Android.Content.PM.ActivityInfo { PackageName = "com.example.chat", Name = "com.example.chat.Share" } };
             service.Host.Launch();
@@ -488,6 +489,19 @@ namespace IxsaZo.Tests.Android
                 global::Android.Content.PM.PackageManager.InstalledActivities.Add(chat);
                 Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.share_container).PerformClick());
                 Assert.EndsWith("/sleep-well", global::Android.App.Application.StartedIntents.Last().GetStringExtra(Intent.ExtraText));
+
+                // Unfollowing offers Undo, which follows it again.
+                Looper.MainLooper.Invoke(() => cell.PerformLongClick());
+                RunHost();
+                menu = global::Android.App.Dialog.Shown.Last();
+                await ServiceFixture.Eventually(() => menu.FindViewById<TextView>(Resource.Id.follow_text_view).Text == main.GetString(Resource.String.playlist_unfollow));
+                Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.follow_container).PerformClick());
+                await ServiceFixture.Eventually(() => !App.FollowedPlaylistsModel.FollowedItemsOrderedBy(IxsaZoAPI.ResultOrdering.FollowDate).Any(followed => followed.Slug == "sleep-well"));
+                var undo = global::Android.Support.Design.Widget.Snackbar.Shown.Last().View;
+                Assert.Equal(main.GetString(Resource.String.playlist_unfollowed_message, "Sleep Well"), undo.FindViewById<TextView>(Resource.Id.snackbar_text).Text);
+                Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(undo).OfType<Button>().Single().PerformClick());
+                await ServiceFixture.Eventually(() => App.FollowedPlaylistsModel.FollowedItemsOrderedBy(IxsaZoAPI.ResultOrdering.FollowDate).Any(followed => followed.Slug == "sleep-well"));
+                Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
             }
             finally
             {

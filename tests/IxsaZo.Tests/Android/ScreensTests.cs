@@ -210,6 +210,35 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
+        /// A followed show deleted in the edit mode leaves the list and the follows, and the Undo
+        /// offered brings it back.
+        /// </summary>
+        [Fact]
+        public async Task DeletingAFollowedShowOffersUndoWhichFollowsItAgain()
+        {
+            foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
+                await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
+            await Consented();
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
+            RunHost();
+            Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.action_edit)));
+            RunHost();
+
+            Looper.MainLooper.Invoke(() => Children(main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.followed_shows_list_view)).First().FindViewById(Resource.Id.showActionButton).PerformClick());
+            await ServiceFixture.Eventually(() => service.App.FollowedShowsModel.FollowedItemsOrderedBy(IxsaZo.Api.IxsaZoAPI.ResultOrdering.NameAscending).Count == 1);
+            RunHost();
+            Assert.Equal(new[] { "Piano Portraits" }, ShowNames());
+            var undo = global::Android.Support.Design.Widget.Snackbar.Shown.Last().View;
+            Assert.Equal(main.GetString(Resource.String.user_has_unfollowed_format, "Drift Sessions"), undo.FindViewById<TextView>(Resource.Id.snackbar_text).Text);
+
+            Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(undo).OfType<Button>().Single().PerformClick());
+            await ServiceFixture.Eventually(() => service.App.FollowedShowsModel.FollowedItemsOrderedBy(IxsaZo.Api.IxsaZoAPI.ResultOrdering.NameAscending).Count == 2);
+            RunHost();
+            Assert.Equal(new[] { "Drift Sessions", "Piano Portraits" }, ShowNames());
+        }
+
+        /// <summary>
         /// A member who has not answered the privacy notice gets it, and "got it" stores the
         /// consent on the service.
         /// </summary>
