@@ -404,7 +404,18 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
-        public virtual void SetSelection(int position) { }
+        public virtual int SelectedItemPosition { get; private set; } = -1;
+
+        /// <summary>
+        /// Keeps the position; a change raises ItemSelected on the main thread after the caller's
+        /// pass, as Android does at its next layout, and as a user's pick in a spinner does.
+        /// </summary>
+        public virtual void SetSelection(int position)
+        {
+            if (position == SelectedItemPosition) return;
+            SelectedItemPosition = position;
+            Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, position, position)));
+        }
 
         /// <summary>
         /// A tap on the item at the position: raises ItemClick.

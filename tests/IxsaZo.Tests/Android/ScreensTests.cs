@@ -210,6 +210,28 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
+        /// The schedule's filter in the toolbar, set to the favourite channels, leaves the events
+        /// of those channels only.
+        /// </summary>
+        [Fact]
+        public async Task TheSchedulesFilterKeepsTheEventsOfTheFavouriteChannels()
+        {
+            await Consented();
+            service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
+            RunHost();
+            string[] Shows() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(main.ActiveFragment.View.FindViewById<ListView>(Resource.Id.upcomingShowsList))
+                .OfType<TextView>().Select(text => text.Text).Where(text => text == "Drift Sessions" || text == "Piano Portraits").Distinct().OrderBy(text => text).ToArray());
+            await ServiceFixture.Eventually(() => { RunHost(); return Shows().Contains("Drift Sessions"); });
+
+            Looper.MainLooper.Invoke(() => main.FindViewById<Spinner>(Resource.Id.spinner_nav).SetSelection(1));
+            RunHost();
+
+            Assert.Equal(new[] { "Piano Portraits" }, Shows());
+        }
+
+        /// <summary>
         /// A followed show deleted in the edit mode leaves the list and the follows, and the Undo
         /// offered brings it back.
         /// </summary>
