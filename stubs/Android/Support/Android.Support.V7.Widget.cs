@@ -13,9 +13,9 @@ using Android.Views;
 namespace Android.Support.V7.Widget
 {
     /// <summary>
-    /// On the main thread, while in a shown window, after its adapter or layout manager is set or its
-    /// adapter changes, it makes
-    /// its items: a view holder from the adapter for each position, bound to it.
+    /// On the main thread, while in a shown window, after its adapter or layout manager is set, its
+    /// adapter changes or it is made visible, it makes its items: a view holder from the adapter
+    /// for each position, bound to it.
     /// </summary>
     public class RecyclerView : ViewGroup
     {
@@ -37,6 +37,21 @@ namespace Android.Support.V7.Widget
             RequestItems();
         }
         public Adapter GetAdapter() => adapter;
+
+        /// <summary>
+        /// Made visible, it lays its items out again, as its adapter (a header set on it) may have
+        /// changed while it was hidden.
+        /// </summary>
+        public override ViewStates Visibility
+        {
+            get => base.Visibility;
+            set
+            {
+                var was = base.Visibility;
+                base.Visibility = value;
+                if (value == ViewStates.Visible && was != value) RequestItems();
+            }
+        }
         public virtual void SetLayoutManager(LayoutManager layout) { layoutManager = layout; RequestItems(); }
         public LayoutManager GetLayoutManager() => layoutManager;
         public virtual void AddItemDecoration(ItemDecoration decor) { }

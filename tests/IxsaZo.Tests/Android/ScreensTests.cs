@@ -210,6 +210,38 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
+        /// A curator's page shows the curator above the playlists (whichever of the two loads
+        /// first), and a tap on a playlist's art plays it.
+        /// </summary>
+        [Theory]
+        [InlineData("station-editors", "Station Editors", "deep-focus")]
+        [InlineData("nadia-brook", "Nadia Brook", "sunday-brunch-jazz")]
+        public async Task ACuratorsPageShowsTheCuratorAndItsPlaylistsPlay(string slug, string name, string playlist)
+        {
+            await Consented();
+            Start();
+            // The build hides the playlists, so no link opens the page; it is opened as its link would.
+            Looper.MainLooper.Invoke(() => main.NavigateTo(new CuratorDetailFragment(slug)));
+            RunHost();
+            var list = main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.list_view);
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => list.ChildCount > 1));
+            RunHost();
+            Assert.Equal(name, Looper.MainLooper.Invoke(() => list.GetChildAt(0).FindViewById<TextView>(Resource.Id.curator_name_label)?.Text));
+
+            var title = service.App.Api.GetCuratorPlaylists(slug, System.Threading.CancellationToken.None).Result.Single(candidate => candidate.Slug == playlist).Name;
+            Looper.MainLooper.Invoke(() => Children(list).Single(cell => cell.FindViewById<TextView>(Resource.Id.cell_playlist_title)?.Text == title)
+                .FindViewById(Resource.Id.cell_progressive_image_art).PerformClick());
+            try
+            {
+                await ServiceFixture.Eventually(() => { RunHost(); return service.App.AudioPlayer.CurrentPlaylist?.Slug == playlist; });
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(() => service.App.AudioPlayer.Stop());
+            }
+        }
+
+        /// <summary>
         /// The schedule's filter in the toolbar, set to the favourite channels, leaves the events
         /// of those channels only.
         /// </summary>
