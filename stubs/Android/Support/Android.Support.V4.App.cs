@@ -52,6 +52,18 @@ namespace Android.Support.V4.App
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
         public virtual void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
+
+        internal bool MenuVisible = true;
+
+        /// <summary>
+        /// Whether its options menu items show; a change rebuilds the activity's options menu.
+        /// </summary>
+        public virtual void SetMenuVisibility(bool menuVisible)
+        {
+            if (MenuVisible == menuVisible) return;
+            MenuVisible = menuVisible;
+            if (HasOptionsMenu && IsAdded) Activity?.InvalidateOptionsMenu();
+        }
         public void RequestPermissions(string[] permissions, int requestCode) { }
         public virtual void StartActivity(Intent intent) => (Context ?? Android.App.Application.Context).StartActivity(intent);
         public virtual void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
@@ -393,7 +405,7 @@ namespace Android.Support.V4.App
             var show = false;
             foreach (var fragment in added.Where(f => f.State >= Fragment.Created).ToList())
             {
-                if (fragment.HasOptionsMenu)
+                if (fragment.HasOptionsMenu && fragment.MenuVisible)
                 {
                     fragment.OnCreateOptionsMenu(menu, inflater);
                     show = true;
@@ -407,7 +419,7 @@ namespace Android.Support.V4.App
         {
             foreach (var fragment in added.Where(f => f.State >= Fragment.Created).ToList())
             {
-                if (fragment.HasOptionsMenu) fragment.OnPrepareOptionsMenu(menu);
+                if (fragment.HasOptionsMenu && fragment.MenuVisible) fragment.OnPrepareOptionsMenu(menu);
                 fragment.ChildManagerIfAny?.DispatchPrepareOptionsMenu(menu);
             }
         }
@@ -416,7 +428,7 @@ namespace Android.Support.V4.App
         {
             foreach (var fragment in added.Where(f => f.State >= Fragment.Created).ToList())
             {
-                if (fragment.HasOptionsMenu && fragment.OnOptionsItemSelected(item)) return true;
+                if (fragment.HasOptionsMenu && fragment.MenuVisible && fragment.OnOptionsItemSelected(item)) return true;
                 if (fragment.ChildManagerIfAny?.DispatchOptionsItemSelected(item) == true) return true;
             }
             return false;
@@ -447,12 +459,14 @@ namespace Android.Support.V4.App
 
     /// <summary>
     /// Adds each page the pager asks for to the manager, with a tag made of the pager's id and the
-    /// page's position, and removes the pages it lets go.
+    /// page's position, and removes the pages it lets go. Only the current page's options menu
+    /// shows: the other pages' menu visibility is off.
     /// </summary>
     public abstract class FragmentPagerAdapter : Android.Support.V4.View.PagerAdapter
     {
         private readonly FragmentManager manager;
         private FragmentTransaction transaction;
+        private Fragment primary;
 
         protected FragmentPagerAdapter(FragmentManager fm) { manager = fm; }
 
@@ -470,7 +484,16 @@ namespace Android.Support.V4.App
                 fragment = GetItem(position);
                 transaction.Add(container.Id, fragment, tag);
             }
+            if (fragment != primary) fragment.SetMenuVisibility(false);
             return fragment;
+        }
+
+        public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
+        {
+            if (@object == primary) return;
+            primary?.SetMenuVisibility(false);
+            primary = (Fragment)@object;
+            primary?.SetMenuVisibility(true);
         }
 
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)

@@ -69,6 +69,31 @@ namespace IxsaZo.Tests.Android
             await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Rows(pages[0]) > 0 && Rows(pages[1]) > Rows(pages[0]) && Rows(pages[2]) > 0));
         }
 
+        /// <summary>
+        /// The edit item of the favourites shows in the toolbar on the Favourites tab only.
+        /// </summary>
+        [Fact]
+        public async Task TheHubsEditItemShowsOnTheFavouritesTabOnly()
+        {
+            await Consented();
+            service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
+            Start();
+            var tabs = main.FindViewById<global::Android.Support.Design.Widget.TabLayout>(Resource.Id.channel_list_filters);
+            bool EditShows() => Looper.MainLooper.Invoke(() => main.OptionsMenu?.FindItem(Resource.Id.edit_favorites_menu_item)?.IsVisible == true);
+            Assert.Equal(3, tabs.SelectedTabPosition);
+            Assert.True(EditShows());
+
+            foreach (var tab in new[] { 0, 1, 2 })
+            {
+                Looper.MainLooper.Invoke(() => tabs.GetTabAt(tab).Select());
+                RunHost();
+                Assert.False(EditShows());
+            }
+            Looper.MainLooper.Invoke(() => tabs.GetTabAt(3).Select());
+            RunHost();
+            Assert.True(EditShows());
+        }
+
         [Theory]
         [InlineData(NavResourceHelper.KeyTracks, typeof(TracksFragment))]
         [InlineData(NavResourceHelper.KeyPremium, typeof(PremiumFragment))]
