@@ -99,6 +99,12 @@ namespace Android.Views
         Up = 1
     }
 
+    [Flags]
+    public enum MetaKeyStates
+    {
+        None = 0
+    }
+
     public enum MotionEventActions
     {
         Down = 0,
@@ -249,7 +255,8 @@ namespace Android.Views
 
     public sealed class MotionEvent : Java.Lang.Object
     {
-        public MotionEventActions Action { get; }
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, MetaKeyStates metaState) => new MotionEvent { Action = action };
+        public MotionEventActions Action { get; private set; }
         public float GetX() => 0;
         public float GetY() => 0;
     }
@@ -499,6 +506,16 @@ namespace Android.Views
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
         protected virtual void OnScrollChanged(int l, int t, int oldl, int oldt) { }
         public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        /// <summary>
+        /// A touch: Touch (its handlers handle it unless they say otherwise), else OnTouchEvent.
+        /// </summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            var args = new TouchEventArgs(true, e);
+            Touch?.Invoke(this, args);
+            return Touch != null && args.Handled || OnTouchEvent(e);
+        }
         protected virtual IParcelable OnSaveInstanceState() => null;
         protected virtual void OnRestoreInstanceState(IParcelable state) { }
         protected virtual int[] OnCreateDrawableState(int extraSpace) => new int[extraSpace];

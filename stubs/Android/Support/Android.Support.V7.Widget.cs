@@ -57,6 +57,29 @@ namespace Android.Support.V7.Widget
         public virtual void AddItemDecoration(ItemDecoration decor) { }
         public virtual void AddOnScrollListener(OnScrollListener listener) { }
         public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
+
+        internal Helper.ItemTouchHelper TouchHelper;
+
+        /// <summary>
+        /// Host side: the finger that holds the row its touch helper drags (see StartDrag) moves it
+        /// to the position, one row at a time, and lets go there.
+        /// </summary>
+        public void DragTo(int position) => TouchHelper?.DragTo(position);
+
+        internal ViewHolder HolderAt(int position) => holders.FirstOrDefault(holder => holder.Position == position);
+
+        /// <summary>
+        /// The holders' positions after the item at from moved to to, as the adapter tells them.
+        /// </summary>
+        internal void MoveHolders(int from, int to)
+        {
+            foreach (var holder in holders)
+            {
+                if (holder.Position == from) holder.Position = to;
+                else if (from < to && holder.Position > from && holder.Position <= to) holder.Position--;
+                else if (from > to && holder.Position >= to && holder.Position < from) holder.Position++;
+            }
+        }
         public int ComputeVerticalScrollRange() => 0;
 
         internal static IntPtr class_ref => IntPtr.Zero;
@@ -118,7 +141,11 @@ namespace Android.Support.V7.Widget
             public void NotifyItemChanged(int position) => Changed();
             public void NotifyItemChanged(int position, Java.Lang.Object payload) => Changed();
             public void NotifyItemInserted(int position) => Changed();
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
+            public void NotifyItemMoved(int fromPosition, int toPosition)
+            {
+                foreach (var recycler in Recyclers.ToArray()) recycler.MoveHolders(fromPosition, toPosition);
+                Changed();
+            }
             public void NotifyItemRemoved(int position) => Changed();
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
             private void Changed() { foreach (var recycler in Recyclers.ToArray()) recycler.RequestItems(); }
@@ -216,15 +243,42 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.V7.Widget.Helper
 {
+    /// <summary>
+    /// Keeps its callback and the list it is attached to. A row whose drag the app starts
+    /// (StartDrag) follows the host's finger (RecyclerView.DragTo): the callback's OnMove for each
+    /// row it passes, ClearView where it is dropped.
+    /// </summary>
     public class ItemTouchHelper : Android.Support.V7.Widget.RecyclerView.ItemDecoration
     {
         public const int Up = 1;
         public const int Down = 2;
 
-        public ItemTouchHelper(Callback callback) { }
+        private readonly Callback callback;
+        private Android.Support.V7.Widget.RecyclerView recyclerView;
+        private Android.Support.V7.Widget.RecyclerView.ViewHolder dragged;
 
-        public void AttachToRecyclerView(Android.Support.V7.Widget.RecyclerView recyclerView) { }
-        public void StartDrag(Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder) { }
+        public ItemTouchHelper(Callback callback) { this.callback = callback; }
+
+        public void AttachToRecyclerView(Android.Support.V7.Widget.RecyclerView recyclerView)
+        {
+            this.recyclerView = recyclerView;
+            recyclerView.TouchHelper = this;
+        }
+        public void StartDrag(Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder) => dragged = viewHolder;
+
+        internal void DragTo(int position)
+        {
+            var holder = dragged;
+            if (holder == null) return;
+            dragged = null;
+            while (holder.Position != position)
+            {
+                var from = holder.Position;
+                var target = recyclerView.HolderAt(from + Math.Sign(position - from));
+                if (target == null || !callback.OnMove(recyclerView, holder, target) || holder.Position == from) break;
+            }
+            callback.ClearView(recyclerView, holder);
+        }
 
         public abstract class Callback : Java.Lang.Object
         {

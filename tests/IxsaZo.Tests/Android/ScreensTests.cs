@@ -94,6 +94,35 @@ namespace IxsaZo.Tests.Android
             Assert.True(EditShows());
         }
 
+        /// <summary>
+        /// In the edit mode of the favourites, a row dragged by its handle below the next one
+        /// changes their order, which "done" stores on the service.
+        /// </summary>
+        [Fact]
+        public async Task FavouritesReorderedByADragAreStoredOnTheService()
+        {
+            await Consented();
+            service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
+            service.App.ToggleFavorite(service.App.GetChannel("baroque"));
+            var first = service.App.GetChannel("calm-piano").Id;
+            var second = service.App.GetChannel("baroque").Id;
+            await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { first, second }));
+            Start();
+            void Edit() => Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.edit_favorites_menu_item)));
+            Edit();
+            RunHost();
+
+            var list = main.FindViewById<RecyclerView>(Resource.Id.manage_favorites_list);
+            Looper.MainLooper.Invoke(() =>
+            {
+                list.GetChildAt(0).FindViewById(Resource.Id.dragHandleImageView).DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(0, 0, global::Android.Views.MotionEventActions.Down, 0, 0, global::Android.Views.MetaKeyStates.None));
+                list.DragTo(1);
+            });
+            Edit();
+
+            await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { second, first }));
+        }
+
         [Theory]
         [InlineData(NavResourceHelper.KeyTracks, typeof(TracksFragment))]
         [InlineData(NavResourceHelper.KeyPremium, typeof(PremiumFragment))]
