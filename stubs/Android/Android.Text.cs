@@ -1,6 +1,8 @@
 // Stand-in for Mono.Android's Android.Text namespaces (Android.Text, .Style), plain bodies: spannable
-// text keeps its characters; spans change nothing.
+// text keeps its characters, and a SpannableString its spans; spans draw nothing.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.Runtime;
 
 namespace Android.Text
@@ -37,13 +39,23 @@ namespace Android.Text
         ModeCompact = 63
     }
 
+    /// <summary>
+    /// Keeps its characters and the spans set on them.
+    /// </summary>
     public class SpannableString : Java.Lang.Object, ISpannable
     {
         private readonly string text;
+        private readonly List<(Java.Lang.Object What, int Start, int End)> spans = new List<(Java.Lang.Object, int, int)>();
         public SpannableString(string source) { text = source ?? string.Empty; }
         public SpannableString(Java.Lang.ICharSequence source) : this(source?.ToString()) { }
-        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) { }
+        public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => spans.Add((what, start, end));
         public override string ToString() => text;
+
+        /// <summary>
+        /// The clickable span over the character at the index, or null.
+        /// </summary>
+        internal Style.ClickableSpan ClickableAt(int index) =>
+            spans.Where(span => span.Start <= index && index < span.End).Select(span => span.What).OfType<Style.ClickableSpan>().FirstOrDefault();
     }
 
     public class SpannableStringBuilder : Java.Lang.Object, ISpannable

@@ -22,6 +22,7 @@ namespace Android.Widget
         protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private string text = string.Empty;
+        private Java.Lang.ICharSequence formatted;
 
         /// <summary>
         /// A new text raises TextChanged, as Android's text watchers hear it.
@@ -32,11 +33,32 @@ namespace Android.Widget
             set
             {
                 var before = text;
+                formatted = null;
                 text = value ?? string.Empty;
                 if (before != text) TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, before.Length, text.Length));
             }
         }
-        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
+
+        /// <summary>
+        /// The text with its spans, as it was set.
+        /// </summary>
+        public Java.Lang.ICharSequence TextFormatted
+        {
+            get => formatted ?? new Java.Lang.String(Text);
+            set { Text = value?.ToString(); formatted = value; }
+        }
+
+        /// <summary>
+        /// Host side: a tap on the first place where the words stand in the text. With a
+        /// LinkMovementMethod, a clickable span there raises its OnClick; false if none does.
+        /// </summary>
+        public bool TapText(string words)
+        {
+            var at = Text.IndexOf(words, StringComparison.Ordinal);
+            var span = at >= 0 && MovementMethod is Android.Text.Method.LinkMovementMethod ? (formatted as SpannableString)?.ClickableAt(at) : null;
+            span?.OnClick(this);
+            return span != null;
+        }
         public virtual string Hint { get; set; }
         public virtual GravityFlags Gravity { get; set; }
         public virtual int MaxLines { get; private set; }
@@ -52,7 +74,7 @@ namespace Android.Widget
 
         public void SetText(int resid) => Text = Context?.Resources?.GetString(resid);
         public void SetText(string text, BufferType type) => Text = text;
-        public void SetText(Java.Lang.ICharSequence text, BufferType type) => Text = text?.ToString();
+        public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
         public virtual void SetTextColor(Color color) { }
         public virtual void SetTextColor(ColorStateList colors) { }
         public virtual void SetTextSize(ComplexUnitType unit, float size) { }

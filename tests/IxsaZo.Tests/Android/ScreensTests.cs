@@ -365,6 +365,24 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
+        /// The privacy notice's "settings" link closes it and opens the privacy settings.
+        /// </summary>
+        [Fact]
+        public void ThePrivacyNoticesSettingsLinkOpensThePrivacySettings()
+        {
+            Start();
+            var notice = global::Android.App.Dialog.Shown.Single();
+
+            Assert.True(Looper.MainLooper.Invoke(() => notice.FindViewById<TextView>(Resource.Id.bodyLabel).TapText(main.GetString(Resource.String.PrivacyDialog_Privacy))));
+            RunHost();
+
+            Assert.False(notice.IsShowing);
+            var settings = global::Android.App.Dialog.Shown.Single();
+            Looper.MainLooper.Invoke(settings.Dismiss);
+            Assert.NotNull(settings.FindViewById(Resource.Id.personalizeAdsYesButton));
+        }
+
+        /// <summary>
         /// The menu of the track on air on a channel's page shows the track, and "like" likes it.
         /// </summary>
         [Fact]
