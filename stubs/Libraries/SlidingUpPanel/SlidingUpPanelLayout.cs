@@ -1,5 +1,5 @@
 // Stand-in for AndroidSlidingUpPanel's Xamarin binding (Com.Sothree.Slidinguppanel): a plain view group
-// that keeps the panel state it is given and raises PanelStateChanged when it changes.
+// that keeps the panel state it is given and raises PanelStateChanged when it changes; touch starts enabled.
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -15,7 +15,7 @@ namespace Com.Sothree.Slidinguppanel
         public SlidingUpPanelLayout(Context context) : base(context) { }
         public SlidingUpPanelLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public bool TouchEnabled { get; set; }
+        public bool TouchEnabled { get; set; } = true;
 
         public event EventHandler<PanelSlideEventArgs> PanelSlide;
         public event EventHandler<PanelStateChangedEventArgs> PanelStateChanged;
