@@ -2,7 +2,7 @@
 // layouts from Resources/layout, and FindViewById finds a view in a view's tree (null for an id the
 // tree lacks); a view group gives its children layout params of its own kind; MenuInflater fills
 // menus from Resources/menu; Post and PostDelayed queue their action on the main thread; an
-// activity's window and window manager are plain objects.
+// activity's window and window manager are plain objects; a touch dispatched to a view raises Touch.
 using System;
 using System.Collections.Generic;
 using System.Linq;

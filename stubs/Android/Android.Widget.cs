@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.Widget namespace, plain bodies: widgets keep what they are given
-// (text, checked state, adapter ...) in auto-properties and draw nothing.
+// (text, checked state, adapter ...) in auto-properties and draw nothing; a new selection raises
+// ItemSelected, and a tap on a clickable span's words its OnClick.
 using System;
 using System.Collections.Generic;
 using Android.Content;

@@ -5,7 +5,8 @@
 // activity's lifecycle, or the parent fragment's for a child manager; a fragment removed or replaced
 // goes down to detached, or only to its view's destruction when its transaction is on the back stack,
 // which PopBackStack undoes. A dialog fragment makes its dialog (OnCreateDialog), shows it when started
-// and is removed when it is dismissed. FragmentPagerAdapter adds the pager's pages to its manager. A
+// and is removed when it is dismissed. FragmentPagerAdapter adds the pager's pages to its manager,
+// the current one's options menu alone visible. A
 // NotificationCompat.Builder's notification keeps its title, text, content intent, large icon and
 // actions;
 // AlarmManagerCompat records its alarms in AlarmManager.SetAlarms; JobIntentService work is started as

@@ -1,5 +1,6 @@
 // Stand-in for the Android Support library v7 widgets (Android.Support.V7.Widget, .Widget.Helper,
-// Android.Support.V7.Util), plain bodies: a RecyclerView makes and binds its adapter's items.
+// Android.Support.V7.Util), plain bodies: a RecyclerView makes and binds its adapter's items; an
+// ItemTouchHelper moves the row the app drags as the host's finger does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
