@@ -38,6 +38,12 @@ namespace Android.Support.V7.Widget
             RequestItems();
         }
         public Adapter GetAdapter() => adapter;
+        public virtual void SetLayoutManager(LayoutManager layout) { layoutManager = layout; RequestItems(); }
+        public LayoutManager GetLayoutManager() => layoutManager;
+        public virtual void AddItemDecoration(ItemDecoration decor) { }
+        public virtual void AddOnScrollListener(OnScrollListener listener) { }
+        public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
+        public int ComputeVerticalScrollRange() => 0;
 
         /// <summary>
         /// Made visible, it lays its items out again, as its adapter (a header set on it) may have
@@ -53,11 +59,6 @@ namespace Android.Support.V7.Widget
                 if (value == ViewStates.Visible && was != value) RequestItems();
             }
         }
-        public virtual void SetLayoutManager(LayoutManager layout) { layoutManager = layout; RequestItems(); }
-        public LayoutManager GetLayoutManager() => layoutManager;
-        public virtual void AddItemDecoration(ItemDecoration decor) { }
-        public virtual void AddOnScrollListener(OnScrollListener listener) { }
-        public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
 
         internal Helper.ItemTouchHelper TouchHelper;
 
@@ -81,7 +82,6 @@ namespace Android.Support.V7.Widget
                 else if (from > to && holder.Position >= to && holder.Position < from) holder.Position++;
             }
         }
-        public int ComputeVerticalScrollRange() => 0;
 
         internal static IntPtr class_ref => IntPtr.Zero;
         protected override Type ThresholdType => typeof(RecyclerView);
