@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.Widget namespace, plain bodies: widgets keep what they are given
-// (text, checked state, adapter ...) in auto-properties and draw nothing.
+// (text, checked state, adapter ...) in auto-properties and draw nothing; a new selection raises
+// ItemSelected, and a tap on a clickable span's words its OnClick.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -22,6 +23,7 @@ namespace Android.Widget
         protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         private string text = string.Empty;
+        private Java.Lang.ICharSequence formatted;
 
         /// <summary>
         /// A new text raises TextChanged, as Android's text watchers hear it.
@@ -32,11 +34,32 @@ namespace Android.Widget
             set
             {
                 var before = text;
+                formatted = null;
                 text = value ?? string.Empty;
                 if (before != text) TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(text), 0, before.Length, text.Length));
             }
         }
-        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(Text); set => Text = value?.ToString(); }
+
+        /// <summary>
+        /// The text with its spans, as it was set.
+        /// </summary>
+        public Java.Lang.ICharSequence TextFormatted
+        {
+            get => formatted ?? new Java.Lang.String(Text);
+            set { Text = value?.ToString(); formatted = value; }
+        }
+
+        /// <summary>
+        /// Host side: a tap on the first place where the words stand in the text. With a
+        /// LinkMovementMethod, a clickable span there raises its OnClick; false if none does.
+        /// </summary>
+        public bool TapText(string words)
+        {
+            var at = Text.IndexOf(words, StringComparison.Ordinal);
+            var span = at >= 0 && MovementMethod is Android.Text.Method.LinkMovementMethod ? (formatted as SpannableString)?.ClickableAt(at) : null;
+            span?.OnClick(this);
+            return span != null;
+        }
         public virtual string Hint { get; set; }
         public virtual GravityFlags Gravity { get; set; }
         public virtual int MaxLines { get; private set; }
@@ -52,7 +75,7 @@ namespace Android.Widget
 
         public void SetText(int resid) => Text = Context?.Resources?.GetString(resid);
         public void SetText(string text, BufferType type) => Text = text;
-        public void SetText(Java.Lang.ICharSequence text, BufferType type) => Text = text?.ToString();
+        public void SetText(Java.Lang.ICharSequence text, BufferType type) => TextFormatted = text;
         public virtual void SetTextColor(Color color) { }
         public virtual void SetTextColor(ColorStateList colors) { }
         public virtual void SetTextSize(ComplexUnitType unit, float size) { }
@@ -404,7 +427,18 @@ namespace Android.Widget
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
 
-        public virtual void SetSelection(int position) { }
+        public virtual int SelectedItemPosition { get; private set; } = -1;
+
+        /// <summary>
+        /// Keeps the position; a change raises ItemSelected on the main thread after the caller's
+        /// pass, as Android does at its next layout, and as a user's pick in a spinner does.
+        /// </summary>
+        public virtual void SetSelection(int position)
+        {
+            if (position == SelectedItemPosition) return;
+            SelectedItemPosition = position;
+            Post(() => ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, position, position)));
+        }
 
         /// <summary>
         /// A tap on the item at the position: raises ItemClick.

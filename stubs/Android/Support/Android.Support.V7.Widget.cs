@@ -1,5 +1,6 @@
 // Stand-in for the Android Support library v7 widgets (Android.Support.V7.Widget, .Widget.Helper,
-// Android.Support.V7.Util), plain bodies: a RecyclerView makes and binds its adapter's items.
+// Android.Support.V7.Util), plain bodies: a RecyclerView makes and binds its adapter's items; an
+// ItemTouchHelper moves the row the app drags as the host's finger does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,9 +14,9 @@ using Android.Views;
 namespace Android.Support.V7.Widget
 {
     /// <summary>
-    /// On the main thread, while in a shown window, after its adapter or layout manager is set or its
-    /// adapter changes, it makes
-    /// its items: a view holder from the adapter for each position, bound to it.
+    /// On the main thread, while in a shown window, after its adapter or layout manager is set, its
+    /// adapter changes or it is made visible, it makes its items: a view holder from the adapter
+    /// for each position, bound to it.
     /// </summary>
     public class RecyclerView : ViewGroup
     {
@@ -43,6 +44,44 @@ namespace Android.Support.V7.Widget
         public virtual void AddOnScrollListener(OnScrollListener listener) { }
         public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
         public int ComputeVerticalScrollRange() => 0;
+
+        /// <summary>
+        /// Made visible, it lays its items out again, as its adapter (a header set on it) may have
+        /// changed while it was hidden.
+        /// </summary>
+        public override ViewStates Visibility
+        {
+            get => base.Visibility;
+            set
+            {
+                var was = base.Visibility;
+                base.Visibility = value;
+                if (value == ViewStates.Visible && was != value) RequestItems();
+            }
+        }
+
+        internal Helper.ItemTouchHelper TouchHelper;
+
+        /// <summary>
+        /// Host side: the finger that holds the row its touch helper drags (see StartDrag) moves it
+        /// to the position, one row at a time, and lets go there.
+        /// </summary>
+        public void DragTo(int position) => TouchHelper?.DragTo(position);
+
+        internal ViewHolder HolderAt(int position) => holders.FirstOrDefault(holder => holder.Position == position);
+
+        /// <summary>
+        /// The holders' positions after the item at from moved to to, as the adapter tells them.
+        /// </summary>
+        internal void MoveHolders(int from, int to)
+        {
+            foreach (var holder in holders)
+            {
+                if (holder.Position == from) holder.Position = to;
+                else if (from < to && holder.Position > from && holder.Position <= to) holder.Position--;
+                else if (from > to && holder.Position >= to && holder.Position < from) holder.Position++;
+            }
+        }
 
         internal static IntPtr class_ref => IntPtr.Zero;
         protected override Type ThresholdType => typeof(RecyclerView);
@@ -103,7 +142,11 @@ namespace Android.Support.V7.Widget
             public void NotifyItemChanged(int position) => Changed();
             public void NotifyItemChanged(int position, Java.Lang.Object payload) => Changed();
             public void NotifyItemInserted(int position) => Changed();
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
+            public void NotifyItemMoved(int fromPosition, int toPosition)
+            {
+                foreach (var recycler in Recyclers.ToArray()) recycler.MoveHolders(fromPosition, toPosition);
+                Changed();
+            }
             public void NotifyItemRemoved(int position) => Changed();
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
             private void Changed() { foreach (var recycler in Recyclers.ToArray()) recycler.RequestItems(); }
@@ -201,15 +244,42 @@ namespace Android.Support.V7.Widget
 
 namespace Android.Support.V7.Widget.Helper
 {
+    /// <summary>
+    /// Keeps its callback and the list it is attached to. A row whose drag the app starts
+    /// (StartDrag) follows the host's finger (RecyclerView.DragTo): the callback's OnMove for each
+    /// row it passes, ClearView where it is dropped.
+    /// </summary>
     public class ItemTouchHelper : Android.Support.V7.Widget.RecyclerView.ItemDecoration
     {
         public const int Up = 1;
         public const int Down = 2;
 
-        public ItemTouchHelper(Callback callback) { }
+        private readonly Callback callback;
+        private Android.Support.V7.Widget.RecyclerView recyclerView;
+        private Android.Support.V7.Widget.RecyclerView.ViewHolder dragged;
 
-        public void AttachToRecyclerView(Android.Support.V7.Widget.RecyclerView recyclerView) { }
-        public void StartDrag(Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder) { }
+        public ItemTouchHelper(Callback callback) { this.callback = callback; }
+
+        public void AttachToRecyclerView(Android.Support.V7.Widget.RecyclerView recyclerView)
+        {
+            this.recyclerView = recyclerView;
+            recyclerView.TouchHelper = this;
+        }
+        public void StartDrag(Android.Support.V7.Widget.RecyclerView.ViewHolder viewHolder) => dragged = viewHolder;
+
+        internal void DragTo(int position)
+        {
+            var holder = dragged;
+            if (holder == null) return;
+            dragged = null;
+            while (holder.Position != position)
+            {
+                var from = holder.Position;
+                var target = recyclerView.HolderAt(from + Math.Sign(position - from));
+                if (target == null || !callback.OnMove(recyclerView, holder, target) || holder.Position == from) break;
+            }
+            callback.ClearView(recyclerView, holder);
+        }
 
         public abstract class Callback : Java.Lang.Object
         {

@@ -69,6 +69,60 @@ namespace IxsaZo.Tests.Android
             await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Rows(pages[0]) > 0 && Rows(pages[1]) > Rows(pages[0]) && Rows(pages[2]) > 0));
         }
 
+        /// <summary>
+        /// The edit item of the favourites shows in the toolbar on the Favourites tab only.
+        /// </summary>
+        [Fact]
+        public async Task TheHubsEditItemShowsOnTheFavouritesTabOnly()
+        {
+            await Consented();
+            service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
+            Start();
+            var tabs = main.FindViewById<global::Android.Support.Design.Widget.TabLayout>(Resource.Id.channel_list_filters);
+            bool EditShows() => Looper.MainLooper.Invoke(() => main.OptionsMenu?.FindItem(Resource.Id.edit_favorites_menu_item)?.IsVisible == true);
+            Assert.Equal(3, tabs.SelectedTabPosition);
+            Assert.True(EditShows());
+
+            foreach (var tab in new[] { 0, 1, 2 })
+            {
+                Looper.MainLooper.Invoke(() => tabs.GetTabAt(tab).Select());
+                RunHost();
+                Assert.False(EditShows());
+            }
+            Looper.MainLooper.Invoke(() => tabs.GetTabAt(3).Select());
+            RunHost();
+            Assert.True(EditShows());
+        }
+
+        /// <summary>
+        /// In the edit mode of the favourites, a row dragged by its handle below the next one
+        /// changes their order, which "done" stores on the service.
+        /// </summary>
+        [Fact]
+        public async Task FavouritesReorderedByADragAreStoredOnTheService()
+        {
+            await Consented();
+            service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
+            service.App.ToggleFavorite(service.App.GetChannel("baroque"));
+            var first = service.App.GetChannel("calm-piano").Id;
+            var second = service.App.GetChannel("baroque").Id;
+            await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { first, second }));
+            Start();
+            void Edit() => Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.edit_favorites_menu_item)));
+            Edit();
+            RunHost();
+
+            var list = main.FindViewById<RecyclerView>(Resource.Id.manage_favorites_list);
+            Looper.MainLooper.Invoke(() =>
+            {
+                list.GetChildAt(0).FindViewById(Resource.Id.dragHandleImageView).DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(0, 0, global::Android.Views.MotionEventActions.Down, 0, 0, global::Android.Views.MetaKeyStates.None));
+                list.DragTo(1);
+            });
+            Edit();
+
+            await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { second, first }));
+        }
+
         [Theory]
         [InlineData(NavResourceHelper.KeyTracks, typeof(TracksFragment))]
         [InlineData(NavResourceHelper.KeyPremium, typeof(PremiumFragment))]
@@ -210,6 +264,89 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
+        /// A curator's page shows the curator above the playlists (whichever of the two loads
+        /// first), and a tap on a playlist's art plays it.
+        /// </summary>
+        [Theory]
+        [InlineData("station-editors", "Station Editors", "deep-focus")]
+        [InlineData("nadia-brook", "Nadia Brook", "sunday-brunch-jazz")]
+        public async Task ACuratorsPageShowsTheCuratorAndItsPlaylistsPlay(string slug, string name, string playlist)
+        {
+            await Consented();
+            Start();
+            // The build hides the playlists, so no link opens the page; it is opened as its link would.
+            Looper.MainLooper.Invoke(() => main.NavigateTo(new CuratorDetailFragment(slug)));
+            RunHost();
+            var list = main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.list_view);
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => list.ChildCount > 1));
+            RunHost();
+            Assert.Equal(name, Looper.MainLooper.Invoke(() => list.GetChildAt(0).FindViewById<TextView>(Resource.Id.curator_name_label)?.Text));
+
+            var title = service.App.Api.GetCuratorPlaylists(slug, System.Threading.CancellationToken.None).Result.Single(candidate => candidate.Slug == playlist).Name;
+            Looper.MainLooper.Invoke(() => Children(list).Single(cell => cell.FindViewById<TextView>(Resource.Id.cell_playlist_title)?.Text == title)
+                .FindViewById(Resource.Id.cell_progressive_image_art).PerformClick());
+            try
+            {
+                await ServiceFixture.Eventually(() => { RunHost(); return service.App.AudioPlayer.CurrentPlaylist?.Slug == playlist; });
+            }
+            finally
+            {
+                Looper.MainLooper.Invoke(() => service.App.AudioPlayer.Stop());
+            }
+        }
+
+        /// <summary>
+        /// The schedule's filter in the toolbar, set to the favourite channels, leaves the events
+        /// of those channels only.
+        /// </summary>
+        [Fact]
+        public async Task TheSchedulesFilterKeepsTheEventsOfTheFavouriteChannels()
+        {
+            await Consented();
+            service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
+            RunHost();
+            string[] Shows() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(main.ActiveFragment.View.FindViewById<ListView>(Resource.Id.upcomingShowsList))
+                .OfType<TextView>().Select(text => text.Text).Where(text => text == "Drift Sessions" || text == "Piano Portraits").Distinct().OrderBy(text => text).ToArray());
+            await ServiceFixture.Eventually(() => { RunHost(); return Shows().Contains("Drift Sessions"); });
+
+            Looper.MainLooper.Invoke(() => main.FindViewById<Spinner>(Resource.Id.spinner_nav).SetSelection(1));
+            RunHost();
+
+            Assert.Equal(new[] { "Piano Portraits" }, Shows());
+        }
+
+        /// <summary>
+        /// A followed show deleted in the edit mode leaves the list and the follows, and the Undo
+        /// offered brings it back.
+        /// </summary>
+        [Fact]
+        public async Task DeletingAFollowedShowOffersUndoWhichFollowsItAgain()
+        {
+            foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
+                await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
+            await Consented();
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
+            RunHost();
+            Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.action_edit)));
+            RunHost();
+
+            Looper.MainLooper.Invoke(() => Children(main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.followed_shows_list_view)).First().FindViewById(Resource.Id.showActionButton).PerformClick());
+            await ServiceFixture.Eventually(() => service.App.FollowedShowsModel.FollowedItemsOrderedBy(IxsaZo.Api.IxsaZoAPI.ResultOrdering.NameAscending).Count == 1);
+            RunHost();
+            Assert.Equal(new[] { "Piano Portraits" }, ShowNames());
+            var undo = global::Android.Support.Design.Widget.Snackbar.Shown.Last().View;
+            Assert.Equal(main.GetString(Resource.String.user_has_unfollowed_format, "Drift Sessions"), undo.FindViewById<TextView>(Resource.Id.snackbar_text).Text);
+
+            Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(undo).OfType<Button>().Single().PerformClick());
+            await ServiceFixture.Eventually(() => service.App.FollowedShowsModel.FollowedItemsOrderedBy(IxsaZo.Api.IxsaZoAPI.ResultOrdering.NameAscending).Count == 2);
+            RunHost();
+            Assert.Equal(new[] { "Drift Sessions", "Piano Portraits" }, ShowNames());
+        }
+
+        /// <summary>
         /// A member who has not answered the privacy notice gets it, and "got it" stores the
         /// consent on the service.
         /// </summary>
@@ -225,6 +362,24 @@ namespace IxsaZo.Tests.Android
             Assert.False(notice.IsShowing);
             await ServiceFixture.Eventually(() => service.App.DataPreferences?.HasConsented == true);
             Assert.True((await service.App.Api.GetDataPreferences(System.Threading.CancellationToken.None)).PersonalizeAds);
+        }
+
+        /// <summary>
+        /// The privacy notice's "settings" link closes it and opens the privacy settings.
+        /// </summary>
+        [Fact]
+        public void ThePrivacyNoticesSettingsLinkOpensThePrivacySettings()
+        {
+            Start();
+            var notice = global::Android.App.Dialog.Shown.Single();
+
+            Assert.True(Looper.MainLooper.Invoke(() => notice.FindViewById<TextView>(Resource.Id.bodyLabel).TapText(main.GetString(Resource.String.PrivacyDialog_Privacy))));
+            RunHost();
+
+            Assert.False(notice.IsShowing);
+            var settings = global::Android.App.Dialog.Shown.Single();
+            Looper.MainLooper.Invoke(settings.Dismiss);
+            Assert.NotNull(settings.FindViewById(Resource.Id.personalizeAdsYesButton));
         }
 
         /// <summary>
