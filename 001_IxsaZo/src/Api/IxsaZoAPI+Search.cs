@@ -27,13 +27,13 @@ namespace IxsaZo.Api {
         /// alphabetical order of channel and name.
         /// </summary>
         public enum ResultOrdering {
-            FollowDate,
             FollowName,
             Relevance,
             RecentlyAdded,
             Oldest,
+            FollowDate = 4,
+            PopularityDescending = 5,
             Alphabetically,
-            PopularityDescending,
             CreatedAtDescending,
             NameAscending,
             NameDescending,
