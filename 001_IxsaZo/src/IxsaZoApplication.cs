@@ -640,6 +640,7 @@ namespace IxsaZo
 
             AllChannels = batch.Channels ?? new List<Channel>();
             ChannelFilters = batch.ChannelFilters ?? new List<ChannelFilter>();
+            ChannelFilters.ForEach(filter => filter.Channels = filter.Channels?.Select(channel => GetChannel(channel.Id) ?? channel).ToList());
             StreamSets = batch.StreamSets ?? new List<StreamSet>();
             GenericNotification = batch.GenericNotification;
             UpdateRequired = batch.UpdateRequired;
