@@ -44,7 +44,7 @@ namespace IxsaZo.ViewModels
 
             UpdateUpcomingEvents();
             ChannelsViewModel.UpdateCurrentlyAiring(app, CurrentlyAiringOnChannels, new[] { channel });
-            app.ListenHistoryManager.RefreshTrackHistory(channel);
+            app.ListenHistoryManager.GetChannelHistory(channel);
             LoadSimilarChannels();
         }
 
