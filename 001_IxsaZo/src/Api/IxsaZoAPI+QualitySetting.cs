@@ -7,7 +7,8 @@ namespace IxsaZo.Api {
             [DataMember(Name = "id")] public int Id { get; set; }
             [DataMember(Name = "key")] public string Key { get; set; }
             [DataMember(Name = "name")] public string Name { get; set; }
-            [DataMember(Name = "description")] public string Description { get; set; }
+            private string description;
+            [DataMember(Name = "description")] public string Description { get => description ?? Name; set => description = value; }
             [DataMember(Name = "position")] public int Position { get; set; }
             [DataMember(Name = "default")] public bool? Default { get; set; }
             [DataMember(Name = "premium_only")] public bool PremiumOnly { get; set; }
