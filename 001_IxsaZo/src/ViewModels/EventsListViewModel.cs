@@ -129,6 +129,7 @@ namespace IxsaZo.ViewModels
             if (result.Status == AsyncOperationStatus.Success)
             {
                 show.Following = follow;
+                FollowedShowsOnUpdate(this, EventArgs.Empty);
             }
             else
             {
@@ -195,6 +196,10 @@ namespace IxsaZo.ViewModels
         /// </summary>
         private void FollowedShowsOnUpdate(object sender, EventArgs args)
         {
+            foreach (var upcomingEvent in UpcomingEvents ?? new UpcomingEvent[0])
+            {
+                upcomingEvent.Event.Show.Following = app.FollowedShowsModel.IsFollowed(upcomingEvent.Event.Show);
+            }
             OnPropertyChanged(nameof(UpcomingEvents));
             OnPropertyChanged(nameof(UpcomingEventsOnFavoriteChannels));
             OnPropertyChanged(nameof(EventsWithPendingNotifications));
