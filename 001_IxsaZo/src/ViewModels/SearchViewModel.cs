@@ -214,6 +214,7 @@ namespace IxsaZo.ViewModels
         /// </summary>
         public void SetQuery(string query, bool deferPublishing)
         {
+            if (lifecycleCts.IsCancellationRequested) return;
             query = query?.Trim() ?? string.Empty;
             if (query == Query) return;
             Query = query;
