@@ -23,7 +23,7 @@ namespace IxsaZo.Android.ViewModels
         }
 
         private readonly IxsaZoApplication app;
-        private readonly PlayerViewModel player = new PlayerViewModel();
+        private static readonly PlayerViewModel player = new PlayerViewModel();
 
         public PlayerBackgroundViewModel(IxsaZoApplication app)
         {
@@ -77,7 +77,6 @@ namespace IxsaZo.Android.ViewModels
         {
             player.PropertyChanged -= PlayerOnPropertyChanged;
             app.PropertyChanged -= AppOnPropertyChanged;
-            player.Dispose();
         }
 
         private void PlayerOnPropertyChanged(object sender, PropertyChangedEventArgs args)
