@@ -28,6 +28,13 @@ public partial class Api
 
     public void Map(WebApplication app)
     {
+        // A session key the service doesn't know (ended, or never made) is refused, before any api_key.
+        app.Use(async (context, next) =>
+        {
+            string sessionKey = context.Request.Headers["X-Session-Key"];
+            if (!string.IsNullOrEmpty(sessionKey) && state.FindSession(sessionKey) == null) context.Response.StatusCode = 403;
+            else await next();
+        });
         MapMembers(app);
         MapContent(app);
         MapPlayback(app);
