@@ -41,6 +41,7 @@ namespace IxsaZo
         private readonly Logger logger = LogManager.GetLogger(nameof(IxsaZoApplication));
         private readonly TaskCompletionSource<bool> settingsLoaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         private readonly TaskCompletionSource<bool> ready = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+        private readonly TaskCompletionSource<bool> sessionChecked = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
         private readonly ApiBasedProperty serverTimeProperty;
         private readonly ApiBasedProperty batchDataProperty;
@@ -177,6 +178,11 @@ namespace IxsaZo
         public bool SettingsHaveLoaded { get; private set; }
 
         public Task WaitForSettings() => settingsLoaded.Task;
+
+        /// <summary>
+        /// Completes once the restored member session is checked with the service (and dropped if it ended).
+        /// </summary>
+        public Task WaitForSessionCheck() => sessionChecked.Task;
 
         /// <summary>
         /// Completes once the settings, the member session, the channels and the plan are loaded.
@@ -607,6 +613,7 @@ namespace IxsaZo
             {
                 logger.ErrorException("Couldn't refresh the member session.", e);
             }
+            sessionChecked.TrySetResult(true);
             memberSessionProperty.StartUpdating();
             // A session the refresh replaced has its data loading already.
             await (MemberSession == restored ? LoadMemberDataAsync() : memberDataLoading);

@@ -77,8 +77,8 @@ namespace IxsaZo.Android.Activities
         private async void ResumeWhenInternetWorking()
         {
             // Settings must be loaded before the session check and the URL saving below rely on
-            // them.
-            await App.WaitForSettings();
+            // them; a restored session the service ended is dropped by then.
+            await App.WaitForSessionCheck();
 
             var urlsPair = PrepareIncomingUrlsFromIntent();
 
