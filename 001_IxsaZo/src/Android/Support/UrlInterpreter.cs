@@ -391,6 +391,7 @@ namespace IxsaZo.Android.Support
             if (path.StartsWith(specificTrackPrefix, StringComparison.Ordinal))
             {
                 PlayTrack(app, androidApp, alUrl, path);
+                return true;
             }
             return false;
         }
