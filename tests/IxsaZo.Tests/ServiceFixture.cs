@@ -123,6 +123,12 @@ namespace IxsaZo.Tests
         public static IEnumerable<global::Android.Views.View> Descendants(global::Android.Views.View view) =>
             new[] { view }.Concat(view is global::Android.Views.ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(group.GetChildAt).SelectMany(Descendants) : Enumerable.Empty<global::Android.Views.View>());
 
+        /// <summary>
+        /// The view is visible and so is every view it lies in.
+        /// </summary>
+        public static bool Shown(global::Android.Views.View view) =>
+            view?.Visibility == global::Android.Views.ViewStates.Visible && (!(view.Parent is global::Android.Views.View parent) || Shown(parent));
+
         public static async Task Eventually(Func<bool> condition, int seconds = 20)
         {
             var until = DateTime.UtcNow.AddSeconds(seconds);

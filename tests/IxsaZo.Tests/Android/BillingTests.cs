@@ -93,6 +93,9 @@ namespace IxsaZo.Tests.Android
                 Assert.Equal(main.GetString(Resource.String.subscribe_button_with_count, 7), page.FindViewById<global::Android.Widget.Button>(Resource.Id.button_subscribe).Text);
                 Assert.Equal(main.GetString(Resource.String.premium_billing_recurrence_trial_subscribe, premium.GetFormattedTrialDuration(yearly).ToLower()),
                     page.FindViewById<global::Android.Widget.TextView>(Resource.Id.text_view_bill_recurrence).Text);
+                // A member who was never premium sees the upsell alone.
+                Assert.All(new[] { Resource.Id.button_manage_subscription, Resource.Id.label_renewal_date, Resource.Id.label_expiration_date, Resource.Id.label_term_end_date, Resource.Id.loadingSpinner, Resource.Id.text_getting_details },
+                    id => Assert.False(ServiceFixture.Shown(page.FindViewById(id))));
             }
             finally
             {
