@@ -7,6 +7,8 @@ using Android.Widget;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.Fragments;
 using IxsaZo.Android.Support;
+using IxsaZo.Android.Views;
+using Com.Google.Android.Exoplayer2;
 using Xunit;
 using Fragment = Android.Support.V4.App.Fragment;
 using View = Android.Views.View;
@@ -67,6 +69,10 @@ namespace IxsaZo.Tests.Android
             Assert.All(pages, page => Assert.True(page.IsResumed));
 
             await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Rows(pages[0]) > 0 && Rows(pages[1]) > Rows(pages[0]) && Rows(pages[2]) > 0));
+
+            // The Popular tab shows each channel's track on air, not the placeholder.
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(pages[0].View)
+                .Where(view => view.Id == Resource.Id.channelCellTrackTitleOverlay).All(placeholder => placeholder.Visibility == global::Android.Views.ViewStates.Gone)));
         }
 
         [Theory]
@@ -365,15 +371,22 @@ namespace IxsaZo.Tests.Android
         {
             await Consented();
             Start();
-            Looper.MainLooper.Invoke(() =>
+            // Each search after the last one's screen is closed.
+            foreach (var (query, found) in new[] { ("piano", "Calm Piano"), ("jazz", "Late Night Jazz"), ("baroque", "Baroque Mornings") })
             {
-                main.OptionsMenu.FindItem(Resource.Id.search).ExpandActionView();
-                main.SearchBoxView.SetQuery("piano", true);
-            });
-            RunHost();
+                Looper.MainLooper.Invoke(() =>
+                {
+                    main.OptionsMenu.FindItem(Resource.Id.search).ExpandActionView();
+                    main.SearchBoxView.SetQuery(query, true);
+                });
+                RunHost();
 
-            var search = Assert.IsType<SearchFragment>(main.ActiveFragment);
-            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(search.View).OfType<TextView>().Any(text => text.Text == "Calm Piano")));
+                var search = Assert.IsType<SearchFragment>(main.ActiveFragment);
+                await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(search.View).OfType<TextView>().Any(text => text.Text == found)));
+                Back();
+                Back();
+                AssertShown(typeof(ChannelsNavigatorFragment));
+            }
         }
 
         /// <summary>
@@ -392,6 +405,7 @@ namespace IxsaZo.Tests.Android
                 RunHost();
                 var form = main.ActiveFragment.View;
                 Assert.Equal(service.App.MemberSession.Member.Email, form.FindViewById<EditText>(Resource.Id.contactus_email_value).Text);
+                Assert.False(ServiceFixture.Shown(form.FindViewById(Resource.Id.contactus_overlay)));
 
                 Looper.MainLooper.Invoke(() =>
                 {
@@ -446,6 +460,98 @@ namespace IxsaZo.Tests.Android
             }
         }
 
+        /// <summary>
+        /// The player's strip follows each of eight tune-ins in a row: the channel and its track.
+        /// </summary>
+        [Fact]
+        public async Task ThePlayersStripFollowsEachOfEightTuneIns()
+        {
+            await Consented();
+            Start();
+            var keys = new[] { "calm-piano", "baroque", "ambient-drift", "nature-sounds", "late-jazz" };
+            try
+            {
+                for (var tuneIn = 0; tuneIn < 8; tuneIn++)
+                {
+                    var channel = service.App.GetChannel(keys[tuneIn % keys.Length]);
+                    service.Host.Launch("https://www.station.example/play/" + channel.Key);
+                    await ServiceFixture.Eventually(() =>
+                    {
+                        RunHost();
+                        return ExoPlayerFactory.Players.Last().PlayWhenReady && service.App.AudioPlayer.CurrentChannel?.Key == channel.Key && service.App.AudioPlayer.Track != null;
+                    });
+                    Looper.MainLooper.Invoke(() => ((PlayerDefaultEventListener)ExoPlayerFactory.Players.Last().Listeners.Single()).OnPlayerStateChanged(true, Com.Google.Android.Exoplayer2.Player.StateReady));
+                    await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() =>
+                        main.FindViewById<TextView>(Resource.Id.title_textview_collapsed).Text == channel.Name
+                        && main.FindViewById<TextView>(Resource.Id.artist_textview_collapsed).Text == service.App.AudioPlayer.Track?.TrackTitle));
+                }
+            }
+            finally
+            {
+                // The app's first tune-in shows a tip about the player.
+                var tip = global::Android.App.Dialog.Shown.OfType<global::Android.App.AlertDialog>().SingleOrDefault(shown => shown.Title == main.GetString(Resource.String.open_player_on_tune_in_title));
+                Looper.MainLooper.Invoke(() =>
+                {
+                    tip?.GetButton((int)global::Android.App.DialogButtonType.Positive).PerformClick();
+                    service.App.AudioPlayer.Stop();
+                });
+            }
+        }
+
+        /// <summary>
+        /// Following a show from one row of the schedule checks the follow button of each of its
+        /// rows, and a tap on another of them unfollows it.
+        /// </summary>
+        [Fact]
+        public async Task FollowingAShowFromOneScheduleRowChecksAllItsRowsAndASecondTapUnfollowsIt()
+        {
+            await Consented();
+            Start();
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
+            RunHost();
+            var show = service.App.UpcomingEvents.First(e => e.Show.Name == "Drift Sessions").Show;
+            SmallFollowButton[] Buttons() => Looper.MainLooper.Invoke(() => Children(main.ActiveFragment.View.FindViewById<ListView>(Resource.Id.upcomingShowsList))
+                .Where(row => row.FindViewById<TextView>(Resource.Id.showTitleLabel)?.Text == show.Name)
+                .Select(row => row.FindViewById<SmallFollowButton>(Resource.Id.followShowButton)).ToArray());
+            Assert.True(Buttons().Length > 1);
+
+            Looper.MainLooper.Invoke(() => Buttons()[0].PerformClick());
+            await ServiceFixture.Eventually(() => service.App.FollowedShowsModel.IsFollowed(show));
+            RunHost();
+            // No reminders: the prompt that follows a follow is answered no.
+            var prompt = global::Android.App.Dialog.Shown.OfType<global::Android.App.AlertDialog>().LastOrDefault();
+            Looper.MainLooper.Invoke(() => prompt?.GetButton((int)global::Android.App.DialogButtonType.Negative).PerformClick());
+            RunHost();
+            Assert.All(Buttons(), button => Assert.True(button.Checked));
+
+            Looper.MainLooper.Invoke(() => Buttons()[1].PerformClick());
+            await ServiceFixture.Eventually(() => !service.App.FollowedShowsModel.IsFollowed(show));
+            RunHost();
+            Assert.All(Buttons(), button => Assert.False(button.Checked));
+        }
+
+        /// <summary>
+        /// A member whose session the service ended is sent to the tour by the next request that
+        /// the service refuses.
+        /// </summary>
+        [Fact]
+        public async Task AMemberWhoseSessionTheServiceEndedIsSentToTheTour()
+        {
+            await Consented();
+            Start();
+            var session = service.App.MemberSession;
+            await service.App.Api.DeleteMemberSession(session.Key, session.Member.ApiKey, System.Threading.CancellationToken.None);
+
+            service.Host.Launch("https://www.station.example/my/likes");
+            await ServiceFixture.Eventually(() =>
+            {
+                RunHost();
+                return service.Host.Top<global::Android.App.Activity>() is TourFragmentActivity;
+            });
+            Assert.Null(service.App.MemberSession);
+            Assert.True(main.IsDestroyed);
+        }
+
         private Task<long[]> Favourites() => service.App.Api.GetFavorites(service.App.MemberSession.Member.Id, service.App.MemberSession.Member.ApiKey, System.Threading.CancellationToken.None)
             .ContinueWith(favourites => favourites.Result.Select(favourite => favourite.ChannelId).ToArray());
 
@@ -466,6 +572,8 @@ namespace IxsaZo.Tests.Android
             Assert.IsType(screen, shown);
             Assert.True(shown.IsResumed);
             Assert.Same(main.FindViewById<ViewGroup>(Resource.Id.root_content), shown.View.Parent);
+            // Online, neither the screen nor the player shows its no-internet layout.
+            Assert.All(new[] { Resource.Id.noInternetLayout, Resource.Id.none_available_linear_layout, Resource.Id.overlay }, id => Assert.False(ServiceFixture.Shown(main.FindViewById(id))));
         }
 
         private void Back()
