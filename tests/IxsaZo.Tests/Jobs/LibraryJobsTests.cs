@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.OS;
 using IxsaZo.Api;
 using IxsaZo.Playback;
 using IxsaZo.ViewModels;
@@ -62,6 +63,12 @@ namespace IxsaZo.Tests.Jobs
             App.ListenHistoryManager.RefreshTrackHistory(channel);
             await ServiceFixture.Eventually(() => App.ListenHistoryManager.GetChannelHistory(channel)?.Count == 2);
             Assert.Equal(new long?[] { 104, 106 }, App.ListenHistoryManager.GetChannelHistory(channel).Select(t => t.TrackId));
+
+            // The channel's page lists them as recently played.
+            var main = Open($"https://www.station.example/channels/{channel.Id}");
+            var recent = main.ActiveFragment.View.FindViewById<global::Android.Support.V7.Widget.RecyclerView>(Resource.Id.list_view_channel_detail_recently_played);
+            Assert.Equal(2, Looper.MainLooper.Invoke(() => recent.ChildCount));
+            Close(main);
         }
 
         [Fact]
@@ -123,6 +130,38 @@ namespace IxsaZo.Tests.Jobs
             var followedTab = navigator.FollowedPlaylistsViewModel;
             await ServiceFixture.Eventually(() => followedTab.Playlists?.Count == 1);
             Assert.Equal("sleep-well", followedTab.Playlists.Single().Slug);
+
+            // The followed playlists' screen orders them by follow date, the choice its sort dialog checks.
+            var main = Open("https://www.station.example/");
+            Looper.MainLooper.Invoke(() => main.NavigateTo(IxsaZo.Android.Support.NavResourceHelper.KeyFollowedPlaylists));
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
+            Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.menu_playlists_sort)));
+            var choices = global::Android.App.Dialog.Shown.Last().FindViewById<global::Android.Widget.ListView>(Resource.Id.choicesList);
+            var picked = Looper.MainLooper.Invoke(() => Enumerable.Range(0, choices.ChildCount).Select(row => choices.GetChildAt(row).FindViewById<global::Android.Widget.RadioButton>(Resource.Id.radioButton)).Single(button => button.Checked));
+            Assert.Equal(main.GetString(Resource.String.DialogSort_FollowDate), picked.Text);
+            Looper.MainLooper.Invoke(() => global::Android.App.Dialog.Shown.Last().Cancel());
+            Close(main);
+        }
+
+        /// <summary>
+        /// Opens a link as Android does, and returns the main screen; Close leaves it, failing if
+        /// the main thread crashed meanwhile.
+        /// </summary>
+        private IxsaZo.Android.Activities.MainActivity Open(string link)
+        {
+            crashes = Looper.MainLooper.UncaughtExceptions.Count;
+            service.Host.Launch(link);
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
+            return service.Host.Top<IxsaZo.Android.Activities.MainActivity>();
+        }
+
+        private int crashes;
+
+        private void Close(IxsaZo.Android.Activities.MainActivity main)
+        {
+            Looper.MainLooper.Invoke(main.FinishAffinity);
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
 
         [Fact]
