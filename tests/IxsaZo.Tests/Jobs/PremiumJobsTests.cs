@@ -1,4 +1,5 @@
 using System;
+using Android.OS;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -44,6 +45,16 @@ namespace IxsaZo.Tests.Jobs
             Assert.Same(QualitySettingsManager.DisabledCellularQuality, qualities.SelectedCellularQuality);
             kept = await App.Api.GetUsersQualityPreferences(member.Id, App.MemberSession.Key, CancellationToken.None);
             Assert.Equal(medium.Id, kept.Single(p => p.ConnectionClassString == "cellular").QualityId);
+
+            // The settings label it.
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
+            service.Host.Launch("https://www.station.example/account");
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
+            var main = service.Host.Top<IxsaZo.Android.Activities.MainActivity>();
+            Assert.Equal("Disabled", main.ActiveFragment.View.FindViewById<global::Android.Widget.TextView>(Resource.Id.cell_quality_text_view).Text);
+            Looper.MainLooper.Invoke(main.FinishAffinity);
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
 
         [Fact]
