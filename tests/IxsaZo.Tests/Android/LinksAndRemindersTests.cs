@@ -212,6 +212,29 @@ namespace IxsaZo.Tests.Android
             }
         }
 
+        [Fact]
+        public async Task ATrackLinkOpensTheTrackDialogAndNothingElse()
+        {
+            await service.SignInNewMember();
+            var browser = Activity("org.example.browser", "org.example.browser.BrowserActivity");
+            PackageManager.InstalledActivities.Add(browser);
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
+            try
+            {
+                var before = StartedIntents.Count;
+                Open("https://www.station.example/tracks/101");
+
+                await ServiceFixture.Eventually(() => global::Android.App.Dialog.Shown.Any(shown => shown.FindViewById<TextView>(Resource.Id.TextView_dt_title)?.Text == "Morning Etude"));
+                Assert.DoesNotContain(StartedIntents.Skip(before), intent => intent.Action == Intent.ActionView);
+                Looper.MainLooper.Invoke(() => global::Android.App.Dialog.Shown.Last().Dismiss());
+                Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
+            }
+            finally
+            {
+                PackageManager.InstalledActivities.Remove(browser);
+            }
+        }
+
         /// <summary>
         /// The reminder alarms the app set since the given count: the event each is for, and when.
         /// </summary>
