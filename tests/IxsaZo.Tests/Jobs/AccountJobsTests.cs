@@ -133,10 +133,11 @@ namespace IxsaZo.Tests.Jobs
             Assert.Contains($"Restored the session of member {session.Member.Id}", printed);
             Assert.Contains("host: the app is idle; on screen: MainActivity", printed);
 
-            // A session the service has ended since sends the next start to the tour.
+            // A session the service has ended since sends the next start to the tour, not by way of the main screen.
             await App.Api.DeleteMemberSession(session.Key, session.Member.ApiKey, CancellationToken.None);
             printed = await service.StartAgain();
             Assert.Contains("host: the app is idle; on screen: TourFragmentActivity", printed);
+            Assert.DoesNotContain("starting activity MainActivity", printed);
         }
     }
 }
