@@ -70,9 +70,12 @@ namespace IxsaZo.Tests.Android
 
             await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Rows(pages[0]) > 0 && Rows(pages[1]) > Rows(pages[0]) && Rows(pages[2]) > 0));
 
-            // The Popular tab shows each channel's track on air, not the placeholder.
-            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(pages[0].View)
-                .Where(view => view.Id == Resource.Id.channelCellTrackTitleOverlay).All(placeholder => placeholder.Visibility == global::Android.Views.ViewStates.Gone)));
+            // The Popular tab and a style's list show each channel's track on air, not the placeholder.
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ShowTracks(pages[0])));
+            service.Host.Launch("https://www.station.example/style?key=ambient&name=Ambient");
+            RunHost();
+            var style = main.ActiveFragment;
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Rows(style) > 0 && ShowTracks(style)));
         }
 
         [Theory]
@@ -583,6 +586,9 @@ namespace IxsaZo.Tests.Android
         }
 
         private void RunHost() => service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
+
+        private static bool ShowTracks(Fragment page) => ServiceFixture.Descendants(page.View)
+            .Where(view => view.Id == Resource.Id.channelCellTrackTitleOverlay).All(placeholder => placeholder.Visibility == global::Android.Views.ViewStates.Gone);
 
         private static int Rows(Fragment page) => ServiceFixture.Descendants(page.View).Sum(view => (view as RecyclerView ?? (ViewGroup)(view as ListView))?.ChildCount ?? 0);
 
