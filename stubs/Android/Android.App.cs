@@ -3,7 +3,8 @@
 // BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
 // posted (or shown by StartForeground) until it is cancelled, and a notification keeps its title,
 // text, content intent, large icon and actions. An activity runs its lifecycle as Instrumentation calls
-// it (the host) and its fragments follow; Finish runs what is left of it (OnPause, OnStop, OnDestroy)
+// it (the host), its fragments follow and the callbacks registered with the Application hear each
+// step; Finish runs what is left of it (OnPause, OnStop, OnDestroy)
 // on the main thread and hands its result to the activity that asked; back finishes it; when it
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
@@ -26,6 +27,7 @@ namespace Android.App
         private static readonly List<(Intent, IServiceConnection)> bindings = new List<(Intent, IServiceConnection)>();
 
         private static Application current;
+        private static readonly List<IActivityLifecycleCallbacks> activityCallbacks = new List<IActivityLifecycleCallbacks>();
 
         /// <summary>
         /// The application's context: the app's own Application object once the host has made it,
@@ -53,7 +55,14 @@ namespace Android.App
         public virtual void OnCreate() { }
         public virtual void OnLowMemory() { }
         public virtual void OnTrimMemory([GeneratedEnum] TrimMemory level) { }
-        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { }
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (activityCallbacks) activityCallbacks.Add(callback); }
+
+        internal static void DispatchActivityLifecycle(Action<IActivityLifecycleCallbacks> call)
+        {
+            IActivityLifecycleCallbacks[] callbacks;
+            lock (activityCallbacks) callbacks = activityCallbacks.ToArray();
+            foreach (var callback in callbacks) call(callback);
+        }
 
         public interface IActivityLifecycleCallbacks : IJavaObject
         {
@@ -217,6 +226,7 @@ namespace Android.App
             DispatchFragmentsState(1);
             OnCreate(savedInstanceState);
             lifecycle = Lifecycle.Created;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityCreated(this, savedInstanceState));
             OnPostCreate(savedInstanceState);
         }
 
@@ -233,6 +243,7 @@ namespace Android.App
             OnStart();
             DispatchFragmentsState(3);
             lifecycle = Lifecycle.Started;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityStarted(this));
         }
 
         internal void PerformResume()
@@ -241,6 +252,7 @@ namespace Android.App
             OnResume();
             DispatchFragmentsState(4);
             lifecycle = Lifecycle.Resumed;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityResumed(this));
             BuildOptionsMenu();
         }
 
@@ -249,6 +261,7 @@ namespace Android.App
             DispatchFragmentsState(3);
             OnPause();
             lifecycle = Lifecycle.Started;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityPaused(this));
         }
 
         internal void PerformStop()
@@ -257,6 +270,7 @@ namespace Android.App
             OnStop();
             lifecycle = Lifecycle.Created;
             IsStopped = true;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityStopped(this));
         }
 
         internal void PerformDestroy()
@@ -266,6 +280,7 @@ namespace Android.App
             OnDestroy();
             lifecycle = Lifecycle.Destroyed;
             lock (running) running.Remove(this);
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityDestroyed(this));
         }
 
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Widget;
+using Com.Google.Android.Exoplayer2;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.Fragments;
 using IxsaZo.Android.Support;
@@ -67,6 +68,35 @@ namespace IxsaZo.Tests.Android
             Assert.All(pages, page => Assert.True(page.IsResumed));
 
             await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => Rows(pages[0]) > 0 && Rows(pages[1]) > Rows(pages[0]) && Rows(pages[2]) > 0));
+        }
+
+        /// <summary>
+        /// With a screen of the app resumed the app is active, so it keeps listening to the network
+        /// while the player is stopped.
+        /// </summary>
+        [Fact]
+        public async Task WhileTheMainScreenIsOnWiFiComingBackIsNoticedWithThePlayerStopped()
+        {
+            Start();
+            // The player stopped; the engine's part (the ExoPlayer stand-in plays nothing) is to
+            // report it idle, which it would not have to if no test had tuned in yet.
+            Looper.MainLooper.Invoke(() =>
+            {
+                service.App.AudioPlayer.Stop();
+                if (ExoPlayerFactory.Players.LastOrDefault()?.Listeners.SingleOrDefault() is PlayerDefaultEventListener engine) engine.OnPlayerStateChanged(false, Player.StateIdle);
+            });
+            await ServiceFixture.Eventually(() => service.App.ApplicationActive && service.App.AudioPlayer.IsIdle);
+            try
+            {
+                global::Android.Net.ConnectivityManager.SetActiveNetwork(null);
+                await ServiceFixture.Eventually(() => service.App.IsOffline);
+                global::Android.Net.ConnectivityManager.SetActiveNetwork(global::Android.Net.ConnectivityType.Wifi);
+                await ServiceFixture.Eventually(() => service.App.ActiveNetworkType == IxsaZoApplication.NetworkType.WiFi);
+            }
+            finally
+            {
+                global::Android.Net.ConnectivityManager.SetActiveNetwork(global::Android.Net.ConnectivityType.Ethernet);
+            }
         }
 
         [Theory]
