@@ -7,7 +7,9 @@
 // intent, those above it finishing), a service is created and started, a receiver of the app gets its
 // broadcast (one without a component, to each receiver whose intent filter names its action); a view
 // intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
-// intent for outside the app (the browser, a share sheet ...) is only printed. A service of the app
+// intent for outside the app (the browser, a share sheet ...) is only printed, and if the app started
+// it for a result, the user comes back with back (canceled, no data); Google Play's purchase screen
+// answers as its stand-in (BillingService.Purchase) does. A service of the app
 // that the app binds is created if need be, and its binder handed to the app's connection; so is
 // Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is only
 // printed.
@@ -134,10 +136,31 @@ namespace IxsaZo.Start
                     ((BroadcastReceiver)Activator.CreateInstance(receiver)).OnReceive(Application, intent);
                 }
             }
+            else if (intent.Action == BillingService.PurchaseAction && intent.Package == "com.android.vending")
+            {
+                print($"host: Google Play's purchase screen{Describe(intent)}");
+                var (resultCode, data) = BillingService.Purchase(intent);
+                ReturnFromOutside(intent, resultCode, data);
+            }
             else
             {
                 print($"host: intent for outside the app:{Describe(intent)}");
+                ReturnFromOutside(intent, Result.Canceled, null);
             }
+        }
+
+        /// <summary>
+        /// The user comes back from an activity outside the app that the app started for a result:
+        /// the activity that asked is paused meanwhile and has the result before it resumes.
+        /// </summary>
+        private void ReturnFromOutside(Intent intent, Result resultCode, Intent data)
+        {
+            var caller = instrumentation.CallerForResult(intent);
+            if (caller == null) return;
+            print($"host: back to {caller.GetType().Name} with the result {resultCode}");
+            if (caller.IsResumed) instrumentation.CallActivityOnPause(caller);
+            instrumentation.CallActivityOnActivityResult(intent, resultCode, data);
+            Resume(caller);
         }
 
         private Activity StartActivity(Type type, Intent intent)

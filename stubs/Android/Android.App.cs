@@ -165,10 +165,20 @@ namespace Android.App
                 if (lifecycle == Lifecycle.Started) PerformStop();
                 if (lifecycle == Lifecycle.Created) PerformDestroy();
             }, 0);
+            SendResult(Intent, resultCode, resultData);
+        }
+
+        internal static Activity CallerForResult(Intent intent)
+        {
+            lock (resultRequests) return intent != null && resultRequests.TryGetValue(intent, out var request) ? request.Caller : null;
+        }
+
+        internal static void SendResult(Intent intent, Result resultCode, Intent data)
+        {
             (Activity Caller, int RequestCode) request;
             lock (resultRequests)
-                if (Intent == null || !resultRequests.Remove(Intent, out request)) return;
-            request.Caller.OnActivityResult(request.RequestCode, resultCode, resultData);
+                if (intent == null || !resultRequests.Remove(intent, out request)) return;
+            request.Caller.OnActivityResult(request.RequestCode, resultCode, data);
         }
         public virtual void FinishAffinity()
         {
@@ -182,7 +192,7 @@ namespace Android.App
             lock (resultRequests) resultRequests[intent] = (this, requestCode);
             Application.Record(intent);
         }
-        public virtual void StartIntentSenderForResult(IntentSender intent, int requestCode, Intent fillInIntent, [GeneratedEnum] ActivityFlags flagsMask, [GeneratedEnum] ActivityFlags flagsValues, int extraFlags) { }
+        public virtual void StartIntentSenderForResult(IntentSender intent, int requestCode, Intent fillInIntent, [GeneratedEnum] ActivityFlags flagsMask, [GeneratedEnum] ActivityFlags flagsValues, int extraFlags) => StartActivityForResult(intent.Intent, requestCode);
         public virtual void OverridePendingTransition(int enterAnim, int exitAnim) { }
 
         /// <summary>
@@ -319,6 +329,16 @@ namespace Android.App
         public void CallActivityOnStop(Activity activity) => activity.PerformStop();
         public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
         public void CallActivityOnNewIntent(Activity activity, Intent intent) => activity.PerformNewIntent(intent);
+
+        /// <summary>
+        /// The activity that started the intent for a result that it has not had yet, or null.
+        /// </summary>
+        public Activity CallerForResult(Intent intent) => Activity.CallerForResult(intent);
+
+        /// <summary>
+        /// Hands the result of the activity started with the intent to the activity that asked.
+        /// </summary>
+        public void CallActivityOnActivityResult(Intent intent, Result resultCode, Intent data) => Activity.SendResult(intent, resultCode, data);
     }
 
     public abstract class Service : ContextWrapper
@@ -587,7 +607,7 @@ namespace Android.App
 
     public sealed class PendingIntent : Java.Lang.Object, IParcelable
     {
-        public IntentSender IntentSender { get; } = new IntentSender();
+        public IntentSender IntentSender => new IntentSender { Intent = Intent };
         /// <summary>
         /// The intent it sends (host side).
         /// </summary>

@@ -276,6 +276,10 @@ namespace Android.Content
 
     public class IntentSender : Java.Lang.Object
     {
+        /// <summary>
+        /// The intent that its pending intent sends.
+        /// </summary>
+        internal Intent Intent;
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object

@@ -5,7 +5,8 @@
 // activity's lifecycle, or the parent fragment's for a child manager; a fragment removed or replaced
 // goes down to detached, or only to its view's destruction when its transaction is on the back stack,
 // which PopBackStack undoes. A dialog fragment makes its dialog (OnCreateDialog), shows it when started
-// and is removed when it is dismissed. FragmentPagerAdapter adds the pager's pages to its manager. A
+// and is removed when it is dismissed. A fragment's StartActivityForResult goes through its activity,
+// which hands the result to the fragment's OnActivityResult. FragmentPagerAdapter adds the pager's pages to its manager. A
 // NotificationCompat.Builder's notification keeps its title, text, content intent, large icon and
 // actions;
 // AlarmManagerCompat records its alarms in AlarmManager.SetAlarms; JobIntentService work is started as
@@ -54,7 +55,7 @@ namespace Android.Support.V4.App
         public virtual void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
         public void RequestPermissions(string[] permissions, int requestCode) { }
         public virtual void StartActivity(Intent intent) => (Context ?? Android.App.Application.Context).StartActivity(intent);
-        public virtual void StartActivityForResult(Intent intent, int requestCode) => StartActivity(intent);
+        public virtual void StartActivityForResult(Intent intent, int requestCode) => Activity.StartActivityFromFragment(this, intent, requestCode);
         public virtual void RegisterForContextMenu(global::Android.Views.View view) { }
         public virtual void UnregisterForContextMenu(global::Android.Views.View view) { }
 
@@ -152,11 +153,32 @@ namespace Android.Support.V4.App
     public class FragmentActivity : Activity
     {
         private FragmentManager supportFragmentManager;
+        private readonly List<Fragment> requestingFragments = new List<Fragment>();
 
         public FragmentActivity() { }
         protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public FragmentManager SupportFragmentManager => supportFragmentManager ?? (supportFragmentManager = new FragmentManager(this, null));
+
+        /// <summary>
+        /// Started for the fragment: its index (from 1) in the upper bits of the request code, so
+        /// that OnActivityResult hands the result to the fragment.
+        /// </summary>
+        public void StartActivityFromFragment(Fragment fragment, Intent intent, int requestCode)
+        {
+            lock (requestingFragments)
+            {
+                requestingFragments.Add(fragment);
+                requestCode = (requestingFragments.Count << 16) + (requestCode & 0xffff);
+            }
+            StartActivityForResult(intent, requestCode);
+        }
+
+        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        {
+            if (requestCode >> 16 == 0) base.OnActivityResult(requestCode, resultCode, data);
+            else requestingFragments[(requestCode >> 16) - 1].OnActivityResult(requestCode & 0xffff, (int)resultCode, data);
+        }
 
         public override void OnBackPressed()
         {

@@ -2,11 +2,13 @@
 // com.android.vending.billing.IInAppBillingService that the app binds to). It lists no product unless a
 // test puts its SKU details in Listings. It answers unpaid: nothing can be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
 // (GetPurchases lists no purchase). Only a test's own call may set PurchasesAllowed: then GetBuyIntent
-// answers OK with a buy intent and the product is listed as owned until it is consumed. Binder is what
-// binding the service hands the app's connection.
+// answers OK with a buy intent, which opens the purchase screen (Purchase, which the host runs): it
+// buys the product, listed as owned until it is consumed, and answers with the purchase; without
+// PurchasesAllowed it answers canceled. Binder is what binding the service hands the app's connection.
 using System;
 using System.Collections.Generic;
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Newtonsoft.Json;
 
@@ -23,6 +25,7 @@ namespace Com.Android.Vending.Billing
         /// connection for it (the host hands it on).
         /// </summary>
         public const string BindAction = "com.android.vending.billing.InAppBillingService.BIND";
+        public const string PurchaseAction = "com.android.vending.billing.PURCHASE";
         public static IBinder Binder { get; } = new Binder();
 
         private static readonly List<string> owned = new List<string>();
@@ -63,20 +66,37 @@ namespace Com.Android.Vending.Billing
             {
                 if (!purchasesAllowed)
                     return Answer(ResultItemUnavailable);
-                owned.Add(JsonConvert.SerializeObject(new
+                var answer = Answer(ResultOk);
+                var screen = new Intent(PurchaseAction).SetPackage("com.android.vending")
+                    .PutExtra("packageName", packageName).PutExtra("productId", sku).PutExtra("type", type).PutExtra("developerPayload", developerPayload);
+                answer.PutParcelable("BUY_INTENT", PendingIntent.GetActivity(Application.Context, 0, screen, 0));
+                return answer;
+            }
+        }
+
+        /// <summary>
+        /// The purchase screen that the buy intent opens, as the user leaves it: with PurchasesAllowed
+        /// the product bought and the purchase as the result; otherwise canceled, no data.
+        /// </summary>
+        public static (Result ResultCode, Intent Data) Purchase(Intent screen)
+        {
+            lock (owned)
+            {
+                if (!purchasesAllowed)
+                    return (Result.Canceled, null);
+                var purchase = JsonConvert.SerializeObject(new
                 {
                     orderId = "test." + Guid.NewGuid().ToString("N"),
-                    packageName,
-                    productId = sku,
+                    packageName = screen.GetStringExtra("packageName"),
+                    productId = screen.GetStringExtra("productId"),
                     purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
                     purchaseState = 0,
-                    developerPayload,
+                    developerPayload = screen.GetStringExtra("developerPayload"),
                     purchaseToken = Guid.NewGuid().ToString("N"),
-                    autoRenewing = type == "subs"
-                }));
-                var answer = Answer(ResultOk);
-                answer.PutParcelable("BUY_INTENT", new PendingIntent());
-                return answer;
+                    autoRenewing = screen.GetStringExtra("type") == "subs"
+                });
+                owned.Add(purchase);
+                return (Result.Ok, new Intent().PutExtra("RESPONSE_CODE", ResultOk).PutExtra("INAPP_PURCHASE_DATA", purchase).PutExtra("INAPP_DATA_SIGNATURE", string.Empty));
             }
         }
 

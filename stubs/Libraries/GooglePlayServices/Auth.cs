@@ -1,5 +1,6 @@
 // Stand-in for Google Play services' Auth and App Indexing Xamarin bindings (Android.Gms.Auth,
-// Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn, Android.Gms.AppIndexing): no account signs in;
+// Android.Gms.Auth.Api, Android.Gms.Auth.Api.SignIn, Android.Gms.AppIndexing): no account signs in (a
+// sign-in's result is one that did not succeed);
 // builders return themselves; indexing calls complete at once, and the action started last and not
 // ended is kept (AppIndex.StartedAction) with its type, status and object's name and URL.
 using System;
@@ -26,7 +27,7 @@ namespace Android.Gms.Auth.Api
         private sealed class PlainSignInApi : Java.Lang.Object, IGoogleSignInApi
         {
             public Intent GetSignInIntent(GoogleApiClient client) => new Intent();
-            public GoogleSignInResult GetSignInResultFromIntent(Intent data) => null;
+            public GoogleSignInResult GetSignInResultFromIntent(Intent data) => new GoogleSignInResult();
         }
     }
 }

@@ -25,6 +25,7 @@ namespace IxsaZo.Tests.Android
         private const int BillingRequestCode = 42367;
 
         private readonly ServiceFixture service;
+        private readonly int crashes = Looper.MainLooper.UncaughtExceptions.Count;
 
         public BillingTests(ServiceFixture service)
         {
@@ -37,6 +38,9 @@ namespace IxsaZo.Tests.Android
         {
             BillingService.Listings.Clear();
             BillingService.PurchasesAllowed = false;
+            Looper.MainLooper.Invoke(() => service.Host.Top<MainActivity>()?.FinishAffinity());
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(100));
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
 
         private static string Listing(string sku, long priceMicros, string trial) =>
@@ -113,21 +117,21 @@ namespace IxsaZo.Tests.Android
             Assert.False(service.App.MemberSession.Member.PremiumIsActive());
         }
 
+        /// <summary>
+        /// With purchases allowed, the store's purchase screen buys the product and answers the
+        /// app with the purchase, which the app hands to the service.
+        /// </summary>
         [Fact]
         public async Task APurchaseTheServiceRefusesStaysPendingAndTheMemberWithoutPremium()
         {
             var store = await SignedInWithTheStoreConnected();
             BillingService.PurchasesAllowed = true;
 
-            store.BuyProduct(new Activity(), store.AvailableSubscriptions[0]);
-            await ServiceFixture.Eventually(() => BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST").Count == 1);
-
-            // The store's purchase screen answers the activity result with the purchase it made.
-            var purchase = BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST")[0];
-            var result = new Intent().PutExtra("RESPONSE_CODE", 0).PutExtra("INAPP_PURCHASE_DATA", purchase).PutExtra("INAPP_DATA_SIGNATURE", "");
-            Looper.MainLooper.Invoke(() => store.HandleActivityResult(BillingRequestCode, Result.Ok, result));
+            service.Host.Launch("https://www.station.example/iap-buy?product=premium_yearly");
+            service.Host.RunStartedIntents(TimeSpan.FromSeconds(1));
 
             await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.ApiFailed);
+            Assert.Single(BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST"));
             Assert.True(SettingsStorage.ApplicationSettings.ContainsKey("InAppPurchaseManager.PendingPurchase"));
             await service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None);
             Assert.False(service.App.MemberSession.Member.PremiumIsActive());

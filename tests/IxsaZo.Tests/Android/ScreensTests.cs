@@ -407,7 +407,8 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
-        /// The contact form hands its message to the mail apps, with the member's address filled in.
+        /// The contact form hands its message to the mail apps, with the member's address filled in;
+        /// when the user comes back from the mail app, the form says that it was sent.
         /// </summary>
         [Fact]
         public async Task TheContactFormHandsTheMessageToTheMailApp()
@@ -433,6 +434,13 @@ namespace IxsaZo.Tests.Android
                 Assert.Equal(global::Android.Content.Intent.ActionSend, sent.Action);
                 Assert.Equal("com.example.mail.Compose", sent.Component.ClassName);
                 Assert.StartsWith("The rain channel skips.", sent.GetStringExtra(global::Android.Content.Intent.ExtraText));
+
+                RunHost();
+                global::Android.Support.V7.App.AlertDialog sentDialog = null;
+                await ServiceFixture.Eventually(() => (sentDialog = global::Android.App.Dialog.Shown.OfType<global::Android.Support.V7.App.AlertDialog>().SingleOrDefault(dialog => dialog.Title == main.GetString(Resource.String.contactus_success_titletext))) != null);
+                Looper.MainLooper.Invoke(() => sentDialog.GetButton((int)global::Android.App.DialogButtonType.Positive).PerformClick());
+                RunHost();
+                AssertShown(typeof(ChannelsNavigatorFragment));
             }
             finally
             {

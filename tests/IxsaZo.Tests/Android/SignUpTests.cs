@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using Android.Content;
+using Android.OS;
+using Android.Views;
 using Android.Widget;
 using IxsaZo.Android.Activities;
 using Xunit;
@@ -19,9 +22,14 @@ namespace IxsaZo.Tests.Android
             this.service = service;
         }
 
+        /// <summary>
+        /// A Google sign-in, the terms accepted, that the user leaves with back comes back
+        /// cancelled: the screen is ready for another try, with no error.
+        /// </summary>
         [Fact]
-        public void SignUpOffersGoogleAndFacebookBesideEmail()
+        public void SignUpOffersGoogleAndFacebookBesideEmailAndACancelledGoogleSignInLeavesItReady()
         {
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
             var app = service.Host.Application;
             app.StartActivity(new Intent(app, typeof(SignupMethodsActivity)));
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
@@ -30,11 +38,24 @@ namespace IxsaZo.Tests.Android
             {
                 foreach (var button in new[] { Resource.Id.googleButton, Resource.Id.facebookButton, Resource.Id.signInWithEmailButton })
                     Assert.NotNull(signUp.FindViewById<Button>(button).Text);
+
+                Looper.MainLooper.Invoke(() =>
+                {
+                    signUp.FindViewById<CheckBox>(Resource.Id.signup_checkbox).PerformClick();
+                    signUp.FindViewById<Button>(Resource.Id.googleButton).PerformClick();
+                });
+                service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
+
+                Assert.Equal(ViewStates.Gone, signUp.FindViewById<ProgressBar>(Resource.Id.googleButtonProgressBar).Visibility);
+                Assert.Equal(ViewStates.Gone, signUp.FindViewById<TextView>(Resource.Id.ErrorMessageLabel).Visibility);
+                Assert.True(signUp.IsResumed);
             }
             finally
             {
-                signUp.Finish();
+                Looper.MainLooper.Invoke(signUp.Finish);
+                service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
             }
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
     }
 }
