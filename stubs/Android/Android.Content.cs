@@ -4,7 +4,8 @@
 // Android.App.Application.StartedIntents, BindService its intent and connection in
 // Android.App.Application.Bindings; RegisterReceiver records a receiver with its filter's actions
 // until UnregisterReceiver, and a broadcast that SendBroadcast or the host (DeliverBroadcast) sends
-// reaches each one registered for its action, on the main thread; an Intent keeps its extras in a Bundle; the
+// reaches each one registered for its action, on the main thread; an Intent keeps its extras in a Bundle
+// (a copy keeps them, with its action, component, data, type, package and flags); the
 // PackageManager answers from the installed packages (the app, Google Play services, the Play Store,
 // which installed the app) and QueryIntentActivities with PackageManager.InstalledActivities (none
 // unless the host installs one).
@@ -204,7 +205,7 @@ namespace Android.Content
         public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
         public Intent(Intent o)
         {
-            Action = o?.Action; Component = o?.Component; Data = o?.Data;
+            Action = o?.Action; Component = o?.Component; Data = o?.Data; Type = o?.Type; Package = o?.Package; Flags = o?.Flags ?? 0;
             if (o?.extras != null) PutExtras(o.extras);
         }
 

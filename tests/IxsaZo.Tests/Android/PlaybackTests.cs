@@ -488,6 +488,7 @@ namespace IxsaZo.Tests.Android
                 global::Android.Content.PM.PackageManager.InstalledActivities.Add(chat);
                 Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.share_container).PerformClick());
                 Assert.EndsWith("/sleep-well", global::Android.App.Application.StartedIntents.Last().GetStringExtra(Intent.ExtraText));
+                Assert.Equal("text/plain", global::Android.App.Application.StartedIntents.Last().Type);
             }
             finally
             {
