@@ -5,7 +5,8 @@
 // Android.App.Application.Bindings; RegisterReceiver records a receiver with its filter's actions
 // until UnregisterReceiver, and a broadcast that SendBroadcast or the host (DeliverBroadcast) sends
 // reaches each one registered for its action, on the main thread; an Intent keeps its extras in a Bundle
-// (a copy keeps them, with its action, component, data, type, package and flags); the
+// (a copy keeps them, with its action, component, data, type, package and flags); SharedPreferences
+// keep their values in a file per name under the app's folder; the
 // PackageManager answers from the installed packages (the app, Google Play services, the Play Store,
 // which installed the app) and QueryIntentActivities with PackageManager.InstalledActivities (none
 // unless the host installs one).
@@ -67,7 +68,7 @@ namespace Android.Content
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
         public virtual Permission CheckSelfPermission(string permission) => Permission.Granted;
-        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new PlainSharedPreferences();
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new PlainSharedPreferences(name);
         public virtual Context CreatePackageContext(string packageName, PackageContextFlags flags) => this;
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray();
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray();
@@ -315,16 +316,36 @@ namespace Android.Content
     }
 
     /// <summary>
-    /// Preferences that hold nothing: every read gives the caller's default.
+    /// Preferences kept in a file of their name under the app's folder (app-data/shared_prefs), for
+    /// as long as the app's files stay; the editor's changes are written by Commit.
     /// </summary>
     internal sealed class PlainSharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
     {
-        public bool GetBoolean(string key, bool defValue) => defValue;
-        public string GetString(string key, string defValue) => defValue;
+        private static readonly object files = new object();
+        private readonly string path;
+        private readonly Dictionary<string, string> values;
+
+        public PlainSharedPreferences(string name)
+        {
+            path = Path.Combine(AppContext.BaseDirectory, "app-data", "shared_prefs", name + ".json");
+            lock (files)
+                values = File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+        }
+
+        public bool GetBoolean(string key, bool defValue) => values.TryGetValue(key, out var value) ? bool.Parse(value) : defValue;
+        public string GetString(string key, string defValue) => values.TryGetValue(key, out var value) ? value : defValue;
         public ISharedPreferencesEditor Edit() => this;
-        public ISharedPreferencesEditor PutBoolean(string key, bool value) => this;
-        public ISharedPreferencesEditor Remove(string key) => this;
-        public bool Commit() => true;
+        public ISharedPreferencesEditor PutBoolean(string key, bool value) { values[key] = value.ToString(); return this; }
+        public ISharedPreferencesEditor Remove(string key) { values.Remove(key); return this; }
+        public bool Commit()
+        {
+            lock (files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(values));
+            }
+            return true;
+        }
     }
 
     public interface IDialogInterface : IJavaObject

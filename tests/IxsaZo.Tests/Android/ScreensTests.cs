@@ -344,6 +344,10 @@ namespace IxsaZo.Tests.Android
             }
         }
 
+        /// <summary>
+        /// The push switch is stored when the screen is left, and shows as it was left when the
+        /// settings open again.
+        /// </summary>
         [Fact]
         public async Task TheSettingsSwitchesStoreTheirSettings()
         {
@@ -354,24 +358,35 @@ namespace IxsaZo.Tests.Android
             var settings = main.ActiveFragment.View;
             var openPlayer = service.App.OpenPlayerOnTuneIn;
             var keepScreenOn = service.App.KeepScreenOn;
+            var push = service.Host.Application.PushEnabled;
 
             Looper.MainLooper.Invoke(() =>
             {
                 settings.FindViewById(Resource.Id.open_player_on_tune_in_switch).PerformClick();
                 settings.FindViewById(Resource.Id.autolock_switch).PerformClick();
+                settings.FindViewById(Resource.Id.push_notification).PerformClick();
             });
             try
             {
                 Assert.Equal(!openPlayer, service.App.OpenPlayerOnTuneIn);
                 Assert.Equal(!keepScreenOn, service.App.KeepScreenOn);
+
+                Back();
+                service.Host.Launch("https://www.station.example/account");
+                RunHost();
+                Assert.Equal(!push, main.ActiveFragment.View.FindViewById<CompoundButton>(Resource.Id.push_notification).Checked);
+                Assert.Equal(!push, UrbanAirship.UAirship.Shared().PushManager.UserNotificationsEnabled);
             }
             finally
             {
                 Looper.MainLooper.Invoke(() =>
                 {
+                    settings = main.ActiveFragment.View;
                     settings.FindViewById(Resource.Id.open_player_on_tune_in_switch).PerformClick();
                     settings.FindViewById(Resource.Id.autolock_switch).PerformClick();
+                    if (service.Host.Application.PushEnabled != push) settings.FindViewById(Resource.Id.push_notification).PerformClick();
                 });
+                Back();
             }
         }
 
