@@ -1,6 +1,6 @@
 // Stand-in for the Urban Airship SDK's Xamarin binding (UrbanAirship, UrbanAirship.Push,
 // UrbanAirship.Analytics): no push channel; tags and events go nowhere. UAirship.Shared() hands out one
-// plain instance; editors and event builders return themselves. A push that the host sends
+// plain instance, which TakeOff hands its ready callback; editors and event builders return themselves. A push that the host sends
 // (PushManager.Deliver) is handed to the app's receivers as Airship does: broadcast as received, then
 // as opened; an AirshipReceiver hears them through its On* methods, and an open it leaves to Airship
 // opens the push's deep link (^d) in the app.
@@ -17,7 +17,7 @@ namespace UrbanAirship
 
         public static UAirship Shared() => shared;
 
-        public static void TakeOff(Application application, AirshipConfigOptions options, Action<UAirship> readyCallback) { }
+        public static void TakeOff(Application application, AirshipConfigOptions options, Action<UAirship> readyCallback) => readyCallback?.Invoke(shared);
 
         public Push.PushManager PushManager { get; } = new Push.PushManager();
         public Push.NamedUser NamedUser { get; } = new Push.NamedUser();
