@@ -2,7 +2,8 @@
 // Extractor and Trackselection namespaces): nothing plays. What the app queues stays readable:
 // ExoPlayerFactory.Players lists the players made, SimpleExoPlayer.MediaSource is the source handed to
 // Prepare, SimpleExoPlayer.Listeners the listeners added, DynamicConcatenatingMediaSource.MediaSources
-// the queued sources, ExtractorMediaSource.Uri the track's address. No event is raised: whoever plays
+// the queued sources, ExtractorMediaSource.Uri the track's address; each player has an audio session
+// of its own (never 0). No event is raised: whoever plays
 // the engine's part calls the listeners (and sets CurrentPeriodIndex).
 using System;
 using System.Collections.Generic;
@@ -101,7 +102,12 @@ namespace Com.Google.Android.Exoplayer2
 
         public bool PlayWhenReady { get; set; }
         public float Volume { get; set; }
-        public int AudioSessionId => 0;
+        private static int audioSessions;
+
+        /// <summary>
+        /// Each player's own audio session, never 0.
+        /// </summary>
+        public int AudioSessionId { get; } = System.Threading.Interlocked.Increment(ref audioSessions);
         public int CurrentWindowIndex => 0;
         public int CurrentPeriodIndex { get; set; }
         public long CurrentPosition => 0;

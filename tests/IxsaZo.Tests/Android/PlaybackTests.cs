@@ -91,6 +91,9 @@ namespace IxsaZo.Tests.Android
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
             Assert.True(AudioPlayer.IsIdle);
+            // The player's audio effect session (an equaliser's) is closed with it.
+            Assert.Contains(global::Android.App.Application.StartedIntents, intent => intent.Action == global::Android.Media.Audiofx.AudioEffect.ActionCloseAudioEffectControlSession
+                && intent.GetIntExtra(global::Android.Media.Audiofx.AudioEffect.ExtraAudioSession, 0) == Exo.AudioSessionId);
         }
 
         [Fact]
