@@ -1,6 +1,6 @@
 // Stand-in for the Google Play in-app billing service (the service behind the AIDL interface
 // com.android.vending.billing.IInAppBillingService that the app binds to). It lists no product unless a
-// test puts its SKU details in Listings. It answers unpaid: nothing can be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
+// test puts its SKU details in Listings (GetSkuDetails gives those of the type asked). It answers unpaid: nothing can be bought (GetBuyIntent answers ITEM_UNAVAILABLE and gives no buy intent) and nothing is owned
 // (GetPurchases lists no purchase). Only a test's own call may set PurchasesAllowed: then GetBuyIntent
 // answers OK with a buy intent, which opens the purchase screen (Purchase, which the host runs): it
 // buys the product, listed as owned until it is consumed, and answers with the purchase; without
@@ -55,7 +55,7 @@ namespace Com.Android.Vending.Billing
             var details = new List<string>();
             lock (Listings)
                 foreach (var sku in skusBundle.GetStringArrayList("ITEM_ID_LIST") ?? new List<string>())
-                    if (Listings.TryGetValue(sku, out var listing)) details.Add(listing);
+                    if (Listings.TryGetValue(sku, out var listing) && JsonConvert.DeserializeAnonymousType(listing, new { type = "" }).type == type) details.Add(listing);
             answer.PutStringArrayList("DETAILS_LIST", details);
             return answer;
         }

@@ -71,7 +71,8 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task ThePremiumScreenPricesThePlansProductsFromTheStoreAndPromotesThePopularOne()
         {
-            await SignedInWithTheStoreConnected();
+            var store = await SignedInWithTheStoreConnected();
+            Assert.True(store.AvailableConsumables == null || store.AvailableConsumables.Count == 0);
             // Installed from Google Play, the app offers a new member the trial of the promoted plan.
             Assert.Equal(IxsaZo.Android.Application.AppStores.GooglePlay, service.Host.Application.AppStore);
             Assert.True(service.App.MobileTrialEligible);
