@@ -2,7 +2,8 @@
 // layouts from Resources/layout, and FindViewById finds a view in a view's tree (null for an id the
 // tree lacks); a view group gives its children layout params of its own kind; MenuInflater fills
 // menus from Resources/menu; Post and PostDelayed queue their action on the main thread; an
-// activity's window and window manager are plain objects.
+// activity's window and window manager are plain objects; the window keeps the flags added to its
+// attributes until they are cleared.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -283,6 +284,7 @@ namespace Android.Views
     {
         public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
         public GravityFlags Gravity { get; set; }
+        public WindowManagerFlags Flags { get; set; }
         public int X { get; set; }
         public int Y { get; set; }
         public int CopyFrom(WindowManagerLayoutParams o) { Gravity = o.Gravity; X = o.X; Y = o.Y; Width = o.Width; Height = o.Height; return 0; }
@@ -292,8 +294,8 @@ namespace Android.Views
     {
         public abstract View DecorView { get; }
         public virtual WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
+        public void AddFlags(WindowManagerFlags flags) => Attributes.Flags |= flags;
+        public void ClearFlags(WindowManagerFlags flags) => Attributes.Flags &= ~flags;
         public abstract void SetBackgroundDrawable(Drawable drawable);
         public abstract void SetSoftInputMode(SoftInput mode);
     }
