@@ -4,7 +4,7 @@
 // posted (or shown by StartForeground) until it is cancelled, and a notification keeps its title,
 // text, content intent, large icon and actions. An activity runs its lifecycle as Instrumentation calls
 // it (the host), its fragments follow and the callbacks registered with the Application hear each
-// step; Finish runs what is left of it (OnPause, OnStop, OnDestroy)
+// step; Finish runs what is left of it (OnPause, OnStop, OnDestroy, which dismisses its dialogs)
 // on the main thread and hands its result to the activity that asked; back finishes it; when it
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
@@ -288,6 +288,7 @@ namespace Android.App
             DispatchFragmentsState(0);
             if (Window.DecorView.IsAttachedToWindow) Window.DecorView.DispatchDetachedFromWindow();
             OnDestroy();
+            foreach (var dialog in Dialog.Shown) if (dialog.Context == this) dialog.Dismiss();
             lifecycle = Lifecycle.Destroyed;
             lock (running) running.Remove(this);
             Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityDestroyed(this));
