@@ -550,7 +550,7 @@ namespace IxsaZo.Android.Services
 			if (mediaSession != null)
 				RunOnMainThread(() =>
 				{
-					GoogleCaster?.MediaRouter.SetMediaSessionCompat(null);
+					GoogleCaster?.MediaRouter?.SetMediaSessionCompat(null);
 					mediaSession.Active = false;
 					mediaSession.Release();
 				});
