@@ -10,7 +10,8 @@
 // intent for outside the app (the browser, a share sheet ...) is only printed, and if the app started
 // it for a result, the user comes back with back (canceled, no data); Google Play's purchase screen
 // answers as its stand-in (BillingService.Purchase) does. A service of the app
-// that the app binds is created if need be, and its binder handed to the app's connection; so is
+// that the app binds is created if need be (anew once it has stopped), and its binder handed to the
+// app's connection; so is
 // Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is only
 // printed.
 using System;
@@ -218,7 +219,7 @@ namespace IxsaZo.Start
         {
             var service = RunningService(type);
             print($"host: starting service {type.Name}{Describe(intent)}");
-            service.OnStartCommand(intent, 0, ++serviceStarts);
+            service.PerformStartCommand(intent, 0, ++serviceStarts);
         }
 
         private void Bind(Intent intent, IServiceConnection connection)
@@ -239,11 +240,12 @@ namespace IxsaZo.Start
 
             var service = RunningService(type);
             print($"host: binding service {type.Name}{Describe(intent)}");
-            connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+            service.Connect(intent, connection);
         }
 
         private Service RunningService(Type type)
         {
+            Services.RemoveAll(running => running.IsDestroyed);
             var service = Services.FirstOrDefault(running => running.GetType() == type);
             if (service == null)
             {

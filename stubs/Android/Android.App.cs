@@ -9,7 +9,7 @@
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
 // views. Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title,
-// message, items and buttons. A PendingIntent keeps the intent it sends, and the alarms set are
+// message, items and buttons. A service that stops itself runs OnDestroy once nothing binds it. A PendingIntent keeps the intent it sends, and the alarms set are
 // recorded in AlarmManager.SetAlarms.
 using System;
 using System.Collections.Generic;
@@ -369,7 +369,61 @@ namespace Android.App
         {
             if (removeNotification) NotificationManager.FromContext(this).Cancel(foregroundId);
         }
-        public void StopSelf() { }
+
+        private static readonly List<(Service Service, IServiceConnection Connection)> connections = new List<(Service, IServiceConnection)>();
+        private bool stopRequested;
+
+        /// <summary>
+        /// True once the service has stopped and run OnDestroy (host side).
+        /// </summary>
+        public bool IsDestroyed { get; private set; }
+
+        /// <summary>
+        /// The host starts the service: OnStartCommand, after which an earlier StopSelf no longer
+        /// holds.
+        /// </summary>
+        public StartCommandResult PerformStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            stopRequested = false;
+            return OnStartCommand(intent, flags, startId);
+        }
+
+        /// <summary>
+        /// The host hands the service's binder to a connection, which binds the service until it
+        /// is unbound.
+        /// </summary>
+        public void Connect(Intent intent, IServiceConnection connection)
+        {
+            lock (connections) connections.Add((this, connection));
+            connection.OnServiceConnected(intent.Component, OnBind(intent));
+        }
+
+        internal static void Unbind(IServiceConnection connection)
+        {
+            List<(Service Service, IServiceConnection Connection)> unbound;
+            lock (connections)
+            {
+                unbound = connections.FindAll(bound => bound.Connection == connection);
+                connections.RemoveAll(bound => bound.Connection == connection);
+            }
+            foreach (var bound in unbound) bound.Service.DestroyIfStopped();
+        }
+
+        /// <summary>
+        /// The service stops, on the main thread, once nothing binds it: OnDestroy runs.
+        /// </summary>
+        public void StopSelf()
+        {
+            stopRequested = true;
+            DestroyIfStopped();
+        }
+
+        private void DestroyIfStopped() => Looper.MainLooper.Enqueue(this, () =>
+        {
+            lock (connections) if (!stopRequested || IsDestroyed || connections.Exists(bound => bound.Service == this)) return;
+            IsDestroyed = true;
+            OnDestroy();
+        }, 0);
     }
 
     public enum StartCommandResult

@@ -136,7 +136,7 @@ namespace Android.Content
                 receiver.OnReceive(Android.App.Application.Context, intent);
         });
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) { Android.App.Application.RecordBinding(service, conn); return true; }
-        public virtual void UnbindService(IServiceConnection conn) { }
+        public virtual void UnbindService(IServiceConnection conn) => Android.App.Service.Unbind(conn);
 
         private sealed class PlainPackageManager : PackageManager
         {

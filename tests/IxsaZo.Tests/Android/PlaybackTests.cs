@@ -418,6 +418,27 @@ namespace IxsaZo.Tests.Android
             Assert.Empty(notifications.Posted);
         }
 
+        /// <summary>
+        /// The app swiped away from the recent apps: playback stops, and the service with it once
+        /// the player no longer binds it; the next tune-in starts the service anew.
+        /// </summary>
+        [Fact]
+        public async Task TheAppSwipedAwayStopsPlaybackAndItsServiceAndTheNextTuneInStartsItAnew()
+        {
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
+            await TuneIn(App.GetChannel("calm-piano"));
+            var stopped = PlaybackService;
+
+            Looper.MainLooper.Invoke(() => stopped.OnTaskRemoved(null));
+            RunHost();
+
+            Assert.True(stopped.IsDestroyed);
+            Assert.True(AudioPlayer.IsIdle);
+            await TuneIn(App.GetChannel("baroque"));
+            Assert.NotSame(stopped, PlaybackService);
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
+        }
+
         [Fact]
         public async Task LoggingOutStopsPlaybackAndWithoutASessionNothingPlays()
         {
