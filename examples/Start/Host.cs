@@ -9,9 +9,8 @@
 // intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
 // intent for outside the app (the browser, a share sheet ...) is only printed, and if the app started
 // it for a result, the user comes back with back (canceled, no data); Google Play's purchase screen
-// answers as its stand-in (BillingService.Purchase) does. A service of the app
-// that the app binds is created if need be (anew once it has stopped), and its binder handed to the
-// app's connection; so is
+// answers as its stand-in (BillingService.Purchase) does. A service of the app that the app binds is
+// created if need be (anew once it has stopped), and its binder handed to the app's connection; so is
 // Google Play billing's binder (its stand-in's) for its bind; another bind outside the app is only
 // printed.
 using System;

@@ -9,8 +9,9 @@
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
 // views. Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title,
-// message, items and buttons. A service that stops itself runs OnDestroy once nothing binds it. A PendingIntent keeps the intent it sends, and the alarms set are
-// recorded in AlarmManager.SetAlarms.
+// message, items and buttons. A PendingIntent keeps the intent it sends, and the alarms set are
+// recorded in AlarmManager.SetAlarms. StartIntentSenderForResult starts the sender's intent for a
+// result; a service that stops itself runs OnDestroy once nothing binds it.
 using System;
 using System.Collections.Generic;
 using Android.Content;
