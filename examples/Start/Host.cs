@@ -7,10 +7,12 @@
 // intent, those above it finishing), a service is created and started, a receiver of the app gets its
 // broadcast (one without a component, to each receiver whose intent filter names its action); a view
 // intent for the app's package goes to the launcher activity, which holds the deep-link filters; an
-// intent for outside the app (the browser, a share sheet ...) is only printed. Each alarm whose time
-// has come sends its pending intent. A service of the app that the app binds is created if need be,
-// and its binder handed to the app's connection; so is Google Play billing's binder (its stand-in's)
-// for its bind; another bind outside the app is only printed.
+// intent for outside the app (the browser, a share sheet ...) is only printed, and if the app started
+// it for a result, the user comes back with back (canceled, no data); Google Play's purchase screen
+// answers as its stand-in (BillingService.Purchase) does. Each alarm whose time has come sends its
+// pending intent. A service of the app that the app binds is created if need be (anew once it has
+// stopped), and its binder handed to the app's connection; so is Google Play billing's binder (its
+// stand-in's) for its bind; another bind outside the app is only printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,10 +137,31 @@ namespace IxsaZo.Start
                     ((BroadcastReceiver)Activator.CreateInstance(receiver)).OnReceive(Application, intent);
                 }
             }
+            else if (intent.Action == BillingService.PurchaseAction && intent.Package == "com.android.vending")
+            {
+                print($"host: Google Play's purchase screen{Describe(intent)}");
+                var (resultCode, data) = BillingService.Purchase(intent);
+                ReturnFromOutside(intent, resultCode, data);
+            }
             else
             {
                 print($"host: intent for outside the app:{Describe(intent)}");
+                ReturnFromOutside(intent, Result.Canceled, null);
             }
+        }
+
+        /// <summary>
+        /// The user comes back from an activity outside the app that the app started for a result:
+        /// the activity that asked is paused meanwhile and has the result before it resumes.
+        /// </summary>
+        private void ReturnFromOutside(Intent intent, Result resultCode, Intent data)
+        {
+            var caller = instrumentation.CallerForResult(intent);
+            if (caller == null) return;
+            print($"host: back to {caller.GetType().Name} with the result {resultCode}");
+            if (caller.IsResumed) instrumentation.CallActivityOnPause(caller);
+            instrumentation.CallActivityOnActivityResult(intent, resultCode, data);
+            Resume(caller);
         }
 
         private Activity StartActivity(Type type, Intent intent)
@@ -196,7 +219,7 @@ namespace IxsaZo.Start
         {
             var service = RunningService(type);
             print($"host: starting service {type.Name}{Describe(intent)}");
-            service.OnStartCommand(intent, 0, ++serviceStarts);
+            service.PerformStartCommand(intent, 0, ++serviceStarts);
         }
 
         private void Bind(Intent intent, IServiceConnection connection)
@@ -217,11 +240,12 @@ namespace IxsaZo.Start
 
             var service = RunningService(type);
             print($"host: binding service {type.Name}{Describe(intent)}");
-            connection.OnServiceConnected(intent.Component, service.OnBind(intent));
+            service.Connect(intent, connection);
         }
 
         private Service RunningService(Type type)
         {
+            Services.RemoveAll(running => running.IsDestroyed);
             var service = Services.FirstOrDefault(running => running.GetType() == type);
             if (service == null)
             {

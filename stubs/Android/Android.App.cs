@@ -3,7 +3,8 @@
 // BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
 // posted (or shown by StartForeground) until it is cancelled, and a notification keeps its title,
 // text, content intent, large icon and actions. An activity runs its lifecycle as Instrumentation calls
-// it (the host) and its fragments follow; Finish runs what is left of it (OnPause, OnStop, OnDestroy)
+// it (the host), its fragments follow and the callbacks registered with the Application hear each
+// step; Finish runs what is left of it (OnPause, OnStop, OnDestroy, which dismisses its dialogs)
 // on the main thread and hands its result to the activity that asked; back finishes it; when it
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
@@ -11,6 +12,8 @@
 // message, items and buttons. A PendingIntent sent starts its activity or service or sends its
 // broadcast, as the app's own call would; the alarms set are recorded in AlarmManager.SetAlarms and
 // kept until the host fires them or the app cancels them; the host can tap a posted notification.
+// StartIntentSenderForResult starts the sender's intent for a result; a service that stops itself
+// runs OnDestroy once nothing binds it.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -27,6 +30,7 @@ namespace Android.App
         private static readonly List<(Intent, IServiceConnection)> bindings = new List<(Intent, IServiceConnection)>();
 
         private static Application current;
+        private static readonly List<IActivityLifecycleCallbacks> activityCallbacks = new List<IActivityLifecycleCallbacks>();
 
         /// <summary>
         /// The application's context: the app's own Application object once the host has made it,
@@ -54,7 +58,14 @@ namespace Android.App
         public virtual void OnCreate() { }
         public virtual void OnLowMemory() { }
         public virtual void OnTrimMemory([GeneratedEnum] TrimMemory level) { }
-        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { }
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (activityCallbacks) activityCallbacks.Add(callback); }
+
+        internal static void DispatchActivityLifecycle(Action<IActivityLifecycleCallbacks> call)
+        {
+            IActivityLifecycleCallbacks[] callbacks;
+            lock (activityCallbacks) callbacks = activityCallbacks.ToArray();
+            foreach (var callback in callbacks) call(callback);
+        }
 
         public interface IActivityLifecycleCallbacks : IJavaObject
         {
@@ -157,10 +168,20 @@ namespace Android.App
                 if (lifecycle == Lifecycle.Started) PerformStop();
                 if (lifecycle == Lifecycle.Created) PerformDestroy();
             }, 0);
+            SendResult(Intent, resultCode, resultData);
+        }
+
+        internal static Activity CallerForResult(Intent intent)
+        {
+            lock (resultRequests) return intent != null && resultRequests.TryGetValue(intent, out var request) ? request.Caller : null;
+        }
+
+        internal static void SendResult(Intent intent, Result resultCode, Intent data)
+        {
             (Activity Caller, int RequestCode) request;
             lock (resultRequests)
-                if (Intent == null || !resultRequests.Remove(Intent, out request)) return;
-            request.Caller.OnActivityResult(request.RequestCode, resultCode, resultData);
+                if (intent == null || !resultRequests.Remove(intent, out request)) return;
+            request.Caller.OnActivityResult(request.RequestCode, resultCode, data);
         }
         public virtual void FinishAffinity()
         {
@@ -174,7 +195,7 @@ namespace Android.App
             lock (resultRequests) resultRequests[intent] = (this, requestCode);
             Application.Record(intent);
         }
-        public virtual void StartIntentSenderForResult(IntentSender intent, int requestCode, Intent fillInIntent, [GeneratedEnum] ActivityFlags flagsMask, [GeneratedEnum] ActivityFlags flagsValues, int extraFlags) { }
+        public virtual void StartIntentSenderForResult(IntentSender intent, int requestCode, Intent fillInIntent, [GeneratedEnum] ActivityFlags flagsMask, [GeneratedEnum] ActivityFlags flagsValues, int extraFlags) => StartActivityForResult(intent.Intent, requestCode);
         public virtual void OverridePendingTransition(int enterAnim, int exitAnim) { }
 
         /// <summary>
@@ -218,6 +239,7 @@ namespace Android.App
             DispatchFragmentsState(1);
             OnCreate(savedInstanceState);
             lifecycle = Lifecycle.Created;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityCreated(this, savedInstanceState));
             OnPostCreate(savedInstanceState);
         }
 
@@ -234,6 +256,7 @@ namespace Android.App
             OnStart();
             DispatchFragmentsState(3);
             lifecycle = Lifecycle.Started;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityStarted(this));
         }
 
         internal void PerformResume()
@@ -242,6 +265,7 @@ namespace Android.App
             OnResume();
             DispatchFragmentsState(4);
             lifecycle = Lifecycle.Resumed;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityResumed(this));
             BuildOptionsMenu();
         }
 
@@ -250,6 +274,7 @@ namespace Android.App
             DispatchFragmentsState(3);
             OnPause();
             lifecycle = Lifecycle.Started;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityPaused(this));
         }
 
         internal void PerformStop()
@@ -258,6 +283,7 @@ namespace Android.App
             OnStop();
             lifecycle = Lifecycle.Created;
             IsStopped = true;
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityStopped(this));
         }
 
         internal void PerformDestroy()
@@ -265,8 +291,10 @@ namespace Android.App
             DispatchFragmentsState(0);
             if (Window.DecorView.IsAttachedToWindow) Window.DecorView.DispatchDetachedFromWindow();
             OnDestroy();
+            foreach (var dialog in Dialog.Shown) if (dialog.Context == this) dialog.Dismiss();
             lifecycle = Lifecycle.Destroyed;
             lock (running) running.Remove(this);
+            Application.DispatchActivityLifecycle(callbacks => callbacks.OnActivityDestroyed(this));
         }
 
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
@@ -305,6 +333,16 @@ namespace Android.App
         public void CallActivityOnStop(Activity activity) => activity.PerformStop();
         public void CallActivityOnDestroy(Activity activity) => activity.PerformDestroy();
         public void CallActivityOnNewIntent(Activity activity, Intent intent) => activity.PerformNewIntent(intent);
+
+        /// <summary>
+        /// The activity that started the intent for a result that it has not had yet, or null.
+        /// </summary>
+        public Activity CallerForResult(Intent intent) => Activity.CallerForResult(intent);
+
+        /// <summary>
+        /// Hands the result of the activity started with the intent to the activity that asked.
+        /// </summary>
+        public void CallActivityOnActivityResult(Intent intent, Result resultCode, Intent data) => Activity.SendResult(intent, resultCode, data);
     }
 
     public abstract class Service : ContextWrapper
@@ -334,7 +372,61 @@ namespace Android.App
         {
             if (removeNotification) NotificationManager.FromContext(this).Cancel(foregroundId);
         }
-        public void StopSelf() { }
+
+        private static readonly List<(Service Service, IServiceConnection Connection)> connections = new List<(Service, IServiceConnection)>();
+        private bool stopRequested;
+
+        /// <summary>
+        /// True once the service has stopped and run OnDestroy (host side).
+        /// </summary>
+        public bool IsDestroyed { get; private set; }
+
+        /// <summary>
+        /// The host starts the service: OnStartCommand, after which an earlier StopSelf no longer
+        /// holds.
+        /// </summary>
+        public StartCommandResult PerformStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            stopRequested = false;
+            return OnStartCommand(intent, flags, startId);
+        }
+
+        /// <summary>
+        /// The host hands the service's binder to a connection, which binds the service until it
+        /// is unbound.
+        /// </summary>
+        public void Connect(Intent intent, IServiceConnection connection)
+        {
+            lock (connections) connections.Add((this, connection));
+            connection.OnServiceConnected(intent.Component, OnBind(intent));
+        }
+
+        internal static void Unbind(IServiceConnection connection)
+        {
+            List<(Service Service, IServiceConnection Connection)> unbound;
+            lock (connections)
+            {
+                unbound = connections.FindAll(bound => bound.Connection == connection);
+                connections.RemoveAll(bound => bound.Connection == connection);
+            }
+            foreach (var bound in unbound) bound.Service.DestroyIfStopped();
+        }
+
+        /// <summary>
+        /// The service stops, on the main thread, once nothing binds it: OnDestroy runs.
+        /// </summary>
+        public void StopSelf()
+        {
+            stopRequested = true;
+            DestroyIfStopped();
+        }
+
+        private void DestroyIfStopped() => Looper.MainLooper.Enqueue(this, () =>
+        {
+            lock (connections) if (!stopRequested || IsDestroyed || connections.Exists(bound => bound.Service == this)) return;
+            IsDestroyed = true;
+            OnDestroy();
+        }, 0);
     }
 
     public enum StartCommandResult
@@ -585,7 +677,7 @@ namespace Android.App
         private Kind kind;
         private int requestCode;
 
-        public IntentSender IntentSender { get; } = new IntentSender();
+        public IntentSender IntentSender => new IntentSender { Intent = Intent };
         /// <summary>
         /// The intent it sends (host side).
         /// </summary>

@@ -100,6 +100,9 @@ namespace IxsaZo.Tests.Android
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
             Assert.True(AudioPlayer.IsIdle);
+            // The player's audio effect session (an equaliser's) is closed with it.
+            Assert.Contains(global::Android.App.Application.StartedIntents, intent => intent.Action == global::Android.Media.Audiofx.AudioEffect.ActionCloseAudioEffectControlSession
+                && intent.GetIntExtra(global::Android.Media.Audiofx.AudioEffect.ExtraAudioSession, 0) == Exo.AudioSessionId);
         }
 
         [Fact]
@@ -460,6 +463,27 @@ namespace IxsaZo.Tests.Android
             Assert.Empty(notifications.Posted);
         }
 
+        /// <summary>
+        /// The app swiped away from the recent apps: playback stops, and the service with it once
+        /// the player no longer binds it; the next tune-in starts the service anew.
+        /// </summary>
+        [Fact]
+        public async Task TheAppSwipedAwayStopsPlaybackAndItsServiceAndTheNextTuneInStartsItAnew()
+        {
+            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
+            await TuneIn(App.GetChannel("calm-piano"));
+            var stopped = PlaybackService;
+
+            Looper.MainLooper.Invoke(() => stopped.OnTaskRemoved(null));
+            RunHost();
+
+            Assert.True(stopped.IsDestroyed);
+            Assert.True(AudioPlayer.IsIdle);
+            await TuneIn(App.GetChannel("baroque"));
+            Assert.NotSame(stopped, PlaybackService);
+            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
+        }
+
         [Fact]
         public async Task LoggingOutStopsPlaybackAndWithoutASessionNothingPlays()
         {
@@ -534,6 +558,7 @@ namespace IxsaZo.Tests.Android
                 global::Android.Content.PM.PackageManager.InstalledActivities.Add(chat);
                 Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.share_container).PerformClick());
                 Assert.EndsWith("/sleep-well", global::Android.App.Application.StartedIntents.Last().GetStringExtra(Intent.ExtraText));
+                Assert.Equal("text/plain", global::Android.App.Application.StartedIntents.Last().Type);
 
                 // Unfollowing offers Undo, which follows it again.
                 Looper.MainLooper.Invoke(() => cell.PerformLongClick());

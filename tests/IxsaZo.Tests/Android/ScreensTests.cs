@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Widget;
+using Com.Google.Android.Exoplayer2;
 using IxsaZo.Android.Activities;
 using IxsaZo.Android.Fragments;
 using IxsaZo.Android.Support;
@@ -130,6 +131,35 @@ namespace IxsaZo.Tests.Android
             Edit();
 
             await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { second, first }));
+        }
+
+        /// <summary>
+        /// With a screen of the app resumed the app is active, so it keeps listening to the network
+        /// while the player is stopped.
+        /// </summary>
+        [Fact]
+        public async Task WhileTheMainScreenIsOnWiFiComingBackIsNoticedWithThePlayerStopped()
+        {
+            Start();
+            // The player stopped; the engine's part (the ExoPlayer stand-in plays nothing) is to
+            // report it idle, which it would not have to if no test had tuned in yet.
+            Looper.MainLooper.Invoke(() =>
+            {
+                service.App.AudioPlayer.Stop();
+                if (ExoPlayerFactory.Players.LastOrDefault()?.Listeners.SingleOrDefault() is PlayerDefaultEventListener engine) engine.OnPlayerStateChanged(false, Player.StateIdle);
+            });
+            await ServiceFixture.Eventually(() => service.App.ApplicationActive && service.App.AudioPlayer.IsIdle);
+            try
+            {
+                global::Android.Net.ConnectivityManager.SetActiveNetwork(null);
+                await ServiceFixture.Eventually(() => service.App.IsOffline);
+                global::Android.Net.ConnectivityManager.SetActiveNetwork(global::Android.Net.ConnectivityType.Wifi);
+                await ServiceFixture.Eventually(() => service.App.ActiveNetworkType == IxsaZoApplication.NetworkType.WiFi);
+            }
+            finally
+            {
+                global::Android.Net.ConnectivityManager.SetActiveNetwork(global::Android.Net.ConnectivityType.Ethernet);
+            }
         }
 
         [Theory]
@@ -478,6 +508,10 @@ namespace IxsaZo.Tests.Android
             }
         }
 
+        /// <summary>
+        /// The push switch is stored when the screen is left, and shows as it was left when the
+        /// settings open again.
+        /// </summary>
         [Fact]
         public async Task TheSettingsSwitchesStoreTheirSettings()
         {
@@ -488,24 +522,35 @@ namespace IxsaZo.Tests.Android
             var settings = main.ActiveFragment.View;
             var openPlayer = service.App.OpenPlayerOnTuneIn;
             var keepScreenOn = service.App.KeepScreenOn;
+            var push = service.Host.Application.PushEnabled;
 
             Looper.MainLooper.Invoke(() =>
             {
                 settings.FindViewById(Resource.Id.open_player_on_tune_in_switch).PerformClick();
                 settings.FindViewById(Resource.Id.autolock_switch).PerformClick();
+                settings.FindViewById(Resource.Id.push_notification).PerformClick();
             });
             try
             {
                 Assert.Equal(!openPlayer, service.App.OpenPlayerOnTuneIn);
                 Assert.Equal(!keepScreenOn, service.App.KeepScreenOn);
+
+                Back();
+                service.Host.Launch("https://www.station.example/account");
+                RunHost();
+                Assert.Equal(!push, main.ActiveFragment.View.FindViewById<CompoundButton>(Resource.Id.push_notification).Checked);
+                Assert.Equal(!push, UrbanAirship.UAirship.Shared().PushManager.UserNotificationsEnabled);
             }
             finally
             {
                 Looper.MainLooper.Invoke(() =>
                 {
+                    settings = main.ActiveFragment.View;
                     settings.FindViewById(Resource.Id.open_player_on_tune_in_switch).PerformClick();
                     settings.FindViewById(Resource.Id.autolock_switch).PerformClick();
+                    if (service.Host.Application.PushEnabled != push) settings.FindViewById(Resource.Id.push_notification).PerformClick();
                 });
+                Back();
             }
         }
 
@@ -548,7 +593,8 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
-        /// The contact form hands its message to the mail apps, with the member's address filled in.
+        /// The contact form hands its message to the mail apps, with the member's address filled in;
+        /// when the user comes back from the mail app, the form says that it was sent.
         /// </summary>
         [Fact]
         public async Task TheContactFormHandsTheMessageToTheMailApp()
@@ -575,6 +621,13 @@ namespace IxsaZo.Tests.Android
                 Assert.Equal(global::Android.Content.Intent.ActionSend, sent.Action);
                 Assert.Equal("com.example.mail.Compose", sent.Component.ClassName);
                 Assert.StartsWith("The rain channel skips.", sent.GetStringExtra(global::Android.Content.Intent.ExtraText));
+
+                RunHost();
+                global::Android.Support.V7.App.AlertDialog sentDialog = null;
+                await ServiceFixture.Eventually(() => (sentDialog = global::Android.App.Dialog.Shown.OfType<global::Android.Support.V7.App.AlertDialog>().SingleOrDefault(dialog => dialog.Title == main.GetString(Resource.String.contactus_success_titletext))) != null);
+                Looper.MainLooper.Invoke(() => sentDialog.GetButton((int)global::Android.App.DialogButtonType.Positive).PerformClick());
+                RunHost();
+                AssertShown(typeof(ChannelsNavigatorFragment));
             }
             finally
             {
