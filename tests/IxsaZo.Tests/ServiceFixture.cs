@@ -71,7 +71,7 @@ namespace IxsaZo.Tests
         /// </summary>
         public async Task SignIn(IxsaZoAPI.MemberSession session)
         {
-            var loaded = new TaskCompletionSource<bool>();
+            var loaded = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             void OnChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
             {
                 if (args.PropertyName == nameof(IxsaZoApplication.ExistingInAppProducts)) loaded.TrySetResult(true);
@@ -79,7 +79,8 @@ namespace IxsaZo.Tests
             App.PropertyChanged += OnChanged;
             try
             {
-                App.MemberSession = session;
+                // On the main thread, as the login screen sets it.
+                global::Android.OS.Looper.MainLooper.Invoke(() => App.MemberSession = session);
                 await loaded.Task.WaitAsync(TimeSpan.FromSeconds(20));
             }
             finally

@@ -40,7 +40,7 @@ namespace IxsaZo.Tests.Ads
         public Task DisposeAsync()
         {
             ads.Dispose();
-            App.MemberSession = null;
+            global::Android.OS.Looper.MainLooper.Invoke(() => App.MemberSession = null);
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
             return Task.CompletedTask;
         }

@@ -130,7 +130,7 @@ namespace IxsaZo.Tests.Android
             finally
             {
                 App.AudioPlayer.Stop();
-                App.MemberSession = null;
+                Looper.MainLooper.Invoke(() => App.MemberSession = null);
             }
         }
 

@@ -680,7 +680,7 @@ namespace IxsaZo.Tests.Android
         /// </summary>
         private void SignOut()
         {
-            App.MemberSession = null;
+            Looper.MainLooper.Invoke(() => App.MemberSession = null);
             RunHost();
         }
     }
