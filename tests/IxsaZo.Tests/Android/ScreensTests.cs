@@ -284,12 +284,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheFollowedShowsSortDialogReordersTheList()
         {
-            foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
-                await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
-            await Consented();
-            Start();
-            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
-            RunHost();
+            await OpenTwoFollowedShows();
             Assert.Equal(new[] { "Drift Sessions", "Piano Portraits" }, ShowNames());
 
             Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.action_sort)));
@@ -357,11 +352,9 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
-        /// A followed show deleted in the edit mode leaves the list and the follows, and the Undo
-        /// offered brings it back.
+        /// Follows two shows and opens the followed shows' page.
         /// </summary>
-        [Fact]
-        public async Task DeletingAFollowedShowOffersUndoWhichFollowsItAgain()
+        private async Task OpenTwoFollowedShows()
         {
             foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
                 await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
@@ -369,6 +362,16 @@ namespace IxsaZo.Tests.Android
             Start();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
             RunHost();
+        }
+
+        /// <summary>
+        /// A followed show deleted in the edit mode leaves the list and the follows, and the Undo
+        /// offered brings it back.
+        /// </summary>
+        [Fact]
+        public async Task DeletingAFollowedShowOffersUndoWhichFollowsItAgain()
+        {
+            await OpenTwoFollowedShows();
             Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.action_edit)));
             RunHost();
 
