@@ -348,7 +348,9 @@ namespace IxsaZo.Tests.Android
             Looper.MainLooper.Invoke(() => main.FindViewById<Spinner>(Resource.Id.spinner_nav).SetSelection(1));
             RunHost();
 
-            Assert.Equal(new[] { "Piano Portraits" }, Shows());
+            // The list is today's: near midnight the next airing of Piano Portraits is tomorrow's.
+            var pianoToday = service.App.UpcomingEvents.Any(e => e.Show.Name == "Piano Portraits" && e.StartAt.Value.ToLocalTime().Date == DateTime.Today);
+            Assert.Equal(pianoToday ? new[] { "Piano Portraits" } : new string[0], Shows());
         }
 
         /// <summary>
