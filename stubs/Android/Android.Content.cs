@@ -68,7 +68,7 @@ namespace Android.Content
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
 
         public virtual Permission CheckSelfPermission(string permission) => Permission.Granted;
-        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => new PlainSharedPreferences(name);
+        public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => PlainSharedPreferences.Named(name);
         public virtual Context CreatePackageContext(string packageName, PackageContextFlags flags) => this;
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray();
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs, int defStyleAttr, int defStyleRes) => new TypedArray();
@@ -317,19 +317,25 @@ namespace Android.Content
 
     /// <summary>
     /// Preferences kept in a file of their name under the app's folder (app-data/shared_prefs), for
-    /// as long as the app's files stay; the editor's changes are written by Commit.
+    /// as long as the app's files stay; one instance per name, as Android keeps it, read from the
+    /// file once; the editor's changes are written by Commit.
     /// </summary>
     internal sealed class PlainSharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
     {
-        private static readonly object files = new object();
+        private static readonly Dictionary<string, PlainSharedPreferences> named = new Dictionary<string, PlainSharedPreferences>();
         private readonly string path;
         private readonly Dictionary<string, string> values;
 
-        public PlainSharedPreferences(string name)
+        private PlainSharedPreferences(string name)
         {
             path = Path.Combine(AppContext.BaseDirectory, "app-data", "shared_prefs", name + ".json");
-            lock (files)
-                values = File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+            values = File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+        }
+
+        public static PlainSharedPreferences Named(string name)
+        {
+            lock (named)
+                return named.TryGetValue(name, out var preferences) ? preferences : named[name] = new PlainSharedPreferences(name);
         }
 
         public bool GetBoolean(string key, bool defValue) => values.TryGetValue(key, out var value) ? bool.Parse(value) : defValue;
@@ -339,7 +345,7 @@ namespace Android.Content
         public ISharedPreferencesEditor Remove(string key) { values.Remove(key); return this; }
         public bool Commit()
         {
-            lock (files)
+            lock (named)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(values));
