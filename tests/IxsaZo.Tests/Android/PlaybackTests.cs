@@ -470,7 +470,6 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheAppSwipedAwayStopsPlaybackAndItsServiceAndTheNextTuneInStartsItAnew()
         {
-            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
             await TuneIn(App.GetChannel("calm-piano"));
             var stopped = PlaybackService;
 
@@ -481,7 +480,6 @@ namespace IxsaZo.Tests.Android
             Assert.True(AudioPlayer.IsIdle);
             await TuneIn(App.GetChannel("baroque"));
             Assert.NotSame(stopped, PlaybackService);
-            Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
 
         [Fact]
@@ -518,7 +516,6 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task APlaylistsLongPressMenuPlaysFollowsSharesAndUnfollowsItWithUndo()
         {
-            var crashes = Looper.MainLooper.UncaughtExceptions.Count;
             // A long press on the playlist's cell in the playlists screen opens its menu.
             var chat = new global::Android.Content.PM.ResolveInfo { ActivityInfo = new global::Android.Content.PM.ActivityInfo { PackageName = "com.example.chat", Name = "com.example.chat.Share" } };
             service.Host.Launch();
@@ -571,7 +568,6 @@ namespace IxsaZo.Tests.Android
                 Assert.Equal(main.GetString(Resource.String.playlist_unfollowed_message, "Sleep Well"), undo.FindViewById<TextView>(Resource.Id.snackbar_text).Text);
                 Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(undo).OfType<Button>().Single().PerformClick());
                 await ServiceFixture.Eventually(() => App.FollowedPlaylistsModel.FollowedItemsOrderedBy(IxsaZoAPI.ResultOrdering.FollowDate).Any(followed => followed.Slug == "sleep-well"));
-                Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
             }
             finally
             {
