@@ -9,9 +9,10 @@
 // resumes, its options menu is built from Resources/menu. RunOnUiThread runs its action on the main
 // thread. Its content view is inflated from Resources/layout into its window, where FindViewById finds
 // views. Dialogs show and dismiss with their listeners; an alert dialog's builder keeps title,
-// message, items and buttons. A PendingIntent sent starts its activity or service or sends its
-// broadcast, as the app's own call would; the alarms set are recorded in AlarmManager.SetAlarms and
-// kept until the host fires them or the app cancels them; the host can tap a posted notification.
+// message, items and buttons. An equal live PendingIntent is given again; one sent starts its
+// activity or service or sends its broadcast, as the app's own call would; the alarms set are
+// recorded in AlarmManager.SetAlarms and kept until the host fires them or the app cancels them;
+// the host can tap a posted notification.
 // StartIntentSenderForResult starts the sender's intent for a result; a service that stops itself
 // runs OnDestroy once nothing binds it.
 using System;
@@ -673,6 +674,8 @@ namespace Android.App
     {
         private enum Kind { Activity, Service, Broadcast }
 
+        private static readonly List<PendingIntent> live = new List<PendingIntent>();
+
         private Context context;
         private Kind kind;
         private int requestCode;
@@ -684,9 +687,29 @@ namespace Android.App
         public Intent Intent { get; private set; }
         public int DescribeContents() => 0;
         public void WriteToParcel(Parcel dest, ParcelableWriteFlags flags) { }
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { context = context, kind = Kind.Activity, requestCode = requestCode, Intent = intent };
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { context = context, kind = Kind.Broadcast, requestCode = requestCode, Intent = intent };
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent { context = context, kind = Kind.Service, requestCode = requestCode, Intent = intent };
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get(new PendingIntent { context = context, kind = Kind.Activity, requestCode = requestCode, Intent = intent }, flags);
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get(new PendingIntent { context = context, kind = Kind.Broadcast, requestCode = requestCode, Intent = intent }, flags);
+        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get(new PendingIntent { context = context, kind = Kind.Service, requestCode = requestCode, Intent = intent }, flags);
+
+        /// <summary>
+        /// As on Android, the live pending intent equal to the one asked for is given: UpdateCurrent
+        /// replaces its extras, CancelCurrent cancels it and makes a new one.
+        /// </summary>
+        private static PendingIntent Get(PendingIntent asked, PendingIntentFlags flags)
+        {
+            lock (live)
+            {
+                var existing = live.Find(asked.Equals);
+                if (existing != null && !flags.HasFlag(PendingIntentFlags.CancelCurrent))
+                {
+                    if (flags.HasFlag(PendingIntentFlags.UpdateCurrent)) existing.Intent = asked.Intent;
+                    return existing;
+                }
+                live.Remove(existing);
+                live.Add(asked);
+                return asked;
+            }
+        }
 
         public void Send()
         {

@@ -135,6 +135,7 @@ namespace Android.Views
         Drawable Icon { get; }
         bool IsChecked { get; }
         bool IsVisible { get; }
+        Java.Lang.ICharSequence TitleFormatted { get; }
         bool CollapseActionView();
         bool ExpandActionView();
         IMenuItem SetChecked(bool @checked);
@@ -187,6 +188,7 @@ namespace Android.Views
         public PlainMenuItem(Context context, int id) { this.context = context; ItemId = id; }
         public int ItemId { get; }
         public string Title { get; private set; }
+        public Java.Lang.ICharSequence TitleFormatted => new Java.Lang.String(Title);
         public View ActionView { get; set; }
         public ActionProvider ActionProvider { get; set; }
         public Drawable Icon => null;

@@ -27,8 +27,7 @@ namespace IxsaZo.Api {
         /// alphabetical order of channel and name.
         /// </summary>
         public enum ResultOrdering {
-            FollowName,
-            Relevance,
+            Relevance = 1,
             RecentlyAdded,
             Oldest,
             FollowDate = 4,
@@ -36,6 +35,7 @@ namespace IxsaZo.Api {
             Alphabetically,
             CreatedAtDescending,
             NameAscending,
+            FollowName = NameAscending,
             NameDescending,
             ChannelDescending,
             ChannelAscending = Alphabetically

@@ -27,7 +27,12 @@ namespace IxsaZo.ViewModels
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public string UserName { get; set; }
+        /// <summary>
+        /// The signed-in member's first and last name, as the form's name field shows them.
+        /// </summary>
+        public string UserName => IxsaZoApplication.Instance.MemberSession?.Member is { FirstName: { } first, LastName: { } last }
+            ? first + " " + last
+            : null;
 
         public string UserEmail
         {

@@ -1263,11 +1263,13 @@ namespace IxsaZo.ViewModels
 					while (trackHistoryTaskQueue.Count > 0)
 					{
 						bool trackDequeued = false;
+						TaskCompletionSource<bool> entry;
 						lock (trackHistoryLock)
 						{
 							// currentTrackHistoryTask is assigned under the lock, so a new caller
 							// sees that the worker is busy.
 							trackDequeued = trackHistoryTaskQueue.TryDequeue(out currentTrackHistoryTask);
+							entry = currentTrackHistoryTask;
 						}
 
 						if (!trackDequeued)
@@ -1277,11 +1279,19 @@ namespace IxsaZo.ViewModels
 						}
 
 						logger.Info("Invoking AddTrackToTrackHistory");
-						await AddTrackToTrackHistory();
+						try
+						{
+							await AddTrackToTrackHistory();
+						}
+						catch (Exception e)
+						{
+							logger.ErrorException("AddTrackToTrackHistory failed.", e);
+						}
 						logger.Info("AddTrackToTrackHistory finished.");
-						// Completes only this entry's task. Callers that queued later wait for
-						// their own run, so they see a history that includes their track.
-						currentTrackHistoryTask.SetResult(true);
+						// Completes only this entry's task, also when the run threw. Callers that
+						// queued later wait for their own run, so they see a history that includes
+						// their track.
+						entry.SetResult(true);
 
 						lock (trackHistoryLock)
 						{

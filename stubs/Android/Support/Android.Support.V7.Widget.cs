@@ -90,7 +90,8 @@ namespace Android.Support.V7.Widget
         {
             if (layoutPending || !IsAttachedToWindow) return;
             layoutPending = true;
-            Post(MakeItems);
+            // Android lays the rows out at the next frame, about 16 ms later.
+            PostDelayed(MakeItems, 16);
         }
 
         internal override void DispatchAttachedToWindow()

@@ -69,7 +69,7 @@ namespace Com.Android.Vending.Billing
                 var answer = Answer(ResultOk);
                 var screen = new Intent(PurchaseAction).SetPackage("com.android.vending")
                     .PutExtra("packageName", packageName).PutExtra("productId", sku).PutExtra("type", type).PutExtra("developerPayload", developerPayload);
-                answer.PutParcelable("BUY_INTENT", PendingIntent.GetActivity(Application.Context, 0, screen, 0));
+                answer.PutParcelable("BUY_INTENT", PendingIntent.GetActivity(Application.Context, 0, screen, PendingIntentFlags.CancelCurrent));
                 return answer;
             }
         }

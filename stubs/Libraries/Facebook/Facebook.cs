@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK's Xamarin bindings (Xamarin.Facebook, Xamarin.Facebook.Login,
-// Xamarin.Facebook.AppEvents): nobody logs in; the callback manager and login manager hold nothing.
+// Xamarin.Facebook.AppEvents): nobody logs in. The login starts the SDK's own activity for a
+// result, which is outside the app, and its result reaches the registered callback.
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -17,9 +18,17 @@ namespace Xamarin.Facebook
     {
         public static ICallbackManager Create() => new PlainCallbackManager();
 
-        private sealed class PlainCallbackManager : Java.Lang.Object, ICallbackManager
+        internal sealed class PlainCallbackManager : Java.Lang.Object, ICallbackManager
         {
-            public bool OnActivityResult(int requestCode, int resultCode, Intent data) => false;
+            internal IFacebookCallback LoginCallback;
+
+            public bool OnActivityResult(int requestCode, int resultCode, Intent data)
+            {
+                if (requestCode != Login.LoginManager.LoginRequestCode || LoginCallback == null) return false;
+                if (resultCode == (int)Result.Canceled) LoginCallback.OnCancel();
+                else LoginCallback.OnError(new FacebookException());
+                return true;
+            }
         }
     }
 
@@ -50,10 +59,17 @@ namespace Xamarin.Facebook.Login
 
     public class LoginManager : Java.Lang.Object
     {
+        // The login activity's request code; the app hands every result but its Google sign-in's to
+        // the callback manager.
+        internal const int LoginRequestCode = 1000;
+
         public static LoginManager Instance { get; } = new LoginManager();
 
-        public void RegisterCallback(Xamarin.Facebook.ICallbackManager callbackManager, Xamarin.Facebook.IFacebookCallback callback) { }
-        public void LogInWithReadPermissions(Activity activity, ICollection<string> permissions) { }
+        public void RegisterCallback(Xamarin.Facebook.ICallbackManager callbackManager, Xamarin.Facebook.IFacebookCallback callback) =>
+            ((Xamarin.Facebook.CallbackManagerFactory.PlainCallbackManager)callbackManager).LoginCallback = callback;
+
+        public void LogInWithReadPermissions(Activity activity, ICollection<string> permissions) =>
+            activity.StartActivityForResult(new Intent().SetClassName(activity.PackageName, "com.facebook.FacebookActivity"), LoginRequestCode);
     }
 }
 

@@ -281,16 +281,18 @@ namespace IxsaZo.Tests.Android
         }
 
         [Fact]
-        public async Task AShowsReminderFiresAtItsTimeAndItsNotificationTappedOpensTheEventAndTunesIn()
+        public async Task TwoRemindersFireAtTheirTimeAndEachNotificationTappedOpensItsEventAndTunesIn()
         {
             await service.SignInNewMember();
             var crashes = Looper.MainLooper.UncaughtExceptions.Count;
             var detail = new ShowDetailViewModel(App, 2L);
             await ServiceFixture.Eventually(() => detail.Show != null);
             Assert.Equal(AsyncOperationStatus.Success, await detail.FollowShow());
-            // The show's next airing is moved to start in two minutes and a second: its reminder is due in a second.
-            var airing = App.UpcomingEvents.Where(e => e.Show.Id == 2).OrderBy(e => e.StartAt).First();
-            airing.StartAt = DateTimeOffset.Now.AddMinutes(2).AddSeconds(1);
+            // The show's next two airings are moved to start in two minutes and a second or two:
+            // their reminders are due at once.
+            var airings = App.UpcomingEvents.Where(e => e.Show.Id == 2).OrderBy(e => e.StartAt).Take(2).ToList();
+            airings[0].StartAt = DateTimeOffset.Now.AddMinutes(2).AddSeconds(1);
+            airings[1].StartAt = DateTimeOffset.Now.AddMinutes(2).AddSeconds(2);
             var notifications = (NotificationManager)service.Host.Application.GetSystemService(Context.NotificationService);
             try
             {
@@ -298,16 +300,19 @@ namespace IxsaZo.Tests.Android
                 await ServiceFixture.Eventually(() =>
                 {
                     service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
-                    return notifications.Posted.ContainsKey((int)airing.Id);
+                    return airings.All(airing => notifications.Posted.ContainsKey((int)airing.Id));
                 });
-                Assert.True(DateTimeOffset.Now >= airing.StartAt.Value.AddMinutes(-2));
+                Assert.True(DateTimeOffset.Now >= airings[1].StartAt.Value.AddMinutes(-2));
 
-                notifications.Tap((int)airing.Id);
-                Assert.False(notifications.Posted.ContainsKey((int)airing.Id));
-                service.Host.RunStartedIntents(Quiet);
-                var page = Assert.IsType<RadioShowEventDetailFragment>(service.Host.Top<MainActivity>().ActiveFragment);
-                Assert.Equal(airing.Id, page.Arguments.GetLong("RadioShowEventDetailFragment.EventId"));
-                await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Id == airing.Show.Channel.Id && App.AudioPlayer.IsBuffering);
+                foreach (var airing in new[] { airings[1], airings[0] })
+                {
+                    notifications.Tap((int)airing.Id);
+                    Assert.False(notifications.Posted.ContainsKey((int)airing.Id));
+                    service.Host.RunStartedIntents(Quiet);
+                    var page = Assert.IsType<RadioShowEventDetailFragment>(service.Host.Top<MainActivity>().ActiveFragment);
+                    Assert.Equal(airing.Id, page.Arguments.GetLong("RadioShowEventDetailFragment.EventId"));
+                    await ServiceFixture.Eventually(() => App.AudioPlayer.CurrentChannel?.Id == airing.Show.Channel.Id && App.AudioPlayer.IsBuffering);
+                }
             }
             finally
             {

@@ -386,6 +386,11 @@ namespace IxsaZo.Tests.Android
             Assert.Equal(channel.Name, barViews.Texts[Resource.Id.radioPlayingStripTitle]);
             Assert.Equal(ViewStates.Visible, barViews.Visibility[Resource.Id.radioPlayingStrip]);
             Assert.Equal(Resource.Drawable.icon_pause_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
+            // Every view of the tile's layout shows what the tile sets.
+            var tileViews = AppWidgetManager.Views[tile];
+            var tileLayout = ServiceFixture.Descendants(Looper.MainLooper.Invoke(() => LayoutInflater.From(AndroidApp).Inflate(tileViews.LayoutId, null))).ToList();
+            Assert.All(tileLayout.OfType<ImageView>(), image => Assert.True(tileViews.Images.ContainsKey(image.Id)));
+            Assert.All(tileLayout.OfType<TextView>(), text => Assert.True(tileViews.Texts.ContainsKey(text.Id)));
 
             // The tile's play/pause button sends its media key to the app's receiver.
             AppWidgetManager.Click(tile, Resource.Id.sharedPlayPauseButtonArea);
@@ -460,6 +465,18 @@ namespace IxsaZo.Tests.Android
             }
             while (posted != notifications.Posted.Values.Single());
             StartPlaybackService(PlaybackService.ActionExit);
+            Assert.Empty(notifications.Posted);
+
+            // An exit while playing leaves no notification once the player reports its stop.
+            StartPlaybackService(PlaybackService.ActionPlay);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
+            await ServiceFixture.Eventually(() => notifications.Posted.Count == 1);
+            StartPlaybackService(PlaybackService.ActionExit);
+            Assert.Empty(notifications.Posted);
+            AudioPlayer.Stop();
+            EngineReportsReady();
+            await Task.Delay(300);
             Assert.Empty(notifications.Posted);
         }
 

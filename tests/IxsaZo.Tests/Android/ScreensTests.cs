@@ -92,6 +92,7 @@ namespace IxsaZo.Tests.Android
             bool EditShows() => Looper.MainLooper.Invoke(() => main.OptionsMenu?.FindItem(Resource.Id.edit_favorites_menu_item)?.IsVisible == true);
             Assert.Equal(3, tabs.SelectedTabPosition);
             Assert.True(EditShows());
+            Assert.Equal(main.GetString(Resource.String.edit), main.OptionsMenu.FindItem(Resource.Id.edit_favorites_menu_item).TitleFormatted.ToString());
 
             foreach (var tab in new[] { 0, 1, 2 })
             {
@@ -598,12 +599,14 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
-        /// The contact form hands its message to the mail apps, with the member's address filled in;
-        /// when the user comes back from the mail app, the form says that it was sent.
+        /// The contact form hands its message to the mail apps, with the member's address filled in
+        /// and their name in the mail; when the user comes back from the mail app, the form says
+        /// that it was sent.
         /// </summary>
         [Fact]
         public async Task TheContactFormHandsTheMessageToTheMailApp()
         {
+            await service.SignIn(await service.App.Api.AuthenticateMemberSession(ServiceFixture.SeedEmail, ServiceFixture.SeedPassword, System.Threading.CancellationToken.None));
             await Consented();
             var mail = new global::Android.Content.PM.ResolveInfo { ActivityInfo = new global::Android.Content.PM.ActivityInfo { PackageName = "com.example.mail", Name = "com.example.mail.Compose" } };
             global::Android.Content.PM.PackageManager.InstalledActivities.Add(mail);
@@ -626,6 +629,7 @@ namespace IxsaZo.Tests.Android
                 Assert.Equal(global::Android.Content.Intent.ActionSend, sent.Action);
                 Assert.Equal("com.example.mail.Compose", sent.Component.ClassName);
                 Assert.StartsWith("The rain channel skips.", sent.GetStringExtra(global::Android.Content.Intent.ExtraText));
+                Assert.Contains("Name:Lee Stener, Email:" + ServiceFixture.SeedEmail, sent.GetStringExtra(global::Android.Content.Intent.ExtraText));
 
                 RunHost();
                 global::Android.Support.V7.App.AlertDialog sentDialog = null;
@@ -677,17 +681,17 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
-        /// The player's strip follows each of eight tune-ins in a row: the channel and its track.
+        /// The player's strip follows each of fourteen tune-ins in a row: the channel and its track.
         /// </summary>
         [Fact]
-        public async Task ThePlayersStripFollowsEachOfEightTuneIns()
+        public async Task ThePlayersStripFollowsEachOfFourteenTuneIns()
         {
             await Consented();
             Start();
             var keys = new[] { "calm-piano", "baroque", "ambient-drift", "nature-sounds", "late-jazz" };
             try
             {
-                for (var tuneIn = 0; tuneIn < 8; tuneIn++)
+                for (var tuneIn = 0; tuneIn < 14; tuneIn++)
                 {
                     var channel = service.App.GetChannel(keys[tuneIn % keys.Length]);
                     service.Host.Launch("https://www.station.example/play/" + channel.Key);

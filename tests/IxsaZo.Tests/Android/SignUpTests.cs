@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -23,11 +24,12 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
-        /// A Google sign-in, the terms accepted, that the user leaves with back comes back
-        /// cancelled: the screen is ready for another try, with no error.
+        /// A Google or Facebook sign-in, the terms accepted, that the user leaves with back comes
+        /// back cancelled: the sign-up and log-in screens are ready for another try, with no error,
+        /// and the e-mail log-in then signs in.
         /// </summary>
         [Fact]
-        public void SignUpOffersGoogleAndFacebookBesideEmailAndACancelledGoogleSignInLeavesItReady()
+        public async Task SignUpOffersGoogleAndFacebookBesideEmailAndCancelledSocialSignInsLeaveTheScreensReady()
         {
             var crashes = Looper.MainLooper.UncaughtExceptions.Count;
             var app = service.Host.Application;
@@ -39,23 +41,44 @@ namespace IxsaZo.Tests.Android
                 foreach (var button in new[] { Resource.Id.googleButton, Resource.Id.facebookButton, Resource.Id.signInWithEmailButton })
                     Assert.NotNull(signUp.FindViewById<Button>(button).Text);
 
-                Looper.MainLooper.Invoke(() =>
-                {
-                    signUp.FindViewById<CheckBox>(Resource.Id.signup_checkbox).PerformClick();
-                    signUp.FindViewById<Button>(Resource.Id.googleButton).PerformClick();
-                });
-                service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
-
-                Assert.Equal(ViewStates.Gone, signUp.FindViewById<ProgressBar>(Resource.Id.googleButtonProgressBar).Visibility);
+                Looper.MainLooper.Invoke(() => signUp.FindViewById<CheckBox>(Resource.Id.signup_checkbox).PerformClick());
+                TapAndComeBack(signUp, Resource.Id.googleButton, Resource.Id.googleButtonProgressBar);
+                TapAndComeBack(signUp, Resource.Id.facebookButton, Resource.Id.facebookButtonProgressBar);
                 Assert.Equal(ViewStates.Gone, signUp.FindViewById<TextView>(Resource.Id.ErrorMessageLabel).Visibility);
-                Assert.True(signUp.IsResumed);
             }
             finally
             {
                 Looper.MainLooper.Invoke(signUp.Finish);
                 service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
             }
+
+            app.StartActivity(new Intent(app, typeof(LoginActivity)));
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
+            var login = service.Host.Top<LoginActivity>();
+            TapAndComeBack(login, Resource.Id.facebookButton, Resource.Id.facebookButtonProgressBar);
+            Looper.MainLooper.Invoke(() =>
+            {
+                login.FindViewById<EditText>(Resource.Id.loginEmail).Text = ServiceFixture.SeedEmail;
+                login.FindViewById<EditText>(Resource.Id.loginPassword).Text = ServiceFixture.SeedPassword;
+                login.FindViewById<Button>(Resource.Id.login).PerformClick();
+            });
+            await ServiceFixture.Eventually(() => login.IsFinishing);
+            Assert.Equal(ServiceFixture.SeedEmail, service.App.MemberSession.Member.Email);
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
             Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
+        }
+
+        /// <summary>
+        /// Taps a social sign-in button; the user leaves its sign-in screen with back, and the
+        /// button is ready again.
+        /// </summary>
+        private void TapAndComeBack(global::Android.App.Activity screen, int button, int progressBar)
+        {
+            Looper.MainLooper.Invoke(() => screen.FindViewById<Button>(button).PerformClick());
+            service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
+            Assert.Equal(ViewStates.Gone, screen.FindViewById<ProgressBar>(progressBar).Visibility);
+            Assert.Equal(1f, screen.FindViewById<Button>(button).Alpha);
+            Assert.True(screen.IsResumed);
         }
     }
 }

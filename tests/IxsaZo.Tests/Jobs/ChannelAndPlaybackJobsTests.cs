@@ -83,7 +83,9 @@ namespace IxsaZo.Tests.Jobs
                 Assert.True(t.IsScheduled());
                 Assert.NotNull(t.GetTrackUri());
             });
-            Assert.All(tracks, t => Assert.Contains(t.Id, new long[] { 101, 102, 103, 114 }));
+            // Piano Portraits airs on Calm Piano from 15 minutes after the service starts, every two
+            // hours, and the routine looks a few tracks ahead: its episodes' tracks may come in.
+            Assert.All(tracks, t => Assert.Contains(t.Id, new long[] { 101, 102, 103, 114, 211, 212, 213, 214 }));
 
             // Ambient Drift airs a live show now: its tracks come from the event.
             var live = new RadioPlaybackRoutine(App, App.GetChannel("ambient-drift"));

@@ -7,6 +7,8 @@ using IxsaZo.Api;
 using IxsaZo.Playback;
 using IxsaZo.ViewModels;
 using Xunit;
+using Faceted = IxsaZo.Android.Fragments.PlaylistsFragment.FacetedPlaylistsFragment;
+using Followed = IxsaZo.Android.Fragments.PlaylistsFragment.FollowedPlaylistsFragment;
 
 namespace IxsaZo.Tests.Jobs
 {
@@ -60,14 +62,13 @@ namespace IxsaZo.Tests.Jobs
             await Task.Delay(1100); // history keeps whole seconds
             await App.Api.PostChannelTrackChangedEvent(channel.Id, 106, CancellationToken.None);
 
-            App.ListenHistoryManager.RefreshTrackHistory(channel);
-            await ServiceFixture.Eventually(() => App.ListenHistoryManager.GetChannelHistory(channel)?.Count == 2);
-            Assert.Equal(new long?[] { 104, 106 }, App.ListenHistoryManager.GetChannelHistory(channel).Select(t => t.TrackId));
-
-            // The channel's page lists them as recently played.
+            // With the history only on the service, the channel's page fetches it and lists it as
+            // recently played.
+            App.ListenHistoryManager.ClearChannelHistory();
             var main = Open($"https://www.station.example/channels/{channel.Id}");
             var recent = main.ActiveFragment.View.FindViewById<global::Android.Support.V7.Widget.RecyclerView>(Resource.Id.list_view_channel_detail_recently_played);
-            Assert.Equal(2, Looper.MainLooper.Invoke(() => recent.ChildCount));
+            await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => recent.ChildCount) == 2);
+            Assert.Equal(new long?[] { 104, 106 }, App.ListenHistoryManager.GetChannelHistory(channel).Select(t => t.TrackId));
             Close(main);
         }
 
@@ -131,15 +132,49 @@ namespace IxsaZo.Tests.Jobs
             await ServiceFixture.Eventually(() => followedTab.Playlists?.Count == 1);
             Assert.Equal("sleep-well", followedTab.Playlists.Single().Slug);
 
-            // The followed playlists' screen orders them by follow date, the choice its sort dialog checks.
+            popular.Follow(await App.Api.GetPlaylistDetail("sunday-brunch-jazz", CancellationToken.None));
+            await ServiceFixture.Eventually(() => followedTab.Playlists?.Count == 2);
+
+            // The followed playlists' screen orders them by follow date, the choice its sort dialog
+            // checks; its other choice orders them by name, and the first one back again. (The
+            // privacy notice, answered, does not come first.)
+            await App.Api.PutDataPreferences(new IxsaZoAPI.DataPreferences { PersonalizeAds = true });
+            await App.RefreshDataPreferencesAsync(CancellationToken.None);
             var main = Open("https://www.station.example/");
             Looper.MainLooper.Invoke(() => main.NavigateTo(IxsaZo.Android.Support.NavResourceHelper.KeyFollowedPlaylists));
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
-            Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.menu_playlists_sort)));
-            var choices = global::Android.App.Dialog.Shown.Last().FindViewById<global::Android.Widget.ListView>(Resource.Id.choicesList);
-            var picked = Looper.MainLooper.Invoke(() => Enumerable.Range(0, choices.ChildCount).Select(row => choices.GetChildAt(row).FindViewById<global::Android.Widget.RadioButton>(Resource.Id.radioButton)).Single(button => button.Checked));
-            Assert.Equal(main.GetString(Resource.String.DialogSort_FollowDate), picked.Text);
-            Looper.MainLooper.Invoke(() => global::Android.App.Dialog.Shown.Last().Cancel());
+            global::Android.Views.View Page<T>() => main.ActiveFragment.ChildFragmentManager.Fragments.OfType<T>().Cast<global::Android.Support.V4.App.Fragment>().First().View;
+            string[] Shown<T>() => Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(Page<T>())
+                .Where(view => view.Id == Resource.Id.channel_name_label).Select(label => ((global::Android.Widget.TextView)label).Text).ToArray());
+            global::Android.Widget.RadioButton[] SortChoices()
+            {
+                Looper.MainLooper.Invoke(() => main.OnMenuItemSelected(0, main.OptionsMenu.FindItem(Resource.Id.menu_playlists_sort)));
+                var choices = global::Android.App.Dialog.Shown.Last().FindViewById<global::Android.Widget.ListView>(Resource.Id.choicesList);
+                return Looper.MainLooper.Invoke(() => Enumerable.Range(0, choices.ChildCount).Select(row => choices.GetChildAt(row).FindViewById<global::Android.Widget.RadioButton>(Resource.Id.radioButton)).ToArray());
+            }
+            var sortChoices = SortChoices();
+            Assert.Equal(main.GetString(Resource.String.DialogSort_FollowDate), sortChoices.Single(button => button.Checked).Text);
+            Assert.Equal(new[] { "Sunday Brunch Jazz", "Sleep Well" }, Shown<Followed>());
+            Looper.MainLooper.Invoke(() => sortChoices[1].PerformClick());
+            await ServiceFixture.Eventually(() => Shown<Followed>().SequenceEqual(new[] { "Sleep Well", "Sunday Brunch Jazz" }));
+            sortChoices = SortChoices();
+            Assert.Equal(main.GetString(Resource.String.DialogSort_Name), sortChoices.Single(button => button.Checked).Text);
+            Looper.MainLooper.Invoke(() => sortChoices[0].PerformClick());
+            await ServiceFixture.Eventually(() => Shown<Followed>().SequenceEqual(new[] { "Sunday Brunch Jazz", "Sleep Well" }));
+
+            // On the playlists' screen, a tag picked in the filter and removed again, five times.
+            Looper.MainLooper.Invoke(() => main.NavigateTo(IxsaZo.Android.Support.NavResourceHelper.KeyPlaylists));
+            await ServiceFixture.Eventually(() => Shown<Faceted>().Length == 3);
+            for (var pick = 0; pick < 5; pick++)
+            {
+                Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(Page<Faceted>()).First(view => view.Id == Resource.Id.change_tag_button).PerformClick());
+                service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(10));
+                var tags = global::Android.App.Dialog.Shown.Last().FindViewById<global::Android.Views.ViewGroup>(Resource.Id.LinearLayout_TagFlowContainer);
+                Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(tags).OfType<global::Android.Widget.TextView>().First(tag => tag.Text == "Jazz").PerformClick());
+                await ServiceFixture.Eventually(() => Shown<Faceted>().SequenceEqual(new[] { "Sunday Brunch Jazz" }));
+                Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(Page<Faceted>()).First(view => view.Id == Resource.Id.remove_tag_button).PerformClick());
+                await ServiceFixture.Eventually(() => Shown<Faceted>().Length == 3);
+            }
             Close(main);
         }
 

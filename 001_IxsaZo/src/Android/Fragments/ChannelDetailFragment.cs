@@ -433,6 +433,9 @@ namespace IxsaZo.Android.Fragments
 						UpdateCurrentTrack();
 						UpdateShowOnAir();
 						break;
+					case nameof(viewModel.RecentlyPlayed):
+						UpdateRecentlyPlayed(recentExpanded);
+						break;
 				}
 			});
 		}

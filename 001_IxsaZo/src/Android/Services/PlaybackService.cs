@@ -612,6 +612,7 @@ namespace IxsaZo.Android.Services
 				case ActionExit:
 					if (notification != null)
 						notificationManager?.Cancel(NotificationId);
+					notification = null;
 					StopSelf();
 					break;
 				case ActionNotificationDismissed:

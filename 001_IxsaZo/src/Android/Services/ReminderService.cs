@@ -273,9 +273,9 @@ namespace IxsaZo.Android.Services
             launchIntent.PutExtra("eventId", (int)evt.Id);
 
             const PendingIntentFlags flags = PendingIntentFlags.OneShot;
-            // Every launch PendingIntent uses request code 0 with an action that does not change,
-            // so a new notification may reuse the same PendingIntent as an earlier one.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, launchIntent, flags);
+            // The event id is the request code, so each event's notification has its own
+            // PendingIntent and opens its own event.
+            var pendingIntent = PendingIntent.GetActivity(this, (int)evt.Id, launchIntent, flags);
 
             var message = Application.ApplicationContext.Resources.GetString(Resource.String.notification_now_playing, new Java.Lang.Object[] { (Java.Lang.Object)channel.Name });
 

@@ -98,12 +98,11 @@ namespace IxsaZo.Android.Widgets
     }
 
     /// <summary>
-    /// The small widget: the art of what plays, play and pause, and a tap that opens the app. It
-    /// uses the bar widget's layout.
+    /// The small widget: the art of what plays, play and pause, and a tap that opens the app.
     /// </summary>
     [BroadcastReceiver]
     [IntentFilter(new[] { "android.appwidget.action.APPWIDGET_UPDATE" })]
-    [MetaData("android.appwidget.provider", Resource = "@xml/bar_widget")]
+    [MetaData("android.appwidget.provider", Resource = "@xml/tile_widget")]
     public sealed class TileWidgetProvider : BaseWidgetProvider
     {
         protected override int ArtSize => AndroidApp.Resources.GetDimensionPixelSize(Resource.Dimension.bar_widget_artwork_size);
@@ -116,7 +115,7 @@ namespace IxsaZo.Android.Widgets
         {
             // Every tile shows the same, so one set of views (and one artwork download) serves them all.
             var widgetIds = WidgetManager.GetAppWidgetIds(new ComponentName(AndroidApp, Class));
-            var views = new RemoteViews(AndroidApp.PackageName, Resource.Layout.bar_widget);
+            var views = new RemoteViews(AndroidApp.PackageName, Resource.Layout.tile_widget);
             PopulateArtwork(context, views, widgetIds);
             views.SetImageViewResource(Resource.Id.sharedPlayPauseButton,
                 ViewModel.PlayerInIdleState ? Resource.Drawable.icon_play_remote : Resource.Drawable.icon_pause_remote);
