@@ -90,6 +90,15 @@ namespace IxsaZo.Tests
         }
 
         /// <summary>
+        /// The member answers the privacy notice, so that it does not come first on the main screen.
+        /// </summary>
+        public async Task Consented()
+        {
+            await App.Api.PutDataPreferences(new IxsaZoAPI.DataPreferences { PersonalizeAds = true });
+            await App.RefreshDataPreferencesAsync(CancellationToken.None);
+        }
+
+        /// <summary>
         /// Starts the program again, as its next start would: the host (examples/Start) starts the
         /// app anew on the files this one keeps (its settings saved first, as the app saves them),
         /// against the same service. Returns what it printed.

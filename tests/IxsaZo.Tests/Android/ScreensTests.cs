@@ -85,7 +85,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheHubsEditItemShowsOnTheFavouritesTabOnly()
         {
-            await Consented();
+            await service.Consented();
             service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
             Start();
             var tabs = main.FindViewById<global::Android.Support.Design.Widget.TabLayout>(Resource.Id.channel_list_filters);
@@ -112,7 +112,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task FavouritesReorderedByADragAreStoredOnTheService()
         {
-            await Consented();
+            await service.Consented();
             service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
             service.App.ToggleFavorite(service.App.GetChannel("baroque"));
             var first = service.App.GetChannel("calm-piano").Id;
@@ -261,7 +261,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheRatingNagAsksForARatingThenAReviewAndNoThanksEndsIt()
         {
-            await Consented();
+            await service.Consented();
             service.Host.Application.AppDaysUsed = Config.Instance.RatingNagUsageDays;
             Start();
 
@@ -307,7 +307,7 @@ namespace IxsaZo.Tests.Android
         [InlineData("nadia-brook", "Nadia Brook", "sunday-brunch-jazz")]
         public async Task ACuratorsPageShowsTheCuratorAndItsPlaylistsPlay(string slug, string name, string playlist)
         {
-            await Consented();
+            await service.Consented();
             Start();
             // The build hides the playlists, so no link opens the page; it is opened as its link would.
             Looper.MainLooper.Invoke(() => main.NavigateTo(new CuratorDetailFragment(slug)));
@@ -337,7 +337,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheSchedulesFilterKeepsTheEventsOfTheFavouriteChannels()
         {
-            await Consented();
+            await service.Consented();
             service.App.ToggleFavorite(service.App.GetChannel("calm-piano"));
             Start();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
@@ -361,7 +361,7 @@ namespace IxsaZo.Tests.Android
         {
             foreach (var slug in new[] { "drift-sessions", "piano-portraits" })
                 await service.App.FollowedShowsModel.Follow(await service.App.Api.GetShow(slug, service.App.MemberSession.Key, System.Threading.CancellationToken.None));
-            await Consented();
+            await service.Consented();
             Start();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyFollowedShows));
             RunHost();
@@ -433,7 +433,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task AChannelsTrackMenuShowsTheTrackOnAirAndLikesIt()
         {
-            await Consented();
+            await service.Consented();
             Start();
             service.Host.Launch("https://www.station.example/channels/4");
             RunHost();
@@ -456,7 +456,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task LoggingOutInTheSettingsLeavesOneTourAndNoMainScreen()
         {
-            await Consented();
+            await service.Consented();
             Start();
             var tours = service.Host.Activities.OfType<TourFragmentActivity>().Count();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeySettings));
@@ -479,7 +479,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheUpdatePromptOpensTheStorePage()
         {
-            await Consented();
+            await service.Consented();
             Start();
             Looper.MainLooper.Invoke(() => DialogManager.Instance.LaunchDialogNext(DialogManager.DialogType.RequiredUpdate));
             RunHost();
@@ -495,7 +495,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task ThePlayersHeartAddsAndRemovesTheChannelAsAFavouriteOnTheService()
         {
-            await Consented();
+            await service.Consented();
             Start();
             service.Host.Launch("https://www.station.example/play/calm-piano");
             RunHost();
@@ -521,7 +521,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task TheSettingsSwitchesStoreTheirSettings()
         {
-            await Consented();
+            await service.Consented();
             Start();
             service.Host.Launch("https://www.station.example/account");
             RunHost();
@@ -563,7 +563,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task ThePrivacySwitchesStoreTheConsentOnTheService()
         {
-            await Consented();
+            await service.Consented();
             Start();
             service.Host.Launch("https://www.station.example/privacy_settings");
             RunHost();
@@ -578,7 +578,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task ASearchTypedInTheToolbarListsItsResults()
         {
-            await Consented();
+            await service.Consented();
             Start();
             // Each search after the last one's screen is closed.
             foreach (var (query, found) in new[] { ("piano", "Calm Piano"), ("jazz", "Late Night Jazz"), ("baroque", "Baroque Mornings") })
@@ -607,7 +607,7 @@ namespace IxsaZo.Tests.Android
         public async Task TheContactFormHandsTheMessageToTheMailApp()
         {
             await service.SignIn(await service.App.Api.AuthenticateMemberSession(ServiceFixture.SeedEmail, ServiceFixture.SeedPassword, System.Threading.CancellationToken.None));
-            await Consented();
+            await service.Consented();
             var mail = new global::Android.Content.PM.ResolveInfo { ActivityInfo = new global::Android.Content.PM.ActivityInfo { PackageName = "com.example.mail", Name = "com.example.mail.Compose" } };
             global::Android.Content.PM.PackageManager.InstalledActivities.Add(mail);
             try
@@ -651,7 +651,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task AMidrollsDialogWithNoAdToShowGoesBackToTheMusic()
         {
-            await Consented();
+            await service.Consented();
             Start();
             service.Host.Launch("https://www.station.example/play/calm-piano");
             RunHost();
@@ -686,7 +686,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task ThePlayersStripFollowsEachOfFourteenTuneIns()
         {
-            await Consented();
+            await service.Consented();
             Start();
             var keys = new[] { "calm-piano", "baroque", "ambient-drift", "nature-sounds", "late-jazz" };
             try
@@ -725,7 +725,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task FollowingAShowFromOneScheduleRowChecksAllItsRowsAndASecondTapUnfollowsIt()
         {
-            await Consented();
+            await service.Consented();
             Start();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
             RunHost();
@@ -757,7 +757,7 @@ namespace IxsaZo.Tests.Android
         [Fact]
         public async Task AMemberWhoseSessionTheServiceEndedIsSentToTheTour()
         {
-            await Consented();
+            await service.Consented();
             Start();
             var session = service.App.MemberSession;
             await service.App.Api.DeleteMemberSession(session.Key, session.Member.ApiKey, System.Threading.CancellationToken.None);
@@ -774,12 +774,6 @@ namespace IxsaZo.Tests.Android
 
         private Task<long[]> Favourites() => service.App.Api.GetFavorites(service.App.MemberSession.Member.Id, service.App.MemberSession.Member.ApiKey, System.Threading.CancellationToken.None)
             .ContinueWith(favourites => favourites.Result.Select(favourite => favourite.ChannelId).ToArray());
-
-        private async Task Consented()
-        {
-            await service.App.Api.PutDataPreferences(new IxsaZo.Api.IxsaZoAPI.DataPreferences { PersonalizeAds = true });
-            await service.App.RefreshDataPreferencesAsync(System.Threading.CancellationToken.None);
-        }
 
         private string[] ShowNames() => Looper.MainLooper.Invoke(() =>
             Children(main.ActiveFragment.View.FindViewById<RecyclerView>(Resource.Id.followed_shows_list_view))

@@ -136,10 +136,8 @@ namespace IxsaZo.Tests.Jobs
             await ServiceFixture.Eventually(() => followedTab.Playlists?.Count == 2);
 
             // The followed playlists' screen orders them by follow date, the choice its sort dialog
-            // checks; its other choice orders them by name, and the first one back again. (The
-            // privacy notice, answered, does not come first.)
-            await App.Api.PutDataPreferences(new IxsaZoAPI.DataPreferences { PersonalizeAds = true });
-            await App.RefreshDataPreferencesAsync(CancellationToken.None);
+            // checks; its other choice orders them by name, and the first one back again.
+            await service.Consented();
             var main = Open("https://www.station.example/");
             Looper.MainLooper.Invoke(() => main.NavigateTo(IxsaZo.Android.Support.NavResourceHelper.KeyFollowedPlaylists));
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(300));
