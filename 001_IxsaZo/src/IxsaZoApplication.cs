@@ -447,6 +447,7 @@ namespace IxsaZo
             var member = MemberSession?.Member;
             if (member == null) return;
 
+            FavoritesUploadsBegun++;
             await favoritesUpload.WaitAsync();
             var favorites = (FavoriteChannels ?? new List<Channel>())
                 .Select((channel, index) => new Favorite { ChannelId = channel.Id, Position = index })
@@ -463,6 +464,20 @@ namespace IxsaZo
             {
                 favoritesUpload.Release();
             }
+        }
+
+        /// <summary>
+        /// How many uploads of the favourites have begun.
+        /// </summary>
+        public int FavoritesUploadsBegun { get; private set; }
+
+        /// <summary>
+        /// Completes once the uploads of the favourites begun so far have ended.
+        /// </summary>
+        public async Task FavoritesUploaded(CancellationToken token)
+        {
+            await favoritesUpload.WaitAsync(token);
+            favoritesUpload.Release();
         }
 
         /// <summary>

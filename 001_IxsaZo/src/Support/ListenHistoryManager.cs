@@ -157,9 +157,12 @@ namespace IxsaZo.Support
             finally
             {
                 // Clearing currentRequestChannel lets later calls for the same channel fetch
-                // again.
-                CancelApiRequest();
-                currentRequestChannel = null;
+                // again; a request for another channel started since is left running.
+                if (channel.Equals(currentRequestChannel))
+                {
+                    CancelApiRequest();
+                    currentRequestChannel = null;
+                }
             }
         }
 

@@ -106,8 +106,13 @@ namespace IxsaZo.ViewModels
 
             try
             {
+                // A pending upload goes first, and an upload begun meanwhile holds a newer list
+                // than the reply.
+                var uploads = app.FavoritesUploadsBegun;
+                await app.FavoritesUploaded(lifecycleCts.Token);
                 var favorites = await BackgroundableOperation.Perform(token =>
                     DefaultRetryPolicy.ExecuteAsync(() => app.Api.GetFavorites(member.Id, member.ApiKey, token)), lifecycleCts.Token);
+                if (uploads != app.FavoritesUploadsBegun) return;
                 var channels = favorites.OrderBy(favorite => favorite.Position)
                     .Select(favorite => app.GetChannel(favorite.ChannelId))
                     .Where(channel => channel != null)

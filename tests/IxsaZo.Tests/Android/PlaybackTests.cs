@@ -478,6 +478,18 @@ namespace IxsaZo.Tests.Android
             EngineReportsReady();
             await Task.Delay(300);
             Assert.Empty(notifications.Posted);
+
+            // Nor when the player reports its stop first, as on a device, while the service
+            // rebuilds its notification.
+            StartPlaybackService(PlaybackService.ActionPlay);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
+            EngineReportsReady();
+            await ServiceFixture.Eventually(() => notifications.Posted.Count == 1);
+            AudioPlayer.Stop();
+            EngineReportsReady();
+            StartPlaybackService(PlaybackService.ActionExit);
+            await Task.Delay(300);
+            Assert.Empty(notifications.Posted);
         }
 
         /// <summary>

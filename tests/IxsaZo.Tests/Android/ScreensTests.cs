@@ -123,15 +123,28 @@ namespace IxsaZo.Tests.Android
             Edit();
             RunHost();
 
-            var list = main.FindViewById<RecyclerView>(Resource.Id.manage_favorites_list);
-            Looper.MainLooper.Invoke(() =>
+            // Done comes after the time at which the list refreshes again; the refresh neither
+            // writes back the old order nor leaves it for the next edit.
+            await Task.Delay(TimeSpan.FromSeconds(10.5));
+            void DragFirstBelowSecond()
             {
-                list.GetChildAt(0).FindViewById(Resource.Id.dragHandleImageView).DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(0, 0, global::Android.Views.MotionEventActions.Down, 0, 0, global::Android.Views.MetaKeyStates.None));
-                list.DragTo(1);
-            });
-            Edit();
-
+                var list = main.FindViewById<RecyclerView>(Resource.Id.manage_favorites_list);
+                Looper.MainLooper.Invoke(() =>
+                {
+                    list.GetChildAt(0).FindViewById(Resource.Id.dragHandleImageView).DispatchTouchEvent(global::Android.Views.MotionEvent.Obtain(0, 0, global::Android.Views.MotionEventActions.Down, 0, 0, global::Android.Views.MetaKeyStates.None));
+                    list.DragTo(1);
+                });
+                Edit();
+            }
+            DragFirstBelowSecond();
             await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { second, first }));
+            await Task.Delay(500);
+            Assert.Equal(new[] { second, first }, service.App.FavoriteChannels.Select(channel => channel.Id));
+
+            Edit();
+            RunHost();
+            DragFirstBelowSecond();
+            await ServiceFixture.Eventually(() => Favourites().Result.SequenceEqual(new[] { first, second }));
         }
 
         /// <summary>

@@ -1025,7 +1025,12 @@ namespace IxsaZo.Android.Services
 				// and just haven't told the service to quit yet.
 				return;
 
-			notification = await CreateNotification(!forceForeground);
+			var shown = notification;
+			var created = await CreateNotification(!forceForeground);
+			// An exit during the await has cancelled the notification shown; it is not posted again.
+			if (shown != null && notification == null)
+				return;
+			notification = created;
 			if (ongoing)
 				notification.Flags |= NotificationFlags.OngoingEvent;
 
