@@ -4,7 +4,7 @@
 // its manager (created, its view made and put in its container, started, resumed), which follows the
 // activity's lifecycle, or the parent fragment's for a child manager; a fragment removed or replaced
 // goes down to detached, or only to its view's destruction when its transaction is on the back stack,
-// which PopBackStack undoes. A dialog fragment makes its dialog (OnCreateDialog), shows it when started
+// which PopBackStack undoes (consecutive pops together). A dialog fragment makes its dialog (OnCreateDialog), shows it when started
 // and is removed when it is dismissed. A fragment's StartActivityForResult goes through its activity,
 // which hands the result to the fragment's OnActivityResult. FragmentPagerAdapter adds the pager's
 // pages to its manager, the current one's options menu alone visible. A
@@ -50,6 +50,11 @@ namespace Android.Support.V4.App
         public FragmentManager FragmentManager { get; internal set; }
         public FragmentManager ChildFragmentManager => childFragmentManager ?? (childFragmentManager = new FragmentManager(null, this));
         internal FragmentManager ChildManagerIfAny => childFragmentManager;
+
+        /// <summary>
+        /// Names the instance as Android does: its class and its identity hash.
+        /// </summary>
+        public override string ToString() => $"{GetType().Name}{{{System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this):x}}}";
 
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => Resources.GetString(resId, formatArgs);
@@ -217,6 +222,8 @@ namespace Android.Support.V4.App
         private readonly List<Fragment> kept = new List<Fragment>();
         private readonly List<FragmentTransaction> backStack = new List<FragmentTransaction>();
         private readonly List<Action> pending = new List<Action>();
+        private readonly List<Fragment> poppedTogether = new List<Fragment>();
+        private readonly Action popBackStack;
         private int state;
         private bool destroyed;
 
@@ -225,6 +232,7 @@ namespace Android.Support.V4.App
             this.activity = activity;
             this.parent = parent;
             state = parent?.State ?? Fragment.Initializing;
+            popBackStack = () => PopBackStackNow();
         }
 
         private FragmentActivity Host => parent != null ? parent.Activity : activity;
@@ -238,7 +246,7 @@ namespace Android.Support.V4.App
         public virtual FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public virtual Fragment FindFragmentByTag(string tag) => added.LastOrDefault(f => f.FragmentTag == tag) ?? kept.LastOrDefault(f => f.FragmentTag == tag);
         public virtual Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.ContainerId == id) ?? kept.LastOrDefault(f => f.ContainerId == id);
-        public virtual void PopBackStack() => Enqueue(() => PopBackStackNow());
+        public virtual void PopBackStack() => Enqueue(popBackStack);
 
         public virtual bool PopBackStackImmediate()
         {
@@ -253,7 +261,9 @@ namespace Android.Support.V4.App
             {
                 var operation = pending[0];
                 pending.RemoveAt(0);
-                operation();
+                // Consecutive pops run together: only the last brings the fragments to their state.
+                if (operation == popBackStack) PopBackStackNow(pending.FirstOrDefault() != popBackStack);
+                else operation();
                 any = true;
             }
             return any;
@@ -311,17 +321,25 @@ namespace Android.Support.V4.App
             MoveToState(fragment, transaction.OnBackStack ? Fragment.Created : Fragment.Initializing);
         }
 
-        private bool PopBackStackNow()
+        private bool PopBackStackNow(bool moveToState = true)
         {
             if (backStack.Count == 0) return false;
             var transaction = backStack[backStack.Count - 1];
             backStack.RemoveAt(backStack.Count - 1);
-            foreach (var fragment in transaction.Added)
+            foreach (var fragment in transaction.Added) added.Remove(fragment);
+            foreach (var fragment in transaction.Removed)
             {
-                if (added.Remove(fragment)) MoveToState(fragment, Fragment.Initializing);
+                kept.Remove(fragment);
+                if (!added.Contains(fragment)) added.Add(fragment);
             }
-            foreach (var fragment in transaction.Removed) Add(fragment);
+            poppedTogether.AddRange(transaction.Added.Concat(transaction.Removed));
             InvalidateMenuIfShown(transaction);
+            if (!moveToState) return true;
+
+            // Those taken out go first, then the ones back on top come to the manager's state.
+            foreach (var fragment in poppedTogether.Distinct().OrderBy(added.Contains).ToList())
+                MoveToState(fragment, added.Contains(fragment) ? state : kept.Contains(fragment) ? Fragment.Created : Fragment.Initializing);
+            poppedTogether.Clear();
             return true;
         }
 

@@ -165,6 +165,14 @@ namespace IxsaZo.Tests.Android
                 page.View.FindViewById<TextView>(Resource.Id.show_name_text_view)?.Text == "Piano Portraits"
                 && ServiceFixture.Descendants(page.View).OfType<ListView>().Single().ChildCount > 1));
             Assert.Equal("Piano Portraits", page.Title);
+
+            // Another event's page opened over it, Back leaves this one active and shown.
+            Open($"https://www.station.example/events/{App.UpcomingEvents.First(e => e.Id != airing.Id).Id}");
+            Assert.NotSame(page, main.ActiveFragment);
+            Looper.MainLooper.Invoke(main.OnBackPressed);
+            service.Host.RunStartedIntents(Quiet);
+            Assert.Same(page, main.ActiveFragment);
+            Assert.Same(main.FindViewById(Resource.Id.root_content), page.View?.Parent);
         }
 
         [Theory]

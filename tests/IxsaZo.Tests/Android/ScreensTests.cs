@@ -341,6 +341,18 @@ namespace IxsaZo.Tests.Android
             {
                 Looper.MainLooper.Invoke(() => service.App.AudioPlayer.Stop());
             }
+
+            // After more curators' pages, a drawer screen: the pages passed through on the way
+            // back to the hub load nothing into a page without its view.
+            foreach (var other in new[] { "station-editors", "nadia-brook" })
+            {
+                Looper.MainLooper.Invoke(() => main.NavigateTo(new CuratorDetailFragment(other)));
+                RunHost();
+            }
+            Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
+            RunHost();
+            await Task.Delay(1000);
+            AssertShown(typeof(RadioShowsFragment));
         }
 
         /// <summary>
