@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's smaller Java namespaces: Java.Nio, Java.Security, Java.Text and
-// Javax.Net.Ssl. Plain bodies.
+// Javax.Net.Ssl. Plain bodies; SecureRandom draws from the system's cryptographic random source.
 using System;
 using Android.Runtime;
 
@@ -24,7 +24,7 @@ namespace Java.Security
 {
     public class SecureRandom : Java.Lang.Object
     {
-        public long NextLong() => 0;
+        public long NextLong() => System.BitConverter.ToInt64(System.Security.Cryptography.RandomNumberGenerator.GetBytes(8), 0);
     }
 }
 

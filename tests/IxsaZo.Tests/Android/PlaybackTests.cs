@@ -385,6 +385,9 @@ namespace IxsaZo.Tests.Android
             var barViews = AppWidgetManager.Views[bar];
             Assert.Equal(channel.Name, barViews.Texts[Resource.Id.radioPlayingStripTitle]);
             Assert.Equal(ViewStates.Visible, barViews.Visibility[Resource.Id.radioPlayingStrip]);
+            // The bar puts its art on the art view that it shows.
+            Assert.Equal(ViewStates.Visible, barViews.Visibility[Resource.Id.sharedArt]);
+            Assert.True(barViews.Images.ContainsKey(Resource.Id.sharedArt));
             Assert.Equal(Resource.Drawable.icon_pause_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
             // Every view of the tile's layout shows what the tile sets.
             var tileViews = AppWidgetManager.Views[tile];

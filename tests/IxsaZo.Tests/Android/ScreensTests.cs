@@ -167,6 +167,9 @@ namespace IxsaZo.Tests.Android
             {
                 global::Android.Net.ConnectivityManager.SetActiveNetwork(null);
                 await ServiceFixture.Eventually(() => service.App.IsOffline);
+                // The player's offline bar says so.
+                await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => ServiceFixture.Shown(main.FindViewById(Resource.Id.none_available_linear_layout))));
+                Assert.Equal(main.GetString(Resource.String.player__offline_warning), main.FindViewById<TextView>(Resource.Id.none_available_text_view).Text);
                 global::Android.Net.ConnectivityManager.SetActiveNetwork(global::Android.Net.ConnectivityType.Wifi);
                 await ServiceFixture.Eventually(() => service.App.ActiveNetworkType == IxsaZoApplication.NetworkType.WiFi);
             }
@@ -813,6 +816,10 @@ namespace IxsaZo.Tests.Android
             Assert.Same(main.FindViewById<ViewGroup>(Resource.Id.root_content), shown.View.Parent);
             // Online, neither the screen nor the player shows its no-internet layout.
             Assert.All(new[] { Resource.Id.noInternetLayout, Resource.Id.none_available_linear_layout, Resource.Id.overlay }, id => Assert.False(ServiceFixture.Shown(main.FindViewById(id))));
+            // No item of its options menu shows blank.
+            var menu = main.OptionsMenu;
+            Assert.All(Looper.MainLooper.Invoke(() => Enumerable.Range(0, menu.Size()).Select(menu.GetItem).Where(item => item.IsVisible).ToList()),
+                item => Assert.False(string.IsNullOrEmpty(item.TitleFormatted?.ToString()), $"item {item.ItemId} shows blank"));
         }
 
         private void Back()

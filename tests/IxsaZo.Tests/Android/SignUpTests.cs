@@ -39,7 +39,8 @@ namespace IxsaZo.Tests.Android
             try
             {
                 foreach (var button in new[] { Resource.Id.googleButton, Resource.Id.facebookButton, Resource.Id.signInWithEmailButton })
-                    Assert.NotNull(signUp.FindViewById<Button>(button).Text);
+                    Assert.True(ServiceFixture.Shown(signUp.FindViewById<Button>(button)) && signUp.FindViewById<Button>(button).Text != null);
+                NoSpinnerShown(signUp);
 
                 Looper.MainLooper.Invoke(() => signUp.FindViewById<CheckBox>(Resource.Id.signup_checkbox).PerformClick());
                 TapAndComeBack(signUp, Resource.Id.googleButton, Resource.Id.googleButtonProgressBar);
@@ -55,6 +56,8 @@ namespace IxsaZo.Tests.Android
             app.StartActivity(new Intent(app, typeof(LoginActivity)));
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
             var login = service.Host.Top<LoginActivity>();
+            NoSpinnerShown(login);
+            Assert.False(ServiceFixture.Shown(login.FindViewById(Resource.Id.signInWithEmailButton)));
             TapAndComeBack(login, Resource.Id.facebookButton, Resource.Id.facebookButtonProgressBar);
             Looper.MainLooper.Invoke(() =>
             {
@@ -67,6 +70,10 @@ namespace IxsaZo.Tests.Android
             service.Host.RunStartedIntents(TimeSpan.FromMilliseconds(200));
             Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
         }
+
+        private static void NoSpinnerShown(global::Android.App.Activity screen) =>
+            Assert.All(new[] { Resource.Id.googleButtonProgressBar, Resource.Id.facebookButtonProgressBar, Resource.Id.signInWithEmailProgressBar },
+                spinner => Assert.False(ServiceFixture.Shown(screen.FindViewById(spinner))));
 
         /// <summary>
         /// Taps a social sign-in button; the user leaves its sign-in screen with back, and the

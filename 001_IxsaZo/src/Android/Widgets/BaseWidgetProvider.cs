@@ -71,11 +71,14 @@ namespace IxsaZo.Android.Widgets
 
         /// <summary>
         /// The art of what plays, the track's or else the channel's or playlist's, scaled to
-        /// ArtSize; the generic art while there is none.
+        /// ArtSize; the generic art while there is none. It goes to both art views, as a layout
+        /// shows one or the other (the bar's sharedArt while something is tuned in), and a
+        /// layout without one of them ignores it.
         /// </summary>
         protected async void PopulateArtwork(Context context, RemoteViews views, int[] widgetIds)
         {
-            views.SetImageViewResource(Resource.Id.artwork, Resource.Drawable.art_generic);
+            var artViews = new[] { Resource.Id.artwork, Resource.Id.sharedArt };
+            foreach (var artView in artViews) views.SetImageViewResource(artView, Resource.Drawable.art_generic);
             var template = ViewModel.PlayingTrack?.DefaultImageUrlString
                            ?? ViewModel.CurrentChannel?.DefaultImageUrlString
                            ?? ViewModel.CurrentPlaylist?.DefaultImageUrlString;
@@ -84,7 +87,8 @@ namespace IxsaZo.Android.Widgets
             try
             {
                 var bytes = await App.Api.GetProportionallyScaledImage(template, ArtSize, CancellationToken.None);
-                views.SetImageViewBitmap(Resource.Id.artwork, BitmapUtil.MemorySafeBitmapDecode(bytes, ArtSize, ArtSize));
+                var art = BitmapUtil.MemorySafeBitmapDecode(bytes, ArtSize, ArtSize);
+                foreach (var artView in artViews) views.SetImageViewBitmap(artView, art);
                 foreach (var widgetId in widgetIds)
                 {
                     WidgetManager.UpdateAppWidget(widgetId, views);
