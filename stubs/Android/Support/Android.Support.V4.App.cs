@@ -4,12 +4,12 @@
 // its manager (created, its view made and put in its container, started, resumed), which follows the
 // activity's lifecycle, or the parent fragment's for a child manager; a fragment removed or replaced
 // goes down to detached, or only to its view's destruction when its transaction is on the back stack,
-// which PopBackStack undoes (consecutive pops together). A dialog fragment makes its dialog (OnCreateDialog), shows it when started
-// and is removed when it is dismissed. A fragment's StartActivityForResult goes through its activity,
-// which hands the result to the fragment's OnActivityResult. FragmentPagerAdapter adds the pager's
-// pages to its manager, the current one's options menu alone visible. A
-// NotificationCompat.Builder's notification keeps its title, text, content intent, large icon and
-// actions;
+// which PopBackStack undoes (consecutive pops together). A dialog fragment makes its dialog
+// (OnCreateDialog), shows it when started and is removed when it is dismissed. A fragment's
+// StartActivityForResult goes through its activity, which hands the result to the fragment's
+// OnActivityResult. FragmentPagerAdapter adds the pager's pages to its manager, the current one's
+// options menu alone visible. A NotificationCompat.Builder's notification keeps its title, text,
+// content intent, large icon and actions;
 // AlarmManagerCompat records its alarms in AlarmManager.SetAlarms; JobIntentService work is started as
 // its service, which handles it in OnStartCommand.
 using System;
