@@ -38,12 +38,6 @@ namespace Android.Support.V7.Widget
             RequestItems();
         }
         public Adapter GetAdapter() => adapter;
-        public virtual void SetLayoutManager(LayoutManager layout) { layoutManager = layout; RequestItems(); }
-        public LayoutManager GetLayoutManager() => layoutManager;
-        public virtual void AddItemDecoration(ItemDecoration decor) { }
-        public virtual void AddOnScrollListener(OnScrollListener listener) { }
-        public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
-        public int ComputeVerticalScrollRange() => 0;
 
         /// <summary>
         /// Made visible, it lays its items out again, as its adapter (a header set on it) may have
@@ -59,6 +53,12 @@ namespace Android.Support.V7.Widget
                 if (value == ViewStates.Visible && was != value) RequestItems();
             }
         }
+        public virtual void SetLayoutManager(LayoutManager layout) { layoutManager = layout; RequestItems(); }
+        public LayoutManager GetLayoutManager() => layoutManager;
+        public virtual void AddItemDecoration(ItemDecoration decor) { }
+        public virtual void AddOnScrollListener(OnScrollListener listener) { }
+        public int GetChildAdapterPosition(View child) => holders.FirstOrDefault(holder => holder.ItemView == child)?.Position ?? -1;
+        public int ComputeVerticalScrollRange() => 0;
 
         internal Helper.ItemTouchHelper TouchHelper;
 
