@@ -129,7 +129,7 @@ namespace IxsaZo.Support
             // Starting a request for a new channel cancels any earlier one, so only the latest
             // channel's result is merged.
             CancelApiRequest();
-            apiRequestCts = new CancellationTokenSource();
+            var requestCts = apiRequestCts = new CancellationTokenSource();
             
             try
             {
@@ -138,7 +138,7 @@ namespace IxsaZo.Support
                    return await IxsaZoAPI.DefaultRetryPolicy
                        .ExecuteAsync(() =>
                            app.Api.GetListeningHistoryForChannel(app.MemberSession.Key, channel.Id.ToString(), token));
-                }, apiRequestCts.Token);
+                }, requestCts.Token);
                 
                 // Merge and event run after the await; the history passed to listeners is a copy
                 // made by ListenHistoryArgs, so later edits to the cache do not change it.
@@ -157,8 +157,8 @@ namespace IxsaZo.Support
             finally
             {
                 // Clearing currentRequestChannel lets later calls for the same channel fetch
-                // again; a request for another channel started since is left running.
-                if (channel.Equals(currentRequestChannel))
+                // again; a request started since, of any channel, is left running.
+                if (channel.Equals(currentRequestChannel) && (apiRequestCts == null || apiRequestCts == requestCts))
                 {
                     CancelApiRequest();
                     currentRequestChannel = null;
