@@ -44,6 +44,9 @@ namespace IxsaZo.ViewModels
 		private readonly object trackHistoryLock = new object();
 		private ConcurrentQueue<TaskCompletionSource<bool>> trackHistoryTaskQueue = new ConcurrentQueue<TaskCompletionSource<bool>>();
 		private TaskCompletionSource<bool> currentTrackHistoryTask;
+		// The player's view models (the service's and each player screen's) share the channels'
+		// history, so their runs take turns.
+		private static readonly SemaphoreSlim trackHistoryRuns = new SemaphoreSlim(1, 1);
 
 		public event PropertyChangedEventHandler PropertyChanged;
 
@@ -1258,26 +1261,24 @@ namespace IxsaZo.ViewModels
 					return now.Task;
 				}
 
+				// Set before the worker starts, so a caller in between sees that it is busy.
+				currentTrackHistoryTask = now;
 				Task.Run(async () =>
 				{
-					while (trackHistoryTaskQueue.Count > 0)
+					while (true)
 					{
-						bool trackDequeued = false;
 						TaskCompletionSource<bool> entry;
 						lock (trackHistoryLock)
 						{
 							// currentTrackHistoryTask is assigned under the lock, so a new caller
-							// sees that the worker is busy.
-							trackDequeued = trackHistoryTaskQueue.TryDequeue(out currentTrackHistoryTask);
+							// sees that the worker is busy; it is cleared only here, with the queue
+							// found empty, as the worker leaves.
+							if (!trackHistoryTaskQueue.TryDequeue(out currentTrackHistoryTask))
+								break;
 							entry = currentTrackHistoryTask;
 						}
 
-						if (!trackDequeued)
-						{
-							currentTrackHistoryTask = null;
-							break;
-						}
-
+						await trackHistoryRuns.WaitAsync();
 						logger.Info("Invoking AddTrackToTrackHistory");
 						try
 						{
@@ -1288,15 +1289,11 @@ namespace IxsaZo.ViewModels
 							logger.ErrorException("AddTrackToTrackHistory failed.", e);
 						}
 						logger.Info("AddTrackToTrackHistory finished.");
+						trackHistoryRuns.Release();
 						// Completes only this entry's task, also when the run threw. Callers that
 						// queued later wait for their own run, so they see a history that includes
 						// their track.
 						entry.SetResult(true);
-
-						lock (trackHistoryLock)
-						{
-							currentTrackHistoryTask = null;
-						}
 					}
 				});
 			}
