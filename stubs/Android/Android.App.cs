@@ -1,7 +1,8 @@
 // Stand-in for Mono.Android's Android.App namespace (with Xamarin's manifest attributes), plain bodies.
 // StartActivity/StartService/SendBroadcast record their intent in Application.StartedIntents, and
 // BindService its intent and connection in Application.Bindings; NotificationManager keeps what is
-// posted (or shown by StartForeground) until it is cancelled, and a notification keeps its title,
+// posted (or shown by StartForeground) until it is cancelled and refuses a null notification with
+// Java's NullPointerException, as Android does; a notification keeps its title,
 // text, content intent, large icon and actions. An activity runs its lifecycle as Instrumentation calls
 // it (the host), its fragments follow and the callbacks registered with the Application hear each
 // step; Finish runs what is left of it (OnPause, OnStop, OnDestroy, which dismisses its dialogs)
@@ -780,7 +781,11 @@ namespace Android.App
         /// </summary>
         public IReadOnlyDictionary<int, Notification> Posted { get { lock (posted) return new Dictionary<int, Notification>(posted); } }
 
-        public void Notify(int id, Notification notification) { lock (posted) posted[id] = notification; }
+        public void Notify(int id, Notification notification)
+        {
+            if (notification == null) throw new Java.Lang.NullPointerException();
+            lock (posted) posted[id] = notification;
+        }
         public void Cancel(int id) { lock (posted) posted.Remove(id); }
         public void CreateNotificationChannel(NotificationChannel channel) { }
 

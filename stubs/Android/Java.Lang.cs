@@ -135,6 +135,10 @@ namespace Java.Lang
     {
     }
 
+    public class NullPointerException : RuntimeException
+    {
+    }
+
     public class ClassCastException : RuntimeException
     {
         public ClassCastException(string message) : base(message) { }

@@ -610,9 +610,14 @@ namespace IxsaZo.Android.Services
 					AudioPlayer.Next();
 					break;
 				case ActionExit:
-					if (notification != null)
-						notificationManager?.Cancel(NotificationId);
-					notification = null;
+					// A rebuild queued before the exit is dropped with the notification.
+					lock (notificationQueuingLock)
+					{
+						runNotificationUpdateAgain = false;
+						if (notification != null)
+							notificationManager?.Cancel(NotificationId);
+						notification = null;
+					}
 					StopSelf();
 					break;
 				case ActionNotificationDismissed:
@@ -1027,35 +1032,39 @@ namespace IxsaZo.Android.Services
 
 			var shown = notification;
 			var created = await CreateNotification(!forceForeground);
-			// An exit during the await has cancelled the notification shown; it is not posted again.
-			if (shown != null && notification == null)
-				return;
-			notification = created;
-			if (ongoing)
-				notification.Flags |= NotificationFlags.OngoingEvent;
-
-			var notificationDismissIntent = new Intent(ApplicationContext, GetType());
-			notificationDismissIntent.SetAction(ActionNotificationDismissed);
-			notification.DeleteIntent = PendingIntent.GetService(ApplicationContext, 2, notificationDismissIntent,
-				PendingIntentFlags.UpdateCurrent);
-
-			logger.Debug("UpdateNotificationAsync: After notification created. forceForeground: {0}, ongoing: {1}",
-				forceForeground,
-				ongoing);
-			if (forceForeground || ongoing)
+			// An exit cancels and clears the notification under this lock, so it never falls
+			// between this check and the post; after an exit during the await, nothing is posted.
+			lock (notificationQueuingLock)
 			{
-				logger.Debug("UpdateNotificationAsync calling StartForeground");
-				StartForeground(NotificationId, notification);
+				if (shown != null && notification == null)
+					return;
+				notification = created;
+				if (ongoing)
+					notification.Flags |= NotificationFlags.OngoingEvent;
+
+				var notificationDismissIntent = new Intent(ApplicationContext, GetType());
+				notificationDismissIntent.SetAction(ActionNotificationDismissed);
+				notification.DeleteIntent = PendingIntent.GetService(ApplicationContext, 2, notificationDismissIntent,
+					PendingIntentFlags.UpdateCurrent);
+
+				logger.Debug("UpdateNotificationAsync: After notification created. forceForeground: {0}, ongoing: {1}",
+					forceForeground,
+					ongoing);
+				if (forceForeground || ongoing)
+				{
+					logger.Debug("UpdateNotificationAsync calling StartForeground");
+					StartForeground(NotificationId, notification);
+				}
+
+				if (ongoing)
+					return;
+
+				// Below API 21 StopForeground(true) also removes the notification; the Notify call
+				// below then reposts it under the same id. From 21 on, the notification is kept and
+				// only detached from foreground.
+				StopForeground((int)Build.VERSION.SdkInt < 21);
+				notificationManager.Notify(NotificationId, notification);
 			}
-
-			if (ongoing)
-				return;
-
-			// Below API 21 StopForeground(true) also removes the notification; the Notify call
-			// below then reposts it under the same id. From 21 on, the notification is kept and
-			// only detached from foreground.
-			StopForeground((int)Build.VERSION.SdkInt < 21);
-			notificationManager.Notify(NotificationId, notification);
 		}
 
 		// Text is published first and art afterwards, so the session shows the new track without
