@@ -117,7 +117,7 @@ namespace IxsaZo.Tests.Android
             store.BuyProduct(new Activity(), store.AvailableSubscriptions[0]);
 
             await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.Failed);
-            await service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None);
+            await Looper.MainLooper.Invoke(() => service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None));
             Assert.False(service.App.MemberSession.Member.PremiumIsActive());
         }
 
@@ -137,7 +137,7 @@ namespace IxsaZo.Tests.Android
             await ServiceFixture.Eventually(() => store.State == InAppPurchaseManager.PurchaseState.ApiFailed);
             Assert.Single(BillingService.GetPurchases(3, null, "subs", null).GetStringArrayList("INAPP_PURCHASE_DATA_LIST"));
             Assert.True(SettingsStorage.ApplicationSettings.ContainsKey("InAppPurchaseManager.PendingPurchase"));
-            await service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None);
+            await Looper.MainLooper.Invoke(() => service.App.RefreshMemberSessionAsync(System.Threading.CancellationToken.None));
             Assert.False(service.App.MemberSession.Member.PremiumIsActive());
         }
 

@@ -85,7 +85,8 @@ namespace IxsaZo.Tests.Jobs
             await Assert.ThrowsAsync<IxsaZoAPI.InvalidIapReceiptException>(() => App.Api.PurchaseSubscription(
                 member, Config.Instance.ProductTypeKey, App.InAppPlan.Key, "receipt-no-store-issued", product.Sku, CancellationToken.None));
 
-            await App.RefreshMemberSessionAsync(CancellationToken.None);
+            // On the main thread, as the premium screen refreshes it.
+            await Looper.MainLooper.Invoke(() => App.RefreshMemberSessionAsync(CancellationToken.None));
             Assert.False(App.MemberSession.Member.PremiumIsActive());
         }
 
