@@ -1267,7 +1267,6 @@ namespace IxsaZo.ViewModels
 				{
 					while (true)
 					{
-						TaskCompletionSource<bool> entry;
 						lock (trackHistoryLock)
 						{
 							// currentTrackHistoryTask is assigned under the lock, so a new caller
@@ -1275,7 +1274,6 @@ namespace IxsaZo.ViewModels
 							// found empty, as the worker leaves.
 							if (!trackHistoryTaskQueue.TryDequeue(out currentTrackHistoryTask))
 								break;
-							entry = currentTrackHistoryTask;
 						}
 
 						await trackHistoryRuns.WaitAsync();
@@ -1293,7 +1291,7 @@ namespace IxsaZo.ViewModels
 						// Completes only this entry's task, also when the run threw. Callers that
 						// queued later wait for their own run, so they see a history that includes
 						// their track.
-						entry.SetResult(true);
+						currentTrackHistoryTask.SetResult(true);
 					}
 				});
 			}
