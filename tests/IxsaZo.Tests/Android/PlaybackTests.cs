@@ -388,7 +388,8 @@ namespace IxsaZo.Tests.Android
             // The bar puts its art on the art view that it shows.
             Assert.Equal(ViewStates.Visible, barViews.Visibility[Resource.Id.sharedArt]);
             Assert.True(barViews.Images.ContainsKey(Resource.Id.sharedArt));
-            Assert.Equal(Resource.Drawable.icon_pause_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
+            // A channel can't pause, so the tile shows stop.
+            Assert.Equal(Resource.Drawable.icon_stop_remote, AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton]);
             // Every view of the tile's layout shows what the tile sets.
             var tileViews = AppWidgetManager.Views[tile];
             var tileLayout = ServiceFixture.Descendants(Looper.MainLooper.Invoke(() => LayoutInflater.From(AndroidApp).Inflate(tileViews.LayoutId, null))).ToList();
@@ -400,8 +401,13 @@ namespace IxsaZo.Tests.Android
             RunHost();
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
+            await ServiceFixture.Eventually(() => { RunHost(); return Equals(AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton], Resource.Drawable.icon_play_remote); });
             AppWidgetManager.Click(tile, Resource.Id.sharedPlayPauseButtonArea);
             await Playing(channel);
+
+            // A playlist's track can pause, so the tile shows pause.
+            await AudioPlayer.PlayPlaylist(await App.Api.GetPlaylistDetail("deep-focus", CancellationToken.None));
+            await ServiceFixture.Eventually(() => { RunHost(); return Equals(AppWidgetManager.Views[tile].Images[Resource.Id.sharedPlayPauseButton], Resource.Drawable.icon_pause_remote); });
         }
 
         [Fact]

@@ -102,7 +102,7 @@ namespace IxsaZo.Android.Widgets
     }
 
     /// <summary>
-    /// The small widget: the art of what plays, play and pause, and a tap that opens the app.
+    /// The small widget: the art of what plays, play and pause or stop, and a tap that opens the app.
     /// </summary>
     [BroadcastReceiver]
     [IntentFilter(new[] { "android.appwidget.action.APPWIDGET_UPDATE" })]
@@ -121,8 +121,10 @@ namespace IxsaZo.Android.Widgets
             var widgetIds = WidgetManager.GetAppWidgetIds(new ComponentName(AndroidApp, Class));
             var views = new RemoteViews(AndroidApp.PackageName, Resource.Layout.tile_widget);
             PopulateArtwork(context, views, widgetIds);
+            // As on the bar widget: idle shows play; otherwise pause when pausing is possible, else stop.
             views.SetImageViewResource(Resource.Id.sharedPlayPauseButton,
-                ViewModel.PlayerInIdleState ? Resource.Drawable.icon_play_remote : Resource.Drawable.icon_pause_remote);
+                ViewModel.PlayerInIdleState ? Resource.Drawable.icon_play_remote :
+                ViewModel.CanPause          ? Resource.Drawable.icon_pause_remote : Resource.Drawable.icon_stop_remote);
             views.SetOnClickPendingIntent(Resource.Id.sharedPlayPauseButtonArea, BuildMediaKeyPendingIntent(Keycode.MediaPlayPause));
             views.SetOnClickPendingIntent(Resource.Id.artwork, BuildOpenAppPendingIntent());
             foreach (var widgetId in widgetIds)
