@@ -377,9 +377,11 @@ namespace IxsaZo.Tests.Android
             Looper.MainLooper.Invoke(() => main.FindViewById<Spinner>(Resource.Id.spinner_nav).SetSelection(1));
             RunHost();
 
-            // The list is today's: near midnight the next airing of Piano Portraits is tomorrow's.
-            var pianoToday = service.App.UpcomingEvents.Any(e => e.Show.Name == "Piano Portraits" && e.StartAt.Value.ToLocalTime().Date == DateTime.Today);
-            Assert.Equal(pianoToday ? new[] { "Piano Portraits" } : new string[0], Shows());
+            // The list is the pager's selected day, which moves to the first day with an event of
+            // the filter's channels: near midnight the next airing of Piano Portraits is tomorrow's.
+            var day = Looper.MainLooper.Invoke(() => main.ActiveFragment.View.FindViewById<DatePagerView>(Resource.Id.datepager).SelectedDate);
+            var pianoOnDay = service.App.UpcomingEvents.Any(e => e.Show.Name == "Piano Portraits" && e.StartAt >= day && e.StartAt < day.AddDays(1));
+            Assert.Equal(pianoOnDay ? new[] { "Piano Portraits" } : new string[0], Shows());
         }
 
         /// <summary>
@@ -757,7 +759,16 @@ namespace IxsaZo.Tests.Android
             Start();
             Looper.MainLooper.Invoke(() => main.NavigateTo(NavResourceHelper.KeyRadioShows));
             RunHost();
-            var show = service.App.UpcomingEvents.First(e => e.Show.Name == "Drift Sessions").Show;
+            var airings = service.App.UpcomingEvents.Where(e => e.Show.Name == "Drift Sessions").ToList();
+            var show = airings[0].Show;
+            // The day that holds most of its airings, as they are half an hour apart and may
+            // straddle midnight.
+            Looper.MainLooper.Invoke(() =>
+            {
+                var pager = main.ActiveFragment.View.FindViewById<DatePagerView>(Resource.Id.datepager);
+                pager.SelectedDate = pager.Dates.OrderByDescending(day => airings.Count(e => e.StartAt >= day && e.StartAt < day.AddDays(1))).First();
+            });
+            RunHost();
             SmallFollowButton[] Buttons() => Looper.MainLooper.Invoke(() => Children(main.ActiveFragment.View.FindViewById<ListView>(Resource.Id.upcomingShowsList))
                 .Where(row => row.FindViewById<TextView>(Resource.Id.showTitleLabel)?.Text == show.Name)
                 .Select(row => row.FindViewById<SmallFollowButton>(Resource.Id.followShowButton)).ToArray());
