@@ -186,7 +186,7 @@ namespace IxsaZo.Ads
 
     public int AudioAdLength(AdBlock.AdPosition adPosition)
     {
-      return audioRules?.Duration(adPosition)?.Seconds ?? 30;
+      return (int?)audioRules?.Duration(adPosition)?.TotalSeconds ?? 30;
     }
 
     public int AudioAdWidthInPixels(AdBlock.AdPosition adPosition)
