@@ -75,12 +75,14 @@ namespace IxsaZo.Ads.VAST
 
 		public void PlayingAd(string adId, DateTimeOffset currentTime)
 		{
-			lastSeenTime[adId] = currentTime;
+			lock (lastSeenTime)
+				lastSeenTime[adId] = currentTime;
 		}
 
 		private void Cleanup(object state)
 		{
             var currentTime = DateTimeOffset.UtcNow;
+		    lock (lastSeenTime)
 		    foreach (var adId in lastSeenTime
 		        .Where( keyValuePair => currentTime - keyValuePair.Value >= AdRepeatCap )
 		        .Select( keyValuePair => keyValuePair.Key )
@@ -106,6 +108,7 @@ namespace IxsaZo.Ads.VAST
 		private bool LastSeenContainsAd( XmlNode adNode, DateTimeOffset currentTime )
 		{
 		    var adId = adNode.GetId();
+		    lock( lastSeenTime )
 		    if( lastSeenTime.ContainsKey( adId ) )
 		    {
                 var lastSeenAdAt = lastSeenTime[adId];
