@@ -103,7 +103,7 @@ public class VastTests
         Assert.Null(GetImageUrlForCompanionNode(companions[2]));
         var page = GetHtmlForCompanionNode(companions[2]);
         Assert.StartsWith("<!DOCTYPE html>", page);
-        Assert.Contains("<body>\r\n\r\nhttps://i/frame2\r\n", page);
+        Assert.Contains("<body>\r\n\r\n<iframe src=\"https://i/frame2\"", page);
     }
 
     [Fact]

@@ -271,9 +271,9 @@ namespace IxsaZo.Ads.VAST
             if (iFrame != null)
             {
                 logger.Debug($"Using wrapped {CompanionIFrameResourceElementPath}.");
-                // The iframe markup is wrapped in a minimal HTML page so it can be rendered as a
-                // full document.
-                return $"<!DOCTYPE html>\r\n<html>\r\n<body>\r\n\r\n{iFrame}\r\n\r\n</body>\r\n</html>";
+                // The iframe resource URL is loaded by an iframe inside a minimal HTML page so it
+                // can be rendered as a full document.
+                return $"<!DOCTYPE html>\r\n<html>\r\n<body>\r\n\r\n<iframe src=\"{System.Net.WebUtility.HtmlEncode(iFrame.Trim())}\" frameborder=\"0\" scrolling=\"no\"></iframe>\r\n\r\n</body>\r\n</html>";
             }
 
             logger.Debug($"No HtmlResource or {CompanionIFrameResourceElementPath} for companion node, returning null.");
