@@ -311,6 +311,9 @@ namespace IxsaZo.Ads
       // The test instance has no app, so there is nothing to unsubscribe.
       if (app == null) return;
       app.PropertyChanged -= AppOnPropertyChanged;
+      audioPlayer.PropertyChanged -= AudioPlayerOnPropertyChanged;
+      audioPlayer.TrackChangeImminent -= AudioPlayerOnTrackChangeImminent;
+      audioPlayer.TrackEnd -= AudioPlayerOnTrackEnd;
     }
 
     private void AppOnPropertyChanged(object sender, PropertyChangedEventArgs args)

@@ -192,7 +192,7 @@ namespace IxsaZo.Ads
 		/// Reads the preroll and midroll rules from the app's ad blocks and re-reads them whenever
 		/// AdBlocks changes; a missing block disables that ad kind.
 		/// </summary>
-		private class AdRuleContainer : IAdRuleContainer
+		private class AdRuleContainer : IAdRuleContainer, IDisposable
 		{
 			private readonly IxsaZoApplication app;
 
@@ -221,6 +221,11 @@ namespace IxsaZo.Ads
 			public TimeSpan? MidrollMinimumAccountAge { get { return midrollAdBlock?.MinimumAccountAge; } }
 			public bool PrerollsEnabled { get { return prerollAdBlock != null; } }
 			public bool MidrollsEnabled { get { return midrollAdBlock != null; } }
+
+			public void Dispose ()
+			{
+				app.PropertyChanged -= AppOnPropertyChanged;
+			}
 
 			private void AppOnPropertyChanged (object sender, PropertyChangedEventArgs args)
 			{
@@ -326,6 +331,8 @@ namespace IxsaZo.Ads
 				return;
 
 			app.PropertyChanged -= AppOnPropertyChanged;
+			audioPlayer.PropertyChanged -= AudioPlayerOnPropertyChanged;
+			(adRuleContainer as IDisposable)?.Dispose ();
 		}
 
 		private void AppOnPropertyChanged (object sender, PropertyChangedEventArgs args)
