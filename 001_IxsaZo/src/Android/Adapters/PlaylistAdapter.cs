@@ -61,10 +61,9 @@ namespace IxsaZo.Android.Adapters
                 hasFilter = value;
                 if (hasFilter)
                 {
-                    // The filter bar is always the first entry in HeaderTypes, but the insert goes
-                    // to position 1 whenever ItemCount is above 1, which is not where
-                    // GetItemViewType places the bar.
-                    int position = ItemCount > 1 ? 1 : 0;
+                    // The filter bar is always the first entry in HeaderTypes, so the insert goes
+                    // to position 0, which is where GetItemViewType places the bar.
+                    int position = 0;
                     NotifyItemInserted(position);
                 }
                 else
