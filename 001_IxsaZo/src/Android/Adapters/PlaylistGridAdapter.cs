@@ -68,10 +68,8 @@ namespace IxsaZo.Android.Adapters
                 if (value == hasFilter) { return; }
                 hasFilter = value;
                 if (hasFilter) {
-                    // Inserts at 1 when rows already exist, otherwise at 0, although HeaderTypes
-                    // always lists the filter bar first; a later header change can leave positions
-                    // out of step until a full refresh.
-                    NotifyItemInserted(ItemCount > 1 ? 1 : 0);
+                    // The filter bar is always first in HeaderTypes, so insertion is at position 0.
+                    NotifyItemInserted(0);
                 } else {
                     // The filter bar is always first in HeaderTypes, so removal is at position 0.
                     NotifyItemRemoved(0);
