@@ -157,6 +157,14 @@ namespace IxsaZo.Android.Adapters
 
             var viewHolder = new ViewHolder(context.Activity.LayoutInflater.Inflate(cellLayout, null));
             viewHolder.DeleteAreaRelativeLayout.Click += OnDeleteClick;
+            // Attached once per holder, at creation, so a recycled holder reports each drag once.
+            viewHolder.DragHandle.Touch += (sender, args) =>
+            {
+                if (args.Event.Action == MotionEventActions.Down)
+                {
+                    ChannelDragStarted?.Invoke(this, new ViewDragEventArgs(viewHolder));
+                }
+            };
             return viewHolder;
         }
 
@@ -186,15 +194,6 @@ namespace IxsaZo.Android.Adapters
             // per holder, at creation, and must read the row's current position at click time.
             vh.DeleteAreaRelativeLayout.SetTag(Resource.Id.tag_index, position);
             vh.ChannelNameLabel.Text = channel.Name;
-            // A handler is added on every bind and never removed, so a recycled holder raises
-            // ChannelDragStarted once for each time it has been bound.
-            vh.DragHandle.Touch += (sender, args) =>
-            {
-                if (args.Event.Action == MotionEventActions.Down)
-                {
-                    ChannelDragStarted?.Invoke(this, new ViewDragEventArgs(vh));
-                }
-            };
 
             // With clicks disabled, listeners left from an earlier bind of a recycled holder stay
             // attached.
