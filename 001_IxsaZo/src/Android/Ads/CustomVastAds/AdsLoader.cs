@@ -82,10 +82,10 @@ namespace IxsaZo.Android.Ads.CustomVastAds
 			}
 			else if (!string.IsNullOrEmpty(adRequest.AdTagUrl))
 			{
-				// The default of 4 does not survive: TryParse sets numAds to 0 when the parameter
-				// is missing or not a number.
-				int numAds = 4;
-				int.TryParse(adRequest.GetExtraParameter(NumAdsInBlockKey), out numAds);
+				// The default of 4 is used when the parameter is missing or not a number.
+				int numAds;
+				if (!int.TryParse(adRequest.GetExtraParameter(NumAdsInBlockKey), out numAds))
+					numAds = 4;
 
 				dfpRequestManager.RequestAudioAd(adRequest.AdTagUrl, numAds);
 			}
