@@ -140,7 +140,7 @@ namespace IxsaZo.Android.Ads.CustomVastAds
 		/// Must run before Start. The model must not be null, because GetAdList is called on it to
 		/// fill the queue.
 		/// </summary>
-		public async void Init(VASTModel model, IAdDisplayContainer displayContainer, int adWidth, int adHeight, Context context)
+		public void Init(VASTModel model, IAdDisplayContainer displayContainer, int adWidth, int adHeight, Context context)
 		{
 			try
 			{
@@ -340,6 +340,7 @@ namespace IxsaZo.Android.Ads.CustomVastAds
 
 			// Starting an unprepared MediaPlayer is not allowed, so the start is left to
 			// AdPlayerOnPrepared.
+			playOnPrepared = false;
 			if (!nextAdPlayerPrepared)
 			{
 				logger.Debug("nextAdPlayer not prepared, set flag to 'play when prepared' instead of playing now.");
@@ -373,6 +374,11 @@ namespace IxsaZo.Android.Ads.CustomVastAds
 		{
 			(context as global::Android.App.Activity)?.RunOnUiThread(() =>
 			{
+				if (audioAdCompanionView == null)
+				{
+					return;
+				}
+
 				if (currentAd == null)
 				{
 					logger.Error($"{nameof(UpdateCompanionAdUIForCurrentAd)}: currentAd is null.");
@@ -435,6 +441,8 @@ namespace IxsaZo.Android.Ads.CustomVastAds
 			catch (Exception ex)
 			{
 				logger.ErrorException("Something went wrong setting ad data source.", ex);
+				PrepareNextAd();
+				return;
 			}
 
 			try
