@@ -64,6 +64,8 @@ public class VastTests
         Assert.Equal(new[] { "https://i/start1", "https://i/start2" }, GetTrackingEventUrlsFromAdNodeForEventName(inline, "START"));
         Assert.Equal(new[] { "https://i/complete" }, GetTrackingEventUrlsFromAdNodeForEventName(inline, "complete"));
         Assert.Empty(GetTrackingEventUrlsFromAdNodeForEventName(inline, "pause"));
+        var customClick = Xml(Inline.Replace("</ClickThrough>", "</ClickThrough><CustomClick>https://i/custom</CustomClick>"));
+        Assert.Equal(new[] { "https://i/custom" }, new IxsaZo.Android.Ads.CustomVastAds.VASTModel(customClick).GetLinearCustomClickUrls("i"));
     }
 
     [Fact]

@@ -53,8 +53,8 @@ namespace IxsaZo.Android.Ads.CustomVastAds
 		public IList<string> GetLinearCustomClickUrls(string adId)
 		{
 			return VASTProcessor.GetAdNodesForID(xmlDoc, adId).AsEnumerable()
-				.SelectMany(adNode => VASTProcessor.GetImpressionNodes(adNode).AsEnumerable()
-					.Select(impressionNode => impressionNode.ValueOrInnerText())).ToList();
+				.SelectMany(adNode => adNode.SelectNodes(".//Linear/VideoClicks/CustomClick").Cast<XmlNode>()
+					.Select(customClickNode => customClickNode.ValueOrInnerText())).ToList();
 		}
 
 		public string GetCompanionHtmlSnippet(string adId, int width, int height) =>
