@@ -93,7 +93,7 @@ namespace IxsaZo.Android.Ads
 				if (madeChoice) {
 					return;
 				}
-				choiceTaskCs.SetCanceled ();
+				choiceTaskCs?.SetCanceled ();
 			};
 			
 			dialog.Show ();
