@@ -225,7 +225,7 @@ namespace IxsaZo.Tests.Android
         }
 
         [Fact]
-        public async Task TheHeadsetHookStopsThroughTheReceiverButTogglesThroughTheMediaSession()
+        public async Task TheHeadsetHookTogglesThroughTheReceiverAsThroughTheMediaSession()
         {
             await TuneIn(App.GetChannel("calm-piano"));
             var session = new MusicIntentReceiver.MediaSessionCallback();
@@ -241,9 +241,7 @@ namespace IxsaZo.Tests.Android
             Assert.False(Exo.PlayWhenReady);
             EngineReportsReady();
             PressMediaKey(Keycode.Headsethook);
-            await Task.Delay(200); // room for a play that should not come
-            Assert.False(Exo.PlayWhenReady);
-            Assert.True(AudioPlayer.IsIdle);
+            await ServiceFixture.Eventually(() => Exo.PlayWhenReady);
         }
 
         [Fact]

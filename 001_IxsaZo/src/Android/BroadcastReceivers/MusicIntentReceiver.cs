@@ -90,11 +90,11 @@ namespace IxsaZo.Android.BroadcastReceivers
 
             switch (keyEvent.KeyCode)
             {
-                // Stop playback.
+                // Toggle play/pause.
                 case Keycode.Headsethook:
-                    // A headset hook stops playback here. The session callback below toggles
-                    // playback for the same key.
-                    helper.StopPlayback();
+                    // A headset hook toggles playback here, as the session callback below does
+                    // for the same key.
+                    TogglePlayback(context);
                     return;
 
                 // Toggle play/pause.
@@ -212,12 +212,17 @@ namespace IxsaZo.Android.BroadcastReceivers
             public override void OnPlayFromMediaId(string mediaId, Bundle extras)
             {
                 base.OnPlayFromMediaId(mediaId, extras);
-                // A missing key reads as 0, which is then cast to ChannelListContext.
-                var context = extras.GetInt("PlaybackService.MediaItemChannelListContextKey");
+                // A missing key or bundle reads as 0, which is then cast to ChannelListContext.
+                var context = extras?.GetInt("PlaybackService.MediaItemChannelListContextKey") ?? 0;
                 logger.Info($"OnPlayFromMediaId {mediaId}. Channel context {context}.");
-                // The media ID must be a decimal channel ID. Any other string makes long.Parse
-                // throw.
-                var channelId = long.Parse(mediaId);
+                // The media ID must be a decimal channel ID. Any other string is logged and
+                // ignored.
+                long channelId;
+                if (!long.TryParse(mediaId, out channelId))
+                {
+                    logger.Info($"OnPlayFromMediaId ignored media ID {mediaId}.");
+                    return;
+                }
 
                 helper.PlayChannelById(channelId, (AudioPlayer.ChannelListContext)context);
             }
