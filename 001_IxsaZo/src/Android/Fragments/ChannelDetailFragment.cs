@@ -418,9 +418,9 @@ namespace IxsaZo.Android.Fragments
 						UpdateSimilarChannels();
 						break;
 					case nameof(viewModel.UpcomingEvents):
-						// A new event list only redraws the existing rows when an adapter already
-						// exists (refresh true). The list is rebuilt only the first time.
-						UpdateUpcomingEvents(true, upcomingExpanded);
+						// A new event list rebuilds the adapter with the current expansion, so
+						// new or changed events are shown.
+						UpdateUpcomingEvents(false, upcomingExpanded);
 						break;
 					case nameof(viewModel.CurrentlyAiringOnChannels):
 						UpdateShowOnAir();
@@ -453,7 +453,8 @@ namespace IxsaZo.Android.Fragments
 						UpdateIsPlaying();
 						break;
 					case nameof(AudioPlayer.Track):
-						UpdateRecentlyPlayed(recentExpanded);
+						if (viewModel != null)
+							UpdateRecentlyPlayed(recentExpanded);
 						break;
 				}
 			});
