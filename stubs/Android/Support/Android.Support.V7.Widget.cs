@@ -68,7 +68,7 @@ namespace Android.Support.V7.Widget
         /// </summary>
         public void DragTo(int position) => TouchHelper?.DragTo(position);
 
-        internal ViewHolder HolderAt(int position) => holders.FirstOrDefault(holder => holder.Position == position);
+        public ViewHolder FindViewHolderForAdapterPosition(int position) => holders.FirstOrDefault(holder => holder.Position == position);
 
         /// <summary>
         /// The holders' positions after the item at from moved to to, as the adapter tells them.
@@ -276,7 +276,7 @@ namespace Android.Support.V7.Widget.Helper
             while (holder.Position != position)
             {
                 var from = holder.Position;
-                var target = recyclerView.HolderAt(from + Math.Sign(position - from));
+                var target = recyclerView.FindViewHolderForAdapterPosition(from + Math.Sign(position - from));
                 if (target == null || !callback.OnMove(recyclerView, holder, target) || holder.Position == from) break;
             }
             callback.ClearView(recyclerView, holder);

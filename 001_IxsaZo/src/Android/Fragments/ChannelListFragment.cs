@@ -91,13 +91,11 @@ namespace IxsaZo.Android.Fragments
 			((Application)Activity.Application).App.ToggleFavorite (longClickedChannel);
 
 			// Show / Hide Favorite Icon on Channel View
-			View childView = ChannelListView.GetChildAt (longCickedPosition);
-			if (childView == null) {
-				return false;
+			View childView = ChannelListView.FindViewHolderForAdapterPosition (longCickedPosition + (ChannelListAdapter.ShowPremium ? 1 : 0))?.ItemView;
+			if (childView != null) {
+				ImageView favoriteIcon = childView.FindViewById<ImageView> (Resource.Id.favoriteIcon);
+				favoriteIcon.Visibility = channelIsFavorite ? ViewStates.Gone : ViewStates.Visible;
 			}
-
-			ImageView favoriteIcon = childView.FindViewById<ImageView> (Resource.Id.favoriteIcon);
-			favoriteIcon.Visibility = channelIsFavorite ? ViewStates.Gone : ViewStates.Visible;
 
 			string statusMessage = Resources.GetString (channelIsFavorite ? Resource.String.contextMenuOptionStatusMessageFavoriteRemove : Resource.String.contextMenuOptionStatusMessageFavoriteAdd, longClickedChannel.Name);
 
@@ -237,7 +235,7 @@ namespace IxsaZo.Android.Fragments
 
 					// Columns come from the minimum tile size, then tiles are widened to fill the
 					// width. Example: width 1080, minimum 300 gives 3 columns of 360 each.
-					int desiredChannelsInARow = ChannelListView.MeasuredWidth / minChannelSize;
+					int desiredChannelsInARow = Math.Max (1, ChannelListView.MeasuredWidth / minChannelSize);
 					int actualChannelSize = ChannelListView.MeasuredWidth / desiredChannelsInARow;
 					// Padding is 8% of a tile on each side. Continuing the example: 360 * 0.08 =
 					// 28.8, image 360 - 57.6 = 302.4, then minus 57.6 / 3 = 283.2, capped at the
