@@ -173,7 +173,7 @@ namespace IxsaZo.Android.Fragments
                         Title = StyleFilter.Name;
                     }
                 }
-                else
+                else if (ViewModel.ChannelFilters != null)
                 {
                     // Channels in the playlist no longer exist. so pop this fragment;
                     FragmentManager.PopBackStack();
@@ -658,9 +658,8 @@ namespace IxsaZo.Android.Fragments
 
             // Column count is the widest whole number of minimum-size cells that fit, capped by
             // channels_max_grid_spans. Example: width 1080px, minimum cell 300px, cap 4 gives 3
-            // spans. A width narrower than one cell gives 0 spans, and the division on the next
-            // line then throws.
-            var spanCount = Math.Min(width / minimumCellWidth, maxSpans);
+            // spans. A width narrower than one cell still gets 1 span.
+            var spanCount = Math.Max(1, Math.Min(width / minimumCellWidth, maxSpans));
             // Each tile gets its share of the width minus padding on both sides. With 1080px, 3
             // spans and 1px padding, that is 360 - 2 = 358px before the divider is taken off.
             var imageSize = width/spanCount - cellPaddingPx*2f;
