@@ -123,10 +123,9 @@ namespace IxsaZo.Android.Fragments
             var member = App?.MemberSession?.Member;
             if (member != null)
             {
-                userEmailText.Text = member.Email;
-                // Throws if the member has an Email of null, because Length is read without a
-                // check.
-                if (member.Email.Length > 0)
+                userEmailText.Text = member.Email ?? string.Empty;
+                // The indicator is shown only when the member has a non-empty Email.
+                if (!string.IsNullOrEmpty(member.Email))
                     emailIndicator.Visibility = ViewStates.Visible;
 
                 if (member.FirstName != null && member.LastName != null)
