@@ -158,8 +158,8 @@ namespace IxsaZo.Android.Fragments
 
             adapter.ItemClick -= AdapterOnItemClick;
             adapter.PlayPauseClick -= AdapterOnPlayPauseClick;
-            // Cleared so a later UI callback cannot act on the old adapter; ApplyCuratorDetails
-            // and ApplyPlaylists still dereference it if they arrive after this.
+            // Cleared so a later UI callback cannot act on the old adapter; the callbacks return
+            // when they find it cleared.
             adapter = null;
 
             viewModel.PropertyChanged -= OnViewModelPropertyChanged;
@@ -183,6 +183,11 @@ namespace IxsaZo.Android.Fragments
         {
             Activity?.RunOnUiThread(() =>
             {
+                if (adapter == null)
+                {
+                    return;
+                }
+
                 Title = viewModel.Name;
 
                 loadingProgressBar.Visibility = ViewStates.Gone;
@@ -198,11 +203,11 @@ namespace IxsaZo.Android.Fragments
                 // An unknown staff flag hides the badge.
                 staffIndicatorView.Visibility = (viewModel.IsStaff ?? false) ? ViewStates.Visible : ViewStates.Gone;
                 var playlistCount = viewModel.PlaylistCount;
-                // The count is boxed into a Java object for NumberFormat; an unknown count passes
-                // null.
-                playlistCountLabel.Text = NumberFormat.Instance.Format(playlistCount.HasValue ? (Java.Lang.Object)playlistCount.Value : null);
+                // The count is boxed into a Java object for NumberFormat; an unknown count leaves
+                // the label empty.
+                playlistCountLabel.Text = playlistCount.HasValue ? NumberFormat.Instance.Format((Java.Lang.Object)playlistCount.Value) : string.Empty;
                 var playCount = viewModel.PlayCount;
-                playCountLabel.Text = NumberFormat.Instance.Format(playCount.HasValue ? (Java.Lang.Object)playCount.Value : null);
+                playCountLabel.Text = playCount.HasValue ? NumberFormat.Instance.Format((Java.Lang.Object)playCount.Value) : string.Empty;
                 descriptionLabel.Text = viewModel.Bio;
 
                 ShareHelper.BuildShareIntents(BuildShareObject, Activity, "curator");
@@ -213,6 +218,11 @@ namespace IxsaZo.Android.Fragments
         {
             Activity?.RunOnUiThread(() =>
             {
+                if (adapter == null)
+                {
+                    return;
+                }
+
                 adapter.Items = viewModel.Playlists;
             });
         }
