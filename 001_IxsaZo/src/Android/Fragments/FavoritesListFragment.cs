@@ -221,9 +221,11 @@ namespace IxsaZo.Android.Fragments
 
             // Compares the rows currently shown with the new list, so the diff must be computed
             // before Items is replaced.
-            var diffResult = DiffUtil.CalculateDiff(new ChannelListDiffCallback(newList, ChannelsList));
+            var latestList = ViewModel.FavoriteChannels == null ?
+                new List<Channel>() : new List<Channel>(ViewModel.FavoriteChannels);
+            var diffResult = DiffUtil.CalculateDiff(new ChannelListDiffCallback(newList, latestList));
 
-            favoritesSortableListAdapter.Items = ChannelsList;
+            favoritesSortableListAdapter.Items = latestList;
 
             diffResult.DispatchUpdatesTo(favoritesSortableListAdapter);
         }
