@@ -343,8 +343,8 @@ namespace IxsaZo.Android.Fragments
             // empty list still goes through.
             skipNextListUpdate = true;
             // The row leaves the adapter's list before the server call, but the removal is only
-            // announced to the RecyclerView on success. On failure the flag is cleared and the
-            // list stays short until the next full update.
+            // announced to the RecyclerView on success. On failure the row is put back at its
+            // index and the flag is cleared.
             adapter.Shows.RemoveAt(args.Position);
             var result = await viewModel.UnfollowShow(args.Show);
 
@@ -387,6 +387,7 @@ namespace IxsaZo.Android.Fragments
             }
             else
             {
+                adapter.Shows.Insert(args.Position, args.Show);
                 skipNextListUpdate = false;
             }
         }
