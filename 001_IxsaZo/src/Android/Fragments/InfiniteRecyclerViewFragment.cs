@@ -120,7 +120,7 @@ namespace IxsaZo.Android.Fragments
             // A missing adapter counts as 0 items.
             var itemCount = ListView?.GetAdapter()?.ItemCount;
             
-            if ((itemCount ?? 0) == 0)
+            if ((itemCount ?? 0) != 0)
             {
                 CachePosition();
             }
