@@ -1670,14 +1670,15 @@ namespace IxsaZo.Android.Fragments
                 // entries, clipped to what the new list still holds. For example, with
                 // CurrentIndex 4 and 10 new tiles, the range is 3..5. With 5 tiles, the count is
                 // Math.Min(3, 5 - 3) = 2.
-                int findInclusiveIndexEnd = Math.Min(VisibleTiles, displayTiles.Count - (findInclusiveIndexStart));
-                // The match index is relative to the start of the range, not to the full tile
-                // list. It is -1 when the current track has left that window. Either value is
-                // passed on to SetCurrentIndex unchanged.
-                int findIndex = displayTiles.GetRange(findInclusiveIndexStart, findInclusiveIndexEnd)
+                int findInclusiveIndexEnd = Math.Max(0, Math.Min(VisibleTiles, displayTiles.Count - (findInclusiveIndexStart)));
+                // The match index is relative to the start of the range, so the range start is
+                // added back. It is -1 when the current track has left that window, and the
+                // current index is then kept within the new list.
+                int findIndex = findInclusiveIndexEnd == 0 ? -1 : displayTiles.GetRange(findInclusiveIndexStart, findInclusiveIndexEnd)
                     .FindIndex(item =>  item.Track.Id == artworkStackView.CurrentTile?.Track.Id);
+                int keptIndex = Math.Min(artworkStackView.CurrentIndex, displayTiles.Count - 1);
                 artworkStackView.SetTiles(displayTiles);
-                artworkStackView.SetCurrentIndex(findIndex, false);
+                artworkStackView.SetCurrentIndex(findIndex >= 0 ? findInclusiveIndexStart + findIndex : keptIndex, false);
             }
             else
             {
