@@ -1018,12 +1018,12 @@ namespace IxsaZo.Android.Fragments
                         // attached.
                         Activity?.RunOnUiThread(() =>
                         {
-                            if (viewModel == null)
+                            if (viewModel == null || adapter == null)
                             {
                                 return;
                             }
 
-                            // adapter is not null-checked here, unlike the AvailableTags case
+                            // adapter is null-checked above, like the AvailableTags case
                             // below.
                             adapter.Items = viewModel.Playlists;
                             UpdateHeaderView();
@@ -1207,7 +1207,7 @@ namespace IxsaZo.Android.Fragments
                 if (!Arguments.ContainsKey(OrderingKey))
                 {
                     // Made this int instead of resultOrder so that it can be cast to a Bundle directly
-                    Arguments.PutInt(OrderingKey, 4);
+                    Arguments.PutInt(OrderingKey, (int)initialOrdering);
                 }
             }
 
@@ -1470,6 +1470,11 @@ namespace IxsaZo.Android.Fragments
                 // other threads.
                 uiThreadHandler?.Post(() =>
                 {
+                    if (viewModel == null)
+                    {
+                        return;
+                    }
+
                     var isListAvailable = viewModel.IsListAvailable;
                     if (isListAvailable)
                     {
