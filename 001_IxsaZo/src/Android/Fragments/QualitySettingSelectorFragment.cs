@@ -117,7 +117,7 @@ namespace IxsaZo.Android.Fragments
             base.OnDestroyView();
             // Writes the current spinner choice back into Arguments so a recreated view reopens on
             // the same network type rather than the one passed to the constructor.
-            Arguments.PutInt(NetworkTypeKey, (int) networkType);
+            Arguments?.PutInt(NetworkTypeKey, (int) networkType);
             MainActivity.RemoveFromToolbar(spinner);
 
             closeCts?.Cancel();
@@ -174,6 +174,11 @@ namespace IxsaZo.Android.Fragments
             {
                 LogFlurryEvent(networkType);
                 ShowQualitySettingOptions();
+            }
+            else
+            {
+                progressLayout.Visibility = ViewStates.Visible;
+                qualitySettingsListView.Visibility = ViewStates.Gone;
             }
         }
 
@@ -289,7 +294,7 @@ namespace IxsaZo.Android.Fragments
                     var icon = rowView.FindViewById<ImageView>(Resource.Id.iconImageView);
                     // Selection is matched by Id, not by reference, since the selected setting and
                     // the list entries may be distinct objects.
-                    bool isSelected = option.Id == selectedQualitySetting.Id;
+                    bool isSelected = option.Id == selectedQualitySetting?.Id;
 
                     radioButton.Checked = isSelected;
                     radioButton.Text = option.Description;
