@@ -225,7 +225,7 @@ namespace IxsaZo.Android.Fragments
             // again inside the posted action.
             ListView.Post(() =>
             {
-                if (Activity == null || !restoreScroll || previousEventListAdapter.IsEmpty)
+                if (Activity == null || !restoreScroll || previousEventListAdapter == null || previousEventListAdapter.IsEmpty)
                     return;
 
                 RestoreScrollPosition();
@@ -539,7 +539,7 @@ namespace IxsaZo.Android.Fragments
 
         private void UpdateEpisodePlayState()
         {
-            previousEventListAdapter.NotifyDataSetChanged();
+            previousEventListAdapter?.NotifyDataSetChanged();
         }
 
         private void PlayButtonOnClick(object sender, EventArgs e)
