@@ -357,14 +357,14 @@ namespace IxsaZo.Android.Fragments
 			_upcomingShowsListView.Adapter = _adapter;
 			_activeFilter = filter;
 
-			var minStart = events.Where(e => e.Event.StartAt.HasValue).Min(e => e.Event.StartAt.Value);
-			var maxEnd = events.Where(e => e.Event.StartAt.HasValue).Max(e => e.Event.StartAt.Value);
+			var minStart = events.Min(e => e.Event.StartAt) ?? DateTimeOffset.MinValue;
+			var maxEnd = events.Max(e => e.Event.StartAt) ?? DateTimeOffset.MinValue;
 			// Start of range is truncated to midnight at UTC offset zero, dropping the event's own
 			// offset, so the date list begins on a whole day.
 			minStart = new DateTimeOffset(minStart.Year, minStart.Month, minStart.Day, 0, 0, 0, TimeSpan.Zero);
 
-			// Min and Max on an empty sequence throw before this check; events reaching here hold
-			// at least one item, but all of them may lack StartAt.
+			// Events reaching here hold at least one item, but all of them may lack StartAt, in
+			// which case the range falls back to MinValue.
 			if (minStart == DateTimeOffset.MinValue || maxEnd == DateTimeOffset.MinValue)
 			{
 				_logger.Warn("Unable to get a date range from events.");
