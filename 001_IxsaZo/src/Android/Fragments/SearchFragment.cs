@@ -172,21 +172,9 @@ namespace IxsaZo.Android.Fragments
             // OnCreateOptionsMenu reads this flag and clears it once the keyboard has been shown.
             openKeyboardOnResume = string.IsNullOrEmpty(viewModel.Query);
 
-            MainActivity.SearchClick += (s, e) =>
-            {
-                if (!openKeyboardOnResume || !MainActivity.AvailableNetwork)
-                    ToggleKeyboard(false);
-            };
+            MainActivity.SearchClick += MainActivityOnSearchClick;
             MainActivity.SearchQueryChanged += SearchEditTextOnTextChanged;
-            MainActivity.SearchQuerySubmitted += (s, e) =>
-            {
-                // On submit the query is handed to the view model with deferred publishing, the
-                // same way as for typed text. Handled is set so the search box does not take its
-                // own submit action.
-                viewModel?.SetQuery(e.Query, deferPublishing: true);
-                ToggleKeyboard(false);
-                e.Handled = true;
-            };
+            MainActivity.SearchQuerySubmitted += MainActivityOnSearchQuerySubmitted;
 
             // These steps bring a recreated view up to date with results the view model already
             // holds: loading state, adapter contents, then header and adapter mode.
@@ -218,6 +206,8 @@ namespace IxsaZo.Android.Fragments
             base.OnDestroyView();
             viewModel.PropertyChanged -= ViewModelOnPropertyChanged;
             MainActivity.SearchQueryChanged -= SearchEditTextOnTextChanged;
+            MainActivity.SearchClick -= MainActivityOnSearchClick;
+            MainActivity.SearchQuerySubmitted -= MainActivityOnSearchQuerySubmitted;
             // Leaving the screen collapses the shared search box in the activity and caches the
             // query and filter for a later OnCreate.
             MainActivity.SearchMenuItem.CollapseActionView();
@@ -374,6 +364,22 @@ namespace IxsaZo.Android.Fragments
 
             var query = args?.NewText.Trim();
             viewModel?.SetQuery(query, deferPublishing: true);
+        }
+
+        private void MainActivityOnSearchClick(object s, EventArgs e)
+        {
+            if (!openKeyboardOnResume || !MainActivity.AvailableNetwork)
+                ToggleKeyboard(false);
+        }
+
+        private void MainActivityOnSearchQuerySubmitted(object s, SearchView.QueryTextSubmitEventArgs e)
+        {
+            // On submit the query is handed to the view model with deferred publishing, the
+            // same way as for typed text. Handled is set so the search box does not take its
+            // own submit action.
+            viewModel?.SetQuery(e.Query, deferPublishing: true);
+            ToggleKeyboard(false);
+            e.Handled = true;
         }
 
         private void UpdateEditText(SearchView.QueryTextChangeEventArgs args)
