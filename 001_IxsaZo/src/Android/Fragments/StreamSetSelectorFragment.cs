@@ -120,7 +120,7 @@ namespace IxsaZo.Android.Fragments
 
             // Saves the type last picked in the spinner into Arguments, so the next OnCreateView
             // opens on that same type.
-            Arguments.PutInt(NetworkTypeKey, (int) networkType);
+            Arguments?.PutInt(NetworkTypeKey, (int) networkType);
 
             // The spinner was added to the shared toolbar, so it must be taken off here or it
             // would remain after this screen is gone.
