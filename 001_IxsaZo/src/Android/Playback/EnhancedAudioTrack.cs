@@ -159,8 +159,8 @@ namespace IxsaZo.Android.Playback
                 {
                     // Re-anchors the start volume at the level the current fade has reached, so a
                     // new fade begins where the old one was instead of jumping.
-                    this.fadeStartVolume = this.fadeStartVolume * (1.0f - this.remainingFadeSamples / (float)this.fadeDurationSamples) +
-                        this.fadedVolume * this.remainingFadeSamples / this.fadeDurationSamples;
+                    this.fadeStartVolume = this.fadeStartVolume * (this.remainingFadeSamples / (float)this.fadeDurationSamples) +
+                        this.fadedVolume * (1.0f - this.remainingFadeSamples / (float)this.fadeDurationSamples);
                 }
                 else
                 {
@@ -331,9 +331,9 @@ namespace IxsaZo.Android.Playback
 
             lock (this.byteCountersLock)
             {
-                // Anything above 0.999 counts as full volume and skips the fade path, even while a
-                // fade toward 1.0 is still running.
-                if (fadedVolume > 0.999)
+                // Anything above 0.999 counts as full volume and skips the fade path once no fade
+                // is still running.
+                if (fadedVolume > 0.999 && this.remainingFadeSamples <= 0)
                 {
                     return null;
                 }
