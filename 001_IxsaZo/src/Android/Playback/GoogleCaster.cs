@@ -723,6 +723,10 @@ namespace IxsaZo.Android.Playback
                     }
                     applicationStarted = false;
                 }
+                else if (googleApiClient.IsConnected)
+                {
+                    googleApiClient.Disconnect();
+                }
 
                 if (castConnectionListener != null)
                 {
@@ -872,6 +876,12 @@ namespace IxsaZo.Android.Playback
                     dialog.DismissEvent += (s, a) => { audioPlayer.PropertyChanged -= AudioPlayerOnPropertyChanged; };
 
                     return dialog;
+                }
+
+                public override void OnDismiss(IDialogInterface dialogInterface)
+                {
+                    googleCaster.PropertyChanged -= GoogleCasterOnPropertyChanged;
+                    base.OnDismiss(dialogInterface);
                 }
 
                 private View PrepareCustomView()
@@ -1352,6 +1362,11 @@ namespace IxsaZo.Android.Playback
             {
                 // A playlist goes out in the same ChannelChange message as a channel built from
                 // it.
+                if (CastChannel == null)
+                {
+                    return;
+                }
+
                 IxsaZoAPI.Channel channel = AudioPlayer.IsInPlaylistsMode ? MaskPlaylistAsChannel(AudioPlayer.CurrentPlaylist) : AudioPlayer.CurrentChannel;
 
                 CastChannel.SendMessage(new GoogleCastMessage { Action = GoogleCastMessage.Actions.ChannelChange, Channel = channel });
