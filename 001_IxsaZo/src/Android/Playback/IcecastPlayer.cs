@@ -44,6 +44,7 @@ namespace IxsaZo.Android.Playback
 
         private AsyncContextThread backgroundPlaybackThread;
         private Task backgroundPlaybackTask;
+        private int playbackSession;
 
         private bool resumePlaybackUponRegainingAudioFocus;
         private PlaybackService.AudioFocusState audioFocus;
@@ -180,6 +181,7 @@ namespace IxsaZo.Android.Playback
             if (this.app.MemberSession == null) return;
 
             logger.Info("Starting playback");
+            this.playbackSession++;
             this.app.AudioPlayer.State = AudioPlayer.PlayerState.Buffering;
             StartAudio();
             IsPlaying = true;
@@ -214,12 +216,16 @@ namespace IxsaZo.Android.Playback
         {
             if (!IsPlaying) return;
 
+            var session = this.playbackSession;
             this.fadeDuration = (float) fadeOutDuration.TotalSeconds;
             this.fadeRequested = true;
             // Stop runs after the fade duration whether or not the fade finished, since the delay
-            // is not tied to the audio written.
+            // is not tied to the audio written, unless a new playback session has started since.
             await Task.Delay(fadeOutDuration);
-            Stop();
+            if (session == this.playbackSession)
+            {
+                Stop();
+            }
         }
 
         private async void StartAudio()
@@ -244,10 +250,9 @@ namespace IxsaZo.Android.Playback
                         this.audioTrack.Stop();
                     }
 
+                    // The streaming task is not waited for here: it may itself be waiting on the
+                    // main looper for the next stream URI.
                     this.playbackCancellationTokenSource.Cancel();
-                    // With a live token source this returns right after cancelling, so the token
-                    // source is not disposed or cleared on this path.
-                    return;
                 }
                 else
                 {
