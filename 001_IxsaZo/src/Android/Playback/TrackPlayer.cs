@@ -289,6 +289,8 @@ namespace IxsaZo.Android.Playback
             base.Dispose();
 
             logger.Info($"Disposing instance");
+            fadeTimer?.Dispose();
+            fadeTimer = null;
             // Stop uses the player, so it has to run before TeardownMediaPlayer releases it.
             Stop();
             StopUpdatingProgress();
@@ -408,9 +410,8 @@ namespace IxsaZo.Android.Playback
                 {
                     logger.Info($"PrependPlaylist: Current track is being interrupted but hadn't played to halfway " +
                                 $"point yet. Queuing it after the tracks being prepended.");
-                    // The InsertRange below puts the prepended tracks ahead of this entry, so the
-                    // interrupted track follows directly after them in the playlist.
-                    playlist.Insert(0, curTrack);
+                    // The current track already heads the playlist and the player queue, so the
+                    // prepended tracks go ahead of it and it follows directly after them in both.
                 }
                 else
                 {
@@ -431,14 +432,15 @@ namespace IxsaZo.Android.Playback
                 playlist.AddRange(tracksToAdd);
             }
 
+            var prependIndex = 0;
             foreach (var track in tracksToAdd)
             {
                 logger.Info($"Adding track {track.TrackTitle} " + (prepend ? "to start" : "to end"));
 
                 if (prepend)
                 {
-                    AddTrackToPlayerQueue(track, 0);
-                    // Each prepended source goes to index 0 ahead of the playing one, so the
+                    AddTrackToPlayerQueue(track, prependIndex++);
+                    // Prepended sources go ahead of the playing one in playlist order, so the
                     // player is prepared again from the new head by the call below.
                     playerNeedsToPrepare = true;
                 }
@@ -581,7 +583,7 @@ namespace IxsaZo.Android.Playback
 
                     // Fires once per track, for example at 170500 ms of a 180000 ms track, because
                     // 9500 < 10000. The flag is reset in MoveToNextTrack.
-                    if (!trackChangeImminentTriggered && exoPlayer.Duration - exoPlayer.CurrentPosition < 10000)
+                    if (!trackChangeImminentTriggered && exoPlayer.Duration > 0 && exoPlayer.Duration - exoPlayer.CurrentPosition < 10000)
                     {
                         trackChangeImminentTriggered = true;
                         TrackChangeImminent?.Invoke(this, null);
@@ -619,20 +621,27 @@ namespace IxsaZo.Android.Playback
         }
 
         /// <summary>
-        /// Runs on a System.Threading.Timer thread-pool thread. Volume is clamped at 0, so repeated
+        /// Called on a System.Threading.Timer thread-pool thread and posts its work to the player's
+        /// thread. Volume is clamped at 0, so repeated
         /// steps always reach 0, and only then is the player paused and the timer released.
         /// </summary>
         private void FadeOutTimeTick(object stateInfo)
         {
-            Volume -= volumeFadeStep;
+            trackListenerHandler.Post(() =>
+            {
+                if (exoPlayer == null)
+                    return;
 
-            if (Volume > 0)
-                return;
+                Volume -= volumeFadeStep;
 
-            logger.Debug($"Fade-out finished, pausing player.");
-            Pause();
-            fadeTimer?.Dispose();
-            fadeTimer = null;
+                if (Volume > 0)
+                    return;
+
+                logger.Debug($"Fade-out finished, pausing player.");
+                Pause();
+                fadeTimer?.Dispose();
+                fadeTimer = null;
+            });
         }
 
         private void MediaPlayerStopped(bool queueEmpty = false)
