@@ -61,7 +61,8 @@ namespace IxsaZo.Android.ProgressiveImage
             if (loadedBitmap == null || loadedBitmap.IsRecycled)
                 return null;
 
-            return loadedBitmap;
+            // The pipeline owns the loaded bitmap, so the caller gets its own copy.
+            return loadedBitmap.Copy(loadedBitmap.GetConfig() ?? Bitmap.Config.Argb8888, false);
         }
 
         private class BitmapDataSubscriber : BaseBitmapDataSubscriber
