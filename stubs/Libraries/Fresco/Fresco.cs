@@ -126,6 +126,7 @@ namespace Com.Facebook.Drawee.Controller
         public virtual void OnFinalImageSet(string id, Java.Lang.Object imageInfo, IAnimatable animatable) { }
         public virtual void OnIntermediateImageFailed(string id, Java.Lang.Throwable throwable) { }
         public virtual void OnIntermediateImageSet(string id, Java.Lang.Object imageInfo) { }
+        public virtual void OnRelease(string id) { }
     }
 }
 

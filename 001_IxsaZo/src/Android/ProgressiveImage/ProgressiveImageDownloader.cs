@@ -81,6 +81,16 @@ namespace IxsaZo.Android.ProgressiveImage
                 .SetRequestPriority(loadingRequest.Priority)
                 .Build();
 
+            var finished = false;
+            Action finish = () =>
+            {
+                if (!notifyQueue || finished)
+                    return;
+
+                finished = true;
+                queueHandler.FinishLoading(loadingRequest);
+            };
+
             var controller = Fresco.NewDraweeControllerBuilder()
                 .SetImageRequest(imageRequest)
                 .SetOldController(loadingRequest.Target.Controller)
@@ -91,18 +101,16 @@ namespace IxsaZo.Android.ProgressiveImage
                     loadingRequest.OnSuccess?.Invoke(bitmap);
 
                     // Without FinishLoading the handler would keep the item as in flight, so
-                    // success and failure both call it.
-                    if (notifyQueue)
-                        queueHandler.FinishLoading(loadingRequest);
+                    // success, failure and release all call it, once at most.
+                    finish();
                 }, () =>
                 {
                     logger.Debug($"Failed to load image: {loadingRequest.Url}. Priority: {loadingRequest.Priority}");
 
                     loadingRequest.OnError?.Invoke();
 
-                    if (notifyQueue)
-                        queueHandler.FinishLoading(loadingRequest);
-                }))
+                    finish();
+                }) { OnReleased = finish })
                 .Build();
 
             loadingRequest.Target.Controller = controller;
@@ -113,6 +121,8 @@ namespace IxsaZo.Android.ProgressiveImage
             private readonly Action<Bitmap> onSuccess;
             private readonly Action onError;
             private readonly Logger logger = LogManager.GetLogger("ControllerListener");
+
+            public Action OnReleased { get; set; }
 
             public ControllerListener(Action<Bitmap> onSuccess, Action onError)
             {
@@ -138,6 +148,13 @@ namespace IxsaZo.Android.ProgressiveImage
                 base.OnFailure(id, throwable);
 
                 onError?.Invoke();
+            }
+
+            public override void OnRelease(string id)
+            {
+                base.OnRelease(id);
+
+                OnReleased?.Invoke();
             }
 
             /// <summary>
