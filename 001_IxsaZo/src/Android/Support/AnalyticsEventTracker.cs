@@ -19,12 +19,13 @@ namespace IxsaZo.Android.Support
         {
 			logger.Info("Tracking event named \"{0}\", properties count: {1}, metrics count: {2}",
 						new[] { eventName, properties?.Count.ToString() ?? "[null]", measurements?.Count.ToString() ?? "[null]" });
-            // When properties is null, measurements are ignored.
-            if (properties == null)
+            // When neither properties nor measurements are given, the event is sent alone.
+            if (properties == null && measurements == null)
             {
                 Analytics.TrackEvent(eventName);
                 return;
             }
+            properties = properties ?? new Dictionary<string, string>();
             if (measurements == null)
             {
                 Analytics.TrackEvent(eventName, properties);
