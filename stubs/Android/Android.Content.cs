@@ -293,6 +293,8 @@ namespace Android.Content
 
     public class ContentResolver : Java.Lang.Object
     {
+        // No content provider runs beside the app here.
+        public System.IO.Stream OpenInputStream(Android.Net.Uri uri) => throw new Java.IO.FileNotFoundException("No content provider: " + uri);
     }
 
     public interface IServiceConnection : IJavaObject

@@ -8,6 +8,11 @@ namespace Java.IO
         public IOException(string message) : base(message) { }
     }
 
+    public class FileNotFoundException : IOException
+    {
+        public FileNotFoundException(string message) : base(message) { }
+    }
+
     public abstract class Writer : Java.Lang.Object
     {
         public virtual void Write(string str) { }

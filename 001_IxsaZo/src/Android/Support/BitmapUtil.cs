@@ -80,7 +80,7 @@ namespace IxsaZo.Android.Support
             if (uri == null)
                 return null;
 
-            // Only "isostore" and "asset" schemes give a stream, so any other scheme returns null.
+            // Only "isostore", "asset", "file" and "content" schemes give a stream, so any other scheme returns null.
             return MemorySafeBitmapDecode (uri, goalWidth, goalHeight);
         }
 
@@ -240,6 +240,12 @@ namespace IxsaZo.Android.Support
                 case "asset":
                     var assetStream = Application.Instance.Assets.Open(localFileName);
                     return assetStream;
+
+                case "file":
+                    return File.Exists (uri.LocalPath) ? File.OpenRead (uri.LocalPath) : null;
+
+                case "content":
+                    return Application.Instance.ContentResolver.OpenInputStream (global::Android.Net.Uri.Parse (uri.ToString ()));
             }
             return null;
         }
@@ -289,9 +295,12 @@ namespace IxsaZo.Android.Support
 		    Logger.Info("GetSampleOptionsForScaledBitmap: Reducing quality to attempt to fit in available memory.");
 
             // Each pass doubles the sample size and halves both sides, so memory drops by about 4x
-            // each time. Once the sides reach 0 the check always passes, so the loop ends.
+            // each time. If a side reaches 0 and the check still fails, no sample size helps, so null is returned.
             do
             {
+                if (outWidth == 0 || outHeight == 0)
+                    return null;
+
                 // Sample should be a multiple of 2. Even/Odd might not mean what you think, necessarily.
                 sampleOptions.InSampleSize *= 2;
                 outWidth  /= 2;
