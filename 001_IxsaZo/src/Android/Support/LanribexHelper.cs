@@ -83,10 +83,15 @@ namespace IxsaZo.Android.Support {
             
             logger.Info("Lanribex response: response text: {0}\n error message: {1}\n error details: {2}\n error code: {3}", response.ResponseText, response.ErrorMessage, response.ErrorDetails, response.ErrorCode);
             
-            // On cancellation this returns before the task and provider are cleared. A later
-            // SocialAuth for the same provider then gets the same unresolved task back.
-            if (cancellationTokenSource.IsCancellationRequested) {
+            // On cancellation, or once disposed, the pending task is cancelled and cleared before
+            // returning, so a later SocialAuth starts a new login.
+            if (cancellationTokenSource == null || cancellationTokenSource.IsCancellationRequested) {
                 logger.Info("Cancellation was requested; not processing lanribex response.");
+                if (authTaskCompletionSource != null) {
+                    authTaskCompletionSource.TrySetCanceled();
+                }
+                authTaskCompletionSource = null;
+                authProviderAuthing = null;
                 return;
             }
 
@@ -132,11 +137,12 @@ namespace IxsaZo.Android.Support {
                             authTaskCompletionSource.SetException(new System.Exception(viewModel.ErrorMessage));
                         }
                     } else {
-                        // If Item1 is null, the task is never completed, yet it is still cleared
-                        // below, and its caller waits forever.
+                        // If Item1 is null, the task is failed before it is cleared below.
                         if (registration.Item1 != null) {
                             logger.Info("Logged into {0} (member session {1})", loginProvider, registration.Item1.Id);
                             authTaskCompletionSource.SetResult(new LanribexAuthResult { Authenticated = true, NewUser = registration.Item2 });
+                        } else {
+                            authTaskCompletionSource.SetException(new System.Exception("Missing member session"));
                         }
                     }
                 }
@@ -163,9 +169,17 @@ namespace IxsaZo.Android.Support {
                 return authTaskCompletionSource.Task;
             }
 
-            // The caller's token cancels the helper-wide source, which every later response checks
-            // until Create or Dispose replaces it.
-            token.Register(() => cancellationTokenSource.Cancel());
+            // The caller's token cancels the helper-wide source current at this call, unless Create
+            // or Dispose has replaced it since; every later response checks that source.
+            var source = cancellationTokenSource;
+            token.Register(() => {
+                if (cancellationTokenSource == source) {
+                    source.Cancel();
+                }
+            });
+            if (authTaskCompletionSource != null) {
+                authTaskCompletionSource.TrySetCanceled();
+            }
             authTaskCompletionSource = new TaskCompletionSource<LanribexAuthResult>();
             authProviderAuthing = provider;
 
