@@ -39,8 +39,8 @@ namespace IxsaZo.Android.Support
             if (scaledBitmap != sourceBitmap)
                 sourceBitmap.Recycle();
 
-            // The config is read from sourceBitmap after it may already be recycled above.
-            var buffer = Bitmap.CreateBitmap(edgeSize, edgeSize, sourceBitmap.GetConfig());
+            // The config is read from scaledBitmap, which is still valid here.
+            var buffer = Bitmap.CreateBitmap(edgeSize, edgeSize, scaledBitmap.GetConfig());
             var canvas = new Canvas(buffer);
 
             var paint = new Paint();
