@@ -282,9 +282,8 @@ namespace IxsaZo.Android.Support
             }
             else
             {
-                // Schedule and time are known but there is no channel. Neither text nor visibility
-                // is changed here, so a recycled view keeps whatever this line showed for its
-                // previous show.
+                // Schedule and time are known. Without a channel the line is hidden, so a recycled
+                // view does not keep what this line showed for its previous show.
                 if (channelName != null)
                 {
                     string result = context.Resources.GetString(Resource.String.formatted_show_when_and_where,
@@ -298,6 +297,10 @@ namespace IxsaZo.Android.Support
                     sb.SetSpan(foregroundColorSpan, channelIndex, channelIndex + channelName.Length, SpanTypes.ExclusiveExclusive);
                     holder.WhenAndWhereTextView.SetText(sb, TextView.BufferType.Spannable);
                     holder.WhenAndWhereTextView.Visibility = ViewStates.Visible;
+                }
+                else
+                {
+                    holder.WhenAndWhereTextView.Visibility = ViewStates.Gone;
                 }
             }
 
