@@ -61,6 +61,7 @@ namespace Android.OS
         public void PutBundle(string key, Bundle value) => Put(key, value);
         public Bundle GetBundle(string key) => Value(key) as Bundle;
         public ICollection<string> KeySet() { var keys = new List<string>(); foreach (var e in Entries) keys.Add(e.Key); return keys; }
+        public Java.Lang.ICharSequence GetCharSequenceFormatted(string key) => Value(key) is string text ? new Java.Lang.String(text) : Value(key) as Java.Lang.ICharSequence;
         public Java.Lang.Object GetParcelable(string key) => Value(key) as Java.Lang.Object;
         public IList<IParcelable> GetParcelableArrayList(string key) => Value(key) as IList<IParcelable>;
         public IList<string> GetStringArrayList(string key) => Value(key) as IList<string>;

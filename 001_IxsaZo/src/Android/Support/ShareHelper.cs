@@ -359,9 +359,9 @@ namespace IxsaZo.Android.Support
                     startIntent.SetAction(intent.Action);
                     startIntent.SetClassName(intent.SourcePackage, intent.Component.ClassName);
                     Bundle bundle = intent.Extras;
-                    // Every extra is copied back as a string; extras of other types, such as the
-                    // HTML text of mail targets, come through as their string form or null.
-                    var extrasMap = bundle.KeySet().ToDictionary(key => key, key => bundle.GetString(key));
+                    // Every extra is copied back as a character sequence, so the HTML text of mail
+                    // targets comes through along with the plain string extras.
+                    var extrasMap = bundle.KeySet().ToDictionary(key => key, key => bundle.GetCharSequenceFormatted(key));
                     foreach (var line in extrasMap)
                     {
                         startIntent.PutExtra(line.Key, line.Value);
