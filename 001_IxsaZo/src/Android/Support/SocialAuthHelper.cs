@@ -153,9 +153,17 @@ namespace IxsaZo.Android.Support
 
 		public async Task<SocialLoginViewModel.SocialAuthResult> SocialAuth(AuthMethod authMethod, CancellationToken token)
 		{
-			// External cancellation flows into the shared source, which OnActivityResult checks
-			// before it accepts a Google result.
-			token.Register(() => cancellationTokenSource.Cancel());
+			// External cancellation flows into the shared source current at this call, unless
+			// Create or Dispose has replaced it since; OnActivityResult checks that source before
+			// it accepts a Google result.
+			var source = cancellationTokenSource;
+			token.Register(() =>
+			{
+				if (cancellationTokenSource == source)
+				{
+					source.Cancel();
+				}
+			});
 
 			AuthCredential credential = null;
 			if (authMethod == AuthMethod.GooglePlus)
@@ -209,6 +217,8 @@ namespace IxsaZo.Android.Support
 				if (cancellationTokenSource?.IsCancellationRequested ?? false)
 				{
 					logger.Info("Cancellation was requested; not processing google response.");
+					googleSigninTaskCompletionSource?.TrySetCanceled();
+					googleSigninTaskCompletionSource = null;
 					return;
 				}
 				try
@@ -282,7 +292,7 @@ namespace IxsaZo.Android.Support
 				logger.Debug("onAuthStateChanged:signed_in:" + user.Uid);
 				// User is signed in
 				var tokenResult = await user.GetIdTokenAsync(false);
-				logger.Debug("Firebase Token: " + tokenResult?.Token);
+				logger.Debug("Firebase Token obtained: " + (tokenResult?.Token != null));
 			}
 			else
 				logger.Debug("onAuthStateChanged:signed_out");
@@ -346,7 +356,7 @@ namespace IxsaZo.Android.Support
 
 			var userInput = new EditText(context)
 			{
-				InputType = global::Android.Text.InputTypes.TextVariationEmailAddress
+				InputType = global::Android.Text.InputTypes.ClassText | global::Android.Text.InputTypes.TextVariationEmailAddress
 			};
 
 			// TrySetCanceled is used because a button and the cancel listener can both fire for
