@@ -253,6 +253,7 @@ namespace IxsaZo.Android.Support
 
 			try {
 				Intent chooserIntent = Intent.CreateChooser(intentList[intentList.Count - 1], "Open With:");
+				chooserIntent.PutExtra(Intent.ExtraInitialIntents, (IParcelable[])intentList.GetRange(0, intentList.Count - 1).ToArray());
 				chooserIntent.SetFlags(ActivityFlags.NewTask);
 				context.StartActivity(chooserIntent);
 				return true;
