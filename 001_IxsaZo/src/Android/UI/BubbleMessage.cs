@@ -84,6 +84,7 @@ namespace IxsaZo.Android.UI
 			// Touches outside close the bubble only when the layout has no dismiss button. With a
 			// button, NotTouchModal lets those touches reach the screen behind.
 			dialog.SetCanceledOnTouchOutside(dismissButton == null);
+			dialog.CancelEvent += (sender, args) => Dismissed?.Invoke(this, null);
 			// The dialog forces the Body view and all of its parents to wrap their content height
 			// when it starts.
 			dialog.SetWrapContentView(layout.FindViewById(Resource.Id.Body));
@@ -462,11 +463,11 @@ namespace IxsaZo.Android.UI
 				// The arrow side is fixed early only when the anchor lies wholly in the upper or
 				// lower half of the container. An anchor that straddles the middle is decided
 				// after measuring, from the free space.
-				if (anchorRect.Bottom < containerRect.Height() / 2)
+				if (anchorRect.Bottom < containerRect.CenterY())
 				{
 					determinedArrowPos = ArrowPositions.Top;
 				}
-				else if (anchorRect.Top > containerRect.Height() / 2)
+				else if (anchorRect.Top > containerRect.CenterY())
 				{
 					determinedArrowPos = ArrowPositions.Bottom;
 				}
@@ -508,7 +509,7 @@ namespace IxsaZo.Android.UI
 						dialogHeight = dialogHeight + arrowSize;
 					}
 
-					if (containerRect.Top - anchorRect.Top >= totalHeightMargin)
+					if (anchorRect.Top - containerRect.Top >= totalHeightMargin)
 					{
 						determinedArrowPos = ArrowPositions.Bottom;
 					}
@@ -518,7 +519,7 @@ namespace IxsaZo.Android.UI
 					}
 					else
 					{
-						determinedArrowPos = (containerRect.Top - anchorRect.Top) > (containerRect.Bottom - anchorRect.Bottom)
+						determinedArrowPos = (anchorRect.Top - containerRect.Top) > (containerRect.Bottom - anchorRect.Bottom)
 							? ArrowPositions.Bottom
 							: ArrowPositions.Top;
 					}
