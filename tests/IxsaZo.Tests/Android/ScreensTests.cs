@@ -545,6 +545,32 @@ namespace IxsaZo.Tests.Android
         }
 
         /// <summary>
+        /// The heart in a channel cell's long-press menu adds the channel as a favourite, then
+        /// removes it, and each toast says what the tap did.
+        /// </summary>
+        [Fact]
+        public async Task TheChannelMenusHeartAddsAndRemovesTheFavouriteAndItsToastSaysWhich()
+        {
+            await service.Consented();
+            Start();
+            service.Host.Launch("https://www.station.example/style?key=ambient&name=Ambient");
+            RunHost();
+            TextView name = null;
+            await ServiceFixture.Eventually(() => (name = Looper.MainLooper.Invoke(() => ServiceFixture.Descendants(main.ActiveFragment.View)
+                .Select(view => view.FindViewById<TextView>(Resource.Id.channelCellName)).FirstOrDefault(label => !string.IsNullOrEmpty(label?.Text)))) != null);
+            var channel = service.App.AllChannels.Single(candidate => candidate.Name == name.Text);
+            foreach (var (favourite, message) in new[] { (true, Resource.String.channel_menu_favorited_message), (false, Resource.String.channel_menu_unfavorited_message) })
+            {
+                Looper.MainLooper.Invoke(() => ((View)name.Parent).PerformLongClick());
+                RunHost();
+                var menu = global::Android.App.Dialog.Shown.Last();
+                Looper.MainLooper.Invoke(() => menu.FindViewById(Resource.Id.favorites_container).PerformClick());
+                await ServiceFixture.Eventually(() => Favourites().Result.Contains(channel.Id) == favourite);
+                Assert.Equal(main.GetString(message, channel.Name), Toast.Shown.Last());
+            }
+        }
+
+        /// <summary>
         /// The push switch is stored when the screen is left, and shows as it was left when the
         /// settings open again.
         /// </summary>

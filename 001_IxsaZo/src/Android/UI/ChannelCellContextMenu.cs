@@ -214,7 +214,7 @@ namespace IxsaZo.Android.UI
 		{
 			// The message is picked before ToggleFavorite, so it reflects the state before the
 			// tap. Moving it below the toggle flips which message appears.
-			var message = Resources.GetString(IsFavorite ? Resource.String.channel_menu_favorited_message : Resource.String.channel_menu_unfavorited_message, channel.Name);
+			var message = Resources.GetString(IsFavorite ? Resource.String.channel_menu_unfavorited_message : Resource.String.channel_menu_favorited_message, channel.Name);
 
 			App.ToggleFavorite(channel);
 
