@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using IxsaZo.Android.Support;
 using IxsaZo.Api;
@@ -54,6 +55,7 @@ namespace IxsaZo.Android.UI
 		public override void OnDestroy()
 		{
 			base.OnDestroy();
+			lifecycleCts.Cancel();
 			lifecycleCts.Dispose();
 		}
 
@@ -89,11 +91,21 @@ namespace IxsaZo.Android.UI
 			};
 			shareButton.Click += (sender, e) =>
 			{
+				if (viewModel == null)
+				{
+					return;
+				}
+
 				ShareHelper.BuildShareIntents(BuildShareObject, Activity, "playlist");
 				ShareHelper.StartShareActivity();
 			};
 			playContainer.Click += (sender, e) =>
 			{
+				if (viewModel == null)
+				{
+					return;
+				}
+
 				viewModel.Play();
 				Dismiss();
 			};
@@ -101,7 +113,7 @@ namespace IxsaZo.Android.UI
 			// equality guard keeps that from toggling the follow state.
 			followButton.CheckedChange += (sender, e) =>
 			{
-				if (viewModel.IsFollowing == e.IsChecked)
+				if (viewModel == null || viewModel.IsFollowing == e.IsChecked)
 				{
 					return;
 				}
@@ -115,7 +127,7 @@ namespace IxsaZo.Android.UI
 		ShareHelper.ShareObject BuildShareObject(string networkName, string shareTarget = null)
 		{
 			// Returns null while the playlist details are not yet loaded.
-			if (viewModel.Playlist == null)
+			if (viewModel?.Playlist == null)
 			{
 				return null;
 			}
@@ -129,23 +141,35 @@ namespace IxsaZo.Android.UI
 		async void LoadPlaylistDetails()
 		{
 			var playlistId = Arguments.GetLong(PlaylistIdKey);
+			var lifecycleToken = lifecycleCts.Token;
 
-			// The retry policy wraps each API attempt, and the lifecycle token is passed to both
-			// the wrapper and the request.
-			var playlist = await BackgroundableOperation.Perform(
-				token => IxsaZoAPI.DefaultRetryPolicy.ExecuteAsync(() => Api.GetPlaylistDetail(playlistId, token)),
-				lifecycleCts.Token);
+			try
+			{
+				// The retry policy wraps each API attempt, and the lifecycle token is passed to both
+				// the wrapper and the request.
+				var playlist = await BackgroundableOperation.Perform(
+					token => IxsaZoAPI.DefaultRetryPolicy.ExecuteAsync(() => Api.GetPlaylistDetail(playlistId, token)),
+					lifecycleToken);
 
-			viewModel = new PlaylistEndViewModel(playlist);
+				if (lifecycleToken.IsCancellationRequested)
+				{
+					return;
+				}
 
-			var imageSideLength = Resources.GetDimensionPixelSize(Resource.Dimension.playlist_end_search_artwork_image_size);
-			// The sized image URI can be null, which then yields a null URL string.
-			var imageUrl = playlist.GetSizedImageUri(imageSideLength, "default")?.ToString();
-			ProgressiveImageDownloader.Instance.QueueImageLoading(imageUrl, Com.Facebook.Imagepipeline.Common.Priority.Medium, artworkImageView);
+				viewModel = new PlaylistEndViewModel(playlist);
 
-			// This fires CheckedChange, but the values already match, so the handler returns
-			// without toggling.
-			followButton.Checked = viewModel.IsFollowing;
+				var imageSideLength = Resources.GetDimensionPixelSize(Resource.Dimension.playlist_end_search_artwork_image_size);
+				// The sized image URI can be null, which then yields a null URL string.
+				var imageUrl = playlist.GetSizedImageUri(imageSideLength, "default")?.ToString();
+				ProgressiveImageDownloader.Instance.QueueImageLoading(imageUrl, Com.Facebook.Imagepipeline.Common.Priority.Medium, artworkImageView);
+
+				// This fires CheckedChange, but the values already match, so the handler returns
+				// without toggling.
+				followButton.Checked = viewModel.IsFollowing;
+			}
+			catch (OperationCanceledException)
+			{
+			}
 		}
 	}
 }
