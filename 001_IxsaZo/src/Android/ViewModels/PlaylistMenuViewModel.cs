@@ -199,6 +199,7 @@ namespace IxsaZo.Android.ViewModels
 
         public void Dispose()
         {
+            lifecycleCts.Cancel();
             lifecycleCts.Dispose();
         }
 
@@ -252,9 +253,14 @@ namespace IxsaZo.Android.ViewModels
         /// </summary>
         private async void LoadPlaylistInfo()
         {
+            CancellationToken token = lifecycleCts.Token;
             try
             {
-                Playlist playlist = await dataProvider.GetPlaylist(playlistId, lifecycleCts.Token);
+                Playlist playlist = await dataProvider.GetPlaylist(playlistId, token);
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
                 if (playlist == null)
                 {
                     Error?.Invoke();
@@ -270,7 +276,10 @@ namespace IxsaZo.Android.ViewModels
             catch (Exception ex)
             {
                 logger.ErrorException("Exception while loading playlist for context menu", ex);
-                Error?.Invoke();
+                if (!token.IsCancellationRequested)
+                {
+                    Error?.Invoke();
+                }
             }
         }
 
