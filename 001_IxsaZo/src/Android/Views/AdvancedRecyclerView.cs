@@ -107,6 +107,7 @@ namespace IxsaZo.Android.Views
 
                 // Detect whether the top item is visible
                 var topVisibleView = layoutManager.GetChildAt(0);
+                if (topVisibleView == null) return;
                 // True when the first attached child sits at or above topItemIndex. For example,
                 // topItemIndex 2 with the first child at position 1 gives true.
                 advancedRecyclerView.TopItemVisible = layoutManager.GetPosition(topVisibleView) <= topItemIndex;
