@@ -189,6 +189,7 @@ namespace Android.Webkit
         public bool CanGoBack() => false;
         public void GoBack() { }
         public void LoadData(string data, string mimeType, string encoding) { }
+        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) { }
         public void LoadUrl(string url) { }
         public void SetWebViewClient(WebViewClient client) { }
 

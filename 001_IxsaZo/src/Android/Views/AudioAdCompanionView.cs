@@ -105,6 +105,7 @@ namespace IxsaZo.Android.Views
                 // Showing the web view hides the image view, so at most one of the two is visible
                 // inside the container.
                 adContainer.Visibility = ViewStates.Visible;
+                fallbackCompanionAdImageView.Visibility = ViewStates.Gone;
                 companionAdWebView.Visibility = ViewStates.Visible;
                 companionAdImageView.Visibility = ViewStates.Gone;
 
@@ -112,7 +113,7 @@ namespace IxsaZo.Android.Views
                 {
                     // A failed load is logged and replaced by the fallback image instead of
                     // propagating to the caller.
-                    companionAdWebView.LoadData(value, "text/html; charset=utf-8", "UTF-8");
+                    companionAdWebView.LoadDataWithBaseURL(null, value, "text/html", "UTF-8", null);
                 } catch(Exception e)
                 {
                     logger.ErrorException("Something went wrong loading the HTML snippet, using fallback.", e);
@@ -126,6 +127,7 @@ namespace IxsaZo.Android.Views
             set
             {
                 adContainer.Visibility = ViewStates.Visible;
+                fallbackCompanionAdImageView.Visibility = ViewStates.Gone;
                 companionAdWebView.Visibility = ViewStates.Gone;
                 companionAdImageView.Visibility = ViewStates.Visible;
 
