@@ -104,8 +104,8 @@ namespace IxsaZo.Android.Views
             // Right-side hit area example: Width 500, PaddingRight 20, PaddingLeft 20, icon 40
             // gives minX 440 and maxX 500.
             var minX = iconLocation == Location.Left ? 0 : Width - PaddingRight - clearDrawable.IntrinsicWidth;
-            var maxX = iconLocation == Location.Right ? minX + PaddingLeft + clearDrawable.IntrinsicWidth : minX + Width;
-            var clearButtonArea = new Rect(minX, Top, maxX, Bottom);
+            var maxX = iconLocation == Location.Right ? minX + PaddingLeft + clearDrawable.IntrinsicWidth : PaddingLeft + clearDrawable.IntrinsicWidth;
+            var clearButtonArea = new Rect(minX, 0, maxX, Height);
 
             if (clearButtonArea.Contains((int)args.Event.GetX(), (int)args.Event.GetY()))
             {
