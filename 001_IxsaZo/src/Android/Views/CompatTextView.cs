@@ -90,10 +90,11 @@ namespace IxsaZo.Android.Views
             }
 
             // The absolute pair is applied first and the relative pair second, so start and end
-            // replace left and right when both are given; passing null for start or end keeps the
-            // left or right drawable.
+            // replace left and right when both are given; the relative pair is applied only when
+            // start or end is given, so otherwise the left and right drawables are kept.
             SetCompoundDrawablesWithIntrinsicBounds(compoundDrawableLeft, compoundDrawableTop, compoundDrawableRight, compoundDrawableBottom);
-            SetCompoundDrawablesRelativeWithIntrinsicBounds(compoundDrawableStart, compoundDrawableTop, compoundDrawableEnd, compoundDrawableBottom);
+            if (compoundDrawableStart != null || compoundDrawableEnd != null)
+                SetCompoundDrawablesRelativeWithIntrinsicBounds(compoundDrawableStart, compoundDrawableTop, compoundDrawableEnd, compoundDrawableBottom);
             // The typed array is recycled only after every drawable has been taken from it.
             a.Recycle();
         }
