@@ -29,9 +29,9 @@ namespace IxsaZo.Android.Views
             // A null typeface counts as no style.
             var oldStyle = old?.Style ?? 0;
 
-            // Fake bold or skew is applied only for styles both the current and the new typeface
-            // ask for.
-            var fake = oldStyle & typeface.Style;
+            // Fake bold or skew is applied only for styles the current typeface asks for
+            // but the new typeface lacks.
+            var fake = oldStyle & ~typeface.Style;
             if ((fake & TypefaceStyle.Bold) != 0)
             {
                 paint.FakeBoldText = true;
