@@ -181,7 +181,7 @@ namespace IxsaZo.Android.Views
             {
                 label.SetTextSize(ComplexUnitType.Px, aTextSize);
             }
-            if (aTextColor != null)
+            if (aTextColor.ToArgb() != 0)
             {
                 label.SetTextColor(aTextColor);
             }
