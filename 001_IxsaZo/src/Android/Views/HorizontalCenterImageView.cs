@@ -44,6 +44,11 @@ namespace IxsaZo.Android.Views
             int viewWidth = frameRight - frameLeft;
             int viewHeight = frameBottom - frameTop;
 
+            if (Drawable == null)
+            {
+                return base.SetFrame(frameLeft, frameTop, frameRight, frameBottom);
+            }
+
             float drawableWidth = Drawable.IntrinsicWidth;
             float drawableHeight = Drawable.IntrinsicHeight;
 
