@@ -191,8 +191,8 @@ namespace IxsaZo.Android.Widgets
                     break;
 
                 case DisplayMode.OnDemand:
-                    views.Hide(Resource.Id.artwork, Resource.Id.radioHasBeenTunedInStrip, Resource.Id.radioJustTunedInStrip, Resource.Id.radioPlayingStrip, Resource.Id.sharedAd, Resource.Id.AdUI);
-                    views.Show(Resource.Id.sharedArt, Resource.Id.PlaylistHasBeenTunedInStrip, Resource.Id.offlineMessageOverlay, Resource.Id.container);
+                    views.Hide(Resource.Id.artwork, Resource.Id.radioHasBeenTunedInStrip, Resource.Id.radioJustTunedInStrip, Resource.Id.radioPlayingStrip, Resource.Id.sharedAd, Resource.Id.AdUI, Resource.Id.PlaylistHasBeenTunedInStrip, Resource.Id.offlineMessageOverlay);
+                    views.Show(Resource.Id.sharedArt, Resource.Id.container);
                     break;
 
                 // The ad layout hides every strip and the shared ad view and shows only the shared
