@@ -92,8 +92,8 @@ namespace IxsaZo.Api {
                     }
                 }
 
-                // Throws if the channel exists but its Images map is null.
-                return Channel != null && Channel.Images.TryGetValue("default", out var channelImageUrl) ? channelImageUrl : null;
+                // Returns null if the channel exists but its Images map is null.
+                return Channel?.Images != null && Channel.Images.TryGetValue("default", out var channelImageUrl) ? channelImageUrl : null;
             }
 
             private string FirstAvailableImageUrlTemplate(params string[] keys) {
