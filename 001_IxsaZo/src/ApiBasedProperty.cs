@@ -141,7 +141,7 @@ namespace IxsaZo
 
                             await Task.Delay(nextDelay, cts.Token);
                         }
-                        catch (OperationCanceledException)
+                        catch (OperationCanceledException) when (cts.IsCancellationRequested)
                         {
                             // Cancellation comes from StopUpdating; it exits the loop without
                             // counting as a failure.
