@@ -239,6 +239,7 @@ namespace IxsaZo
             {
                 // Moves the open dialog to the front slot so OnLauncherBecameReady shows it first.
                 dialogToLaunchWhenReady = OpenedDialog;
+                dataForDialogToLaunchWhenReady = dataForOpenedDialog;
                 OpenedDialog = null;
                 dataForOpenedDialog = null;
                 return;
