@@ -2080,8 +2080,7 @@ namespace IxsaZo.Playback
 
 		/// <summary>
 		/// Fetches the next batch from the active routine, appends it and starts playback if the
-		/// player was buffering. fetchingForMoreTracks is cleared at the end of every path except
-		/// the audio focus failure.
+		/// player was buffering. fetchingForMoreTracks is cleared at the end of every path.
 		/// </summary>
 		private async void GetMoreTracks()
 		{
@@ -2132,6 +2131,7 @@ namespace IxsaZo.Playback
 					// Without audio focus the fetched tracks are dropped and the stream is
 					// stopped.
 					StopPlaybackOnTrackPlayer();
+					fetchingForMoreTracks = false;
 					return;
 				}
 
