@@ -78,7 +78,7 @@ namespace IxsaZo.Playback
             set
             {
                 if (value.HasValue) {
-                    RawDuration = (int) value.Value.TotalSeconds;
+                    RawDuration = (float) value.Value.TotalMilliseconds;
                 } else {
                     // Null is stored as 0 so that it reads back as null.
                     RawDuration = 0;
