@@ -222,6 +222,9 @@ namespace IxsaZo.Playback
                         downloadShowTracksTask = GetShowTracks(eventId);
                         await downloadShowTracksTask;
                     } catch (OperationCanceledException) {
+                        // A newer request for the show's tracks cancelled this one, so they are
+                        // asked for again.
+                        return await GetTracks(eventId);
                     } catch (Exception ex) {
                         logger.Error("Exception while downloading show tracks for a currently live show {0}", ex);
                         return await GetRadioRoutineTracks();
@@ -230,7 +233,10 @@ namespace IxsaZo.Playback
                     }
 
                     try {
-                        return await GetTracks();
+                        if (showTracks == null || eventId != eventIdForShowTracks) {
+                            return await GetRadioRoutineTracks();
+                        }
+                        return await GetTracks(eventId);
                     } catch (StackOverflowException ex) {
                         logger.Error("Stack overflow while downloading show tracks for a currently live show {0}", ex);
                         return await GetRadioRoutineTracks();
