@@ -289,7 +289,8 @@ namespace IxsaZo.Reporting
 
             // Cancel the previous token and get a fresh one for this attempt.
             Cancel();
-            cts = new CancellationTokenSource();
+            var submissionCts = new CancellationTokenSource();
+            cts = submissionCts;
 
             try
             {
@@ -301,7 +302,7 @@ namespace IxsaZo.Reporting
                     {
                         return api.PostPlaybackPerformanceEvents(events, cancelToken);
                     });
-                }, cts.Token);
+                }, submissionCts.Token);
 
                 // Only a 201 Created response counts as success; any other status leaves every
                 // event in the log to be retried on the next tick.
@@ -328,7 +329,7 @@ namespace IxsaZo.Reporting
             } catch (OperationCanceledException)
             { } finally
             {
-                Cancel();
+                if (cts == submissionCts) Cancel();
             }
         }
 
@@ -521,7 +522,7 @@ namespace IxsaZo.Reporting
         {
             // Build a new list and assign it back, so the log is stored once with the new event
             // appended.
-            var updatedLog = new List<IxsaZoAPI.PlaybackReportedEvent>(EventLog) { @event };
+            var updatedLog = new List<IxsaZoAPI.PlaybackReportedEvent>(EventLog ?? Enumerable.Empty<IxsaZoAPI.PlaybackReportedEvent>()) { @event };
 
             // Make sure we aren't exceeding our max number of stored events, discarding old ones.
             var numToDiscard = updatedLog.Count - MaxStoredEvents;
@@ -581,7 +582,8 @@ namespace IxsaZo.Reporting
 
             // A new track start cancels the history post still in progress for the previous track.
             CancelFastListeningCts();
-            fastHistoryCts = new CancellationTokenSource();
+            var historyCts = new CancellationTokenSource();
+            fastHistoryCts = historyCts;
             try
             {
                 Logger.Debug($"Submitting fast history track changed because track is starting {trackId} for {track.DisplayTitle}.");
@@ -595,7 +597,7 @@ namespace IxsaZo.Reporting
                         {
                             return api.PostChannelTrackChangedEvent((long)channelId, (long)trackId, cancelToken);
                         });
-                    }, fastHistoryCts.Token);
+                    }, historyCts.Token);
                 }
                 else if (args.EventContext == PlaybackEventArgs.PlaybackEventContext.Playlists && playlistId != null)
                 {
@@ -605,7 +607,7 @@ namespace IxsaZo.Reporting
                         {
                             return api.PostPlaylistTrackChangedEvent((long)playlistId, (long)trackId, cancelToken);
                         });
-                    }, fastHistoryCts.Token);
+                    }, historyCts.Token);
                 }
                 else
                 {
@@ -624,7 +626,7 @@ namespace IxsaZo.Reporting
             { }
             finally
             {
-                CancelFastListeningCts();
+                if (fastHistoryCts == historyCts) CancelFastListeningCts();
             }
         }
 
