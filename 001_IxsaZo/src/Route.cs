@@ -244,12 +244,12 @@ namespace IxsaZo
 
         public static Uri SupportWithSubject(string subject)
         {
-            return new Uri(Config.Instance.AppBaseUri, SupportPath + "?subjectLine=" + subject);
+            return new Uri(Config.Instance.AppBaseUri, SupportPath + "?subjectLine=" + Uri.EscapeDataString(subject ?? string.Empty));
         }
 
         public static Uri SupportWithSubjectAndExtra(string subject, string extra)
         {
-            return new Uri(Config.Instance.AppBaseUri, SupportPath + "?subjectLine=" + subject + "&extra=" + extra);
+            return new Uri(Config.Instance.AppBaseUri, SupportPath + "?subjectLine=" + Uri.EscapeDataString(subject ?? string.Empty) + "&extra=" + Uri.EscapeDataString(extra ?? string.Empty));
         }
 
         /// <summary>
