@@ -11,7 +11,7 @@ namespace IxsaZo.Streaming
 	public sealed class AudioBuffer : IList<AudioFrame>
 	{
 		/// <summary>
-		/// Metadata is keyed by frame instance and removed only via RemoveNext(out string).
+		/// Metadata is keyed by frame instance and removed once that frame leaves the buffer.
 		/// </summary>
 		private readonly IDictionary<AudioFrame, string> frameMetadata;
 		private readonly IList<AudioFrame> buffer;
@@ -120,12 +120,9 @@ namespace IxsaZo.Streaming
 			lock (this)
 			{
 				metadata = null;
+				if (buffer.Count > 0)
+					frameMetadata.TryGetValue (buffer [0], out metadata);
 				var frame = RemoveNext ();
-				if (frame != null)
-				{
-					if (frameMetadata.TryGetValue (frame, out metadata))
-						frameMetadata.Remove (frame);
-				}
 
 				return frame;
 			}
@@ -210,8 +207,9 @@ namespace IxsaZo.Streaming
 			lock (this)
 			{
 				// Totals are zeroed directly because no per-frame removal runs here; frameMetadata
-				// is not cleared.
+				// is cleared along with the frames.
 				buffer.Clear ();
+				frameMetadata.Clear ();
 				bufferedBytes = 0;
 				bufferedDuration = new TimeSpan (0);
 			}
@@ -287,6 +285,8 @@ namespace IxsaZo.Streaming
 			{
 				bufferedDuration -= item.Duration;
 				bufferedBytes -= item.Length;
+				if (!buffer.Contains (item))
+					frameMetadata.Remove (item);
 			}
 		}
 	}
