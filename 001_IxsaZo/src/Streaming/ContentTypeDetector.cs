@@ -188,7 +188,7 @@ namespace IxsaZo.Streaming
                                            ((header[4] & 0xFF))         << 3  |
                                            ((header[5] & 0xFF) >> 5 & 0x7)    ) - AdtsHeaderSize;
 
-                            if (frameToRead < 0 || frameToRead > MaxFrameSize)
+                            if (frameToRead <= 0 || frameToRead > MaxFrameSize)
                             {
                                 logger.Debug("Header parsing failed, re-syncing");
                                 framesFound = 0;
