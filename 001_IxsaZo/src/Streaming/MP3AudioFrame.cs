@@ -171,7 +171,7 @@ namespace IxsaZo.Streaming
                     return ((12 * this.BitRate / this.SampleRate) + this.Padding) * 4;
                 case 2:
                 case 3:
-                    return ((this.Version == 1 ? 144 : 72) * this.BitRate / this.SampleRate) + this.Padding;
+                    return ((this.Version == 1 || this.Layer == 2 ? 144 : 72) * this.BitRate / this.SampleRate) + this.Padding;
             }  
             return -1; // Invalid layer
         }
