@@ -67,8 +67,10 @@ namespace IxsaZo.Streaming
 						return null;
 					startIndex += "StreamTitle='".Length;
 
-					// If the closing "';" is missing, stopIndex is -1 and Substring throws.
+					// If the closing "';" is missing, no track is reported.
 					var stopIndex = rawMetadata.IndexOf ("';", startIndex, StringComparison.Ordinal);
+					if (stopIndex == -1)
+						return null;
 					var track = rawMetadata.Substring (startIndex, stopIndex - startIndex);
 
 					return track;
@@ -198,7 +200,9 @@ namespace IxsaZo.Streaming
 			logger.Trace ("Audio sample requested, buffer: {0}", audioBuffer.BufferedDuration);
 
 			if (token != CancellationToken.None) {
-				token.Register (() => getFrameTCS.TrySetCanceled ());
+				var tcs = getFrameTCS;
+				var registration = token.Register (() => tcs.TrySetCanceled ());
+				task.ContinueWith (_ => registration.Dispose (), TaskContinuationOptions.ExecuteSynchronously);
 			}
 
 			try {
