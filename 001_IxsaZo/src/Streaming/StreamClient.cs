@@ -251,8 +251,8 @@ namespace IxsaZo.Streaming
                 {
                     // When the metadata point is closer than a full buffer, the read stops exactly
                     // at it, so the length byte is not taken as audio.
-                    int count = (readerState == ReaderState.ReadingAudio && toMetadata < BufferSize)
-                        ? toMetadata
+                    int count = (readerState == ReaderState.ReadingAudio && metadataInterval > 0 && toMetadata < BufferSize)
+                        ? Math.Min(toMetadata, BufferSize - bytesRead)
                         : BufferSize - bytesRead;
 
                     try
@@ -302,7 +302,7 @@ namespace IxsaZo.Streaming
                         // after it reaches ParseSize.
                         if (parseOffset < ParseSize)
                         {
-                            var parseCount = ParseSize - parseOffset;
+                            var parseCount = Math.Min(ParseSize - parseOffset, read);
                             Buffer.BlockCopy(audioBuffer, audioOffset, parseBuffer, parseOffset, parseCount);
                             parseOffset += parseCount;
 
@@ -322,11 +322,49 @@ namespace IxsaZo.Streaming
                         audioOffset += read;
                         toMetadata -= read;
 
-                        if (toMetadata == 0)
+                        if (metadataInterval > 0 && toMetadata == 0)
                         {
                             readerState = ReaderState.ReadingMetadata;
 
-                            var metadataLengthByte = await stream.ReadByteAsync(token);
+                            if (bytesRead > 0)
+                            {
+                                var audioHandler = OnAudioData;
+                                if (audioHandler != null)
+                                    audioHandler(this, new AudioDataEventArgs()
+                                    {
+                                        Buffer = audioBuffer,
+                                        Offset = 0,
+                                        Length = bytesRead
+                                    });
+                            }
+
+                            int metadataLengthByte;
+                            try
+                            {
+                                metadataLengthByte = await stream.ReadByteAsync(token);
+                            }
+                            catch (OperationCanceledException)
+                            {
+                                logger.Debug("Data read cancelled...");
+                                break;
+                            }
+                            catch (Exception ex)
+                            {
+                                logger.Error("Error while attemptin to read stream {0}", ex.Message);
+                                var errorHandler = OnError;
+                                if (errorHandler != null)
+                                    errorHandler(this, new ErrorEventArgs() { Exception = ex });
+                                break;
+                            }
+
+                            if (metadataLengthByte < 0)
+                            {
+                                logger.Debug("Unexpected EOF, attempting retry");
+                                var errorHandler = OnError;
+                                if (errorHandler != null)
+                                    errorHandler(this, new ErrorEventArgs() { Exception = new EndOfStreamException() });
+                                break;
+                            }
                             // For example, a length byte of 2 means 32 bytes of text, and 0 means
                             // none, so no event is raised.
                             var metadataLength = metadataLengthByte * 16;
