@@ -26,9 +26,9 @@ namespace IxsaZo.Support
 		{
 			action = newAction;
 			timer?.Dispose();
-			// The timer is periodic, but Complete cancels it after the first run. The action runs
+			// The timer fires once, and Complete cancels it after the run. The action runs
 			// on a thread-pool thread.
-			timer = new Timer(Complete, null, DebounceTimeout, DebounceTimeout);
+			timer = new Timer(Complete, null, DebounceTimeout, Timeout.InfiniteTimeSpan);
 		}
 
 		public void Complete(object stateInfo = null)
