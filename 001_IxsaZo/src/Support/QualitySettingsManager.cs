@@ -94,6 +94,9 @@ namespace IxsaZo.Support
 
         public async Task<bool> SetMobileQuality(bool forCellular, IxsaZoAPI.QualitySetting qualitySetting, CancellationToken token)
         {
+            var previousCellularQuality = selectedCellularQuality;
+            var previousWifiQuality = selectedWifiQuality;
+
             try
             {
                 // Returns false without changing anything when there is no logged-in session or
@@ -127,8 +130,8 @@ namespace IxsaZo.Support
                         return true;
                     }
 
-                    // The field changes before the server call, so if that call fails the new pick
-                    // stays in memory even though false is returned.
+                    // The field changes before the server call, so if that call fails the previous
+                    // pick is restored in the catch below.
                     this.selectedCellularQuality = pq;
 
                     OnPropertyChanged(nameof(SelectedCellularQuality));
@@ -177,6 +180,18 @@ namespace IxsaZo.Support
             {
                 // Any failure gives false, including cancellation through the token.
                 logger.Error("Error while setting the quality for this user: {0}", e);
+
+                if (selectedCellularQuality != previousCellularQuality)
+                {
+                    selectedCellularQuality = previousCellularQuality;
+                    OnPropertyChanged(nameof(SelectedCellularQuality));
+                }
+
+                if (selectedWifiQuality != previousWifiQuality)
+                {
+                    selectedWifiQuality = previousWifiQuality;
+                    OnPropertyChanged(nameof(SelectedWifiQuality));
+                }
 
                 return false;
             }
