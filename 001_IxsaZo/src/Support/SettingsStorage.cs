@@ -65,6 +65,8 @@ namespace IxsaZo.Support
 
             initializing = true;
 
+            try
+            {
             settings = new Dictionary<string, object>();
             // This must be set before the first BlobCache.UserAccount access below.
             BlobCache.ApplicationName = applicationName;
@@ -92,8 +94,12 @@ namespace IxsaZo.Support
 
             logger.Info("Finished initializing.");
 
-            initializing = false;
             initialized = true;
+            }
+            finally
+            {
+                initializing = false;
+            }
         }
 
         private async Task MigrateIsolatedStorageSettings()
