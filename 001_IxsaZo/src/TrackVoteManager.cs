@@ -296,6 +296,7 @@ namespace IxsaZo
                             {
                                 case PendingVote.VoteType.Remove:
                                     await api.RemoveTrackVote(vote.TrackId, vote.ChannelId, vote.PlaylistId, cts.Token);
+                                    RecentVotes.RemoveAll(vote.Equals);
                                     logger.Debug("Remove vote from" +
                                                 $" track: {vote.TrackId} channel {vote.ChannelId} playlist {vote.PlaylistId}");
                                     break;
@@ -303,10 +304,13 @@ namespace IxsaZo
                                 case PendingVote.VoteType.Up:
                                 case PendingVote.VoteType.Down:
                                     await api.SubmitTrackVote(vote.TrackId, upvote, vote.ChannelId, vote.PlaylistId, cts.Token);
-                                    // Only successful up or down votes become recent. A sent
-                                    // removal adds nothing, because RemoveVote already cleared the
-                                    // recent entries.
-                                    RecentVotes.Add(vote);
+                                    // Only successful up or down votes that are still queued become
+                                    // recent. A sent removal adds nothing and clears the recent
+                                    // entries for its track.
+                                    if (pendingVotes.Any(v => ReferenceEquals(v, vote)))
+                                    {
+                                        RecentVotes.Add(vote);
+                                    }
 
                                     logger.Debug($"Added vote to track: {vote.TrackId} channel {vote.ChannelId} playlist {vote.PlaylistId}");
                                     break;
