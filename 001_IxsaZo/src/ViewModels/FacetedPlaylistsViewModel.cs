@@ -143,6 +143,7 @@ namespace IxsaZo.ViewModels
             if (reset)
             {
                 playlistsEsl.Reset();
+                lifecycleCts?.Cancel();
 
                 OnPropertyChanged(nameof(Playlists));
             }
@@ -156,10 +157,9 @@ namespace IxsaZo.ViewModels
                 return;
             }
 
-            // This guard comes after the reset, so a reset that arrives mid-load clears the list
-            // but fetches nothing, and the request already in flight then adds its page to the
-            // emptied list.
-            if (Loading)
+            // A reset that arrives mid-load cancels the request in flight and fetches the first
+            // page itself; other loads wait for the current one to finish.
+            if (Loading && !reset)
             {
                 return;
             }
@@ -187,11 +187,14 @@ namespace IxsaZo.ViewModels
             // request; a request still in flight keeps the token of the disposed source it started
             // with.
             lifecycleCts?.Dispose();
-            lifecycleCts = new CancellationTokenSource();
+            var requestCts = new CancellationTokenSource();
+            lifecycleCts = requestCts;
+            var requestToken = requestCts.Token;
 
             try
             {
-                var response = await BackgroundableOperation.Perform(GetPlaylists, lifecycleCts.Token);
+                var response = await BackgroundableOperation.Perform(GetPlaylists, requestToken);
+                requestToken.ThrowIfCancellationRequested();
                 logger.Info("Retrieved {0} playlists. Ordered by {1}, filtering by tag: {2}. Page: {3} of {4}",
                     response.Data.Count, order, filterTag?.Name ?? "[None]", response.CurrentPage, response.TotalPages);
 
@@ -234,8 +237,12 @@ namespace IxsaZo.ViewModels
             finally
             {
                 // Runs on failure and cancellation too, so a failed page never blocks later loads;
-                // the prepend flag is left as it was until the next load sets it.
-                Loading = false;
+                // a request replaced by a newer one leaves the flag to that request.
+                // The prepend flag is left as it was until the next load sets it.
+                if (lifecycleCts == requestCts)
+                {
+                    Loading = false;
+                }
             }
         }
 
