@@ -257,7 +257,15 @@ namespace IxsaZo.ViewModels
             else
             {
                 var tcs = new TaskCompletionSource<bool>();
-                loadingCompletionAwaiters.Add(tcs);
+                lock (loadingCompletionAwaiters)
+                {
+                    if (playlist != null)
+                    {
+                        tcs.SetResult(true);
+                        return tcs.Task;
+                    }
+                    loadingCompletionAwaiters.Add(tcs);
+                }
                 return tcs.Task;
             }
         }
@@ -484,26 +492,37 @@ namespace IxsaZo.ViewModels
 
                 // Awaiters are completed only after Playlist is assigned, so their continuations
                 // see it.
-                loadingCompletionAwaiters.ForEach(tcs => tcs.SetResult(true));
+                lock (loadingCompletionAwaiters)
+                {
+                    loadingCompletionAwaiters.ForEach(tcs => tcs.SetResult(true));
+                    loadingCompletionAwaiters.Clear();
+                }
                 errorLoadingDetails = false;
 
             }
             catch (OperationCanceledException)
             {
-                loadingCompletionAwaiters.ForEach(tcs => tcs.SetCanceled());
+                lock (loadingCompletionAwaiters)
+                {
+                    loadingCompletionAwaiters.ForEach(tcs => tcs.SetCanceled());
+                    loadingCompletionAwaiters.Clear();
+                }
             }
             catch (Exception ex)
             {
                 logger.ErrorException($"Exception while trying to load playlist details for {nameof(playlistSlug)}: \"{{{nameof(playlistSlug)}}}\"", ex);
-                loadingCompletionAwaiters.ForEach(tcs => tcs.SetException(ex));
+                lock (loadingCompletionAwaiters)
+                {
+                    loadingCompletionAwaiters.ForEach(tcs => tcs.SetException(ex));
+                    loadingCompletionAwaiters.Clear();
+                }
                 errorLoadingDetails = true;
             }
             finally
             {
                 LoadingDetails = false;
-                // Clearing the list means each awaiter is completed exactly once. Awaiters added
-                // later wait for the next load.
-                loadingCompletionAwaiters.Clear();
+                // Each branch clears the list under the same lock it completes the awaiters in, so
+                // each awaiter is completed exactly once. Awaiters added later wait for the next load.
             }
         }
         private async Task LoadRecentTracks()
