@@ -154,7 +154,7 @@ namespace IxsaZo.ViewModels {
         }
 
         public virtual Boolean ScheduledEventWasSkipped => audioPlayer.CurrentEvent.Skipped;
-        public Boolean IsStillScheduled => show?.HumanReadableSchedule.Count > 0;
+        public Boolean IsStillScheduled => show?.HumanReadableSchedule?.Count > 0;
 
         public Int32 ItemCount => episodes.Data.Count;
 
@@ -231,7 +231,7 @@ namespace IxsaZo.ViewModels {
                 // The instance is reached through the weak reference. Once that no longer
                 // resolves, the handler does nothing.
                 var instance = weakThis.Target as ShowDetailViewModel;
-                if (instance != null && trackingFollowedShowsUpdates) {
+                if (instance != null && instance.trackingFollowedShowsUpdates) {
                     instance.OnPropertyChanged("Following");
                 }
             };
@@ -241,6 +241,7 @@ namespace IxsaZo.ViewModels {
         /// Detaches from app and player events and cancels pending loads via lifecycleCts.
         /// </summary>
         public virtual void Dispose() {
+            trackingFollowedShowsUpdates = false;
             app.PropertyChanged -= AppOnPropertyChanged;
             audioPlayer.PropertyChanged -= AudioPlayerOnPropertyChanged;
             lifecycleCts.Cancel();
@@ -259,7 +260,15 @@ namespace IxsaZo.ViewModels {
                 logger.Debug("RequestMoreEpisodes({0}): no {0} page to load, aborting", previous ? "previous" : "next");
                 return false;
             }
-            Task.Run(async () => await LoadEpisodes(reset: false, previous: previous)).ConfigureAwait(false);
+            IsLoadingDataToPrepend = previous;
+            LoadingEpisodes = true;
+            Task.Run(async () => {
+                try {
+                    await LoadEpisodes(reset: false, previous: previous);
+                } finally {
+                    LoadingEpisodes = false;
+                }
+            }).ConfigureAwait(false);
             return true;
         }
         
@@ -368,9 +377,9 @@ namespace IxsaZo.ViewModels {
                 
                 // Only episodes whose first track plays on demand are kept. A page can therefore
                 // hold fewer items than requested, e.g. 25 fetched and 22 shown. An episode with
-                // no tracks makes First() throw, which the catch below handles.
+                // no tracks is skipped.
                 var episodeInfos = page.Data
-                    .Where(ep => ShouldShowTrack(ep.Tracks.First()))
+                    .Where(ep => ep.Tracks?.Any() == true && ShouldShowTrack(ep.Tracks.First()))
                     .Select(ep => {
                         var track = ep.Tracks.First();
                         var fallbackImageUrlTemplate = FallbackImageUrlTemplate;
