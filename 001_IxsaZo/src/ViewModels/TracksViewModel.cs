@@ -33,6 +33,7 @@ namespace IxsaZo.ViewModels
 
         private Track resumableTrack;
         private bool loading;
+        private int loadGeneration;
         private Track playingTrack;
 
         public event EventHandler<DataLoadEventArgs> DataStartedLoading;
@@ -272,6 +273,7 @@ namespace IxsaZo.ViewModels
         {
             if (reset)
             {
+                loadGeneration++;
                 trackLikes.Reset();
                 OnPropertyChanged(nameof(TrackLikes));
             }
@@ -282,9 +284,10 @@ namespace IxsaZo.ViewModels
                 return;
             }
 
-            // Checked after the reset and the page check. Only one load runs at a time, so a
-            // second call while loading does nothing.
-            if (Loading) return;
+            // Checked after the reset and the page check. A non-reset call while loading does
+            // nothing; a reset supersedes the running load, which then discards its result.
+            if (Loading && !reset) return;
+            var generation = loadGeneration;
             Loading = true;
             IsLoadingDataToPrepend = previous;
             DataStartedLoading?.Invoke(this, new DataLoadEventArgs(previous));
@@ -300,7 +303,7 @@ namespace IxsaZo.ViewModels
                     await Task.Delay(delay.Delay, lifecycleCts.Token);
                     // Checked on every attempt, so a logout during the wait ends the load without
                     // a request.
-                    if (app.MemberSession == null) return;
+                    if (app.MemberSession == null || generation != loadGeneration) return;
 
                     try
                     {
@@ -311,6 +314,7 @@ namespace IxsaZo.ViewModels
                             lifecycleCts.Token);
                         
                         logger.Info("Fetched {0} track likes. Page {1} of {2}", result.Data.Count, result.CurrentPage, result.TotalPages);
+                        if (generation != loadGeneration) return;
                         
                         if (previous)
                         {
@@ -361,8 +365,8 @@ namespace IxsaZo.ViewModels
             finally
             {
                 // Runs on every exit, including the early returns after Loading was set, so later
-                // loads are not blocked.
-                Loading = false;
+                // loads are not blocked. A superseded load leaves Loading to the newer one.
+                if (generation == loadGeneration) Loading = false;
             }
         }
 
