@@ -236,8 +236,8 @@ namespace IxdaZa.Android.Event
 	}
 
 	/// <summary>
-	/// The fields are private and have no accessors, so subscribers cannot read the fragment or
-	/// data object through these arguments.
+	/// The fields are private; subscribers read the fragment and data object through the P0 and
+	/// P1 properties.
 	/// </summary>
 	public class GSPluginErrorEventArgs : global::System.EventArgs
 	{
@@ -249,8 +249,14 @@ namespace IxdaZa.Android.Event
 		}
 
 		GSPluginFragment p0;
+		public GSPluginFragment P0 {
+			get { return p0; }
+		}
 
 		GSObject p1;
+		public GSObject P1 {
+			get { return p1; }
+		}
 	}
 
 	public class GSPluginEventEventArgs : global::System.EventArgs
