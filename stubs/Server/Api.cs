@@ -1,5 +1,5 @@
 // The REST API's shared part: who is calling, paging, and the JSON shapes of the models as the
-// client reads them (snake_case names, see the [DataMember] names in 001_IxsaZo/src/Api).
+// client reads them (snake_case names, see the [DataMember] names in IxsaZo/src/Api).
 // The routes are in Api.Members.cs, Api.Content.cs and Api.Playback.cs.
 using System.Globalization;
 using System.IO.Hashing;

@@ -1,6 +1,6 @@
 // Stand-in for the AIDL-generated stub of the app's IInAppBillingService: the part of the AIDL output
 // that the app does not hold. AIDL output is compiled into the app assembly, so this file is built by
-// 001_IxsaZo/IxsaZo.csproj, not by Libraries.csproj. AsInterface hands out a proxy that passes every call
+// IxsaZo/IxsaZo.csproj, not by Libraries.csproj. AsInterface hands out a proxy that passes every call
 // to the billing service stand-in (BillingService, which answers unpaid).
 namespace Com.Android.Vending.Billing
 {

@@ -2,7 +2,7 @@
 """Generates Resource.designer.cs (Xamarin's Resource class) from this folder with Debian's aapt.
 
     apt-get install -y aapt android-framework-res
-    python3 001_IxsaZo/Resources/generate-designer.py
+    python3 IxsaZo/Resources/generate-designer.py
 
 aapt takes only lower-case file names, while the code names some layouts, menus and fonts in mixed
 case (SplashLayout, MenuContext, DINNextRound). As Xamarin does, aapt gets lower-cased copies in a

@@ -1,4 +1,4 @@
-// Namespaces of the ad SDK binding that 001 imports (PlayerFragment) but from which it uses no type.
+// Namespaces of the ad SDK binding that the app imports (PlayerFragment) but from which it uses no type.
 // A namespace with no type is not written to the assembly, so each holds one internal placeholder.
 namespace MoPub.MobileAds.Factories {
 	internal static class __NamespacePlaceholder {
