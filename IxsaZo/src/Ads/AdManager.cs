@@ -140,8 +140,8 @@ namespace IxsaZo.Ads
     public bool ShouldPlayAudioPreroll => AudioAdWithin(TimeSpan.Zero, true);
     public bool ShouldPlayAudioMidroll => AudioAdWithin(TimeSpan.Zero, false);
 
-    public bool ShouldPlayAudioPrerollDisreguardingVideoAd => AudioAdWithin(TimeSpan.Zero, true, false);
-    public bool ShouldPlayAudioMidrollDisreguardingVideoAd => AudioAdWithin(TimeSpan.Zero, false, false);
+    public bool ShouldPlayAudioPrerollDisregardingVideoAd => AudioAdWithin(TimeSpan.Zero, true, false);
+    public bool ShouldPlayAudioMidrollDisregardingVideoAd => AudioAdWithin(TimeSpan.Zero, false, false);
 
     public bool AudioPrerollInProgress
     {
@@ -511,7 +511,7 @@ namespace IxsaZo.Ads
 
       // The span of one full ad block. For example, 30 s × 2 ads = 60 s. It is zero when there are
       // no audio rules.
-      var time1 = TimeSpan.FromSeconds(length * (audioRules?.MaxAdsPerBlock(AdBlock.AdPosition.Midroll) ?? 0));
+      var adBlockLength = TimeSpan.FromSeconds(length * (audioRules?.MaxAdsPerBlock(AdBlock.AdPosition.Midroll) ?? 0));
 
       // Only tracks longer than InterruptibleTrackLength can be interrupted, and only once
       // playback plus the look-ahead passes the grace period. A missing track length makes this
@@ -520,7 +520,7 @@ namespace IxsaZo.Ads
           audioPlayer.CurrentPlaybackTime + time > NetworkSettings.Mobile.InterruptibleTrackGracePeriod)
       {
         // A track already within one ad block of its end is left to the track-end midroll.
-        return !TrackEndingWithin(time1);
+        return !TrackEndingWithin(adBlockLength);
       }
 
       return false;
@@ -633,8 +633,8 @@ namespace IxsaZo.Ads
        
       // Looks further ahead by MaxAdFrequency, so audio is held back if a video ad would be due
       // that soon after it.
-      var minimumTimeBetweenVideoAudIfVideoExpectedSoon = NetworkSettings.Mobile.MaxAdFrequency ?? TimeSpan.FromSeconds(0);
-      if (upcomingVideoAdRelevant && VideoAdWithin(time + minimumTimeBetweenVideoAudIfVideoExpectedSoon, forPrerolls, false))
+      var minimumTimeBetweenVideoAndAudioIfVideoExpectedSoon = NetworkSettings.Mobile.MaxAdFrequency ?? TimeSpan.FromSeconds(0);
+      if (upcomingVideoAdRelevant && VideoAdWithin(time + minimumTimeBetweenVideoAndAudioIfVideoExpectedSoon, forPrerolls, false))
       {
         // While the app is active, audio yields to the expected video ad. Otherwise the audio ad
         // is allowed.
@@ -642,7 +642,7 @@ namespace IxsaZo.Ads
         {
           if (VerboseLogging)
           {
-            logger.Debug($"AudioAdWithin: Wait for now, we are expecting a video ad for {(forPrerolls ? "prerolls" : "midrolls")} to be starting within {(time + minimumTimeBetweenVideoAudIfVideoExpectedSoon).Minutes} mins.");
+            logger.Debug($"AudioAdWithin: Wait for now, we are expecting a video ad for {(forPrerolls ? "prerolls" : "midrolls")} to be starting within {(time + minimumTimeBetweenVideoAndAudioIfVideoExpectedSoon).Minutes} mins.");
           }
 
           return false;

@@ -166,7 +166,7 @@ namespace IxsaZo.Streaming
 			}
 		}
 
-		public TimeSpan BufferredDuration {
+		public TimeSpan BufferedDuration {
 			get {
 				return audioBuffer.BufferedDuration;
 			}

@@ -49,11 +49,11 @@ namespace IxsaZo.Ads.VAST
         {
             get
             {
-                var asettings = SettingsStorage.ApplicationSettings;
-                if (!asettings.ContainsKey(AdGuidKey))
-                    asettings.Add(AdGuidKey, Guid.NewGuid().ToString());
+                var appSettings = SettingsStorage.ApplicationSettings;
+                if (!appSettings.ContainsKey(AdGuidKey))
+                    appSettings.Add(AdGuidKey, Guid.NewGuid().ToString());
 
-                return asettings[AdGuidKey] as string;
+                return appSettings[AdGuidKey] as string;
             }
         }
     }

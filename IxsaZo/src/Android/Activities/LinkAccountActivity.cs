@@ -49,9 +49,9 @@ namespace IxsaZo.Android.Activities
 
         SocialLinkingViewModel viewModel;
 
-        protected override void OnCreate(Bundle savedInstancestate)
+        protected override void OnCreate(Bundle savedInstanceState)
         {
-            OnCreate(savedInstancestate, Resource.Layout.activity_link_account);
+            OnCreate(savedInstanceState, Resource.Layout.activity_link_account);
             InitActionBar();
 
             linkAccountExplanation = FindViewById<TextView>(Resource.Id.linkAccountExplanation);

@@ -928,8 +928,8 @@ namespace IxsaZo.Android.Activities
 
             Util.AddKeyboardStateListener(this, layout, (sender, args) =>
             {
-                logger.Debug("Keyboard {0}", args.KeyboardIsVisibile ? "shown" : "hidden");
-                if (args.KeyboardIsVisibile)
+                logger.Debug("Keyboard {0}", args.KeyboardIsVisible ? "shown" : "hidden");
+                if (args.KeyboardIsVisible)
                 {
                     // The player is hidden while the keyboard is up, and its previous state is
                     // restored when the keyboard goes away.

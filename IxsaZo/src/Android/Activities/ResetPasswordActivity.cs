@@ -191,7 +191,7 @@ namespace IxsaZo.Android.Activities
                 if (success)
                 {
                     //backhome
-                    EventHandler<DialogClickEventArgs> backHomeEventHanlder = async (origin, args) =>
+                    EventHandler<DialogClickEventArgs> backHomeEventHandler = async (origin, args) =>
                     {
                         await BackToLogin();
                         ((Dialog)origin).Dismiss();
@@ -200,7 +200,7 @@ namespace IxsaZo.Android.Activities
                     new AlertDialog.Builder(this, Resource.Style.Theme_AppCompat_Light_Dialog_Alert)
                         .SetTitle(this.GetString(Resource.String.change_password))
                         .SetMessage(Resource.String.reset_password_success_message)
-                        .SetPositiveButton(Resource.String.ok, backHomeEventHanlder)
+                        .SetPositiveButton(Resource.String.ok, backHomeEventHandler)
                         .Show();
 
                 }

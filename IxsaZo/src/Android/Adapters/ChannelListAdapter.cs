@@ -135,7 +135,7 @@ namespace IxsaZo.Android.Adapters
 		private const int ItemViewTypeHeader = 0;
 		private const int ItemViewTypeItem = 1;
 
-		private const float TrackInfoTranslationAdditionalCoeficient = 0.3f;
+		private const float TrackInfoTranslationAdditionalCoefficient = 0.3f;
 
 		private readonly Application app;
 		private readonly ContentFragment context;
@@ -368,7 +368,7 @@ namespace IxsaZo.Android.Adapters
 			// coefficient, an offset of 100 px puts the track info at 30 px. An offset of 0 shows
 			// both fully.
 			viewHolder.ChannelInfoHolder.TranslationY = trackInfoTranslationY;
-			viewHolder.TrackInfoHolder.TranslationY = trackInfoTranslationY * TrackInfoTranslationAdditionalCoeficient;
+			viewHolder.TrackInfoHolder.TranslationY = trackInfoTranslationY * TrackInfoTranslationAdditionalCoefficient;
 			
 			// The return happens before any listeners are set, so a non-responding adapter never
 			// raises ChannelClicked or ChannelLongClicked.

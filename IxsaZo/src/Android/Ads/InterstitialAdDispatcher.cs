@@ -75,7 +75,7 @@ namespace IxsaZo.Android.Ads
 
             this.audioPlayer = audioPlayer;
             googleImaManager = new GoogleImaManager(context);
-            googleImaManager.ContentPauseRequested += GoogleImaManagerOnContentPauseRequsted;
+            googleImaManager.ContentPauseRequested += GoogleImaManagerOnContentPauseRequested;
             googleImaManager.ContentResumeRequested += GoogleImaManagerOnContentResumeRequested;
 
             // Period is five minutes, but with an infinite due time nothing fires until Change is
@@ -102,7 +102,7 @@ namespace IxsaZo.Android.Ads
             // not wanted or not yet loaded.
             if (!adManager.ShouldPlayVideoPreroll || !moPubInterstitial.IsReady)
             {
-                if (adManager.ShouldPlayAudioPrerollDisreguardingVideoAd)
+                if (adManager.ShouldPlayAudioPrerollDisregardingVideoAd)
                 {
                     logger.Debug($"{nameof(RadioTuneIn)}: No video prerolls (or not ready), but audio preroll available.");
                     PlayAudioAdBlock(forPreroll: true);
@@ -473,7 +473,7 @@ namespace IxsaZo.Android.Ads
         }
         #endregion
 
-        void GoogleImaManagerOnContentPauseRequsted(object sender, int numAdsQueued)
+        void GoogleImaManagerOnContentPauseRequested(object sender, int numAdsQueued)
         {
         }
 

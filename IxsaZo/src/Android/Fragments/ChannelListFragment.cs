@@ -35,7 +35,7 @@ namespace IxsaZo.Android.Fragments
 		RecyclerView.LayoutManager layoutManager;
 		bool allowFreeTrial;
 		Channel longClickedChannel;
-		int longCickedPosition;
+		int longClickedPosition;
 
 		TextView upsellHeaderLabel;
 		TextView upsellMainLabel;
@@ -91,7 +91,7 @@ namespace IxsaZo.Android.Fragments
 			((Application)Activity.Application).App.ToggleFavorite (longClickedChannel);
 
 			// Show / Hide Favorite Icon on Channel View
-			View childView = ChannelListView.FindViewHolderForAdapterPosition (longCickedPosition + (ChannelListAdapter.ShowPremium ? 1 : 0))?.ItemView;
+			View childView = ChannelListView.FindViewHolderForAdapterPosition (longClickedPosition + (ChannelListAdapter.ShowPremium ? 1 : 0))?.ItemView;
 			if (childView != null) {
 				ImageView favoriteIcon = childView.FindViewById<ImageView> (Resource.Id.favoriteIcon);
 				favoriteIcon.Visibility = channelIsFavorite ? ViewStates.Gone : ViewStates.Visible;
@@ -240,25 +240,25 @@ namespace IxsaZo.Android.Fragments
 					// Padding is 8% of a tile on each side. Continuing the example: 360 * 0.08 =
 					// 28.8, image 360 - 57.6 = 302.4, then minus 57.6 / 3 = 283.2, capped at the
 					// maximum size.
-					double channelSizeMinusPadding = (actualChannelSize * 0.08);
-					double channelSizedImage = actualChannelSize - (channelSizeMinusPadding * 2);
-					double channelSizedImagePadding = channelSizeMinusPadding * 2;
+					double tilePadding = (actualChannelSize * 0.08);
+					double channelSizedImage = actualChannelSize - (tilePadding * 2);
+					double channelSizedImagePadding = tilePadding * 2;
 
 					channelSizedImage = channelSizedImage - (channelSizedImagePadding / desiredChannelsInARow);
 					channelSizedImage = Math.Min (channelSizedImage, maxChannelSize);
-					double totalChannelSize = ChannelListView.MeasuredWidth - (channelSizedImage * desiredChannelsInARow);
+					double leftoverWidth = ChannelListView.MeasuredWidth - (channelSizedImage * desiredChannelsInARow);
 					// The leftover width is shared between two gaps per column plus two for the
 					// outer edges. Example: 1080 - 3 * 283.2 = 230.4, divided by 3 * 2 + 2 = 8
 					// gives 28.8.
-					channelSizeMinusPadding = totalChannelSize / ((desiredChannelsInARow * 2) + 2);
+					tilePadding = leftoverWidth / ((desiredChannelsInARow * 2) + 2);
 
-					gridView.SetPadding ((int)channelSizeMinusPadding, (int)channelSizeMinusPadding, (int)channelSizeMinusPadding, (int)channelSizeMinusPadding);
+					gridView.SetPadding ((int)tilePadding, (int)tilePadding, (int)tilePadding, (int)tilePadding);
 
 					ChannelListAdapter.ImageSize = (int)channelSizedImage;
-					ChannelListAdapter.ImagePadding = (int)channelSizeMinusPadding;
+					ChannelListAdapter.ImagePadding = (int)tilePadding;
 					layoutManager = new GridLayoutManager (Activity, desiredChannelsInARow);
-					GridLayoutManager gridLayoutManger = (GridLayoutManager)layoutManager;
-					gridLayoutManger.SetSpanSizeLookup (new AdvancedSpanSizeLookup (ChannelListAdapter, desiredChannelsInARow));
+					GridLayoutManager gridLayoutManager = (GridLayoutManager)layoutManager;
+					gridLayoutManager.SetSpanSizeLookup (new AdvancedSpanSizeLookup (ChannelListAdapter, desiredChannelsInARow));
 				} else {
 					layoutManager = new LinearLayoutManager (Activity);
 				}
@@ -365,7 +365,7 @@ namespace IxsaZo.Android.Fragments
 		{
 			logger.Info ("Channel {0} long-pressed, position is {1}", e.Channel.Key, e.Position);
 			longClickedChannel = e.Channel;
-			longCickedPosition = e.Position;
+			longClickedPosition = e.Position;
 		}
 
 		class CaptureChangeContents : RecyclerView.AdapterDataObserver

@@ -1391,37 +1391,37 @@ namespace IxsaZo.Android.Fragments
 
         private void UpdateExpandedMediaTypeLabel()
         {
-            string msg, caststr;
-            caststr = null;
+            string msg, modeText;
+            modeText = null;
             switch (viewModel.Mode)
             {
                 case PlayerViewModel.PlayerMode.Radio:
-                    caststr = Resources.GetString(Resource.String.expanded_media_type_label_radio);
+                    modeText = Resources.GetString(Resource.String.expanded_media_type_label_radio);
                     break;
                 case PlayerViewModel.PlayerMode.ShowEpisode:
-                    caststr = Resources.GetString(Resource.String.expanded_media_type_label_show);
+                    modeText = Resources.GetString(Resource.String.expanded_media_type_label_show);
                     break;
                 case PlayerViewModel.PlayerMode.Playlist:
-                    caststr = Resources.GetString(Resource.String.expanded_media_type_label_playlist);
+                    modeText = Resources.GetString(Resource.String.expanded_media_type_label_playlist);
                     break;
             }
             if (viewModel.IsCasting)
             {
                 var resourceId = viewModel.State == BaseAudioPlayer.PlayerState.Playing ? Resource.String.streaming_to_device : Resource.String.connected_figures_please_wait;
-                var casttext = Resources.GetString(resourceId, viewModel.DeviceName);
+                var castText = Resources.GetString(resourceId, viewModel.DeviceName);
                 // Without a mode label, the cast text stands alone and gets no leading separator.
-                if (String.IsNullOrEmpty(caststr))
+                if (String.IsNullOrEmpty(modeText))
                 {
-                   msg = casttext;
+                   msg = castText;
                 }
                 else
                 {
-                    msg = caststr + " - " + casttext;
+                    msg = modeText + " - " + castText;
                 }
             }
             else
             {
-                msg = caststr;
+                msg = modeText;
             }
 
             // A null message, which is the Track mode when not casting, hides the label.

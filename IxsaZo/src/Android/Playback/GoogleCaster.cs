@@ -844,7 +844,7 @@ namespace IxsaZo.Android.Playback
                 {
                     this.googleCaster = googleCaster;
                 }
-                public override Dialog OnCreateDialog(Bundle savedInstanceStater)
+                public override Dialog OnCreateDialog(Bundle savedInstanceState)
                 {
                     androidApp = Application.Instance;
                     audioPlayer = androidApp.App.AudioPlayer;
@@ -1663,12 +1663,12 @@ namespace IxsaZo.Android.Playback
                     return;
                 }
 
-                var matr = new ResultCallback<RemoteMediaPlayer.IMediaChannelResult>(result =>
+                var statusCallback = new ResultCallback<RemoteMediaPlayer.IMediaChannelResult>(result =>
                 {
                     OnResultReceived("RequestStatus", result.Status);
                 });
 
-                remoteMediaPlayer.RequestStatus(apiClient).SetResultCallback(matr);
+                remoteMediaPlayer.RequestStatus(apiClient).SetResultCallback(statusCallback);
             }
 
             public void Cleanup()

@@ -125,7 +125,7 @@ namespace IxsaZo.Android.Playback
         {
             var connection = (SeamlessIcecastConnection) sender;
             var timestamp = connection.CurrentTimestamp.TotalSeconds;
-            var bufferInSeconds = (float)connection.BufferredDuration.TotalSeconds;
+            var bufferInSeconds = (float)connection.BufferedDuration.TotalSeconds;
             handler.Post(() =>
             {
                 AudioPlayer.PlaybackTimeUpdated(timestamp);

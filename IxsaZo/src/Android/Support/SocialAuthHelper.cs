@@ -205,7 +205,7 @@ namespace IxsaZo.Android.Support
 				throw new Exception("Invalid social auth provider.");
 
 			var firebaseAuthResult = await firebaseAuth.SignInWithCredentialAsync(credential);
-			return await AuthenticateWithbackend(credential.Provider, firebaseAuthResult.User);
+			return await AuthenticateWithBackend(credential.Provider, firebaseAuthResult.User);
 		}
 
 		public void OnActivityResult(int requestCode, [GeneratedEnum] global::Android.App.Result resultCode, Intent data)
@@ -298,7 +298,7 @@ namespace IxsaZo.Android.Support
 				logger.Debug("onAuthStateChanged:signed_out");
 		}
 
-		protected async Task<SocialLoginViewModel.SocialAuthResult> AuthenticateWithbackend(string provider, FirebaseUser firebaseUser)
+		protected async Task<SocialLoginViewModel.SocialAuthResult> AuthenticateWithBackend(string provider, FirebaseUser firebaseUser)
 		{
 			// Passing false reuses the cached token unless it has expired.
 			var tokenResult = await firebaseUser.GetIdTokenAsync(false);

@@ -42,10 +42,10 @@ namespace IxsaZo.Android.Support
 		{
 			public KeyboardVisibilityChangedEventArgs (bool shown)
 			{
-				KeyboardIsVisibile = shown;
+				KeyboardIsVisible = shown;
 			}
 
-			public bool KeyboardIsVisibile { get; private set; }
+			public bool KeyboardIsVisible { get; private set; }
 		}
 
 		/// <summary>
