@@ -367,11 +367,11 @@ namespace IxsaZo.Api
                     throw new ErrorsException (response, errors);
                 }
 
-                if (response.StatusCode == (HttpStatusCode)401) {
+                if (response.StatusCode == HttpStatusCode.Unauthorized) {
                     return new SocialIdentityAuthenticationResult { Result = SocialIdentityAuthenticationResult.AuthenticationResult.UnlinkedMemeberFound };
                 }
 
-                if (response.StatusCode == (HttpStatusCode)403) {
+                if (response.StatusCode == HttpStatusCode.Forbidden) {
                     return new SocialIdentityAuthenticationResult { Result = SocialIdentityAuthenticationResult.AuthenticationResult.FailedAuthentication };
                 }
 
@@ -388,7 +388,7 @@ namespace IxsaZo.Api
                 // A 201 means the server created a new profile, and any other success status is
                 // treated as signing in to an existing one.
                 return new SocialIdentityAuthenticationResult {
-                    Result = (response.StatusCode == (HttpStatusCode)201) ? SocialIdentityAuthenticationResult.AuthenticationResult.ProfileCreated : SocialIdentityAuthenticationResult.AuthenticationResult.SuccessfulAuthentication,
+                    Result = (response.StatusCode == HttpStatusCode.Created) ? SocialIdentityAuthenticationResult.AuthenticationResult.ProfileCreated : SocialIdentityAuthenticationResult.AuthenticationResult.SuccessfulAuthentication,
                     MemberSession = memberSession
                 };
             }
@@ -586,7 +586,7 @@ namespace IxsaZo.Api
                 // ReadAsAsync below can still read it on success. A 400 with any other body falls
                 // through to the generic status check.
                 var tmp = await response.Content.ReadAsStringAsync ();
-                if (response.StatusCode == (HttpStatusCode)400) {
+                if (response.StatusCode == HttpStatusCode.BadRequest) {
                     if (tmp == InvalidIapReceipt || tmp == ClaimedIapReceipt) {
                         throw new InvalidIapReceiptException ();
                     }

@@ -440,7 +440,7 @@ namespace IxsaZo.Support
 
                 // Only entries with category id 3 are kept.
                 var ourPermittedPq = serverSettings
-                    .Where(pq => pq.ClientDeviceCategoryId == 3)
+                    .Where(pq => pq.ClientDeviceCategoryId == IxsaZoAPI.PreferredQuality.NativeMobileCategoryId)
                     .ToList();
 
                 var cellularPq = ourPermittedPq.Find(pq => pq.ConnectionClassString == "cellular");

@@ -30,7 +30,7 @@ namespace IxsaZo.Support
 
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
-                return (T)(object)new DataContractSerializer(typeof(T)).ReadObject(stream);
+                return (T)new DataContractSerializer(typeof(T)).ReadObject(stream);
             }
         }
 
@@ -52,7 +52,7 @@ namespace IxsaZo.Support
 
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(json)))
             {
-                return (T)(object)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
             }
         }
     }

@@ -440,7 +440,7 @@ namespace IxsaZo.ViewModels
 			{
 				if (!AudioAdInProgress)
 				{
-					return PlayingTrack != null ? PlayingTrack?.Length : (TimeSpan?) null;
+					return PlayingTrack?.Length;
 				}
 
 				return app.AdManager.AudioAdController.Duration;

@@ -281,10 +281,8 @@ namespace IxsaZo.Android.Activities
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
-            var requestState = ExitCode;
-
             // Any request code counts; only the result code matters.
-            if ((int) resultCode == requestState)
+            if ((int) resultCode == ExitCode)
             {
                 ExitApp();
                 return;

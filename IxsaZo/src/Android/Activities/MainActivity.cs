@@ -2064,7 +2064,7 @@ namespace IxsaZo.Android.Activities
             public override Dialog OnCreateDialog(Bundle savedInstanceState)
             {
                 // Because of Android's limiting OnCreateDialog, re-retrieve the dialog type on re-create.
-                var dialogType = savedInstanceState?.GetInt(DialogTypeKey, (int)DialogType) as int?;
+                var dialogType = savedInstanceState?.GetInt(DialogTypeKey, (int)DialogType);
 
                 DialogType = dialogType.HasValue ? (DialogManager.DialogType)dialogType.Value : DialogType;
 

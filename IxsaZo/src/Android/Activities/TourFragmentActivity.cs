@@ -118,7 +118,7 @@ namespace IxsaZo.Android.Activities
         {
             // Result code 2 is the legacy login's exit signal: the whole task is closed, not just
             // this screen.
-            if (resultCode == (ActivityResult)2)
+            if (resultCode == (ActivityResult)ExitCode)
             {
                 // From legacy login
                 FinishAffinity();

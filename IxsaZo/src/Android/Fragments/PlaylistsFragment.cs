@@ -371,7 +371,7 @@ namespace IxsaZo.Android.Fragments
         private void LogTabViewedFlurryEvent(PlaylistTab tab)
         {
             // Log screen open for Flurry Analytics
-            switch ((PlaylistTab)tab)
+            switch (tab)
             {
                 case PlaylistTab.Popular:
                     OpenScreenEvent.LogEvent(PlaylistsScreens.Popular);
@@ -521,7 +521,7 @@ namespace IxsaZo.Android.Fragments
                 if (!Arguments.ContainsKey(OrderingKey))
                 {
                     // Made this int instead of resultOrder so that it can be cast to a Bundle directly
-                    Arguments.PutInt(OrderingKey, 5);
+                    Arguments.PutInt(OrderingKey, (int)IxsaZoAPI.ResultOrdering.PopularityDescending);
                 }
             }
 
@@ -566,7 +566,7 @@ namespace IxsaZo.Android.Fragments
                 app = androidApp.App;
 
                 // Restore cache state
-                resultOrder = (IxsaZoAPI.ResultOrdering)(Arguments?.GetInt(OrderingKey, 5) ?? 5);
+                resultOrder = (IxsaZoAPI.ResultOrdering)(Arguments?.GetInt(OrderingKey, (int)IxsaZoAPI.ResultOrdering.PopularityDescending) ?? (int)IxsaZoAPI.ResultOrdering.PopularityDescending);
 
                 // Saved state wins over Arguments; when neither has the key, the tag from the
                 // constructor stays.
@@ -1187,7 +1187,7 @@ namespace IxsaZo.Android.Fragments
                 if (!Arguments.ContainsKey(OrderingKey))
                 {
                     // Made this int instead of resultOrder so that it can be cast to a Bundle directly
-                    Arguments.PutInt(OrderingKey, 4);
+                    Arguments.PutInt(OrderingKey, (int)DefaultOrdering);
                 }
             }
 

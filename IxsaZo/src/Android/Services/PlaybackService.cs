@@ -654,13 +654,13 @@ namespace IxsaZo.Android.Services
 			return intent;
 		}
 
-		// Missing extras mean All; a missing key in present extras yields 1 cast to the enum.
+		// Missing extras, or a missing key in present extras, mean All.
 		public static AudioPlayer.ChannelListContext ExtractChannelListContext([CanBeNull] Bundle extras)
 		{
 			if (extras == null)
 				return AudioPlayer.ChannelListContext.All;
 
-			return (AudioPlayer.ChannelListContext)extras.GetInt(MediaItemChannelListContextKey, 1);
+			return (AudioPlayer.ChannelListContext)extras.GetInt(MediaItemChannelListContextKey, (int)AudioPlayer.ChannelListContext.All);
 		}
 
 		#region Audio focus

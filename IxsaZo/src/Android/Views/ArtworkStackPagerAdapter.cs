@@ -84,7 +84,7 @@ namespace IxsaZo.Android.Views
             view.IsNowPlaying = item.IsNowPlaying && IsPlaybackInProgress;
             view.ImageTileView.OverlayText = item.Time.FormatTimeAgo();
 
-            ((ViewGroup)container).AddView(view);
+            container.AddView(view);
 
             // With no placeholder bitmap, the infobox_background drawable is used. The same
             // drawable goes to the load target so a failed load can put it back.
