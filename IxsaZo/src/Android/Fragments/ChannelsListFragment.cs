@@ -659,7 +659,7 @@ namespace IxsaZo.Android.Fragments
             // Column count is the widest whole number of minimum-size cells that fit, capped by
             // channels_max_grid_spans. Example: width 1080px, minimum cell 300px, cap 4 gives 3
             // spans. A width narrower than one cell still gets 1 span.
-            var spanCount = Math.Max(1, Math.Min(width / minimumCellWidth, maxSpans));
+            var spanCount = GridUtils.GetColumnsCount(width, minimumCellWidth, maxSpans);
             // Each tile gets its share of the width minus padding on both sides. With 1080px, 3
             // spans and 1px padding, that is 360 - 2 = 358px before the divider is taken off.
             var imageSize = width/spanCount - cellPaddingPx*2f;
