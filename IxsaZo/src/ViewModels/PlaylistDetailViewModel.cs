@@ -492,37 +492,36 @@ namespace IxsaZo.ViewModels
 
                 // Awaiters are completed only after Playlist is assigned, so their continuations
                 // see it.
-                lock (loadingCompletionAwaiters)
-                {
-                    loadingCompletionAwaiters.ForEach(tcs => tcs.SetResult(true));
-                    loadingCompletionAwaiters.Clear();
-                }
+                CompleteLoadingAwaiters(tcs => tcs.SetResult(true));
                 errorLoadingDetails = false;
 
             }
             catch (OperationCanceledException)
             {
-                lock (loadingCompletionAwaiters)
-                {
-                    loadingCompletionAwaiters.ForEach(tcs => tcs.SetCanceled());
-                    loadingCompletionAwaiters.Clear();
-                }
+                CompleteLoadingAwaiters(tcs => tcs.SetCanceled());
             }
             catch (Exception ex)
             {
                 logger.ErrorException($"Exception while trying to load playlist details for {nameof(playlistSlug)}: \"{{{nameof(playlistSlug)}}}\"", ex);
-                lock (loadingCompletionAwaiters)
-                {
-                    loadingCompletionAwaiters.ForEach(tcs => tcs.SetException(ex));
-                    loadingCompletionAwaiters.Clear();
-                }
+                CompleteLoadingAwaiters(tcs => tcs.SetException(ex));
                 errorLoadingDetails = true;
             }
             finally
             {
                 LoadingDetails = false;
-                // Each branch clears the list under the same lock it completes the awaiters in, so
-                // each awaiter is completed exactly once. Awaiters added later wait for the next load.
+            }
+        }
+
+        /// <summary>
+        /// Completes and clears the awaiters under one lock, so each is completed exactly once.
+        /// Awaiters added later wait for the next load.
+        /// </summary>
+        private void CompleteLoadingAwaiters(Action<TaskCompletionSource<bool>> complete)
+        {
+            lock (loadingCompletionAwaiters)
+            {
+                loadingCompletionAwaiters.ForEach(complete);
+                loadingCompletionAwaiters.Clear();
             }
         }
         private async Task LoadRecentTracks()
