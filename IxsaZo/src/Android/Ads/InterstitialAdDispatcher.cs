@@ -91,8 +91,8 @@ namespace IxsaZo.Android.Ads
         public GoogleImaManager GoogleImaManager => googleImaManager;
 
         /// <summary>
-        /// Called on tune-in. moPubInterstitial is only assigned in OnInitializationFinished, so
-        /// calling this before MoPub initializes dereferences null.
+        /// Called on tune-in. moPubInterstitial is only assigned in OnInitializationFinished;
+        /// before MoPub initializes, no video preroll is ready.
         /// </summary>
         public void RadioTuneIn(AudioPlayer.PlayChannelBundle tuneInBundle)
         {
@@ -100,7 +100,7 @@ namespace IxsaZo.Android.Ads
 
             // Falls back to an audio preroll, or straight to tune-in, whenever a video preroll is
             // not wanted or not yet loaded.
-            if (!adManager.ShouldPlayVideoPreroll || !moPubInterstitial.IsReady)
+            if (!adManager.ShouldPlayVideoPreroll || moPubInterstitial?.IsReady != true)
             {
                 if (adManager.ShouldPlayAudioPrerollDisregardingVideoAd)
                 {
@@ -145,6 +145,8 @@ namespace IxsaZo.Android.Ads
 
             logger.Debug("Mopub interstitial keywords: {0}", interstitial.Keywords);
 
+            // A recreated activity initializes again; the interstitial bound to the old one goes.
+            moPubInterstitial?.Destroy();
             moPubInterstitial = new MoPubInterstitialAdapter(interstitial);
             moPubInterstitial.InterstitialShown += MoPubInterstitialOnInterstitialShown;
             moPubInterstitial.InterstitialFailed += MoPubInterstitialOnInterstitialFailed;
@@ -440,7 +442,7 @@ namespace IxsaZo.Android.Ads
 
         public void CacheVideoAd(AdManager manager)
         {
-            if (!moPubInterstitial.IsReady)
+            if (moPubInterstitial?.IsReady == false)
             {
                 LoadInterstitialAd();
             }
@@ -588,6 +590,9 @@ namespace IxsaZo.Android.Ads
             public void Destroy()
             {
                 moPubInterstitial.Destroy();
+                // A destroyed interstitial reports no more, so a pending load ends as cancelled.
+                loadInterstitialTaskCs?.TrySetCanceled();
+                loadInterstitialTaskCs = null;
 
                 moPubInterstitial.InterstitialLoaded -= MoPubInterstitialOnInterstitialLoaded;
                 moPubInterstitial.InterstitialShown -= MoPubInterstitialOnInterstitialShown;
