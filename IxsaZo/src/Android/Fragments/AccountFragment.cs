@@ -32,6 +32,7 @@ namespace IxsaZo.Android.Fragments
         public const int AvatarTakePhotoRequestCode = 2;
 
         const string ScrollViewPositionKey = "AccountFragment.ScrollViewPosition";
+        const string AvatarFilePathKey = "AccountFragment.AvatarFilePath";
 
         static File photoDir;
         static File avatarFile;
@@ -293,6 +294,10 @@ namespace IxsaZo.Android.Fragments
             {
                 outState.PutInt(ScrollViewPositionKey, scrollView.ScrollY);
             }
+
+            // The camera's photo path outlives a process that the system ends while the camera
+            // app is in front.
+            outState.PutString(AvatarFilePathKey, avatarFile?.Path);
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)
@@ -304,6 +309,11 @@ namespace IxsaZo.Android.Fragments
             if (savedInstanceState?.ContainsKey(ScrollViewPositionKey) == true)
             {
                 scrollView.ScrollTo(0, savedInstanceState.GetInt(ScrollViewPositionKey));
+            }
+
+            if (savedInstanceState?.GetString(AvatarFilePathKey) is string avatarFilePath)
+            {
+                avatarFile = new File(avatarFilePath);
             }
         }
 
@@ -324,8 +334,8 @@ namespace IxsaZo.Android.Fragments
             }
             else if (requestCode.Equals(AvatarTakePhotoRequestCode) && resultCode.Equals(Result.Ok))
             {
-                // Camera: avatarFile was set in TakeNewAvatarPhoto. It is static, so it outlives
-                // this fragment instance while the camera app is in front. The decode is bounded
+                // Camera: avatarFile was set in TakeNewAvatarPhoto, or restored from the saved state
+                // if the process was ended while the camera app was in front. The decode is bounded
                 // to avatarSize on both sides.
                 avatarBitmap = BitmapUtil.MemorySafeBitmapDecode(avatarFile.Path, avatarSize, avatarSize);
                 avatarBitmap = RotateAvatar(avatarFile.Path, avatarBitmap);
