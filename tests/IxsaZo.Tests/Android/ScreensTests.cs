@@ -579,6 +579,9 @@ namespace IxsaZo.Tests.Android
         {
             await service.Consented();
             Start();
+            // Push and reminders on: the first toggle turns push off, and the reminders with it.
+            service.Host.Application.PushEnabled = true;
+            service.App.EventReminder.IsGlobalShowReminderEnabled = true;
             service.Host.Launch("https://www.station.example/account");
             RunHost();
             var settings = main.ActiveFragment.View;
@@ -596,6 +599,7 @@ namespace IxsaZo.Tests.Android
             {
                 Assert.Equal(!openPlayer, service.App.OpenPlayerOnTuneIn);
                 Assert.Equal(!keepScreenOn, service.App.KeepScreenOn);
+                Assert.False(service.App.EventReminder.IsGlobalShowReminderEnabled);
 
                 Back();
                 service.Host.Launch("https://www.station.example/account");
@@ -613,6 +617,7 @@ namespace IxsaZo.Tests.Android
                     if (service.Host.Application.PushEnabled != push) settings.FindViewById(Resource.Id.push_notification).PerformClick();
                 });
                 Back();
+                service.App.EventReminder.IsGlobalShowReminderEnabled = true;
             }
         }
 

@@ -199,9 +199,8 @@ namespace IxsaZo.Android.Fragments
                 viewModel.KeepScreenOn = !autoLockScreenSwitch.Checked;
             };
             pushNotificationsSwitch.CheckedChange += (sender, e) => {
-                // The first toggle only creates the debouncer and returns, so it does not reach
-                // the reminder-clearing step below; that first change reaches PushEnabled only
-                // when the debounced action runs, here or in OnPause/OnDestroyView via Complete.
+                // The first toggle creates the debouncer; its change reaches PushEnabled when the
+                // debounced action runs, here or in OnPause/OnDestroyView via Complete.
                 // Later toggles go through Trigger, so rapid flips within the seven-second window
                 // collapse into one write of the switch's final state.
                 if (pushNotificationSwitchDebouncer == null)
@@ -210,7 +209,6 @@ namespace IxsaZo.Android.Fragments
                     pushNotificationSwitchDebouncer = new DebouncedTask(() => {
                         ExecutePushNotificationSwitchDebounce();
                     }, PushNotificationSwitchDebounceTime);
-                    return;
                 }
                 else
                 {
