@@ -497,6 +497,11 @@ namespace IxsaZo.Tests.Android
             StartPlaybackService(PlaybackService.ActionExit);
             await Task.Delay(300);
             Assert.Empty(notifications.Posted);
+
+            // A widget set up while the player is idle has the service post its notification.
+            StartPlaybackService(PlaybackService.ActionSetupWidget);
+            await ServiceFixture.Eventually(() => notifications.Posted.Count == 1, 5);
+            StartPlaybackService(PlaybackService.ActionExit);
         }
 
         /// <summary>

@@ -625,11 +625,10 @@ namespace IxsaZo.Android.Services
 					break;
 				case ActionSetupWidget:
 					// UpdateNotificationAsync reads this flag to allow a notification while the
-					// player is idle.
+					// player is idle, and clears it once it has let one through.
 					settingUpWidget = true;
 					StartUpdateNotification(forceForeground: true);
 					UpdateWidgets();
-					settingUpWidget = false;
 					StartUpdateNotification(forceForeground: false);
 					break;
 				// From the media-button PendingIntent: an active session starts playback, an
@@ -1029,6 +1028,7 @@ namespace IxsaZo.Android.Services
 				// don't show a notification if the player is idle - but do it if we're being asked to create a widget
 				// and just haven't told the service to quit yet.
 				return;
+			settingUpWidget = false;
 
 			var shown = notification;
 			var created = await CreateNotification(!forceForeground);
