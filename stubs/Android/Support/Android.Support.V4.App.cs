@@ -613,7 +613,19 @@ namespace Android.Support.V4.App
     {
         public override IBinder OnBind(Intent intent) => null;
         protected abstract void OnHandleWork(Intent intent);
-        public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) { OnHandleWork(intent); return StartCommandResult.NotSticky; }
+        private System.Threading.Tasks.Task work = System.Threading.Tasks.Task.CompletedTask;
+
+        // As on Android, the work runs in order on a background thread; an exception it lets out
+        // ends the app as a crash on the main thread does.
+        public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
+        {
+            lock (this) work = work.ContinueWith(_ =>
+            {
+                try { OnHandleWork(intent); }
+                catch (Exception e) { new Handler(Looper.MainLooper).Post(() => throw e); }
+            }, System.Threading.Tasks.TaskScheduler.Default);
+            return StartCommandResult.NotSticky;
+        }
         public static void EnqueueWork(Context context, Java.Lang.Class cls, int jobId, Intent work) => context.StartService(new Intent(work) { Component = new ComponentName(context, cls) });
     }
 }

@@ -105,8 +105,8 @@ namespace IxsaZo.Android.Services
         }
 
         /// <summary>
-        /// The Task from the async handlers is not awaited, so OnHandleWork may return before the
-        /// refresh or the notification has finished.
+        /// Runs on the job's background thread, which waits for the async handlers: the job ends
+        /// only once the refresh or the notification has finished.
         /// </summary>
         protected override void OnHandleWork(Intent intent)
         {
@@ -120,13 +120,13 @@ namespace IxsaZo.Android.Services
             {
                 case ActionSetReminders:
                 case ActionUpdate:
-                    UpdateAndReschedule();
+                    UpdateAndReschedule().Wait();
                     break;
 
                 case ActionNotify:
                     // A missing extra reads as 0, which will match no event unless an event has id
                     // 0.
-                    NotifyReminderNotification(intent.GetIntExtra(EventIdKey, 0));
+                    NotifyReminderNotification(intent.GetIntExtra(EventIdKey, 0)).Wait();
                     break;
             }
         }
