@@ -236,6 +236,10 @@ namespace IxsaZo.Tests.Android
                 await ServiceFixture.Eventually(() => global::Android.App.Dialog.Shown.Any(shown => shown.FindViewById<TextView>(Resource.Id.TextView_dt_title)?.Text == "Morning Etude"));
                 Assert.DoesNotContain(StartedIntents.Skip(before), intent => intent.Action == Intent.ActionView);
                 Looper.MainLooper.Invoke(() => global::Android.App.Dialog.Shown.Last().Dismiss());
+                // A track the service does not know opens nothing and crashes nothing.
+                var dialogs = global::Android.App.Dialog.Shown.Count;
+                Open("https://www.station.example/tracks/999?play=true");
+                Assert.Equal(dialogs, global::Android.App.Dialog.Shown.Count);
                 Assert.Empty(Looper.MainLooper.UncaughtExceptions.Skip(crashes));
             }
             finally

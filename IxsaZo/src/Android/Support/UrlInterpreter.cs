@@ -507,7 +507,7 @@ namespace IxsaZo.Android.Support
             try
             {
                 logger.Debug("Searching for show with id = " + showId);
-                show = await app.Api.GetShow(showId, app.MemberSession.Key, cts.Token);
+                show = await app.Api.GetShow(showId, app.MemberSession?.Key, cts.Token);
             }
             catch (HttpRequestException)
             {
@@ -550,7 +550,7 @@ namespace IxsaZo.Android.Support
             try
             {
                 logger.Debug("Searching for showname = " + showName);
-                externalShow = await app.Api.GetShow(showName, app.MemberSession.Key, cts.Token);
+                externalShow = await app.Api.GetShow(showName, app.MemberSession?.Key, cts.Token);
             }
             catch (HttpRequestException)
             {
@@ -609,7 +609,7 @@ namespace IxsaZo.Android.Support
             }
             else if (long.TryParse(page.Substring(specificTrackPrefix.Length), out long trackId))
             {
-                bool playingThisTrack = await CanPlayTrack(app, trackId, app.MemberSession.Key, cts.Token);
+                bool playingThisTrack = await CanPlayTrack(app, trackId, app.MemberSession?.Key, cts.Token);
                 if (app.MemberSession != null && shouldPlay && playingThisTrack)
                 {
                     SetUris(androidApp, page);
@@ -706,10 +706,14 @@ namespace IxsaZo.Android.Support
         {
             try
             {
-                var track = (await app.Api.GetTrack(trackId, app.MemberSession.Key, app.ActiveNetworkType.ConnectionClassString(), cts.Token)).Content;
+                var track = (await app.Api.GetTrack(trackId, memberSessionKey, app.ActiveNetworkType.ConnectionClassString(), token)).Content;
                 return track?.Assets.FirstOrDefault() != null;
             }
             catch (OperationCanceledException)
+            {
+                // ignore
+            }
+            catch (HttpRequestException)
             {
                 // ignore
             }
@@ -720,7 +724,7 @@ namespace IxsaZo.Android.Support
         {
             try
             {
-                var track = await app.Api.GetTrack<IxsaZo.Playback.TrackWithContext>(trackId, app.MemberSession.Key,
+                var track = await app.Api.GetTrack<IxsaZo.Playback.TrackWithContext>(trackId, app.MemberSession?.Key,
                     app.ActiveNetworkType.ConnectionClassString(), cts.Token);
 
                 if (track == null)
@@ -729,6 +733,10 @@ namespace IxsaZo.Android.Support
                 new global::IxsaZo.Android.UI.TrackDialog(androidApp.CurrentMainActivity, track, channel).Show();
             }
             catch (OperationCanceledException)
+            {
+                // ignore
+            }
+            catch (HttpRequestException)
             {
                 // ignore
             }
