@@ -155,10 +155,11 @@ namespace IxsaZo.Playback
 				this.logger.Debug("Server Time: {0}", app.ServerTime);
 				this.logger.Debug("Time until start: {0}", timeTillStart);
 
-				// Within five minutes of the start, no info request is scheduled here.
+				// Within five minutes of the start, the info is requested at once.
 				if (timeTillStart >= TimeSpan.Zero && timeTillStart <= MaxTimeBeforeEventStartToFetchInfo)
 				{
 					logger.Debug("Scheduling message requests");
+					this.RequestLiveShowInformation?.Invoke(this, upcomingEvent.Id);
 				}
 				else
 				{

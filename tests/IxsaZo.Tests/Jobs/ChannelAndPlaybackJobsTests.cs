@@ -93,6 +93,24 @@ namespace IxsaZo.Tests.Jobs
             Assert.NotEmpty(showTracks);
             Assert.All(showTracks, t => Assert.InRange(t.Id, 201, 203));
             Assert.NotNull(App.ScheduledEventMonitor.GetEventInProgress(App.GetChannel("ambient-drift")));
+
+            // A show starting in two minutes has its information asked for at once.
+            var airings = App.UpcomingEvents.Where(e => e.Show.Id == 2).ToList();
+            var starts = airings.Select(e => e.StartAt).ToList();
+            var monitor = new ScheduledEventMonitor(App);
+            long? requested = null;
+            monitor.RequestLiveShowInformation += (sender, eventId) => requested = eventId;
+            try
+            {
+                for (var i = 0; i < airings.Count; i++) airings[i].StartAt = App.ServerTime.AddMinutes(2).AddSeconds(i);
+                monitor.ScheduleTimersForNextLiveShow(App.GetChannel("calm-piano"));
+                await ServiceFixture.Eventually(() => requested == airings[0].Id, 5);
+            }
+            finally
+            {
+                monitor.Dispose();
+                for (var i = 0; i < airings.Count; i++) airings[i].StartAt = starts[i];
+            }
         }
 
         [Fact]
