@@ -91,6 +91,9 @@ namespace IxsaZo.Support
         public void ClearChannelHistory()
         {
             CancelApiRequest();
+            // The cancelled fetch no longer counts as in progress, so its channel can be fetched
+            // anew.
+            currentRequestChannel = null;
             // A new dictionary replaces the old one, so a fetch finishing later merges into the
             // new store rather than the cleared one.
             channelHistory = new Dictionary<long, List<IxsaZoAPI.TrackMetadata>>();

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Android.OS;
 using IxsaZo.Api;
 using IxsaZo.Playback;
+using IxsaZo.Support;
 using IxsaZo.ViewModels;
 using Xunit;
 using Faceted = IxsaZo.Android.Fragments.PlaylistsFragment.FacetedPlaylistsFragment;
@@ -70,6 +71,19 @@ namespace IxsaZo.Tests.Jobs
             await ServiceFixture.Eventually(() => Looper.MainLooper.Invoke(() => recent.ChildCount) == 2);
             Assert.Equal(new long?[] { 104, 106 }, App.ListenHistoryManager.GetChannelHistory(channel).Select(t => t.TrackId));
             Close(main);
+
+            // A refresh while the channel's history is on its way fetches it anew.
+            var updated = 0;
+            EventHandler<ListenHistoryManager.ListenHistoryArgs> counted = (sender, args) => { if (args.ChannelId == channel.Id) Interlocked.Increment(ref updated); };
+            App.ListenHistoryManager.RemoteTrackHistoryUpdated += counted;
+            Looper.MainLooper.Invoke(() =>
+            {
+                App.ListenHistoryManager.ClearChannelHistory();
+                App.ListenHistoryManager.GetChannelHistory(channel);
+                App.ListenHistoryManager.RefreshTrackHistory(channel);
+            });
+            await ServiceFixture.Eventually(() => Volatile.Read(ref updated) == 1, 5);
+            App.ListenHistoryManager.RemoteTrackHistoryUpdated -= counted;
         }
 
         [Fact]
